@@ -1,0 +1,6 @@
+[System.Serializable]
+public enum UserReportingPlatformType
+{
+    Default,
+    Async
+}

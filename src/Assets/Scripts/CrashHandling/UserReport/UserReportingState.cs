@@ -1,0 +1,7 @@
+public enum UserReportingState
+{
+    Idle,
+    CreatingUserReport,
+    ShowingForm,
+    SubmittingForm
+}

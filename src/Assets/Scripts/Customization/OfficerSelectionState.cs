@@ -1,0 +1,9 @@
+namespace CryingSuns.Customization
+{
+    public enum OfficerSelectionState
+    {
+        selectable,
+        selected,
+        unselectable
+    }
+}

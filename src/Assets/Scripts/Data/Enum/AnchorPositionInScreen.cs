@@ -1,0 +1,9 @@
+namespace CryingSuns
+{
+	public enum AnchorPositionInScreen
+	{
+		Left,
+		Middle,
+		Right
+	}
+}

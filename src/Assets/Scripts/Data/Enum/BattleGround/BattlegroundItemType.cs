@@ -1,0 +1,11 @@
+namespace CryingSuns
+{
+    public enum BattlegroundItemType
+    {
+        Nothing,
+        AsteroidBig,
+        AsteroidField,
+        Turret,
+        EmpTower
+    }
+}

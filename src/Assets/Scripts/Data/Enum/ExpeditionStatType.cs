@@ -1,0 +1,9 @@
+namespace CryingSuns
+{
+    public enum ExpeditionStatOutcome
+    {
+        Bad,
+        Medium,
+        Great
+    }
+}

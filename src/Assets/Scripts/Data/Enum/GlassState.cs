@@ -1,0 +1,11 @@
+namespace CryingSuns
+{
+    public enum GlassState
+    {
+        darkeningOrDarkened,
+        tintingOrTinted,
+        clearingOrCleared,
+        broken,
+        none
+    }
+}

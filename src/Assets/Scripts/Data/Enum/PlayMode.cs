@@ -1,0 +1,9 @@
+namespace CryingSuns
+{
+    public enum PlayMode
+    {
+        Normal,
+        Demo,
+        Beta
+    }
+}

@@ -1,0 +1,10 @@
+namespace CryingSuns
+{
+	public enum ReloadingStrategy
+	{
+		None,
+		ContinueGame,
+		RestartGame,
+		ReturnToMenu
+	}
+}

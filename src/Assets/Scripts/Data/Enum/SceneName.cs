@@ -1,0 +1,34 @@
+namespace CryingSuns
+{
+    public enum SceneName
+    {
+        none,
+        Menu,
+        Navigation,
+        Fight,
+        Exploration,
+        Defeat,
+        Victory,
+        UNUSED_command_center_transition,
+        CS001_Gehenna_TheAwakening,
+        CommandCenter,
+        Expedition,
+        StartDisclaimer,
+        EndDisclaimer,
+        RunCustomization,
+        any,
+        ReloadingScreen,
+        CS100_Oberon,
+        Credits,
+        CS002_Jail,
+        CS004_Master_Node_Terminal,
+        CS004_Master_Node_Terminal_part_2,
+        CS005_Rebecca_Cryoprison,
+        CS101_Oberon_Ending,
+        CS000_Idaho_Cryopod_Awakening,
+        CS003_Awakening_Scene,
+        GehennaMenu,
+        CS101_Emperor_Ending,
+        CS006_Earth_Ending,
+    }
+}

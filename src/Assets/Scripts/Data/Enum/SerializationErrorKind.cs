@@ -1,0 +1,12 @@
+namespace CryingSuns
+{
+    public enum SerializationErrorKind
+    {
+        None,
+        SaveSaveStateError,
+        SaveRunStateError,
+        LoadSaveStateError,
+        LoadRunStateError,
+        DeleteSaveError
+    }
+}

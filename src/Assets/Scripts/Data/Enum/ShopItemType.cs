@@ -1,0 +1,15 @@
+namespace CryingSuns
+{
+    public enum ShopItemType
+    {
+        Fuel,
+        Commandos,
+        BattleshipRepair,
+        SquadronRepair,
+        OfficerHeal,
+        Officer,
+        Squadron,
+        BattleshipWeapon,
+        AuxiliarySystem
+    }
+}

@@ -1,0 +1,15 @@
+using GameDataEditor;
+
+namespace CryingSuns
+{
+    public enum SupportedLanguages
+    {
+        UNKNOWN,
+        EN,
+        FR,
+        DE,
+        RU,
+        ZH,
+        ES
+    }
+}

@@ -1,0 +1,7 @@
+namespace CryingSuns
+{
+    public interface IDatabaseKeyProvider
+    {
+        string[] Keys { get; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace CryingSuns.Expedition
+{
+    public enum ExpeditionProgressStatus
+    {
+        InProgress,
+        Defeat,
+        RetreatWithoutScrap,
+        RetreatWithoutInjured,
+        Retreat,
+        Victory
+    }
+}

@@ -1,0 +1,11 @@
+namespace CryingSuns.Expedition
+{
+    public enum ExpeditionSituationType
+    {
+        Treasure,
+        Danger,
+        Artefact,
+        Predicament,
+        Final
+    }
+}

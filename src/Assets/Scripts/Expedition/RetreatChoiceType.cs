@@ -1,0 +1,9 @@
+namespace CryingSuns.Expedition
+{
+    public enum RetreatChoiceType
+    {
+        normal,
+        withoutScrap,
+        withoutInjured
+    }
+}

@@ -1,0 +1,9 @@
+namespace CryingSuns.Expedition
+{
+    public enum SituationResultType
+    {
+        Neutral,
+        Failure,
+        Success
+    }
+}

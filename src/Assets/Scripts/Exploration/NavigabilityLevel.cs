@@ -1,0 +1,13 @@
+using System;
+
+namespace CryingSuns.Exploration
+{
+	[Flags]
+	public enum NavigateLockContext
+	{
+		Fuel = 1 << 0,
+		Event = 1 << 1,
+		Expedition = 1 << 2,
+		DestinationSelection = 1 << 3
+	}
+}

@@ -1,0 +1,9 @@
+namespace CryingSuns.Fight
+{
+    public enum BattleshipModuleState
+    {
+        Intact,
+        Damaged,
+        Destroyed
+    }
+}

@@ -1,0 +1,12 @@
+namespace CryingSuns.Fight
+{
+    public enum BossSuperPowerType
+    {
+        None,
+        ScrapperReinforcement,
+        ChurchFreeze,
+        AKCriticals,
+        KBMissiles,
+        EmpireInvicibility
+    }
+}

@@ -1,0 +1,10 @@
+namespace CryingSuns.Fight
+{
+    public enum CellRiskType
+    {
+        Skirmish,
+        Ranged,
+        DOT,
+        Other
+    }
+}

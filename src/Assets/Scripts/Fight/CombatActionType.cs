@@ -1,0 +1,11 @@
+namespace CryingSuns.Fight
+{
+    public enum CombatActionType
+    {
+        MoveSquadron,
+        ChaseSquadron,
+        FireWeapon,
+        Deploy,
+        UnDeploy
+    }
+}

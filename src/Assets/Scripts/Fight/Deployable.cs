@@ -1,0 +1,9 @@
+namespace CryingSuns.Fight
+{
+    public enum DeployableType
+    {
+        squadron,
+        weapon,
+        officer
+    }
+}

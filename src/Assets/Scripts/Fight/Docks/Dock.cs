@@ -1,0 +1,11 @@
+namespace CryingSuns.Fight
+{
+    public enum DockState
+    {
+        undeployed,
+        undeploying,
+        deployed,
+        deploying,
+        unusable,
+    }
+}

@@ -1,0 +1,12 @@
+namespace CryingSuns.Fight
+{
+    public enum DockType
+    {
+        squadron,
+        weapon,
+        officer,
+        supportSquadron,
+        supportWeapon,
+        supportHull
+    }
+}

@@ -1,0 +1,10 @@
+namespace CryingSuns.Fight
+{
+    public enum EnvironmentType
+    {
+        None,
+        Meteor,
+        ElectorMagneticStorm,
+        SpaceInstability
+    }
+}

@@ -1,0 +1,11 @@
+namespace CryingSuns.Fight
+{
+    public enum HcoState
+    {
+        idle,
+        moving,
+        skirmish,
+        fleeing,
+        beingRemoved
+    }
+}

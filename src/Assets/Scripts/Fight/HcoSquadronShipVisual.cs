@@ -1,0 +1,11 @@
+namespace CryingSuns.Fight
+{
+    public enum HcoSquadronShipVizState
+    {
+        Idle,
+        Stabilizing,
+        Moving,
+        Delayed,
+        Orienting
+    }
+}

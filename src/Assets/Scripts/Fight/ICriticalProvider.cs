@@ -1,0 +1,9 @@
+namespace CryingSuns.Fight
+{
+    public enum CriticalEffectType
+    {
+        damages,
+        breach,
+        fire
+    }
+}

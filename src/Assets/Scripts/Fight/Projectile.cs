@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace CryingSuns.Fight
+{
+	public enum ProjectilePropagationType
+	{
+		None,
+		HcoChain,
+	}
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+using DG.Tweening;
+using GameDataEditor;
+
+namespace CryingSuns.Fight
+{
+    [System.Serializable]
+    public struct ShieldParameters
+    {
+        public float maxValue;
+        public float recoverDelay;
+        public float recoverAmount;
+    }
+}

@@ -1,0 +1,11 @@
+namespace CryingSuns.Fight
+{
+    public enum SquadronFormationType
+    {
+        allAtCenter,
+        arrowhead,
+        grid,
+        hexa,
+        line
+    }
+}

@@ -1,0 +1,12 @@
+namespace CryingSuns.Fight
+{
+    public enum SquadronType
+    {
+        unknown,
+        cruiser,
+        fighter,
+        drone,
+        frigate,
+        turret
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace CryingSuns.PlatformConnectors
+{
+    [DisallowMultipleComponent]
+    public class SteamManager : MonoBehaviour {
+        
+    }
+}

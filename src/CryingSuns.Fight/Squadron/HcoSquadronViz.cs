@@ -1,0 +1,849 @@
+using HutongGames.PlayMaker;
+using UnityEngine;
+using UnityEngine.Events;
+using CryingSuns.Tools.Audio;
+using System.Collections.Generic;
+using System;
+using CryingSuns.Tools;
+using CryingSuns.PlayerStatus;
+using UnityEngine.Assertions;
+
+namespace CryingSuns.Fight
+{
+   [RequireComponent(typeof(PlayMakerFSM))]
+    public class HcoSquadronViz : MonoBehaviour, IMovable, IWithPosition, ISelectable, ITeamed, IFiniteStateMachineProvider
+    {
+        public HcoSquadron Squadron
+        {
+            get
+            {
+                return squadron;
+            }
+        }
+        public HexPathUI HexPathUI { get { return hexPathUI; } }
+
+        public const float TIME_BEFORE_FULLY_INVISIBLE = 1f;
+
+			public const string FREEZE_EFFECT = "freeze";
+
+			public const string STASIS_EFFECT = "stasis";
+
+			public const string STUN_EFFECT = "stun";
+
+			public const string INVINCIBLE_EFFECT = "invincible";
+
+			public const string TESLA_EFFECT = "teslaDOT";
+
+			public const float ROTATION_SPEED_DEGREE = 10f;
+
+			public const float ROTATION_SPEED_HOVERED_DEGREE = 70f;
+
+			private const float HIGH_QUANTITY_MIN_THRESOLD = 0.66f;
+
+			private const float MEDIUM_QUANITITY_MIN_THRESOLD = 0.33f;
+
+			public UnityAction<HcoSquadronViz, bool> OnSelectionStateChanged;
+
+			#pragma warning disable 649
+			[SerializeField]
+			private HexPathUI hexPathUI;
+			#pragma warning restore 649
+
+			#pragma warning disable 649
+			[SerializeField]
+			private SpriteRenderer criticalSprite;
+			#pragma warning restore 649
+
+			#pragma warning disable 649
+			[SerializeField]
+			private LineRenderer rangeLine;
+			#pragma warning restore 649
+
+			#pragma warning disable 649
+			[SerializeField]
+			private GameObject rangeArrow;
+			#pragma warning restore 649
+
+			#pragma warning disable 649
+			[SerializeField]
+			private GameObject rangeArrowStart;
+			#pragma warning restore 649
+
+			#pragma warning disable 649
+			[SerializeField]
+			private int trajectoryResolution = 11;
+			#pragma warning restore 649
+
+			#pragma warning disable 649
+			[SerializeField]
+			private GameObject underAttackRanged;
+			#pragma warning restore 649
+
+			#pragma warning disable 649
+			[SerializeField]
+			private GameObject underAttackMele;
+			#pragma warning restore 649
+
+			#pragma warning disable 649
+			[SerializeField]
+			private ShieldViz shieldViz;
+			#pragma warning restore 649
+
+			#pragma warning disable 649
+			[SerializeField]
+			private List<SpriteRenderer> renderersToTeamColor;
+			#pragma warning restore 649
+
+			private int fullSquadronShipCount;
+
+			private int minSquadronAliveShips;
+
+			private bool wasMoving;
+
+			private bool isInitialized;
+
+			private bool selected;
+
+			private float createdAt;
+
+			private bool shouldTriggerSoundAtPauseResume;
+
+			[SerializeField]
+			public List<HcoSquadronShipViz> squadronShipVizList = new List<HcoSquadronShipViz>();
+
+			private Dictionary<string, GameObject> spawnedEffects = new Dictionary<string, GameObject>();
+
+			private HcoSquadron squadron;
+
+			private int AliveShips
+			{
+				get
+				{
+					float num = squadron.Life / squadron.LifeMax;
+					return minSquadronAliveShips + Mathf.CeilToInt(num * (float)(fullSquadronShipCount - minSquadronAliveShips));
+				}
+			}
+
+			public Team Team
+			{
+				get
+				{
+					return Squadron.Team;
+				}
+			}
+
+			public List<HexCell> CellsPath
+			{
+				get
+				{
+					return Squadron.CellsPath;
+				}
+			}
+
+			private float LifePercentage
+			{
+				get
+				{
+					return squadron.Life / squadron.LifeMax;
+				}
+			}
+
+			public Fsm FiniteStateMachine
+			{
+				get
+				{
+					return GetComponent<PlayMakerFSM>().Fsm;
+				}
+			}
+
+			public bool ShouldSilenceTransition(string _transition, string _fromState)
+			{
+				return false;
+			}
+
+			private float SelectionIndicatorRotationSpeedDegrees
+			{
+				get
+				{
+					if (!Squadron.Hovered)
+					{
+						return 10f;
+					}
+					return 70f;
+				}
+			}
+
+			private Color SelectionIndicatorColor
+			{
+				get
+				{
+					if (!selected)
+					{
+						return new Color(1f, 1f, 1f, 0.5f);
+					}
+					return Color.white;
+				}
+			}
+
+			bool ISelectable.Selected
+			{
+				get
+				{
+					return selected;
+				}
+				set
+				{
+					if (selected != value)
+					{
+						selected = value;
+						((ISelectable)Squadron).Selected = value;
+						if (OnSelectionStateChanged != null)
+						{
+							OnSelectionStateChanged(this, selected);
+						}
+					}
+				}
+			}
+
+			public bool IsSelectable
+			{
+				get
+				{
+					return this != null && Squadron != null && (Squadron.IsSelectable || IsStealthedButVisible);
+				}
+			}
+
+			public bool HasPendingAction
+			{
+				get
+				{
+					return ((ISelectable)Squadron).HasPendingAction;
+				}
+				set
+				{
+					((ISelectable)Squadron).HasPendingAction = value;
+				}
+			}
+
+			public event UnityAction<ISelectable> OnSelectionChanged;
+			public event UnityAction<ISelectable> OnHasActionPendingChanged;
+
+			private bool SelectionFeedBackDisplayed
+			{
+				get
+				{
+					return (Squadron.Hovered || selected) && IsSelectable;
+				}
+			}
+
+			public Vector3 Position
+			{
+				get
+				{
+					return ((IWithPosition)Squadron).Position;
+				}
+			}
+
+			public HexCellObject TargetToChase
+			{
+				get
+				{
+					return Squadron.TargetToChase;
+				}
+			}
+
+			public bool IsStealthedButVisible
+			{
+				get
+				{
+					return Squadron.Team == Team.player || Time.time - createdAt <= 1f;
+				}
+			}
+
+			private void OnLifeChangedCb(ISquadron _squadron, float _life)
+			{
+				UpdateShipCount();
+			}
+
+			private void UpdateShipCount()
+			{
+				int aliveShips = AliveShips;
+				if (squadronShipVizList.Count <= aliveShips)
+				{
+					return;
+				}
+				for (int num = squadronShipVizList.Count - 1; num >= 0; num--)
+				{
+					if (num > aliveShips - 1)
+					{
+						if (!isInitialized)
+						{
+							UnityEngine.Object.Destroy(base.gameObject);
+						}
+						else
+						{
+							squadronShipVizList[num].DestroyShip();
+							squadronShipVizList.Remove(squadronShipVizList[num]);
+						}
+					}
+				}
+			}
+
+			private void ApplyTeamColor()
+			{
+				if (!Squadron.IsVisible && Squadron.Team != Team.player)
+				{
+					foreach (SpriteRenderer item in renderersToTeamColor)
+					{
+						item.gameObject.SetActive(value: false);
+					}
+					return;
+				}
+				foreach (SpriteRenderer item2 in renderersToTeamColor)
+				{
+					item2.gameObject.SetActive(value: true);
+					item2.color = Team.GetTeamColor().EWithAlpha(item2.color.a);
+				}
+			}
+
+			public virtual void Init(HcoSquadron _squadron, SquadronFormationType _formation, int _squadronCount, int _minAliveSquadron, HcoSquadronShipViz _shipVizPrefab, Transform _holder)
+			{
+				createdAt = Time.time;
+				isInitialized = false;
+				squadron = _squadron;
+				base.transform.position = FightController.GetWorldPosition(Squadron.Position.x, Squadron.Position.y, 0f);
+				base.transform.localRotation = Quaternion.identity;
+				squadron.OnLifeChanged += OnLifeChangedCb;
+				Squadron.OnBeingJammed += OnBeingJammed;
+				Squadron.OnBeingUnjammed += OnBeingUnjammed;
+				Squadron.OnRemove += OnRemoveCb;
+				_squadron.RegisterToStateMachineProvider(this);
+				base.name = Squadron.Id + "_" + Squadron.Team;
+				minSquadronAliveShips = _minAliveSquadron;
+				fullSquadronShipCount = _squadronCount;
+				CreateShips(Mathf.Min(AliveShips, fullSquadronShipCount), _formation, _shipVizPrefab, _holder);
+				Squadron.OnSelectionChanged += OnSelectionChangedCb;
+				Squadron.OnHoveredChanged += OnHoveredChangedCb;
+				Squadron.OnHasActionPendingChanged += OnHasActionPendingChangedCb;
+				if (Squadron.RangedWeapon != null)
+				{
+					Squadron.RangedWeapon.OnProjectileCreated += OnWeaponProjectileCreated;
+				}
+				FiniteStateMachine.Event("model_" + squadron.State.ToString());
+				UpdateShipCount();
+				isInitialized = true;
+				HideRangedTarget();
+				shieldViz.Init(_squadron);
+				Squadron.attributes.OnModifierAdded += OnSquadronModifierAddedCb;
+				Squadron.attributes.OnModifierRemoved += OnSquadronModifierRemovedCb;
+				ApplyTeamColor();
+			}
+
+			private string GetEffectKeyFromModifier(string _modifierKey, string _subKey)
+			{
+				if (_modifierKey == HcoAttributeModifierName.Stasis.ToString())
+				{
+					return STASIS_EFFECT;
+				}
+				if (_modifierKey == HcoAttributeModifierName.Stun.ToString())
+				{
+					if (_subKey == HcoAttributeModifierSubName.Freeze.ToString())
+					{
+						return FREEZE_EFFECT;
+					}
+					return STUN_EFFECT;
+				}
+				if (_modifierKey == HcoAttributeModifierName.Invincible.ToString())
+				{
+					return INVINCIBLE_EFFECT;
+				}
+				return _modifierKey.ToLowerInvariant();
+			}
+
+			private void ApplyEffect(string _effectKey)
+			{
+				string text = null;
+				if (!spawnedEffects.ContainsKey(_effectKey))
+				{
+					switch (_effectKey)
+					{
+					case "stasis":
+						text = GameConfig.Configuration.FightConfiguration.HcoAbilities.StatisFXPrefabId;
+						break;
+					case "freeze":
+						text = GameConfig.Configuration.FightConfiguration.FreezeFXPrefabId;
+						break;
+					case "stun":
+						text = GameConfig.Configuration.FightConfiguration.StunFXPrefabId;
+						break;
+					case "invincible":
+						text = GameConfig.Configuration.FightConfiguration.InvincibleFXPrefabId;
+						break;
+					case "teslaDOT":
+						text = GameConfig.Configuration.FightConfiguration.TeslaDotFXPrefabId;
+						break;
+					}
+				}
+				if (text != null)
+				{
+					GameObject value = GameConfig.GetDefinition<PrefabDefinition>(DatabaseType.Prefabs, text, null).InstantiateIn(base.transform, base.transform.position, Quaternion.identity);
+					spawnedEffects[_effectKey] = value;
+				}
+			}
+
+			private void RemoveEffect(string _effectKey)
+			{
+				GameObject value;
+				if (spawnedEffects.TryGetValue(_effectKey, out value))
+				{
+					UnityEngine.Object.Destroy(value);
+					spawnedEffects.Remove(_effectKey);
+				}
+			}
+
+			private void OnSquadronModifierAddedCb(HcoAttribute _attribute, AttributeModifier<HcoAttribute> _modifier)
+			{
+				string effectKeyFromModifier = GetEffectKeyFromModifier(_modifier.Key, _modifier.SubKey);
+				ApplyEffect(effectKeyFromModifier);
+			}
+
+			private void OnSquadronModifierRemovedCb(HcoAttribute _attribute, AttributeModifier<HcoAttribute> _modifier)
+			{
+				if (!Squadron.attributes.HasModifierFrom(_modifier.Key, null))
+				{
+					string effectKeyFromModifier = GetEffectKeyFromModifier(_modifier.Key, _modifier.SubKey);
+					RemoveEffect(effectKeyFromModifier);
+				}
+			}
+
+			private void OnSelectionChangedCb(ISelectable _selectable)
+			{
+				RefreshRangedTargetVisibility();
+			}
+
+			protected virtual void OnDestroy()
+			{
+				if (Squadron != null)
+				{
+					Squadron.OnRemove -= OnRemoveCb;
+					Squadron.OnSelectionChanged -= OnSelectionChangedCb;
+					Squadron.OnHoveredChanged -= OnHoveredChangedCb;
+					Squadron.OnBeingJammed -= OnBeingJammed;
+					Squadron.OnBeingUnjammed -= OnBeingUnjammed;
+					Squadron.OnHasActionPendingChanged -= OnHasActionPendingChangedCb;
+					Squadron.OnLifeChanged -= OnLifeChangedCb;
+					Squadron.attributes.OnModifierAdded -= OnSquadronModifierAddedCb;
+					Squadron.attributes.OnModifierRemoved -= OnSquadronModifierRemovedCb;
+					if (Squadron.RangedWeapon != null)
+					{
+						Squadron.RangedWeapon.OnProjectileCreated -= OnWeaponProjectileCreated;
+					}
+				}
+				if ((bool)PlayerController.Instance && selected)
+				{
+					PlayerController.Instance.DeselectSelectable();
+				}
+				if (Squadron != null)
+				{
+					Squadron.UnRegisterFromStateMachineProvider(this, false);
+				}
+			}
+
+			public void OnRemoveCb(IRemovableUpdatable _hco)
+			{
+				if (squadron.Life <= 0f && Battlefield.HasInstance)
+				{
+					foreach (HcoSquadronShipViz squadronShipViz in squadronShipVizList)
+					{
+						squadronShipViz.DestroyShip();
+					}
+					AuxiliarySystem boomer = Battlefield.Instance.GetBattleship(squadron.Team).BattleshipState.AuxiliarySystems.GetFirstOfType(AuxiliarySystemType.Boomer);
+					if (squadron.Abilities.Has(HcoAbilityName.Kamikaze) || (boomer != null && squadron.HasModifiersFrom(HcoAttributeModifierName.DamageOnDeath.ToString(), boomer)))
+					{
+						GameConfig.Definitions.Prefabs.Instantiate<Transform>("KamikazeExplosion", base.transform.parent, FightController.GetWorldPosition(Squadron.Position));
+					}
+					if (Team == Team.player)
+					{
+						WwiseEventLinks.TriggerNamedLink(WwiseEventLinkNames.FightPlayerSquadronDie, base.gameObject);
+					}
+					else
+					{
+						WwiseEventLinks.TriggerNamedLink(WwiseEventLinkNames.FightEnemySquadronDie, base.gameObject);
+					}
+				}
+				else
+				{
+					foreach (HcoSquadronShipViz squadronShipViz2 in squadronShipVizList)
+					{
+						UnityEngine.Object.Destroy(squadronShipViz2.gameObject);
+					}
+				}
+				UnityEngine.Object.Destroy(base.gameObject);
+			}
+
+			public void OnBeingJammed()
+			{
+				criticalSprite.gameObject.SetActive(value: true);
+			}
+
+			public void OnBeingUnjammed()
+			{
+				criticalSprite.gameObject.SetActive(value: false);
+			}
+
+			bool IMovable.CanMove()
+			{
+				if (Team != Team.player)
+				{
+					return false;
+				}
+				return Squadron.CanMove();
+			}
+
+			void IMovable.MoveTo(HexCell _destination, bool _fromUser)
+			{
+				Squadron.MoveTo(_destination, _fromUser);
+			}
+
+			public void MovePath(IList<HexCell> _path, bool _fromUser = false)
+			{
+				squadron.MovePath(_path, _fromUser);
+			}
+
+			void IMovable.Chase(HexCellObject _hcoToChase)
+			{
+				Squadron.Chase(_hcoToChase);
+			}
+
+			private void OnHasActionPendingChangedCb(ISelectable _selectable)
+			{
+				if (OnHasActionPendingChanged != null)
+				{
+					OnHasActionPendingChanged(this);
+				}
+			}
+
+			public void CreateShips(int _shipCount, SquadronFormationType _formation, HcoSquadronShipViz _shipVizPrefab, Transform _holder)
+			{
+				List<Vector2> positions = _formation.GetPositions(_shipCount);
+				for (int i = 0; i < _shipCount; i++)
+				{
+					HcoSquadronShipViz hcoSquadronShipViz = UnityEngine.Object.Instantiate(_shipVizPrefab, base.transform.position, base.transform.rotation, _holder);
+					squadronShipVizList.Add(hcoSquadronShipViz);
+					hcoSquadronShipViz.Init(this, positions[i], _formation);
+					hcoSquadronShipViz.gameObject.name = Squadron.Name + "_ship" + i;
+					if (i == 0 && Squadron.SkirmishWeapon != null && hcoSquadronShipViz.CacProjectileAnchor != null)
+					{
+						Squadron.SkirmishWeapon.source = new PositionTransform(hcoSquadronShipViz.CacProjectileAnchor);
+					}
+				}
+			}
+
+			private void UpdateHexPath()
+			{
+				if ((!Squadron.HasMoved() || !Squadron.Hovered) && !Battlefield.IsPaused || Squadron.Team != Team.player || !Squadron.WillMove())
+				{
+					hexPathUI.Hide();
+					return;
+				}
+				ColorsConfiguration colorsConfiguration = GameConfig.Configuration.ColorsConfiguration;
+				if (Battlefield.IsPaused && Squadron.Hovered)
+				{
+					hexPathUI.UpdateColor(colorsConfiguration.PrimaryColor);
+				}
+				else
+				{
+					hexPathUI.UpdateColor(colorsConfiguration.PrimaryColorHalf);
+				}
+				hexPathUI.RefreshUnitIcon(Squadron.Definition.Icon);
+				hexPathUI.RefreshPathTime(Squadron);
+				hexPathUI.UpdatePath(Squadron.MainCell.Position, Squadron.CellsPath, Squadron.IsChasing, Squadron.TargetToChase, Team.player);
+			}
+
+			private void TriggerMoveSoundEvent()
+			{
+				bool flag = !wasMoving && squadron.HasAPathToFollow();
+				bool flag2 = squadron.HasAPathToFollow();
+				bool flag3 = wasMoving && !squadron.HasAPathToFollow();
+				bool flag4 = Battlefield.HasInstance && Battlefield.IsPaused;
+				if (shouldTriggerSoundAtPauseResume && flag2 && !flag4)
+				{
+					StartMovementSound();
+					shouldTriggerSoundAtPauseResume = false;
+				}
+				else if (flag)
+				{
+					if (flag4)
+					{
+						shouldTriggerSoundAtPauseResume = true;
+						return;
+					}
+					StartMovementSound();
+					shouldTriggerSoundAtPauseResume = false;
+				}
+				else if (flag3)
+				{
+					StopMovementSound();
+					shouldTriggerSoundAtPauseResume = false;
+				}
+			}
+
+			private void StartMovementSound()
+			{
+				bool flag = LifePercentage >= 0.66f;
+				bool flag2 = LifePercentage >= 0.33f && LifePercentage < 0.66f;
+				bool flag3 = LifePercentage < 0.33f;
+				WwiseEventLinkNames wwiseEventLinkNames = WwiseEventLinkNames.COMPONENT_LINK;
+				switch (squadron.SquadronType)
+				{
+				case SquadronType.cruiser:
+					if (flag)
+					{
+						wwiseEventLinkNames = WwiseEventLinkNames.CruiserMoveStartInHighQuantity;
+					}
+					if (flag2)
+					{
+						wwiseEventLinkNames = WwiseEventLinkNames.CruiserMoveStartInMediumQuantity;
+					}
+					if (flag3)
+					{
+						wwiseEventLinkNames = WwiseEventLinkNames.CruiserMoveStartInLowQuantity;
+					}
+					break;
+				case SquadronType.drone:
+					if (flag)
+					{
+						wwiseEventLinkNames = WwiseEventLinkNames.DroneMoveStartInHighQuantity;
+					}
+					if (flag2)
+					{
+						wwiseEventLinkNames = WwiseEventLinkNames.DroneMoveStartInMediumQuantity;
+					}
+					if (flag3)
+					{
+						wwiseEventLinkNames = WwiseEventLinkNames.DroneMoveStartInLowQuantity;
+					}
+					break;
+				case SquadronType.fighter:
+					if (flag)
+					{
+						wwiseEventLinkNames = WwiseEventLinkNames.FighterMoveStartInHighQuantity;
+					}
+					if (flag2)
+					{
+						wwiseEventLinkNames = WwiseEventLinkNames.FighterMoveStartInMediumQuantity;
+					}
+					if (flag3)
+					{
+						wwiseEventLinkNames = WwiseEventLinkNames.FighterMoveStartInLowQuantity;
+					}
+					break;
+				case SquadronType.frigate:
+					if (flag)
+					{
+						wwiseEventLinkNames = WwiseEventLinkNames.FrigateMoveStartInHighQuantity;
+					}
+					if (flag2)
+					{
+						wwiseEventLinkNames = WwiseEventLinkNames.FrigateMoveStartInMediumQuantity;
+					}
+					if (flag3)
+					{
+						wwiseEventLinkNames = WwiseEventLinkNames.FrigateMoveStartInLowQuantity;
+					}
+					break;
+				case SquadronType.unknown:
+				case SquadronType.turret:
+					wwiseEventLinkNames = WwiseEventLinkNames.COMPONENT_LINK;
+					break;
+				default:
+					Assert.IsFalse(condition: true, "this type of squadron doesn't exist :" + squadron.SquadronType);
+					break;
+				}
+				if (wwiseEventLinkNames != 0)
+				{
+					PlayMovementSound(wwiseEventLinkNames);
+				}
+			}
+
+			private void StopMovementSound()
+			{
+				WwiseEventLinkNames wwiseEventLinkNames = WwiseEventLinkNames.COMPONENT_LINK;
+				switch (squadron.SquadronType)
+				{
+				case SquadronType.cruiser:
+					wwiseEventLinkNames = WwiseEventLinkNames.CruiserMoveStop;
+					break;
+				case SquadronType.drone:
+					wwiseEventLinkNames = WwiseEventLinkNames.DroneMoveStop;
+					break;
+				case SquadronType.fighter:
+					wwiseEventLinkNames = WwiseEventLinkNames.FighterMoveStop;
+					break;
+				case SquadronType.frigate:
+					wwiseEventLinkNames = WwiseEventLinkNames.FrigateMoveStop;
+					break;
+				case SquadronType.unknown:
+				case SquadronType.turret:
+					wwiseEventLinkNames = WwiseEventLinkNames.COMPONENT_LINK;
+					break;
+				default:
+					Assert.IsFalse(condition: true, "this type of squadron doesn't exist :" + squadron.SquadronType);
+					break;
+				}
+				if (wwiseEventLinkNames != 0)
+				{
+					PlayMovementSound(wwiseEventLinkNames);
+				}
+			}
+
+			private void Update()
+			{
+				TriggerMoveSoundEvent();
+				wasMoving = squadron.HasAPathToFollow();
+				if (FightController.GetFightPosition(base.transform.position) != Squadron.Position || base.transform.localRotation != Squadron.Orientation)
+				{
+					base.transform.localRotation = Squadron.Orientation;
+					base.transform.position = FightController.GetWorldPosition(Squadron.Position);
+				}
+				if (squadron.IsDeactivated)
+				{
+					ApplyEffect("stun");
+				}
+				else
+				{
+					RemoveEffect("stun");
+				}
+				if (IsReceivingDot())
+				{
+					ApplyEffect("teslaDOT");
+				}
+				else
+				{
+					RemoveEffect("teslaDOT");
+				}
+				UpdateHexPath();
+				RefreshUnderAttackStatus();
+				RefreshRangedTargetVisibility();
+				ApplyTeamColor();
+			}
+
+			private bool IsReceivingDot()
+			{
+				if (Squadron != null)
+				{
+					if (Squadron.MainCell != null)
+					{
+						foreach (HexCellObject item in Squadron.MainCell)
+						{
+							if (item is HcoSpawned && (item as HcoSpawned).DamagePerSeconds > 0f)
+							{
+								return true;
+							}
+						}
+					}
+				}
+				else
+				{
+					Assert.IsTrue(condition: false, "Squadron should never be null when receiving DoT");
+				}
+				return false;
+			}
+
+			private void HideRangedTarget()
+			{
+				rangeLine.gameObject.SetActive(value: false);
+				rangeArrow.SetActive(value: false);
+				rangeArrowStart.SetActive(value: false);
+			}
+
+			private void ShowRangedTarget()
+			{
+				rangeLine.gameObject.SetActive(value: true);
+				rangeArrow.SetActive(value: true);
+				rangeArrowStart.SetActive(value: true);
+				if (Squadron.HasRangedTarget())
+				{
+					Vector3 vector = (Squadron.HasRangedTarget() ? Squadron.CurrentRangedTarget.Position : Squadron.EngagedTargetHco.Position);
+					float z = Mathf.Atan2(vector.y - Position.y, vector.x - Position.x) * 180f / (float)Math.PI;
+					z = ((!(Position.y - vector.y == 0f)) ? (z + Mathf.Sign(Position.y - vector.y) * 90f) : (z + -90f));
+					float num = Vector3.Distance(Position, vector);
+					rangeLine.positionCount = trajectoryResolution;
+					Vector3[] trajectoryPoints = GetTrajectoryPoints(Position, vector, num);
+					rangeLine.SetPositions(trajectoryPoints);
+					rangeArrowStart.transform.LookAt(trajectoryPoints[1], FightController.GetBattlefieldUp());
+					rangeArrow.transform.position = FightController.GetWorldPosition(vector);
+					rangeArrow.transform.localRotation = Quaternion.Euler(0f, 0f, z);
+				}
+				else
+				{
+					HideRangedTarget();
+				}
+			}
+
+			public void RefreshUnderAttackStatus()
+			{
+				if (Squadron.IsTargetedByEnemiesFromMelee() && Battlefield.IsPaused)
+				{
+					underAttackMele.SetActive(value: true);
+				}
+				else
+				{
+					underAttackMele.SetActive(value: false);
+				}
+				if (Squadron.IsTargetedByEnemiesFromRange() && Battlefield.IsPaused)
+				{
+					underAttackRanged.SetActive(value: true);
+				}
+				else
+				{
+					underAttackRanged.SetActive(value: false);
+				}
+			}
+
+			private Vector3[] GetTrajectoryPoints(Vector3 startPoint, Vector3 endPoint, float _distance)
+			{
+				Vector3[] array = new Vector3[trajectoryResolution];
+				array[0] = FightController.GetWorldPosition(startPoint);
+				array[trajectoryResolution - 1] = FightController.GetWorldPosition(endPoint);
+				float num = trajectoryResolution;
+				float num2 = 180f / num * ((float)Math.PI / 180f);
+				for (int i = 1; i < trajectoryResolution - 1; i++)
+				{
+					Vector3 vector = Vector3.Lerp(startPoint, endPoint, (float)i / (float)trajectoryResolution);
+					Vector3 vector2 = new Vector3(vector.x, vector.y, (0f - Mathf.Sin(num2 * (float)i)) * Mathf.Clamp01(_distance - 0.84f) * 0.5f);
+					array[i] = FightController.GetWorldPosition(vector2);
+				}
+				return array;
+			}
+
+			private void PlayMovementSound(WwiseEventLinkNames _movementSound)
+			{
+				Assert.AreNotEqual(_movementSound, WwiseEventLinkNames.COMPONENT_LINK, "Move Sound was not correctly affected for " + base.gameObject.name);
+				WwiseEventLinks.TriggerNamedLink(_movementSound, base.gameObject);
+			}
+
+			public void OnHoveredChangedCb(IHoverable _hoverable)
+			{
+				RefreshRangedTargetVisibility();
+			}
+
+			public void RefreshRangedTargetVisibility()
+			{
+				if ((Squadron.IsVisible || Team == Team.player) && (Squadron.Hovered || selected || Battlefield.IsPaused))
+				{
+					ShowRangedTarget();
+				}
+				else
+				{
+					HideRangedTarget();
+				}
+			}
+
+			private void OnWeaponProjectileCreated(Weapon _weapon, Projectile _projectile)
+			{
+				string text = ((!(_weapon == Squadron.RangedWeapon)) ? "skirmishWeapon" : "rangedWeapon");
+				WwiseEventLinks.TriggerContextualLink(Squadron.Definition, text);
+			}
+		}
+    }

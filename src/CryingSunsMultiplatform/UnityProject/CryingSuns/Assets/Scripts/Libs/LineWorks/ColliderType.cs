@@ -1,0 +1,8 @@
+namespace LineWorks
+{
+	public enum ColliderType
+	{
+		Polygon,
+		Edge
+	}
+}

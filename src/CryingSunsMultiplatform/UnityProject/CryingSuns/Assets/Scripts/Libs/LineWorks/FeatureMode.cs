@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace LineWorks
+{
+	public enum FeatureMode
+	{
+		Simple,
+		Advanced
+	}
+}

@@ -1,0 +1,11 @@
+namespace LineWorks
+{
+	public enum FillRule
+	{
+		EvenOdd,
+		NonZero,
+		Positive,
+		Negative,
+		AbsGeqTwo
+	}
+}

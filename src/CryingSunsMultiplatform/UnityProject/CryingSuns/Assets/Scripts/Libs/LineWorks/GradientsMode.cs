@@ -1,0 +1,8 @@
+namespace LineWorks
+{
+	public enum GradientsMode
+	{
+		Vertex,
+		Shader
+	}
+}

@@ -1,0 +1,8 @@
+namespace LineWorks
+{
+	public enum JoinsAndCapsMode
+	{
+		Vertex,
+		Shader
+	}
+}

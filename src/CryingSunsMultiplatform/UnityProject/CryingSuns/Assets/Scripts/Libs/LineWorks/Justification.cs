@@ -1,0 +1,9 @@
+namespace LineWorks
+{
+	public enum Justification
+	{
+		left,
+		center,
+		right
+	}
+}

@@ -1,0 +1,10 @@
+namespace LineWorks
+{
+	public enum Linecap
+	{
+		Butt,
+		Square,
+		Round,
+		Texture
+	}
+}

@@ -1,0 +1,11 @@
+namespace LineWorks
+{
+	public enum Linejoin
+	{
+		Miter,
+		Bevel,
+		Round,
+		Texture,
+		Break
+	}
+}

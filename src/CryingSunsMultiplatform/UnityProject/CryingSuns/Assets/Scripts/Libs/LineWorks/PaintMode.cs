@@ -1,0 +1,9 @@
+namespace LineWorks 
+{
+    public enum PaintMode
+    {
+        Solid,
+        LinearGradient,
+        RadialGradient
+    }
+}

@@ -1,0 +1,9 @@
+namespace LineWorks
+{
+    public enum PlacementMode
+    {
+        SpaceEvenly,
+        AtFixedLengths,
+        AtEveryPoint
+    }
+}

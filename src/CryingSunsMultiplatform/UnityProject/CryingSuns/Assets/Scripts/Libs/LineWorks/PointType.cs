@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace LineWorks
+{
+	public enum PointType
+	{
+		Free,
+		Smooth,
+		Symetric
+	}
+}

@@ -1,0 +1,11 @@
+namespace LineWorks
+{
+	public enum ScaleMode
+	{
+		NativeSize,
+		ScaleToFit,
+		ScaleToFill,
+		StretchToFill,
+		NineSlice
+	}
+}

@@ -1,0 +1,9 @@
+namespace LineWorks
+{
+	public enum SpreadMethod
+	{
+		pad,
+		repeat,
+		reflect
+	}
+}

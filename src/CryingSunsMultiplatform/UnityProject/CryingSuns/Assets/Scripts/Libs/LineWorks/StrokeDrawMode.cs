@@ -1,0 +1,8 @@
+namespace LineWorks
+{
+    public enum StrokeDrawMode
+    {
+        Draw2D,
+        Draw3D
+    }
+}

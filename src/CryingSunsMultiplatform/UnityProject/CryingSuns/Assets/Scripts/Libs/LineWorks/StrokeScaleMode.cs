@@ -1,0 +1,9 @@
+namespace LineWorks
+{
+	public enum StrokeScaleMode
+	{
+		Scaled,
+		Unscaled,
+		ScreenSpace
+	}
+}

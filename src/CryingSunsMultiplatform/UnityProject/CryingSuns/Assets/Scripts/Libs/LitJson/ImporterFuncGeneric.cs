@@ -1,0 +1,4 @@
+namespace LitJson
+{
+	public delegate TValue ImporterFunc<TJson, TValue>(TJson input);
+}

@@ -1,0 +1,14 @@
+using CryingSuns.PlayerStatus;
+
+namespace CryingSuns.Serialization
+{
+    [System.Serializable]
+    public struct SerializableUpgradeItemState
+    {
+        public UpgradeType upgradeKey;
+
+        public int upgradeLevel;
+
+        public int maxUpgradeLevel;
+    }
+}

@@ -1,0 +1,9 @@
+namespace CryingSuns.Serialization
+{
+    public enum SerializationErrorType
+    {
+        UnknownErrorType,
+        BetaVersionChange,
+        IncompatibleLaterVersion,
+    }
+}

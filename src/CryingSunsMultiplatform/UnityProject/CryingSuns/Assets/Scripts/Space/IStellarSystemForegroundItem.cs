@@ -1,0 +1,7 @@
+namespace CryingSuns.Space
+{
+    public interface IStellarSystemForegroundItem
+    {
+        void SetVariantTo(string _variant);
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace CryingSuns.Space
+{
+    public struct POIAnchor
+    {
+        public Vector3 position;
+
+        public Quaternion orientation;
+    }
+}

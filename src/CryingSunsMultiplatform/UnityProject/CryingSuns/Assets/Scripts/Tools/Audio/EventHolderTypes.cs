@@ -1,0 +1,9 @@
+namespace CryingSuns.Tools.Audio
+{
+    public enum EventHolderTypes
+    {
+        scene,
+        prefab,
+        scriptable
+    }
+}

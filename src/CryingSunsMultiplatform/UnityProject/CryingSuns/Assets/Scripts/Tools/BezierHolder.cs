@@ -1,0 +1,8 @@
+namespace CryingSuns.Tools
+{
+    public struct BezierHolder
+    {
+        public Bezier bezier;
+        public float  bezierLength;
+    }
+}

@@ -1,0 +1,16 @@
+using CryingSuns.Inputs;
+using CryingSuns.UI;
+using DG.Tweening;
+using RectTransform = UnityEngine.RectTransform;
+
+namespace CryingSuns.Tools
+{
+    public enum CinemaModeState
+    {
+        Init,
+        activating,
+        activated,
+        deactivating,
+        deactivated,
+    }
+}

@@ -1,0 +1,9 @@
+namespace CryingSuns.Tools
+{
+	public enum DisableStrategy
+	{
+		DisableAtRuntime,
+		DisableAtBuild,
+		RemoveAtBuild
+	}
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace CryingSuns.Tools
+{
+    public interface ITaggable :  IEnumerable<Tag>
+    {
+        string Id { get; }
+    }
+}

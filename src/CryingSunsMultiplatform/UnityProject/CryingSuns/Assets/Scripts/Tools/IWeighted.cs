@@ -1,0 +1,7 @@
+namespace CryingSuns.Tools
+{
+    public interface IWeighted
+    {
+        float Weight { get; }
+    }
+}

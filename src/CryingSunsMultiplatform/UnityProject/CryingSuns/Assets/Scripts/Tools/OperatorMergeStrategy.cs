@@ -1,0 +1,8 @@
+namespace CryingSuns.Tools
+{
+    public enum OperatorMergeStrategy
+    {
+        MinMax,
+        MulPlus,
+    }
+}

@@ -1,0 +1,7 @@
+namespace CryingSuns.Tools
+{
+    public enum PlatformGroup
+    {
+        Standalone, Mobile, Consoles, Other
+    }
+}

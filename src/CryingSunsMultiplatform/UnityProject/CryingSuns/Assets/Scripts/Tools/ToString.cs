@@ -1,0 +1,4 @@
+namespace CryingSuns.Tools
+{
+    public delegate string ToString<T>( T _t );
+}

@@ -1,0 +1,35 @@
+namespace CryingSuns.Tutorial
+{
+    public enum TutorialKey
+    {
+        officer_deploy,
+        squadron_deploy,
+        weapon_deploy,
+        pause,
+        weapon_ready,
+        heat,
+        squadron_strong_against,
+        critical,
+        squadron_wrecked,
+        officer_fight_death,
+        officer_fight_hurt,
+        squadron_control_point,
+        seconddock,
+        navigation_all,
+        navigation_legend,
+        navigation_alert,
+        refuel,
+        xpcommando,
+        xpartefact,
+        xpthreat,
+        xpretreat,
+        xpofficer_survival,
+        xpresource,
+        xpcommando_survival,
+        first_expedition,
+        hull,
+        starmap,
+        special_officer_custo,
+        squadron_undocking
+    }
+}

@@ -1,0 +1,10 @@
+namespace CryingSuns.UI
+{
+	public enum FeedbackColorType
+	{
+		Auto,
+		Positive,
+		Neutral,
+		Negative
+	}
+}

@@ -1,0 +1,7 @@
+namespace CryingSuns.UI
+{
+    public enum IconState
+    {
+        Normal, Danger
+    }
+}

@@ -1,0 +1,17 @@
+namespace CryingSuns.UI
+{
+	public enum NotificationType
+	{
+		BattleshipUnderAttack,
+		BossSuperPower,
+		FirePropagation,
+		HullbarLost,
+		HullStateCritical,
+		IncomingDanger,
+		StealthDetected,
+		UnitDestroyed,
+		UnitUnderAttack,
+		WeaponLoaded,
+		WeaponLoadedEnemy
+	}
+}

@@ -1,0 +1,7 @@
+namespace CryingSuns.UI
+{
+    public enum PanelInfoType
+    {
+        neutral, player, enemy, critical
+    }
+}

@@ -1,0 +1,7 @@
+namespace CryingSuns.UITools
+{
+    public enum UIGroupManagerState
+    {
+        hidden, appearing, shown, disapearing, fading
+    }
+}

@@ -1,0 +1,22 @@
+using UnityEngine;
+using UnityEngine.Events;
+using CryingSuns.PlayerStatus;
+using CryingSuns.Tools;
+using CryingSuns.Data;
+
+namespace CryingSuns.Fight
+{
+    public class HcoAbilityGuerilla : HcoAbility
+    {
+        public HcoAbilityGuerilla(HexCellObject _hco) : base(HcoAbilityKind.Passive, HcoAbilityName.Guerilla, _hco) { }
+
+        protected override void OnAbilityAdded()
+        {
+            hco.SetGuerilla(this, HcoAttributeModifierName.AbilityGuerilla);
+        }
+        protected override void OnAbilityRemoved()
+        {
+            hco.StopGuerilla(this, HcoAttributeModifierName.AbilityGuerilla);
+        }
+    }
+}

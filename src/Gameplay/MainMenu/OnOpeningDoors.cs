@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace CryingSuns.Battleships
+{
+    public class OnOpeningDoors : StateMachineBehaviour
+    {
+        public override void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+            animator.GetComponentInParent<BattleshipDoorController>().SetDoorsAsOpen();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace CryingSuns.Battleships
+{
+    public enum CommandType
+    {
+        None,
+        Open,
+        Close,
+    }
+}

@@ -1,0 +1,11 @@
+using GameDataEditor;
+using UnityEngine;
+
+namespace CryingSuns.Fight
+{
+	public enum IncomingDangerType
+	{
+		Meteor,
+		ElectroMagneticExplosion,
+	}
+}

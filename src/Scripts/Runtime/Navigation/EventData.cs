@@ -1,0 +1,12 @@
+namespace CryingSuns.Navigation
+{
+	public enum EventType
+	{
+		None,
+		PotentialThreat,
+		Normal,
+		Boss,
+		Suspicious,
+		Hostile
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace CryingSuns.Rendering
+{
+	public enum FakeLightType
+	{
+		Point,
+		Directional
+	}
+}

@@ -1,0 +1,7 @@
+namespace CryingSuns.Rendering
+{
+	public interface IFadable
+    {
+        float Alpha { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace CryingSuns.Rendering
+{
+	public interface IMaterialPropertyBlockProvider
+    {
+        void ModifyBlock(MaterialPropertyBlock _block);
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace CryingSuns.Rendering
+{
+	public enum LightSourcesDetectionStrategy
+	{
+		ListedOnly,
+		ListedAndAuto,
+		AutoOnly,
+	}
+}

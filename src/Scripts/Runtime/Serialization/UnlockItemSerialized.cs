@@ -1,0 +1,9 @@
+namespace CryingSuns.Serialization
+{
+    [System.Serializable]
+    public struct SerializableUnlockItemData
+    {
+        public string unlockKey;
+        public string unlockedAt;
+    }
+}

@@ -1,0 +1,6 @@
+public enum MultiPositionTypeLabel
+{
+    Simple_Mode,
+    Large_Mode,
+    MultiPosition_Mode
+}
