@@ -1,5 +1,4 @@
 using System;
-using CryingSuns.Entities;
 using CryingSuns.Outcomes;
 using CryingSuns.Serialization;
 using CryingSuns.Tools;

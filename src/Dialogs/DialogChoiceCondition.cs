@@ -116,7 +116,7 @@ namespace CryingSuns.Dialogs
             if (typeof(T) == typeof(int)) {
                 convertedValue = (T)(object)int.Parse(Parameters[_index]);
             }
-            if (typeof(T) == typeof(nString)) {
+            if (typeof(T) == typeof(string)) {
                 convertedValue = (T)(object)Parameters[_index];
             }
             return convertedValue;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CryingSuns.Combat.GridCombat;
 using CryingSuns.Navigation;
 using CryingSuns.Tools.Internationalization;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System.Linq;
-using CryingSuns.Types;
 using UnityEngine;
 using UnityEngine.Assertions;
 

@@ -8,7 +8,6 @@ using DG.Tweening;
 using CryingSuns.Expedition;
 using CryingSuns.Tools;
 using CryingSuns.Tools.Internationalization;
-using CryingSuns.UI.Tooltip;
 using CryingSuns.UITools;
 using Spine.Unity;
 

@@ -4,7 +4,6 @@ using CryingSuns.Tools;
 using CryingSuns.Tools.Internationalization;
 using CryingSuns.UI;
 using DG.Tweening;
-using GameConfig;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

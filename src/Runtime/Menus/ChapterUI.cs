@@ -1,6 +1,5 @@
 using CryingSuns.Tools.Internationalization;
 using DG.Tweening;
-using GameConfig;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

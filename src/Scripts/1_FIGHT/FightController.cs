@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using CryingSuns.Tools;
 using CryingSuns.Tutorial;
-using CryingSuns.Tools.Extensions;
 using CryingSuns.Outcomes;
 using CryingSuns.Tools.Internationalization;
 using UnityEngine.Assertions;

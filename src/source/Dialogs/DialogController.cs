@@ -11,7 +11,6 @@ using CryingSuns.Tools;
 using CryingSuns.Events;
 using CryingSuns.Outcomes;
 using CryingSuns.PlayerStatus;
-using CryingSuns.MetaStory;
 
 namespace CryingSuns.Dialogs
 {

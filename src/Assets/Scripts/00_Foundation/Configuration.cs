@@ -5,7 +5,6 @@ using CryingSuns.Tools.Internationalization;
 using UnityEngine;
 using UnityEngine.Assertions;
 using CryingSuns.Fight;
-using CryingSuns.Views.Core;
 using CryingSuns.Dialogs;
 using CryingSuns.Events;
 using TMPro;

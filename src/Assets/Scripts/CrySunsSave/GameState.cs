@@ -7,7 +7,6 @@ using UnityEngine.Events;
 using UnityEngine.Assertions;
 
 using CryingSuns.Events;
-using CryingSuns.Debugging;
 using CryingSuns.Serialization;
 
 using CryingSuns.Analytics;

@@ -2,17 +2,14 @@ using System;
 using CryingSuns.PlayerStatus;
 using UnityEngine;
 using UnityEngine.UI;
-using CryingSuns.UV;
 using CryingSuns.UITools;
 using TMPro;
 using CryingSuns.Tools;
 using System.Collections.Generic;
-using CryingSuns.Tools.PlayerInput;
 using CryingSuns.UI;
 using UnityEngine.Events;
 using DG.Tweening;
 using CryingSuns.Tools.Audio;
-using CryingSuns.Tools.Logging;
 using CryingSuns.Tools.Internationalization;
 using System.Text.RegularExpressions;
 
@@ -525,7 +522,7 @@ namespace CryingSuns
         {
             if (initialized)
             {
-                int _selectedFPSLimit = CryingSuns.PlayerStatus.PlayerPrefsTools.fpsLimiterAcceptableValues[_value];
+                int _selectedFPSLimit = PlayerPrefsTools.fpsLimiterAcceptableValues[_value];
                 PlayerPrefs.SetInt("fps_limiter", _selectedFPSLimit);
                 Application.targetFrameRate = _selectedFPSLimit;
             }
@@ -579,7 +576,7 @@ namespace CryingSuns
             fpsLimiterDropdown.ClearOptions();
             
             List<string> _labels = new List<string>();
-            foreach (int _fps in CryingSuns.PlayerStatus.PlayerPrefsTools.fpsLimiterAcceptableValues)
+            foreach (int _fps in PlayerPrefsTools.fpsLimiterAcceptableValues)
             {
                 if (_fps > 0)
                 {
@@ -610,12 +607,12 @@ namespace CryingSuns
                 }
             }
 
-            if (Array.IndexOf(CryingSuns.PlayerStatus.PlayerPrefsTools.fpsLimiterAcceptableValues, _fps) < 0)
+            if (Array.IndexOf(PlayerPrefsTools.fpsLimiterAcceptableValues, _fps) < 0)
             {
                 _fps = 60;
             }
 
-            int _fpsDropdownIndex = Array.IndexOf(CryingSuns.PlayerStatus.PlayerPrefsTools.fpsLimiterAcceptableValues, _fps);
+            int _fpsDropdownIndex = Array.IndexOf(PlayerPrefsTools.fpsLimiterAcceptableValues, _fps);
             Application.targetFrameRate = _fps;
             return _fpsDropdownIndex;
         }
@@ -666,10 +663,10 @@ namespace CryingSuns
             aspectRatioDropdown.ClearOptions();
             
             List<string> _labels = new List<string>();
-            for (int _i = 0; _i < CryingSuns.PlayerStatus.PlayerPrefsTools.supportedAspectRatios.Length; _i++)
+            for (int _i = 0; _i < PlayerPrefsTools.supportedAspectRatios.Length; _i++)
             {
                 string _optionType = (_i == 2) ? "cs.ui.aspectRatio.recommendedOption" : "cs.ui.aspectRatio.option";
-                Vector2Int _supported = CryingSuns.PlayerStatus.PlayerPrefsTools.supportedAspectRatios[_i];
+                Vector2Int _supported = PlayerPrefsTools.supportedAspectRatios[_i];
                 string _label = i18n.t(_optionType, "WIDTH", _supported.x.ToString(), "HEIGHT", _supported.y.ToString());
                 _labels.Add(_label);
             }

@@ -26,7 +26,7 @@ namespace CryingSuns {
         [RuntimeInitializeOnLoadMethod()]
         private static void InitVersionId() {
             versionId = Application.version;
-            if (GameConfig.Configuration.PlayMode != GameConfiguration.PlayModeConfig.Normal) {
+            if (GameConfig.Configuration.PlayMode != PlayMode.Normal) {
                 versionId += " - " + GameConfig.Configuration.PlayMode + " - ";
             }
 

@@ -1,6 +1,4 @@
 using CryingSuns.Expedition;
-using CryingSuns.Inputs;
-using CryingSuns.Statistics;
 using CryingSuns.Tools;
 using DG.Tweening;
 using TMPro;

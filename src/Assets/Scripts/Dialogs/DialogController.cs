@@ -3,13 +3,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using CryingSuns.Achievements;
-using GalaxyCSharp.ConditionalExpression;
-using CryingSuns.GalaxyBridge;
-using CryingSuns.Epigraphs;
-using CryingSuns.Activities;
 using CryingSuns.Expedition;
-using CryingSuns.Outcomes.Items;
-using CryingSuns.Statistics;
 using CryingSuns.Tools;
 using DG.Tweening;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using CryingSuns.Audio;
 using CryingSuns.Fight;
 using CryingSuns.Rendering;
 using CryingSuns.Tools;

@@ -1,5 +1,6 @@
 using CryingSuns.Fight;
 using CryingSuns.Tools;
+using CryingSuns.PlayerStatus;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using CryingSuns.PlayerStatus;
-using CryingSuns.Tools.UI;
 using CryingSuns.UI;
 using CryingSuns.Tools.Audio;
 using UnityEngine;

@@ -3,7 +3,6 @@ using CryingSuns.Fight.AI;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Tools.Audio;
 using CryingSuns.UI;
-using CryingSuns.POI;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.Events;

@@ -1,4 +1,3 @@
-using GameDataEditor;
 using System.Collections.ObjectModel;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using UnityEngine.Assertions;
 using UnityEngine.Assertions.Must;
 using System;
 using UnityEngine.Events;
-using CryingSuns.Pawn;
 using System.Linq;
 
 namespace CryingSuns.Fight

@@ -1,6 +1,5 @@
 using UnityEngine;
 using DG.Tweening;
-using GameDataEditor;
 
 namespace CryingSuns.Fight
 {

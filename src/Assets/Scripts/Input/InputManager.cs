@@ -1,7 +1,6 @@
 using CryingSuns.Fight;
 using UnityEngine;
 
-using CryingSuns.Persistence;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Tools;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using CryingSuns.Tools.Internationalization;
-using CryingSuns.Tools.NodeEditing;
 
 namespace CryingSuns.Outcomes
 {

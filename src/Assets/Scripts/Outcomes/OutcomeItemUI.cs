@@ -5,7 +5,6 @@ using TMPro;
 using CryingSuns.Tools;
 using CryingSuns.UI;
 using CryingSuns.Tools.Internationalization;
-using CryingSuns.UpgradeSystem;
 
 namespace CryingSuns.Outcomes
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using CryingSuns.Tools;
 using CryingSuns.UI;
 using CryingSuns.Tools.Internationalization;
-using CryingSuns.UpgradeSystem;
 
 namespace CryingSuns.Outcomes
 {

@@ -10,17 +10,11 @@ using CryingSuns.Outcomes;
 using CryingSuns.Space;
 using CryingSuns.UITools;
 using CryingSuns.UI;
-using CryingSuns.UI.Effects;
-using CryingSuns.Utils.Rolls;
 using CryingSuns.Tools;
 using CryingSuns.Tools.Internationalization;
-using CryingSuns.Tools.Extensions;
 using CryingSuns.Tools.Audio;
 using UnityEngine.Assertions;
 using CryingSuns.Serialization;
-using CryingSuns.Fsm;
-using Fight = CryingSuns.UI.Fight;
-using HUD = CryingSuns.UI.HUD;
 
 
 namespace CryingSuns.Exploration {

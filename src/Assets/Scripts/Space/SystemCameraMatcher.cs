@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
 using CryingSuns.PlayerStatus;
-using CryingSuns.Diplomacy;
 using CryingSuns.Tools;
 using UnityEngine.EventSystems;
 using Spine.Unity;

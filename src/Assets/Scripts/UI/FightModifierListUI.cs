@@ -2,7 +2,6 @@ using UnityEngine;
 using TMPro;
 
 using CryingSuns.Tools;
-using CryingSuns.Tools.UITools;
 using CryingSuns.Tools.Internationalization;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Fight;

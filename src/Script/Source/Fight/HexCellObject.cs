@@ -4,7 +4,6 @@ using CryingSuns.PlayerStatus;
 using CryingSuns.Tools;
 using UnityEngine.Events;
 using System.Collections.Generic;
-using GameConfig;
 using CryingSuns.UI;
 using System.Collections.ObjectModel;
 using DG.Tweening;

@@ -2,7 +2,6 @@ using CryingSuns.Navigation;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Tools.Internationalization;
 using CryingSuns.UI;
-using CryingSuns.UI.Refine;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,4 +1,3 @@
-using GameDataEditor;
 using UnityEngine;
 
 namespace CryingSuns.Fight

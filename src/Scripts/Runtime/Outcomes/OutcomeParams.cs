@@ -7,31 +7,4 @@ namespace CryingSuns.Outcomes
 		Warning,
 		None
 	}
-
-	/// <summary>
-	/// Specifies the type of item modified/selected/transfered
-	/// </summary>
-	[System.Flags]
-	public enum OutcomeItemType
-	{
-		Fuel,
-		Scrap,
-		Commando,
-		Fight,
-		Event,
-		BattleshipWeapon,
-		Officer,
-		Squadron,
-		WreckSquadron,
-		HurtOfficer,
-		KillOfficer,
-		HullChange,
-		AuxiliarySystem,
-		HealOfficer,
-		HealSquadron,
-		Upgrade,
-		AlertChange,
-		ScrapStolen,
-		Quest
-	}
 }

@@ -1,5 +1,4 @@
 using UnityEngine.UI;
-using GameDataEditor;
 
 namespace CryingSuns.Outcomes
 {

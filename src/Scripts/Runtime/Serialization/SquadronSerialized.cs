@@ -1,5 +1,4 @@
 using CryingSuns.PlayerStatus;
-using GameDataEditor;
 using UnityEngine;
 
 namespace CryingSuns.Serialization

@@ -1,5 +1,4 @@
 using CryingSuns.Tools.Internationalization;
-using MyClasses.Metaphor;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using CryingSuns.Seasons;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Battleships;
 

@@ -137,7 +137,7 @@ namespace CryingSuns.Fight
             queuedAppearingCriticals.Enqueue(_effect);
             if (this.battleshipStateForFight.criticalEffects.Count > 0 && this.criticalSign != null)
             {
-                if (this.criticalSign.State == UIDisplayState.Hidden)
+                if (this.criticalSign.State == UIGroupManagerState.hidden)
                     WwiseEventLinks.TriggerNamedLink(WwiseEventLinkNames.Fight_Critic_State_In);
                 this.criticalSign.Show();
             }

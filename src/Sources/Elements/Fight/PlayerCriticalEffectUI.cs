@@ -11,7 +11,6 @@ using Internationalization = CryingSuns.Tools.Internationalization;
 
 namespace CryingSuns.Fight
 {
-    using Animations.UI;
     using System.Collections.Generic;  
     /// <summary>
     /// Used for Player Critical outlined Icon (unit|battleship|gun)

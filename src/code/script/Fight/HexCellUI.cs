@@ -1,6 +1,5 @@
 using UnityEngine;
 using CryingSuns.PlayerStatus;
-using ConditionalExpression;
 using DG.Tweening;
 using System.Collections.Generic;
 using CryingSuns.Tools;
@@ -270,7 +269,7 @@ namespace CryingSuns.Fight {
 
 		//---------------------------------------------
 		public Sequence Blip(Color _color, float  _appearingDuration = HexCellUI.HIDING_DURATION, float _fullColorDuration = 0.1f, float  _disapearingDuration = 0.75f) {
-			SimulationTimings timingsConfiguration = GameConfig.Configuration.TimingsConfiguration;
+			TimingsConfiguration timingsConfiguration = GameConfig.Configuration.TimingsConfiguration;
 
 			CleanBlipTween();
 			isBlipping = true;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.Assertions;
-using CryingSuns.Expedition.Navigation;
 using CryingSuns.Expedition;
 using CryingSuns.Fight;
 using CryingSuns.Outcomes;
@@ -10,7 +9,6 @@ using CryingSuns.Navigation;
 using CryingSuns.Serialization;
 using CryingSuns.Tools;
 using UnityEngine.Events;
-using CryingSuns.Fight.Modifiers;
 
 namespace CryingSuns.PlayerStatus
 {

@@ -3,7 +3,6 @@ namespace CryingSuns {
 	using System.Collections.Generic;
 	using System.Collections;
 	using System;
-	using CryingSuns.DebugTools;
 	using CryingSuns.Tools;
 	using UnityEngine.Assertions;
 

@@ -5,8 +5,6 @@ using System.Runtime.CompilerServices;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Tools;
 using CryingSuns.Tools.Audio;
-using CryingSuns.Tools.Extensions;
-using CryingSuns.Tools.Interpolation;
 using CryingSuns.Tools.Internationalization;
 using CryingSuns.UI;
 using DG.Tweening;

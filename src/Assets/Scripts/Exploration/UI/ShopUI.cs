@@ -11,9 +11,9 @@ using CryingSuns.UI;
 using CryingSuns.Tools.Internationalization;
 using CryingSuns.Exploration;
 using DG.Tweening;
+using CryingSuns.Fight;
 using UnityEngine.Events;
 using CryingSuns.Navigation;
-using CryingSuns.UITools.Windows;
 
 namespace CryingSuns.Exploration
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Screens;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -7,14 +6,10 @@ using CryingSuns.Outcomes;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Tools;
 using CryingSuns.Tools.Audio;
-using CryingSuns.Tools.Camera;
-using CryingSuns.Tools.Extensions;
 using CryingSuns.Tools.Internationalization;
-using CryingSuns.Narration;
 using CryingSuns.Space;
 using CryingSuns.UI;
 using CryingSuns.UITools;
-using CryingSuns.UI.HUD;
 using TMPro;
 
 namespace CryingSuns.Exploration

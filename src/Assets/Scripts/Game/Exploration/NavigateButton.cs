@@ -3,7 +3,6 @@ using UnityEngine.Events;
 using TMPro;
 using CryingSuns.Navigation;
 using CryingSuns.PlayerStatus;
-using CryingSuns.Tools.Extensions;
 using CryingSuns.Tools.Internationalization;
 using CryingSuns.UI;
 

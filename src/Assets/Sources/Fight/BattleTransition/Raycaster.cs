@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CryingSuns.Tools;
-using CryingSuns.Tools.EnergyNet;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.EventSystems;

@@ -1,5 +1,4 @@
 using CryingSuns.PlayerStatus;
-using GameConfig;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.Events;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using CryingSuns.UI;
-using GameConfig;
 using CryingSuns.UITools;
 using CryingSuns.Tools;
 using CryingSuns.PlayerStatus;

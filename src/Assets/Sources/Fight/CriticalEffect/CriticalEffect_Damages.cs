@@ -4,7 +4,6 @@ using CryingSuns.Tools;
 using UnityEngine.Assertions;
 using UnityEngine.Events;
 using CryingSuns.UITools;
-using GameConfig;
 
 namespace CryingSuns.Fight
 {

@@ -1,4 +1,3 @@
-using MyClasses.Metaphor;
 using UnityEngine;
 using UnityEngine.Events;
 

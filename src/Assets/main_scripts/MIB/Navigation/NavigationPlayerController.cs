@@ -1,4 +1,3 @@
-using CryingSuns.GameUi;
 using CryingSuns.Outcomes;
 using CryingSuns.Serialization;
 using CryingSuns.UI;

@@ -1,4 +1,3 @@
-using CryingSuns.GameUi;
 using CryingSuns.Outcomes;
 using DG.Tweening;
 using UnityEngine;

@@ -8,9 +8,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 
-using GameConfig;
 
-using Settings = GameConfig.Configuration.FightConfiguration;
 
 namespace CryingSuns.Fight
 {
@@ -78,7 +76,7 @@ namespace CryingSuns.Fight
 			public HexCellObject occupant;
 			public float lastPresenceTime;
 			public bool IsInBufferTime() {
-				float bufferTime = Settings.ActionBufferTime;
+				float bufferTime = GameConfig.Configuration.FightConfiguration.ActionBufferTime;
 				return Time.time - lastPresenceTime < bufferTime;
 			}
 			public static implicit operator HexCellObject(PreviousOccupant d) => d.occupant;
@@ -325,7 +323,7 @@ namespace CryingSuns.Fight
 
 		// Clean "buffered" hco that are too old
 		void CleanPreviousOccupant() {
-			var bufferTime = Settings.ActionBufferTime;
+			var bufferTime = GameConfig.Configuration.FightConfiguration.ActionBufferTime;
 			while (previousOccupants.Count > 0 && !previousOccupants.Peek().IsInBufferTime()) {
 				previousOccupants.Dequeue();
 			}

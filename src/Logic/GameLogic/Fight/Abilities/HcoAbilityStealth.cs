@@ -1,5 +1,4 @@
 using CryingSuns.Tools;
-using static CryingSuns.Tools.DirectionExtensions;
 
 namespace CryingSuns.Fight
 {

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using GameDataEditor;
 
 namespace CryingSuns.PlayerStatus
 {

@@ -1,7 +1,6 @@
 using CryingSuns.Events;
 using CryingSuns.Rendering.LineWorks;
 using CryingSuns.Tools;
-using DialogParserData = CryingSuns.Dialogs.DialogParser.DialogModelData;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Assertions;

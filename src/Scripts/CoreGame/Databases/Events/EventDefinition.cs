@@ -1,6 +1,5 @@
 using System.Linq;
 using CryingSuns.Dialogs;
-using CryingSuns.Scripting;
 using CryingSuns.Space;
 using CryingSuns.Tools;
 using UnityEngine;

@@ -1,4 +1,4 @@
-using CryingSuns.GameConfig;
+using static CryingSuns.GameConfig;
 using CryingSuns.Tools.Internationalization;
 using DG.Tweening;
 using TMPro;

@@ -1,4 +1,4 @@
-using CryingSuns.GameConfig;
+using static CryingSuns.GameConfig;
 using CryingSuns.Tools;
 using CryingSuns.Tools.Audio;
 using DG.Tweening;

@@ -11,7 +11,6 @@ using UnityEngine.EventSystems;
 using Spine.Unity;
 using CryingSuns.Tools.Internationalization;
 using System.Linq;
-using CryingSuns.InGame.Stats;
 using CryingSuns.Fight;
 
 

@@ -2,7 +2,6 @@ using CryingSuns.PlayerStatus;
 using CryingSuns.Tools;
 using CryingSuns.Tools.Internationalization;
 using DG.Tweening;
-using GameConfig;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;

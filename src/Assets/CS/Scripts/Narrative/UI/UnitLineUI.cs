@@ -8,7 +8,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using CryingSuns.Tools;
 using UnityEngine.EventSystems;
-using GameConfig;
 using CryingSuns.Tools.Audio;
 
 namespace CryingSuns.UI

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using CryingSuns.Fight.AI.Situations;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Tools;
-using DataDefinition;
 using UnityEngine;
 using UnityEngine.Assertions;
 

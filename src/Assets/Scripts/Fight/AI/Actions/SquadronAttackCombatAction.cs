@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CryingSuns.Fight.AI.Situations;
-using CryingSuns.IGHandling;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Tools;
 using UnityEngine;
 using UnityEngine.Assertions;
-using CryingSuns.DebugTools;
 
 namespace CryingSuns.Fight.AI.Actions
 {

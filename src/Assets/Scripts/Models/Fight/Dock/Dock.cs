@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using UnityAssert = UnityEngine.Assertions.Assert;
 using UnityEngine;
-using G = GameConfig.Configuration;
 
 namespace CryingSuns
 {
@@ -99,7 +98,7 @@ namespace CryingSuns
 
 					if (Team == Team.enemy)
 					{
-						additionalLockDuration = (lockCount - 1) * G.FightConfiguration.AdditionalEnemySquadronLockDuration;
+						additionalLockDuration = (lockCount - 1) * GameConfig.Configuration.FightConfiguration.AdditionalEnemySquadronLockDuration;
 					}
 
 					return (BaseSquadronLockDuration + additionalLockDuration) * SquadronLockFactor;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 
+using CryingSuns.Fight;
 using CryingSuns.Serialization;
 
 using UnityEngine.Assertions;

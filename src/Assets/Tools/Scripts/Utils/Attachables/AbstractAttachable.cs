@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using MyClasses.Metaphor;
 
 namespace CryingSuns.Tools
 {

@@ -7,7 +7,6 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using CryingSuns.Fight;
-using GameData;
 using CryingSuns.Tools;
 using CryingSuns.Navigation;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
 using CryingSuns.Fight;
-using GameData;
 using CryingSuns.Tutorial;
 using CryingSuns.Tools.Audio;
 

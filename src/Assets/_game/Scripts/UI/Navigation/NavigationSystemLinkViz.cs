@@ -1,5 +1,4 @@
 using System;
-using CryingSuns.EventManagement;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.Events;

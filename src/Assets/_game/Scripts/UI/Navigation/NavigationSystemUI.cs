@@ -1,4 +1,3 @@
-using CryingSuns.EventManagement;
 using DG.Tweening;
 using HutongGames.PlayMaker;
 using UnityEngine;

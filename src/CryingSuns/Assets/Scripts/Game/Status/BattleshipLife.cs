@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using CryingSuns.Statistics;
 using CryingSuns.Tools;
 using CryingSuns.Tools.Audio;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using CryingSuns.Fight;
-using CryingSuns.Statistics;
 using CryingSuns.Tools;
 using CryingSuns.Tools.Audio;
 using CryingSuns.UI;

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Fight;
-using CryingSuns.Shop;
 using CryingSuns.Tools;
 using CryingSuns.Outcomes;
 using UnityEngine.Assertions;

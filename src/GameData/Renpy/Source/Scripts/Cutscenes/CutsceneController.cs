@@ -2,7 +2,6 @@ using CryingSuns.Dialogs;
 using CryingSuns.Space;
 using CryingSuns.Tools;
 using CryingSuns.Tools.Audio;
-using DialogTreeExtension;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Assertions;

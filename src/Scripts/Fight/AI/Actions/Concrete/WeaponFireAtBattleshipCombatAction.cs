@@ -5,7 +5,6 @@ using CryingSuns.Fight.AI;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Tools;
 using System;
-using CryingSuns.Fight.UI;
 using CryingSuns.Fight.AI.Actions;
 
 namespace CryingSuns.Fight.AI.Actions

@@ -6,7 +6,6 @@ using UnityEngine.Assertions;
 using CryingSuns.Fight.AI;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Tools;
-using CryingSuns.Fight.UI;
 using CryingSuns.Fight.AI.Actions;
 
 namespace CryingSuns.Fight.AI.Actions

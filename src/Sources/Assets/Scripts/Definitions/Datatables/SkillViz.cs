@@ -1,7 +1,6 @@
 using UnityEngine;
 using CryingSuns;
 using UnityEngine.UI;
-using SimpleDatatables;
 using CryingSuns.Tools;
 using CryingSuns.UI;
 using CryingSuns.Expedition;

@@ -1,7 +1,4 @@
-using CryingSuns.EventHistory;
-using CryingSuns.ObjectiveSystem;
 using CryingSuns.PlayerStatus;
-using CryingSuns.PixelArt;
 using CryingSuns.Tools;
 using System.Collections.Generic;
 using System.Linq;

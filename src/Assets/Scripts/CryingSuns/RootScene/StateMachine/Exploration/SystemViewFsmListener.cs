@@ -1,9 +1,4 @@
 using System;
-using CryingSuns.Combat;
-using CryingSuns.Context;
-using CryingSuns.Enemies;
-using CryingSuns.EventSystem;
-using CryingSuns.Locker;
 using CryingSuns.Navigation;
 using CryingSuns.Outcomes;
 using CryingSuns.PlayerStatus;
@@ -79,7 +74,7 @@ namespace CryingSuns.Exploration
                     || GameState.CurrentChapterNumber == 5 && GameState.IsEndOfChapter)
                 {
                     SeededRandomizer _randomizer = GameState.CurrentRunState.PlayerState.CurrentSystem.Randomizer;
-                    ActSystem _currentSystem = GameState.CurrentRunState.PlayerState.CurrentSystem;
+                    NavigationSystem _currentSystem = GameState.CurrentRunState.PlayerState.CurrentSystem;
                     POI _initPoi = new POI(POICategory.Beacon, _currentSystem, _randomizer.CreateChild(), "non sun system entry poi", false);
                     _currentSystem.AddPointOfInterest(_initPoi);
                     GoToPOI(_initPoi);

@@ -1,4 +1,3 @@
-using CryingSuns.Inputs;
 using CryingSuns.UI;
 using DG.Tweening;
 using RectTransform = UnityEngine.RectTransform;

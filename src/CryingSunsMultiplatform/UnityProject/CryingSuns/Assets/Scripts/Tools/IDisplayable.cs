@@ -7,34 +7,6 @@ namespace CryingSuns.Tools
         unknown, hidden, hidding, shown, showing
     }
 
-    public interface IDisplayable
-    {
-        void StartShowing();
-
-        void InstantShow();
-
-        void StartHidding();
-
-        void InstantHide();
-    }
-
-    public interface IDisplayableRead
-    {
-        event UnityAction<AbstractDisplayableHandle> OnShowing;
-
-        event UnityAction<AbstractDisplayableHandle> OnShown;
-
-        event UnityAction<AbstractDisplayableHandle> OnHidding;
-
-        event UnityAction<AbstractDisplayableHandle> OnHidden;
-
-        event UnityAction<AbstractDisplayableHandle> OnStateChanged;
-
-        DisplayableState State { get; }
-
-        bool IsShown { get; }
-    }
-
     public interface IDisplayableWrite : IDisplayable
     {
         void EndShowing();

@@ -5,7 +5,6 @@ using System.Linq;
 using System;
 using CryingSuns.Tools;
 using UnityEngine.EventSystems;
-using CryingSuns.Map;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Tutorial;
 using CryingSuns.Tools.Audio;

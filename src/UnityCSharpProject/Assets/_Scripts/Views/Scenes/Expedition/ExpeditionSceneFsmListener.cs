@@ -2,8 +2,6 @@ using UnityEngine;
 using TMPro;
 using DG.Tweening;
 using CryingSuns.UITools;
-using CryingSuns.ScenesManagement;
-using CryingSuns.Tools.Extensions;
 using CryingSuns.Tools;
 
 namespace CryingSuns.Expedition {

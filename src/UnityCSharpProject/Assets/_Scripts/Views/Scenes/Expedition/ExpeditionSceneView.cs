@@ -2,7 +2,6 @@ using CryingSuns.Dialogs;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Tools;
 using CryingSuns.Tools.Audio;
-using CryingSuns.Tools.Extensions;
 using CryingSuns.UITools;
 using DG.Tweening;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Tools;
 using CryingSuns.Tools.Audio;
-using CryingSuns.Tools.Extensions;
 using CryingSuns.Tutorial;
 using CryingSuns.UITools;
 using DG.Tweening;

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Tools;
-using CryingSuns.Data;
 
 namespace CryingSuns.Fight
 {

@@ -1,4 +1,3 @@
-using CryingSuns.Fight.Data;
 using System.Collections.Generic;
 using CryingSuns.Tools;
 

@@ -1,4 +1,3 @@
-using CryingSuns.Fight.Data;
 using System.Collections.Generic;
 
 namespace CryingSuns.Fight.AI.Actions

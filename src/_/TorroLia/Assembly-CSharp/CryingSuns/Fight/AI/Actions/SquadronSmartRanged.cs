@@ -1,4 +1,3 @@
-using CryingSuns.Fight.Data;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Tools;
 using UnityEngine;

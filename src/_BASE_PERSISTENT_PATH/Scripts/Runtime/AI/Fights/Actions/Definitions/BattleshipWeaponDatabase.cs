@@ -1,4 +1,3 @@
-using CryingSuns.Save;
 using UnityEngine;
 
 

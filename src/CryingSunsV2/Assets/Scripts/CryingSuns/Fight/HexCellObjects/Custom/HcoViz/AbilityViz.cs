@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using CryingSuns.Tools;
-using CryingSuns.Data;
 using CryingSuns.PlayerStatus;
 
 namespace CryingSuns.Fight
