@@ -1,0 +1,280 @@
+// Stand-in for Unity's Resources (assets read from the Resources folder beside the program: JSON for objects, text for TextAssets), written from this project's calls.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json;
+using UnityEngine.Serialization;
+
+namespace UnityEngine
+{
+	public static class Resources
+	{
+		private static readonly Dictionary<(string, Type), Object> s_loaded = new Dictionary<(string, Type), Object>();
+
+		// The folder read; beside the running program by default.
+		internal static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
+
+		public static T Load<T>(string _path) where T : Object => Load(_path, typeof(T)) as T;
+
+		public static Object Load(string _path) => Load(_path, typeof(Object));
+
+		// <path>.json gives an object of the asked type (or of the type its "$type" names), its fields filled by name;
+		// a text file (<path>, <path>.txt, .json, .bytes) asked as TextAsset or untyped gives a TextAsset; else null.
+		public static Object Load(string _path, Type _type)
+		{
+			if (string.IsNullOrEmpty(_path) || _type == null)
+			{
+				return null;
+			}
+			if (s_loaded.TryGetValue((_path, _type), out Object cached) && Object.IsAlive(cached))
+			{
+				return cached;
+			}
+			Object loaded = null;
+			try
+			{
+				loaded = Read(_path, _type);
+			}
+			catch (Exception e)
+			{
+				Debug.LogException(e);
+			}
+			if (loaded != null)
+			{
+				if (string.IsNullOrEmpty(loaded.name))
+				{
+					loaded.name = Path.GetFileName(_path);
+				}
+				s_loaded[(_path, _type)] = loaded;
+			}
+			return loaded;
+		}
+
+		private static string Existing(string _path, params string[] _extensions)
+		{
+			foreach (string extension in _extensions)
+			{
+				string file = Path.Combine(Root, _path + extension);
+				if (File.Exists(file))
+				{
+					return file;
+				}
+			}
+			return null;
+		}
+
+		private static Object Read(string _path, Type _type)
+		{
+			string json = Existing(_path, ".json");
+			if (json != null && _type != typeof(TextAsset))
+			{
+				using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(json), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true }))
+				{
+					Type type = _type;
+					if (document.RootElement.ValueKind == JsonValueKind.Object && document.RootElement.TryGetProperty("$type", out JsonElement named))
+					{
+						Type found = FindType(named.GetString());
+						if (found != null && _type.IsAssignableFrom(found))
+						{
+							type = found;
+						}
+					}
+					if (!type.IsAbstract && type != typeof(Object) && typeof(Object).IsAssignableFrom(type)
+						&& !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject))
+					{
+						return CreateFrom(type, document.RootElement);
+					}
+				}
+			}
+			if (_type.IsAssignableFrom(typeof(TextAsset)))
+			{
+				string text = Existing(_path, "", ".txt", ".json", ".bytes", ".csv", ".xml");
+				if (text != null)
+				{
+					return new TextAsset(File.ReadAllBytes(text));
+				}
+			}
+			return null;
+		}
+
+		private static Object CreateFrom(Type _type, JsonElement _json)
+		{
+			Object target;
+			if (typeof(ScriptableObject).IsAssignableFrom(_type))
+			{
+				ScriptableObject so = ScriptableObject.Create(_type);
+				Fill(so, _json);
+				(so as ISerializationCallbackReceiver)?.OnAfterDeserialize();
+				ScriptableObject.Enliven(so);
+				target = so;
+			}
+			else
+			{
+				target = (Object)Activator.CreateInstance(_type, true);
+				Fill(target, _json);
+				(target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
+			}
+			if (_json.ValueKind == JsonValueKind.Object && _json.TryGetProperty("name", out JsonElement name) && name.ValueKind == JsonValueKind.String)
+			{
+				target.name = name.GetString();
+			}
+			return target;
+		}
+
+		private static Type FindType(string _name)
+		{
+			if (string.IsNullOrEmpty(_name))
+			{
+				return null;
+			}
+			foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				Type type = assembly.GetType(_name, false);
+				if (type != null)
+				{
+					return type;
+				}
+			}
+			foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				Type[] types;
+				try
+				{
+					types = assembly.GetTypes();
+				}
+				catch (ReflectionTypeLoadException e)
+				{
+					types = e.Types.Where(t => t != null).ToArray();
+				}
+				Type type = types.FirstOrDefault(t => t.Name == _name);
+				if (type != null)
+				{
+					return type;
+				}
+			}
+			return null;
+		}
+
+		// ---- filling fields by name ----
+
+		private const BindingFlags InstanceFields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+		// The fields Unity serializes: public or [SerializeField], not [NonSerialized], down to the engine's base types;
+		// the stand-ins' own value types keep all their fields.
+		private static IEnumerable<FieldInfo> SerializedFields(Type _type)
+		{
+			for (Type t = _type; t != null && t != typeof(Object) && t != typeof(object) && t != typeof(ValueType); t = t.BaseType)
+			{
+				bool holder = t.Assembly == typeof(Object).Assembly;
+				foreach (FieldInfo f in t.GetFields(InstanceFields))
+				{
+					if (f.IsLiteral || f.IsInitOnly && !holder || f.IsNotSerialized)
+					{
+						continue;
+					}
+					if (holder || f.IsPublic || f.GetCustomAttribute<SerializeField>() != null)
+					{
+						yield return f;
+					}
+				}
+			}
+		}
+
+		private static void Fill(object _target, JsonElement _json)
+		{
+			if (_json.ValueKind != JsonValueKind.Object)
+			{
+				return;
+			}
+			foreach (FieldInfo field in SerializedFields(_target.GetType()))
+			{
+				if (!TryGetProperty(_json, field, out JsonElement value))
+				{
+					continue;
+				}
+				try
+				{
+					field.SetValue(_target, Convert(value, field.FieldType, field.GetValue(_target)));
+				}
+				catch (Exception e) when (e is JsonException || e is InvalidOperationException || e is FormatException || e is ArgumentException)
+				{
+					Debug.LogWarning("Resources: field " + field.DeclaringType.Name + "." + field.Name + " could not be read: " + e.Message);
+				}
+			}
+		}
+
+		private static bool TryGetProperty(JsonElement _json, FieldInfo _field, out JsonElement _value)
+		{
+			if (_json.TryGetProperty(_field.Name, out _value))
+			{
+				return true;
+			}
+			foreach (FormerlySerializedAsAttribute former in _field.GetCustomAttributes<FormerlySerializedAsAttribute>())
+			{
+				if (_json.TryGetProperty(former.oldName, out _value))
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		private static readonly JsonSerializerOptions s_options = new JsonSerializerOptions
+		{
+			IncludeFields = true,
+			Converters = { new System.Text.Json.Serialization.JsonStringEnumConverter() },
+			NumberHandling = System.Text.Json.Serialization.JsonNumberHandling.AllowReadingFromString,
+		};
+
+		// A value for a field: engine objects are named by their Resources path, lists, arrays and
+		// [Serializable] classes are filled field by field, the rest goes through System.Text.Json.
+		private static object Convert(JsonElement _json, Type _type, object _current)
+		{
+			if (_json.ValueKind == JsonValueKind.Null)
+			{
+				return _type.IsValueType ? Activator.CreateInstance(_type) : null;
+			}
+			if (typeof(Object).IsAssignableFrom(_type))
+			{
+				return _json.ValueKind == JsonValueKind.String ? Load(_json.GetString(), _type) : null;
+			}
+			if (_type.IsArray && _json.ValueKind == JsonValueKind.Array)
+			{
+				Type element = _type.GetElementType();
+				object[] items = _json.EnumerateArray().Select(e => Convert(e, element, null)).ToArray();
+				Array array = Array.CreateInstance(element, items.Length);
+				for (int i = 0; i < items.Length; i++)
+				{
+					array.SetValue(items[i], i);
+				}
+				return array;
+			}
+			if (_type.IsGenericType && _type.GetGenericTypeDefinition() == typeof(List<>) && _json.ValueKind == JsonValueKind.Array)
+			{
+				Type element = _type.GetGenericArguments()[0];
+				IList list = (IList)Activator.CreateInstance(_type);
+				foreach (JsonElement item in _json.EnumerateArray())
+				{
+					list.Add(Convert(item, element, null));
+				}
+				return list;
+			}
+			bool plainData = _json.ValueKind == JsonValueKind.Object && !_type.IsPrimitive && _type != typeof(string)
+				&& (_type.Namespace == null || !_type.Namespace.StartsWith("System"))
+				&& (_type.IsValueType || _type.GetCustomAttribute<SerializableAttribute>() != null);
+			if (plainData)
+			{
+				object target = _current ?? (_type.IsValueType
+					? Activator.CreateInstance(_type)
+					: Activator.CreateInstance(_type, true));
+				Fill(target, _json);
+				(target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
+				return target;
+			}
+			return _json.Deserialize(_type, s_options);
+		}
+	}
+}
