@@ -10,7 +10,6 @@ using UnityEngine.EventSystems;
 using System.Linq;
 using System.Globalization;
 using System.Text.RegularExpressions;
-using Spine.Unity.AttachmentTools;
 using System;
 
 namespace CryingSuns {
