@@ -158,17 +158,22 @@ namespace LitJson
 				}
 
 				Type listElement = ElementType(type);
-				IList list = (IList)Activator.CreateInstance(type);
+				if (type.IsInterface)
+					type = typeof(List<>).MakeGenericType(listElement);
+				object collection = Activator.CreateInstance(type);
+				MethodInfo add = type.GetMethod("Add", new[] { listElement });
 				for (int i = 0; i < data.Count; i++)
-					list.Add(ReadValue(listElement, data[i], depth + 1));
-				return list;
+					add.Invoke(collection, new[] { ReadValue(listElement, data[i], depth + 1) });
+				return collection;
 			}
 
 			if (jsonType == JsonType.Object)
 			{
-				if (typeof(IDictionary).IsAssignableFrom(type))
+				if (typeof(IDictionary).IsAssignableFrom(type) || IsGenericDictionaryInterface(type))
 				{
 					Type[] arguments = type.IsGenericType ? type.GetGenericArguments() : new[] { typeof(string), typeof(object) };
+					if (type.IsInterface)
+						type = typeof(Dictionary<,>).MakeGenericType(arguments);
 					IDictionary dictionary = (IDictionary)Activator.CreateInstance(type);
 					foreach (string key in data.Keys)
 						dictionary[ReadKey(arguments[0], key)] = ReadValue(arguments[1], data[key], depth + 1);
@@ -219,11 +224,19 @@ namespace LitJson
 			}
 		}
 
-		private static Type ElementType(Type listType)
+		private static bool IsGenericDictionaryInterface(Type type)
 		{
-			foreach (Type contract in listType.GetInterfaces())
+			return type.IsInterface && type.IsGenericType
+				&& (type.GetGenericTypeDefinition() == typeof(IDictionary<,>) || type.GetGenericTypeDefinition() == typeof(IReadOnlyDictionary<,>));
+		}
+
+		private static Type ElementType(Type collectionType)
+		{
+			if (collectionType.IsGenericType && collectionType.GetGenericTypeDefinition() == typeof(IEnumerable<>))
+				return collectionType.GetGenericArguments()[0];
+			foreach (Type contract in collectionType.GetInterfaces())
 			{
-				if (contract.IsGenericType && contract.GetGenericTypeDefinition() == typeof(IList<>))
+				if (contract.IsGenericType && contract.GetGenericTypeDefinition() == typeof(IEnumerable<>))
 					return contract.GetGenericArguments()[0];
 			}
 			return typeof(object);
@@ -295,9 +308,9 @@ namespace LitJson
 					}
 					writer.WriteObjectEnd();
 					return;
-				case IList list:
+				case IEnumerable collection:
 					writer.WriteArrayStart();
-					foreach (object element in list)
+					foreach (object element in collection)
 						WriteValue(element, writer, depth + 1);
 					writer.WriteArrayEnd();
 					return;
