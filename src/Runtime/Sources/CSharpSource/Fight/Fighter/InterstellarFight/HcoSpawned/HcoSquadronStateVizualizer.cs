@@ -1,7 +1,6 @@
 using CryingSuns.Tools;
 using UnityEngine;
 using UnityEngine.Assertions;
-using UnityEngine.U2D;
 
 namespace CryingSuns.Fight
 {

@@ -1,0 +1,11 @@
+// Stand-in for Unity's texture enums (FilterMode, TextureWrapMode, TextureFormat, RenderTextureFormat), written from this project's calls.
+namespace UnityEngine
+{
+	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
+
+	public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
+
+	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+
+	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7 }
+}
