@@ -1,0 +1,11 @@
+// Stand-in for Unity's IExposedPropertyTable, written from this project's calls.
+namespace UnityEngine
+{
+	// Where exposed references find the scene objects they name.
+	public interface IExposedPropertyTable
+	{
+		void SetReferenceValue(PropertyName id, Object value);
+		Object GetReferenceValue(PropertyName id, out bool idValid);
+		void ClearReferenceValue(PropertyName id);
+	}
+}

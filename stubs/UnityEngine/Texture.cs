@@ -1,0 +1,17 @@
+// Stand-in for Unity's Texture, written from this project's calls.
+namespace UnityEngine
+{
+	// The size and sampling settings of an image; nothing is uploaded anywhere.
+	public class Texture : Object
+	{
+		protected int m_Width;
+		protected int m_Height;
+
+		public virtual int width { get => m_Width; set => m_Width = value; }
+		public virtual int height { get => m_Height; set => m_Height = value; }
+		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+		public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
+		public int anisoLevel { get; set; } = 1;
+		public virtual int mipmapCount => 1;
+	}
+}
