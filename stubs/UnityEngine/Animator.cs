@@ -60,6 +60,22 @@ namespace UnityEngine
 			m_Layers[layer < 0 ? 0 : layer] = state;
 		}
 
+		public void Play(int stateNameHash) => Play(stateNameHash, -1, float.NegativeInfinity);
+		public void Play(int stateNameHash, int layer) => Play(stateNameHash, layer, float.NegativeInfinity);
+
+		// A state given by the hash of its short name or of its full path: it answers to both.
+		// The state the layer is in keeps its names when it is played again by either hash.
+		public void Play(int stateNameHash, int layer, float normalizedTime)
+		{
+			int index = layer < 0 ? 0 : layer;
+			if (!m_Layers.TryGetValue(index, out LayerState state) || (state.shortNameHash != stateNameHash && state.fullPathHash != stateNameHash))
+			{
+				state = new LayerState { shortName = null, fullPathHash = stateNameHash, shortNameHash = stateNameHash };
+			}
+			state.normalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
+			m_Layers[index] = state;
+		}
+
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
 			if (!m_Layers.TryGetValue(layerIndex, out LayerState state)) return default;
@@ -83,7 +99,7 @@ namespace UnityEngine
 		{
 			if (runtimeAnimatorController == null || runtimeAnimatorController.animationClips == null) return null;
 			foreach (AnimationClip clip in runtimeAnimatorController.animationClips)
-				if (clip != null && clip.name == state.shortName) return clip;
+				if (clip != null && (clip.name == state.shortName || StringToHash(clip.name) == state.shortNameHash)) return clip;
 			return null;
 		}
 

@@ -12,6 +12,8 @@ namespace UnityEngine
 		internal readonly ShaderPropertySheet properties = new ShaderPropertySheet();
 		private readonly HashSet<string> m_Keywords = new HashSet<string>();
 		private int m_RenderQueue = -1;
+		private readonly Dictionary<int, Vector2> m_TextureScales = new Dictionary<int, Vector2>();
+		private readonly Dictionary<int, Vector2> m_TextureOffsets = new Dictionary<int, Vector2>();
 
 		public Material(Shader shader)
 		{
@@ -26,6 +28,8 @@ namespace UnityEngine
 			properties.CopyFrom(source.properties);
 			foreach (string k in source.m_Keywords) m_Keywords.Add(k);
 			m_RenderQueue = source.m_RenderQueue;
+			foreach (var kv in source.m_TextureScales) m_TextureScales[kv.Key] = kv.Value;
+			foreach (var kv in source.m_TextureOffsets) m_TextureOffsets[kv.Key] = kv.Value;
 		}
 
 		public Shader shader { get; set; }
@@ -74,6 +78,12 @@ namespace UnityEngine
 		public Texture GetTexture(string name) => properties.GetTexture(Shader.PropertyToID(name));
 		public Texture GetTexture(int nameID) => properties.GetTexture(nameID);
 
+		// Tiling and offset of a texture property: (1, 1) and (0, 0) until set.
+		public void SetTextureScale(string name, Vector2 value) => m_TextureScales[Shader.PropertyToID(name)] = value;
+		public Vector2 GetTextureScale(string name) => m_TextureScales.TryGetValue(Shader.PropertyToID(name), out Vector2 v) ? v : Vector2.one;
+		public void SetTextureOffset(string name, Vector2 value) => m_TextureOffsets[Shader.PropertyToID(name)] = value;
+		public Vector2 GetTextureOffset(string name) => m_TextureOffsets.TryGetValue(Shader.PropertyToID(name), out Vector2 v) ? v : Vector2.zero;
+
 		public void SetMatrix(string name, Matrix4x4 value) => properties.matrices[Shader.PropertyToID(name)] = value;
 		public Matrix4x4 GetMatrix(string name) => properties.GetMatrix(Shader.PropertyToID(name));
 
@@ -83,6 +93,10 @@ namespace UnityEngine
 		public void CopyPropertiesFromMaterial(Material mat)
 		{
 			properties.CopyFrom(mat.properties);
+			m_TextureScales.Clear();
+			m_TextureOffsets.Clear();
+			foreach (var kv in mat.m_TextureScales) m_TextureScales[kv.Key] = kv.Value;
+			foreach (var kv in mat.m_TextureOffsets) m_TextureOffsets[kv.Key] = kv.Value;
 			m_Keywords.Clear();
 			foreach (string k in mat.m_Keywords) m_Keywords.Add(k);
 		}
