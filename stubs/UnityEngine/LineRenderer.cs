@@ -9,7 +9,7 @@ namespace UnityEngine
 	// A line through points, held with its widths and colours.
 	public class LineRenderer : Renderer
 	{
-		private readonly List<Vector3> m_Positions = new List<Vector3>();
+		private List<Vector3> m_Positions = new List<Vector3>();
 
 		public float startWidth { get; set; } = 1f;
 		public float endWidth { get; set; } = 1f;

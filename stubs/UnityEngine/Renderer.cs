@@ -5,8 +5,9 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		private Material m_SharedMaterial;
-		private Material m_Instance;
-		private ShaderPropertySheet m_PropertyBlock = new ShaderPropertySheet();
+		// Read-only fields are not copied by Instantiate: a copy starts with no material instance and no property block, as in Unity.
+		private readonly Material[] m_Instance = new Material[1];
+		private readonly ShaderPropertySheet m_PropertyBlock = new ShaderPropertySheet();
 
 		public bool enabled { get; set; } = true;
 
@@ -30,13 +31,14 @@ namespace UnityEngine
 			get
 			{
 				if (m_SharedMaterial == null) return null;
-				if (m_SharedMaterial != m_Instance)
+				if (m_SharedMaterial != m_Instance[0])
 				{
-					m_Instance = new Material(m_SharedMaterial);
-					m_Instance.name = m_SharedMaterial.name + " (Instance)";
-					m_SharedMaterial = m_Instance;
+					Material instance = new Material(m_SharedMaterial);
+					instance.name = m_SharedMaterial.name + " (Instance)";
+					m_Instance[0] = instance;
+					m_SharedMaterial = instance;
 				}
-				return m_Instance;
+				return m_Instance[0];
 			}
 			set => m_SharedMaterial = value;
 		}

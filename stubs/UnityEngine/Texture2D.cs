@@ -8,7 +8,7 @@ namespace UnityEngine
 	public class Texture2D : Texture
 	{
 		private Color[] m_Pixels;
-		private readonly bool m_MipChain;
+		private bool m_MipChain;
 
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
