@@ -32,18 +32,10 @@ namespace UnityEngine
 			Encapsulate(bounds.center + bounds.extents);
 		}
 
-		public void Expand(float amount) { m_Extents += new Vector3(amount, amount, amount) * 0.5f; }
-
 		public bool Contains(Vector3 point)
 		{
 			Vector3 lo = min, hi = max;
 			return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-		}
-
-		public bool Intersects(Bounds other)
-		{
-			Vector3 lo = min, hi = max, olo = other.min, ohi = other.max;
-			return lo.x <= ohi.x && hi.x >= olo.x && lo.y <= ohi.y && hi.y >= olo.y && lo.z <= ohi.z && hi.z >= olo.z;
 		}
 
 		public static bool operator ==(Bounds a, Bounds b) => a.m_Center == b.m_Center && a.m_Extents == b.m_Extents;

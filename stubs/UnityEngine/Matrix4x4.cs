@@ -65,34 +65,7 @@ namespace UnityEngine
 			}
 		}
 
-		public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-		public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-
-		public void SetColumn(int index, Vector4 column)
-		{
-			this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
-		}
-
-		public void SetRow(int index, Vector4 row)
-		{
-			this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w;
-		}
-
-		public static Matrix4x4 Translate(Vector3 vector)
-		{
-			Matrix4x4 m = identity;
-			m.m03 = vector.x; m.m13 = vector.y; m.m23 = vector.z;
-			return m;
-		}
-
-		public static Matrix4x4 Scale(Vector3 vector)
-		{
-			Matrix4x4 m = identity;
-			m.m00 = vector.x; m.m11 = vector.y; m.m22 = vector.z;
-			return m;
-		}
-
-		public static Matrix4x4 Rotate(Quaternion q)
+		private static Matrix4x4 Rotate(Quaternion q)
 		{
 			Vector3 r = q * Vector3.right, u = q * Vector3.up, f = q * Vector3.forward;
 			Matrix4x4 m = identity;
@@ -111,45 +84,6 @@ namespace UnityEngine
 			m.m02 *= s.z; m.m12 *= s.z; m.m22 *= s.z;
 			m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z;
 			return m;
-		}
-
-		public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
-
-		// Perspective projection (OpenGL style, camera looking down -z), fov in degrees.
-		public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-		{
-			float f = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad * 0.5f);
-			Matrix4x4 m = new Matrix4x4();
-			m.m00 = f / aspect;
-			m.m11 = f;
-			m.m22 = (zFar + zNear) / (zNear - zFar);
-			m.m23 = 2f * zFar * zNear / (zNear - zFar);
-			m.m32 = -1f;
-			return m;
-		}
-
-		public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-		{
-			Matrix4x4 m = identity;
-			m.m00 = 2f / (right - left);
-			m.m11 = 2f / (top - bottom);
-			m.m22 = -2f / (zFar - zNear);
-			m.m03 = -(right + left) / (right - left);
-			m.m13 = -(top + bottom) / (top - bottom);
-			m.m23 = -(zFar + zNear) / (zFar - zNear);
-			return m;
-		}
-
-		public Matrix4x4 transpose
-		{
-			get
-			{
-				Matrix4x4 t = new Matrix4x4();
-				for (int r = 0; r < 4; r++)
-					for (int c = 0; c < 4; c++)
-						t[r, c] = this[c, r];
-				return t;
-			}
 		}
 
 		public Matrix4x4 inverse => Inverse(this);
@@ -188,24 +122,6 @@ namespace UnityEngine
 			return result;
 		}
 
-		public bool isIdentity => this == identity;
-
-		public Vector3 lossyScale => new Vector3(
-			new Vector3(m00, m10, m20).magnitude,
-			new Vector3(m01, m11, m21).magnitude,
-			new Vector3(m02, m12, m22).magnitude);
-
-		public Quaternion rotation
-		{
-			get
-			{
-				Vector3 r = new Vector3(m00, m10, m20).normalized;
-				Vector3 u = new Vector3(m01, m11, m21).normalized;
-				Vector3 f = new Vector3(m02, m12, m22).normalized;
-				return Quaternion.FromAxes(r, u, f);
-			}
-		}
-
 		public Vector3 MultiplyPoint(Vector3 p)
 		{
 			float x = m00 * p.x + m01 * p.y + m02 * p.z + m03;
@@ -222,14 +138,6 @@ namespace UnityEngine
 				m00 * p.x + m01 * p.y + m02 * p.z + m03,
 				m10 * p.x + m11 * p.y + m12 * p.z + m13,
 				m20 * p.x + m21 * p.y + m22 * p.z + m23);
-		}
-
-		public Vector3 MultiplyVector(Vector3 v)
-		{
-			return new Vector3(
-				m00 * v.x + m01 * v.y + m02 * v.z,
-				m10 * v.x + m11 * v.y + m12 * v.z,
-				m20 * v.x + m21 * v.y + m22 * v.z);
 		}
 
 		public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
@@ -260,6 +168,11 @@ namespace UnityEngine
 
 		public bool Equals(Matrix4x4 other) => this == other;
 		public override bool Equals(object other) => other is Matrix4x4 m && this == m;
-		public override int GetHashCode() => GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
+		public override int GetHashCode()
+		{
+			int h = 17;
+			for (int i = 0; i < 16; i++) h = h * 31 + this[i].GetHashCode();
+			return h;
+		}
 	}
 }

@@ -58,15 +58,6 @@ namespace UnityEngine
 			return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(half));
 		}
 
-		public void ToAngleAxis(out float angle, out Vector3 axis)
-		{
-			Quaternion q = Normalize(this);
-			float cw = Mathf.Clamp(q.w, -1f, 1f);
-			angle = 2f * (float)Math.Acos(cw) * Mathf.Rad2Deg;
-			float s = (float)Math.Sqrt(1f - cw * cw);
-			axis = s < 1e-6f ? Vector3.right : new Vector3(q.x / s, q.y / s, q.z / s);
-		}
-
 		public static Quaternion Euler(float x, float y, float z)
 		{
 			return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
@@ -139,20 +130,6 @@ namespace UnityEngine
 
 		public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
 
-		public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
-		{
-			Vector3 a = fromDirection.normalized, b = toDirection.normalized;
-			float d = Vector3.Dot(a, b);
-			if (d > 0.999999f) return identity;
-			if (d < -0.999999f)
-			{
-				Vector3 axis = Vector3.Cross(Math.Abs(a.x) < 0.9f ? Vector3.right : Vector3.up, a).normalized;
-				return AngleAxis(180f, axis);
-			}
-			Vector3 c = Vector3.Cross(a, b);
-			return Normalize(new Quaternion(c.x, c.y, c.z, 1f + d));
-		}
-
 		// From the columns of a rotation matrix (right, up, forward).
 		internal static Quaternion FromAxes(Vector3 r, Vector3 u, Vector3 f)
 		{
@@ -209,14 +186,6 @@ namespace UnityEngine
 				wb = (float)Math.Sin(t * theta) / sin;
 			}
 			return Normalize(new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb));
-		}
-
-		public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-
-		public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
-		{
-			if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-			return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
 		}
 
 		public static float Angle(Quaternion a, Quaternion b)

@@ -6,9 +6,7 @@ namespace UnityEngine
 	// Unity's global random numbers, drawn from one System.Random.
 	public static class Random
 	{
-		private static System.Random generator = new System.Random();
-
-		public static void InitState(int seed) { generator = new System.Random(seed); }
+		private static readonly System.Random generator = new System.Random();
 
 		// A float in [min, max], both ends included.
 		public static float Range(float minInclusive, float maxInclusive)
@@ -33,26 +31,6 @@ namespace UnityEngine
 				Vector3 p;
 				do { p = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); } while (p.sqrMagnitude > 1f);
 				return p;
-			}
-		}
-
-		public static Vector2 insideUnitCircle
-		{
-			get
-			{
-				Vector2 p;
-				do { p = new Vector2(Range(-1f, 1f), Range(-1f, 1f)); } while (p.sqrMagnitude > 1f);
-				return p;
-			}
-		}
-
-		public static Vector3 onUnitSphere
-		{
-			get
-			{
-				Vector3 p;
-				do { p = insideUnitSphere; } while (p.sqrMagnitude < 1e-6f);
-				return p.normalized;
 			}
 		}
 

@@ -60,7 +60,6 @@ namespace UnityEngine
 			=> new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
 		public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
 		public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-		public static float Magnitude(Vector3 v) => v.magnitude;
 
 		public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
 		public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t)
@@ -107,24 +106,6 @@ namespace UnityEngine
 			float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
 			return (float)Math.Acos(dot) * Mathf.Rad2Deg;
 		}
-
-		public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-		{
-			float angle = Angle(from, to);
-			return Dot(axis, Cross(from, to)) < 0f ? -angle : angle;
-		}
-
-		public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-		{
-			float sqr = Dot(onNormal, onNormal);
-			if (sqr < Mathf.Epsilon) return zero;
-			return onNormal * (Dot(vector, onNormal) / sqr);
-		}
-
-		public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal) => vector - Project(vector, planeNormal);
-
-		public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
-			=> vector.sqrMagnitude > maxLength * maxLength ? vector.normalized * maxLength : vector;
 
 		public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
 		public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
