@@ -9,7 +9,7 @@ namespace UnityEngine
 		public int order { get; set; }
 	}
 
-	[AttributeUsage(AttributeTargets.Field, AllowMultiple = false)]
+	// Unity places no restriction on where it is written (the game puts it on some properties too).
 	public sealed class SerializeField : Attribute
 	{
 	}
@@ -30,7 +30,8 @@ namespace UnityEngine
 		}
 	}
 
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
+	// Also on PlayMaker actions' classes, which this project writes with UnityEngine's name in scope.
+	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Class, Inherited = true, AllowMultiple = false)]
 	public class TooltipAttribute : PropertyAttribute
 	{
 		public readonly string tooltip;
