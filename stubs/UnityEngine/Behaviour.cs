@@ -15,7 +15,7 @@ namespace UnityEngine
 					return;
 				}
 				m_enabled = value;
-				if (m_gameObject != null && !m_destroyed && m_gameObject.activeInHierarchy)
+				if (m_gameObject is not null && !m_destroyed && m_gameObject.activeInHierarchy)
 				{
 					if (value)
 					{
@@ -29,7 +29,7 @@ namespace UnityEngine
 			}
 		}
 
-		public bool isActiveAndEnabled => m_enabled && m_awoken && !m_destroyed && m_gameObject != null && m_gameObject.activeInHierarchy;
+		public bool isActiveAndEnabled => m_enabled && m_awoken && !m_destroyed && m_gameObject is not null && m_gameObject.activeInHierarchy;
 
 		// Whether OnEnable ran last (so that OnDisable pairs with it).
 		internal bool m_enableCalled;

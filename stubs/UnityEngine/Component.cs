@@ -15,10 +15,10 @@ namespace UnityEngine
 
 		public override string name
 		{
-			get => m_gameObject != null ? m_gameObject.name : base.name;
+			get => m_gameObject is not null ? m_gameObject.name : base.name;
 			set
 			{
-				if (m_gameObject != null)
+				if (m_gameObject is not null)
 				{
 					m_gameObject.name = value;
 				}

@@ -77,7 +77,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				for (Transform t = m_transform; t != null; t = t.m_parent)
+				for (Transform t = m_transform; t is not null; t = t.m_parent)
 				{
 					if (!t.m_gameObject.m_activeSelf)
 					{
@@ -160,7 +160,7 @@ namespace UnityEngine
 			_replacement.m_localPosition = old.m_localPosition;
 			_replacement.m_localRotation = old.m_localRotation;
 			_replacement.m_localScale = old.m_localScale;
-			if (old.m_parent != null)
+			if (old.m_parent is not null)
 			{
 				int index = old.m_parent.m_children.IndexOf(old);
 				old.m_parent.m_children[index] = _replacement;
@@ -176,7 +176,6 @@ namespace UnityEngine
 			Runtime.Register(_replacement);
 			old.m_gameObject = null;
 			old.m_destroyed = true;
-			Runtime.Unregister(old);
 		}
 
 		internal void RemoveComponent(Component _component)
@@ -265,7 +264,7 @@ namespace UnityEngine
 
 		private IEnumerable<Component> CollectInParent(Type _type, bool _includeInactive)
 		{
-			for (Transform t = m_transform; t != null; t = t.m_parent)
+			for (Transform t = m_transform; t is not null; t = t.m_parent)
 			{
 				GameObject go = t.m_gameObject;
 				if (!_includeInactive && !go.activeInHierarchy)
@@ -308,7 +307,7 @@ namespace UnityEngine
 
 		internal void MoveToScene(SceneData _scene)
 		{
-			if (m_transform.m_parent != null)
+			if (m_transform.m_parent is not null)
 			{
 				return;
 			}

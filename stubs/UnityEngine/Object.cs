@@ -13,6 +13,9 @@ namespace UnityEngine
 		private string m_name = "";
 		internal bool m_destroyed;
 
+		// Set while its OnDisable and OnDestroy run: it still answers, but is not destroyed twice.
+		internal bool m_destroying;
+
 		public Object()
 		{
 			m_instanceId = s_nextInstanceId++;

@@ -9,7 +9,9 @@ namespace UnityEngine
 		{
 			_worldPoint = Vector3.zero;
 			Vector3 screen = new Vector3(_screenPoint.x, _screenPoint.y, 0f);
-			Ray ray = _cam == null ? new Ray(screen, Vector3.forward) : _cam.ScreenPointToRay(screen);
+			Ray ray = _cam == null
+				? new Ray(new Vector3(screen.x, screen.y, _rect.position.z - 1000f), Vector3.forward)
+				: _cam.ScreenPointToRay(screen);
 			Plane plane = new Plane(_rect.rotation * Vector3.back, _rect.position);
 			if (!plane.Raycast(ray, out float enter))
 			{

@@ -22,7 +22,7 @@ namespace UnityEngine
 				}
 				MethodInfo found = null;
 				const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-				for (Type t = _type; t != null && t != typeof(Object) && found == null; t = t.BaseType)
+				for (Type t = _type; t is not null && t != typeof(Object) && found == null; t = t.BaseType)
 				{
 					foreach (MethodInfo m in t.GetMethods(flags))
 					{
@@ -116,12 +116,6 @@ namespace UnityEngine
 			}
 		}
 
-		// Destroyed objects are dropped from the lists at the end of the frame.
-		internal static void Unregister(Object _obj)
-		{
-			_obj.m_destroyed = true;
-		}
-
 		internal static IEnumerable<Object> FindObjects(Type _type)
 		{
 			foreach (Object obj in s_objects.ToArray())
@@ -134,7 +128,7 @@ namespace UnityEngine
 				{
 					continue;
 				}
-				if (obj is Component c && (c.m_gameObject == null || !c.m_gameObject.activeInHierarchy))
+				if (obj is Component c && (c.m_gameObject is null || !c.m_gameObject.activeInHierarchy))
 				{
 					continue;
 				}
@@ -158,7 +152,7 @@ namespace UnityEngine
 				Messages.Call(_component, "Awake");
 			}
 			if (_component is Behaviour behaviour && behaviour.enabled && !behaviour.m_destroyed
-				&& behaviour.m_gameObject != null && behaviour.m_gameObject.activeInHierarchy)
+				&& behaviour.m_gameObject is not null && behaviour.m_gameObject.activeInHierarchy)
 			{
 				Enable(behaviour);
 			}
@@ -269,9 +263,10 @@ namespace UnityEngine
 			s_destroys.Add(new PendingDestroy { Target = _obj, At = _delay > 0f ? Time.time + _delay : float.NegativeInfinity });
 		}
 
+		// Unity's order: OnDisable, then OnDestroy, while the object still answers; then it equals null.
 		internal static void DestroyNow(Object _obj)
 		{
-			if (_obj.m_destroyed)
+			if (_obj.m_destroyed || _obj.m_destroying)
 			{
 				return;
 			}
@@ -284,16 +279,16 @@ namespace UnityEngine
 					Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
 					break;
 				case Component component:
-					DestroyComponent(component);
-					if (component.m_gameObject != null)
-					{
-						component.m_gameObject.RemoveComponent(component);
-					}
+					component.m_destroying = true;
+					CallDestroyMessages(component);
+					component.m_destroyed = true;
+					component.m_gameObject?.RemoveComponent(component);
 					break;
 				case ScriptableObject so:
+					so.m_destroying = true;
 					Messages.Call(so, "OnDisable");
 					Messages.Call(so, "OnDestroy");
-					_obj.m_destroyed = true;
+					so.m_destroyed = true;
 					break;
 				default:
 					_obj.m_destroyed = true;
@@ -301,7 +296,7 @@ namespace UnityEngine
 			}
 		}
 
-		private static void DestroyComponent(Component _component)
+		private static void CallDestroyMessages(Component _component)
 		{
 			if (_component is Behaviour behaviour)
 			{
@@ -316,26 +311,19 @@ namespace UnityEngine
 					Messages.Call(mono, "OnDestroy");
 				}
 			}
-			_component.m_destroyed = true;
 		}
 
 		private static void DestroyGameObject(GameObject _go)
 		{
-			Transform transform = _go.transform;
-			if (transform.m_parent != null)
-			{
-				transform.m_parent.m_children.Remove(transform);
-				transform.m_parent = null;
-			}
-			else
-			{
-				_go.RemoveFromSceneRoots();
-			}
 			List<GameObject> all = new List<GameObject>();
 			Collect(_go, all);
 			foreach (GameObject go in all)
 			{
-				go.m_destroyed = true;
+				go.m_destroying = true;
+				foreach (Component component in go.m_components)
+				{
+					component.m_destroying = true;
+				}
 			}
 			foreach (GameObject go in all)
 			{
@@ -351,11 +339,26 @@ namespace UnityEngine
 			{
 				foreach (Component component in go.m_components.ToArray())
 				{
-					if (!component.m_destroyed)
-					{
-						DestroyComponent(component);
-					}
+					CallDestroyMessages(component);
 				}
+			}
+			Transform transform = _go.transform;
+			if (transform.m_parent is not null)
+			{
+				transform.m_parent.m_children.Remove(transform);
+				transform.m_parent = null;
+			}
+			else
+			{
+				_go.RemoveFromSceneRoots();
+			}
+			foreach (GameObject go in all)
+			{
+				foreach (Component component in go.m_components)
+				{
+					component.m_destroyed = true;
+				}
+				go.m_destroyed = true;
 			}
 		}
 
@@ -720,7 +723,7 @@ namespace UnityEngine
 		{
 			foreach (Object obj in s_objects.ToArray())
 			{
-				if (obj is GameObject go && !go.m_destroyed && go.transform.m_parent == null)
+				if (obj is GameObject go && !go.m_destroyed && go.transform.m_parent is null)
 				{
 					DestroyNow(go);
 				}

@@ -33,7 +33,7 @@ namespace UnityEngine
 			get
 			{
 				Transform t = this;
-				while (t.m_parent != null)
+				while (t.m_parent is not null)
 				{
 					t = t.m_parent;
 				}
@@ -60,7 +60,7 @@ namespace UnityEngine
 			{
 				return;
 			}
-			for (Transform t = _parent; t != null; t = t.m_parent)
+			for (Transform t = _parent; t is not null; t = t.m_parent)
 			{
 				if (ReferenceEquals(t, this))
 				{
@@ -73,7 +73,7 @@ namespace UnityEngine
 			Vector3 worldScale = lossyScale;
 			bool wasActive = gameObject.activeInHierarchy;
 
-			if (m_parent != null)
+			if (m_parent is not null)
 			{
 				m_parent.m_children.Remove(this);
 			}
@@ -82,7 +82,7 @@ namespace UnityEngine
 				gameObject.RemoveFromSceneRoots();
 			}
 			m_parent = _parent;
-			if (_parent != null)
+			if (_parent is not null)
 			{
 				_parent.m_children.Add(this);
 				gameObject.SetSceneRecursive(_parent.gameObject.SceneData);
@@ -95,7 +95,7 @@ namespace UnityEngine
 			if (_worldPositionStays)
 			{
 				rotation = worldRot;
-				Vector3 parentScale = _parent != null ? _parent.lossyScale : Vector3.one;
+				Vector3 parentScale = _parent is not null ? _parent.lossyScale : Vector3.one;
 				localScale = new Vector3(Div(worldScale.x, parentScale.x), Div(worldScale.y, parentScale.y), Div(worldScale.z, parentScale.z));
 				position = worldPos;
 			}
@@ -110,7 +110,7 @@ namespace UnityEngine
 
 		public int GetSiblingIndex()
 		{
-			if (m_parent != null)
+			if (m_parent is not null)
 			{
 				return m_parent.m_children.IndexOf(this);
 			}
@@ -119,7 +119,7 @@ namespace UnityEngine
 
 		public void SetSiblingIndex(int _index)
 		{
-			if (m_parent != null)
+			if (m_parent is not null)
 			{
 				List<Transform> list = m_parent.m_children;
 				list.Remove(this);
@@ -190,14 +190,14 @@ namespace UnityEngine
 
 		public Vector3 position
 		{
-			get => m_parent != null ? m_parent.TransformPoint(localPosition) : localPosition;
-			set => localPosition = m_parent != null ? m_parent.InverseTransformPoint(value) : value;
+			get => m_parent is not null ? m_parent.TransformPoint(localPosition) : localPosition;
+			set => localPosition = m_parent is not null ? m_parent.InverseTransformPoint(value) : value;
 		}
 
 		public Quaternion rotation
 		{
-			get => m_parent != null ? m_parent.rotation * m_localRotation : m_localRotation;
-			set => m_localRotation = m_parent != null ? Quaternion.Inverse(m_parent.rotation) * value : value;
+			get => m_parent is not null ? m_parent.rotation * m_localRotation : m_localRotation;
+			set => m_localRotation = m_parent is not null ? Quaternion.Inverse(m_parent.rotation) * value : value;
 		}
 
 		public Vector3 eulerAngles
@@ -210,7 +210,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (m_parent == null)
+				if (m_parent is null)
 				{
 					return m_localScale;
 				}
@@ -233,7 +233,7 @@ namespace UnityEngine
 			get
 			{
 				Matrix4x4 local = Matrix4x4.TRS(localPosition, m_localRotation, m_localScale);
-				return m_parent != null ? m_parent.localToWorldMatrix * local : local;
+				return m_parent is not null ? m_parent.localToWorldMatrix * local : local;
 			}
 		}
 
@@ -242,12 +242,12 @@ namespace UnityEngine
 		public Vector3 TransformPoint(Vector3 _position)
 		{
 			Vector3 p = localPosition + m_localRotation * Vector3.Scale(m_localScale, _position);
-			return m_parent != null ? m_parent.TransformPoint(p) : p;
+			return m_parent is not null ? m_parent.TransformPoint(p) : p;
 		}
 
 		public Vector3 InverseTransformPoint(Vector3 _position)
 		{
-			Vector3 p = m_parent != null ? m_parent.InverseTransformPoint(_position) : _position;
+			Vector3 p = m_parent is not null ? m_parent.InverseTransformPoint(_position) : _position;
 			Vector3 q = Quaternion.Inverse(m_localRotation) * (p - localPosition);
 			return new Vector3(Div(q.x, m_localScale.x), Div(q.y, m_localScale.y), Div(q.z, m_localScale.z));
 		}
