@@ -6,8 +6,8 @@ namespace UnityEngine.Assertions
 {
 	public class AssertionException : Exception
 	{
-		public AssertionException(string _message, string _userMessage)
-			: base(string.IsNullOrEmpty(_userMessage) ? _message : _message + "\n" + _userMessage)
+		public AssertionException(string message, string userMessage)
+			: base(string.IsNullOrEmpty(userMessage) ? message : message + "\n" + userMessage)
 		{
 		}
 	}
@@ -17,9 +17,9 @@ namespace UnityEngine.Assertions
 		// When set, a failed assertion throws AssertionException instead of being logged.
 		public static bool raiseExceptions = false;
 
-		private static void Fail(string _message, string _userMessage)
+		private static void Fail(string message, string userMessage)
 		{
-			AssertionException exception = new AssertionException(_message, _userMessage);
+			AssertionException exception = new AssertionException(message, userMessage);
 			if (raiseExceptions)
 			{
 				throw exception;
@@ -27,65 +27,65 @@ namespace UnityEngine.Assertions
 			Debug.LogAssertion("Assertion failed: " + exception.Message);
 		}
 
-		private static bool IsNullValue(object _value) => _value == null || (_value is Object o && !o);
+		private static bool IsNullValue(object value) => value == null || (value is Object o && !o);
 
-		public static void IsTrue(bool _condition) => IsTrue(_condition, null);
+		public static void IsTrue(bool condition) => IsTrue(condition, null);
 
-		public static void IsTrue(bool _condition, string _message)
+		public static void IsTrue(bool condition, string message)
 		{
-			if (!_condition)
+			if (!condition)
 			{
-				Fail("Value was False", _message);
+				Fail("Value was False", message);
 			}
 		}
 
-		public static void IsFalse(bool _condition) => IsFalse(_condition, null);
+		public static void IsFalse(bool condition) => IsFalse(condition, null);
 
-		public static void IsFalse(bool _condition, string _message)
+		public static void IsFalse(bool condition, string message)
 		{
-			if (_condition)
+			if (condition)
 			{
-				Fail("Value was True", _message);
+				Fail("Value was True", message);
 			}
 		}
 
-		public static void IsNull<T>(T _value) where T : class => IsNull(_value, null);
+		public static void IsNull<T>(T value) where T : class => IsNull(value, null);
 
-		public static void IsNull<T>(T _value, string _message) where T : class
+		public static void IsNull<T>(T value, string message) where T : class
 		{
-			if (!IsNullValue(_value))
+			if (!IsNullValue(value))
 			{
-				Fail("Value was not Null", _message);
+				Fail("Value was not Null", message);
 			}
 		}
 
-		public static void IsNotNull<T>(T _value) where T : class => IsNotNull(_value, null);
+		public static void IsNotNull<T>(T value) where T : class => IsNotNull(value, null);
 
-		public static void IsNotNull<T>(T _value, string _message) where T : class
+		public static void IsNotNull<T>(T value, string message) where T : class
 		{
-			if (IsNullValue(_value))
+			if (IsNullValue(value))
 			{
-				Fail("Value was Null", _message);
+				Fail("Value was Null", message);
 			}
 		}
 
-		public static void AreEqual<T>(T _expected, T _actual) => AreEqual(_expected, _actual, null);
+		public static void AreEqual<T>(T expected, T actual) => AreEqual(expected, actual, null);
 
-		public static void AreEqual<T>(T _expected, T _actual, string _message)
+		public static void AreEqual<T>(T expected, T actual, string message)
 		{
-			if (!EqualityComparer<T>.Default.Equals(_expected, _actual))
+			if (!EqualityComparer<T>.Default.Equals(expected, actual))
 			{
-				Fail("Values are not equal.\nExpected: " + _expected + " == " + _actual, _message);
+				Fail("Values are not equal.\nExpected: " + expected + " == " + actual, message);
 			}
 		}
 
-		public static void AreNotEqual<T>(T _expected, T _actual) => AreNotEqual(_expected, _actual, null);
+		public static void AreNotEqual<T>(T expected, T actual) => AreNotEqual(expected, actual, null);
 
-		public static void AreNotEqual<T>(T _expected, T _actual, string _message)
+		public static void AreNotEqual<T>(T expected, T actual, string message)
 		{
-			if (EqualityComparer<T>.Default.Equals(_expected, _actual))
+			if (EqualityComparer<T>.Default.Equals(expected, actual))
 			{
-				Fail("Values are equal.\nExpected: " + _expected + " != " + _actual, _message);
+				Fail("Values are equal.\nExpected: " + expected + " != " + actual, message);
 			}
 		}
 	}

@@ -50,6 +50,10 @@ namespace UnityEngine
 				return;
 			}
 			string line = _type == LogType.Log ? _message : "[" + _type + "] " + _message;
+			if (_type == LogType.Exception && !string.IsNullOrEmpty(_stackTrace))
+			{
+				line += Environment.NewLine + _stackTrace;
+			}
 			if (_type == LogType.Log)
 			{
 				Console.Out.WriteLine(line);

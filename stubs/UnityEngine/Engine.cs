@@ -50,6 +50,13 @@ namespace UnityEngine
 			}
 		}
 
+		// A prefab, as Unity keeps them among its assets: in no scene, never active in the hierarchy (so its behaviours
+		// get no Awake, Start or Update and Find does not see them), ready for Object.Instantiate, whose copy lives.
+		// With a parent (a prefab's own object), the object is placed under it before its components are added.
+		public static GameObject CreatePrefab(string _name, params Type[] _components) => new GameObject(_name, true, null, _components);
+
+		public static GameObject CreatePrefab(string _name, Transform _parent, params Type[] _components) => new GameObject(_name, false, _parent, _components);
+
 		// One frame: Start of new behaviours, Update, Invoke and coroutines, Ticking, LateUpdate,
 		// end-of-frame coroutines, then the deferred Destroy calls.
 		public static void Step(float _deltaTime = 1f / 60f)

@@ -14,6 +14,9 @@ namespace UnityEngine
 		private Transform m_transform;
 		internal SceneData SceneData;
 
+		// A prefab made by Engine.CreatePrefab: like Unity's prefab assets, in no scene and never active in the hierarchy.
+		internal bool m_asset;
+
 		public GameObject() : this("New Game Object")
 		{
 		}
@@ -22,17 +25,31 @@ namespace UnityEngine
 		{
 		}
 
-		public GameObject(string _name, params Type[] _components)
+		public GameObject(string _name, params Type[] _components) : this(_name, false, null, _components)
+		{
+		}
+
+		internal GameObject(string _name, bool _asset, Transform _parent, Type[] _components)
 		{
 			name = _name;
+			m_asset = _asset;
 			Runtime.Register(this);
 			bool rect = _components != null && _components.Any(c => typeof(RectTransform).IsAssignableFrom(c));
 			m_transform = rect ? new RectTransform() : new Transform();
 			m_transform.m_gameObject = this;
 			m_components.Add(m_transform);
 			Runtime.Register(m_transform);
-			SceneData = SceneManager.ActiveSceneData;
-			AddToSceneRoots();
+			if (_parent is not null)
+			{
+				m_transform.m_parent = _parent;
+				_parent.m_children.Add(m_transform);
+				SceneData = _parent.gameObject.SceneData;
+			}
+			else if (!_asset)
+			{
+				SceneData = SceneManager.ActiveSceneData;
+				AddToSceneRoots();
+			}
 			if (_components != null)
 			{
 				foreach (Type type in _components)
@@ -79,7 +96,7 @@ namespace UnityEngine
 			{
 				for (Transform t = m_transform; t is not null; t = t.m_parent)
 				{
-					if (!t.m_gameObject.m_activeSelf)
+					if (!t.m_gameObject.m_activeSelf || t.m_gameObject.m_asset)
 					{
 						return false;
 					}
@@ -88,14 +105,14 @@ namespace UnityEngine
 			}
 		}
 
-		public void SetActive(bool _value)
+		public void SetActive(bool value)
 		{
-			if (m_activeSelf == _value || m_destroyed)
+			if (m_activeSelf == value || m_destroyed)
 			{
 				return;
 			}
 			bool wasActive = activeInHierarchy;
-			m_activeSelf = _value;
+			m_activeSelf = value;
 			bool nowActive = activeInHierarchy;
 			if (wasActive != nowActive)
 			{
