@@ -78,6 +78,11 @@ namespace UnityEngine
 			Debug.Log("Application.OpenURL: " + _url);
 		}
 
+		internal static void Reset()
+		{
+			QuitRequested = false;
+		}
+
 		internal static void RaiseLogMessage(string _condition, string _stackTrace, LogType _type)
 		{
 			LogCallback handlers = logMessageReceived;

@@ -72,7 +72,7 @@ namespace UnityEngine
 			}
 		}
 
-		// For tests: destroys every object and resets Time, Input, the scenes and PlayerPrefs' memory (the hooks stay run).
+		// For tests: destroys every object and resets Time, Input, the scenes, PlayerPrefs' memory and the quit request (the hooks stay run).
 		public static void Reset()
 		{
 			Runtime.Reset();
@@ -80,6 +80,7 @@ namespace UnityEngine
 			Time.Reset();
 			Input.Reset();
 			PlayerPrefs.Reload();
+			Application.Reset();
 		}
 	}
 }

@@ -91,11 +91,29 @@ namespace UnityEngine
 		// The parent's rect in its own space; a RectTransform without a RectTransform parent measures from nothing.
 		private Rect ParentRect => m_parent is RectTransform parentRect ? parentRect.rect : new Rect(0f, 0f, 0f, 0f);
 
+		// A screen-space Canvas at the root: Unity sizes it to the screen and centres it there.
+		private bool IsScreenCanvas
+		{
+			get
+			{
+				if (m_parent is RectTransform || m_gameObject is null)
+				{
+					return false;
+				}
+				Canvas canvas = m_gameObject.GetComponent<Canvas>();
+				return canvas is not null && canvas.renderMode != RenderMode.WorldSpace;
+			}
+		}
+
 		// The rect in local space: the anchors' span of the parent's size plus sizeDelta, placed around the pivot.
 		public Rect rect
 		{
 			get
 			{
+				if (IsScreenCanvas)
+				{
+					return new Rect(-Screen.width * 0.5f, -Screen.height * 0.5f, Screen.width, Screen.height);
+				}
 				Rect parent = ParentRect;
 				Vector2 size = Vector2.Scale(parent.size, m_anchorMax - m_anchorMin) + m_sizeDelta;
 				return new Rect(-m_pivot.x * size.x, -m_pivot.y * size.y, size.x, size.y);
@@ -117,6 +135,10 @@ namespace UnityEngine
 
 		internal override Vector3 GetLocalPosition()
 		{
+			if (IsScreenCanvas)
+			{
+				return new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, m_localPosition.z);
+			}
 			Vector2 reference = AnchorReference;
 			return new Vector3(reference.x + m_anchoredPosition.x, reference.y + m_anchoredPosition.y, m_localPosition.z);
 		}
