@@ -5,9 +5,6 @@ namespace Spine.Unity
 {
 	public class SkeletonAnimation : SkeletonRenderer, IAnimationStateComponent
 	{
-		[System.NonSerialized]
-		public AnimationState state;
-
 		[SerializeField]
 		protected string _animationName;
 
@@ -15,12 +12,14 @@ namespace Spine.Unity
 
 		public float timeScale = 1f;
 
+		public AnimationState state => runtime.state;
+
 		public AnimationState AnimationState
 		{
 			get
 			{
 				Initialize(false);
-				return state;
+				return runtime.state;
 			}
 		}
 
@@ -58,20 +57,19 @@ namespace Spine.Unity
 				return;
 
 			base.Initialize(overwrite);
-			state = null;
 			if (!valid)
 				return;
 
-			state = new AnimationState(new AnimationStateData(Skeleton.Data));
+			runtime.state = new AnimationState(new AnimationStateData(runtime.skeleton.Data));
 			if (!string.IsNullOrEmpty(_animationName))
-				state.SetAnimation(0, _animationName, loop);
+				runtime.state.SetAnimation(0, _animationName, loop);
 		}
 
 		public virtual void Update()
 		{
-			if (!valid || state == null)
+			if (!valid)
 				return;
-			state.Update(Time.deltaTime * timeScale);
+			runtime.state.Update(Time.deltaTime * timeScale);
 		}
 	}
 }

@@ -5,6 +5,15 @@ namespace Spine.Unity
 {
 	public class SkeletonGraphic : MonoBehaviour, ISkeletonComponent, IAnimationStateComponent
 	{
+		// What the component builds at run time. Readonly, so that a copy made by Instantiate builds its own, as in Unity.
+		private sealed class RuntimeData
+		{
+			public Skeleton skeleton;
+			public AnimationState state;
+		}
+
+		private readonly RuntimeData runtime = new RuntimeData();
+
 		public SkeletonDataAsset skeletonDataAsset;
 
 		public string startingAnimation;
@@ -17,20 +26,18 @@ namespace Spine.Unity
 
 		public Color color = Color.white;
 
-		private Skeleton skeleton;
-
-		private AnimationState state;
+		public Texture OverrideTexture { get; set; }
 
 		public SkeletonDataAsset SkeletonDataAsset => skeletonDataAsset;
 
-		public bool IsValid => skeleton != null;
+		public bool IsValid => runtime.skeleton != null;
 
 		public Skeleton Skeleton
 		{
 			get
 			{
 				Initialize(false);
-				return skeleton;
+				return runtime.skeleton;
 			}
 		}
 
@@ -39,11 +46,9 @@ namespace Spine.Unity
 			get
 			{
 				Initialize(false);
-				return state;
+				return runtime.state;
 			}
 		}
-
-		public Texture OverrideTexture { get; set; }
 
 		public virtual void Awake()
 		{
@@ -55,8 +60,8 @@ namespace Spine.Unity
 			if (IsValid && !overwrite)
 				return;
 
-			skeleton = null;
-			state = null;
+			runtime.skeleton = null;
+			runtime.state = null;
 			if (skeletonDataAsset == null)
 				return;
 
@@ -64,17 +69,17 @@ namespace Spine.Unity
 			if (data == null)
 				return;
 
-			skeleton = new Skeleton(data);
-			state = new AnimationState(new AnimationStateData(data));
+			runtime.skeleton = new Skeleton(data);
+			runtime.state = new AnimationState(new AnimationStateData(data));
 			if (!string.IsNullOrEmpty(startingAnimation))
-				state.SetAnimation(0, startingAnimation, startingLoop);
+				runtime.state.SetAnimation(0, startingAnimation, startingLoop);
 		}
 
 		public virtual void Update()
 		{
 			if (freeze || !IsValid)
 				return;
-			state.Update(Time.deltaTime * timeScale);
+			runtime.state.Update(Time.deltaTime * timeScale);
 		}
 	}
 }

@@ -6,14 +6,21 @@ namespace Spine.Unity
 {
 	public class SkeletonRenderer : MonoBehaviour, ISkeletonComponent
 	{
-		public SkeletonDataAsset skeletonDataAsset;
+		// What the component builds at run time. Readonly, so that a copy made by Instantiate builds its own, as in Unity.
+		protected sealed class RuntimeData
+		{
+			public bool valid;
+			public Skeleton skeleton;
+			public AnimationState state;
+		}
 
-		[System.NonSerialized]
-		public bool valid;
-
-		private Skeleton skeleton;
+		protected readonly RuntimeData runtime = new RuntimeData();
 
 		private readonly Dictionary<Material, Material> customMaterialOverride = new Dictionary<Material, Material>();
+
+		public SkeletonDataAsset skeletonDataAsset;
+
+		public bool valid => runtime.valid;
 
 		public SkeletonDataAsset SkeletonDataAsset => skeletonDataAsset;
 
@@ -22,7 +29,7 @@ namespace Spine.Unity
 			get
 			{
 				Initialize(false);
-				return skeleton;
+				return runtime.skeleton;
 			}
 		}
 
@@ -36,11 +43,12 @@ namespace Spine.Unity
 		// Builds the skeleton from the data asset; does nothing when already valid, unless overwrite is true.
 		public virtual void Initialize(bool overwrite)
 		{
-			if (valid && !overwrite)
+			if (runtime.valid && !overwrite)
 				return;
 
-			valid = false;
-			skeleton = null;
+			runtime.valid = false;
+			runtime.skeleton = null;
+			runtime.state = null;
 			if (skeletonDataAsset == null)
 				return;
 
@@ -48,8 +56,8 @@ namespace Spine.Unity
 			if (data == null)
 				return;
 
-			skeleton = new Skeleton(data);
-			valid = true;
+			runtime.skeleton = new Skeleton(data);
+			runtime.valid = true;
 		}
 	}
 }
