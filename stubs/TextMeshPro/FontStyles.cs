@@ -1,0 +1,18 @@
+// Stand-in for TextMeshPro's FontStyles, written from this project's calls.
+using System;
+
+namespace TMPro
+{
+    [Flags]
+    public enum FontStyles
+    {
+        Normal = 0,
+        Bold = 1,
+        Italic = 2,
+        Underline = 4,
+        LowerCase = 8,
+        UpperCase = 16,
+        SmallCaps = 32,
+        Strikethrough = 64
+    }
+}

@@ -1,0 +1,39 @@
+// Stand-in for Unity's UIBehaviour, written from this project's calls.
+namespace UnityEngine.EventSystems
+{
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        protected UIBehaviour()
+        {
+        }
+
+        protected virtual void Awake()
+        {
+        }
+
+        protected virtual void OnEnable()
+        {
+        }
+
+        protected virtual void Start()
+        {
+        }
+
+        protected virtual void OnDisable()
+        {
+        }
+
+        protected virtual void OnDestroy()
+        {
+        }
+
+        public virtual bool IsActive()
+        {
+            return isActiveAndEnabled;
+        }
+
+        protected virtual void OnRectTransformDimensionsChange()
+        {
+        }
+    }
+}
