@@ -149,10 +149,12 @@ namespace UnityEngine.EventSystems
             return clicked;
         }
 
+        // The mouse of the Input stand-in follows the pointer, for the game code that reads Input.mousePosition.
         private void MovePointer(GameObject target, PointerEventData eventData)
         {
             m_PointerPosition = eventData.position;
             m_PointerTarget = target;
+            Input.MoveMouse(eventData.position);
 
             var entered = new List<GameObject>();
             for (Transform t = target != null ? target.transform : null; t != null; t = t.parent)
