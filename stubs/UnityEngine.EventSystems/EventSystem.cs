@@ -33,6 +33,12 @@ namespace UnityEngine.EventSystems
             }
         }
 
+        // Where the stand-in pointer is, in screen pixels.
+        internal Vector2 pointerPosition
+        {
+            get { return m_PointerPosition; }
+        }
+
         public GameObject currentSelectedGameObject
         {
             get { return m_CurrentSelected; }
@@ -106,15 +112,25 @@ namespace UnityEngine.EventSystems
             if (target == null || GraphicRaycaster.IgnoresRaycasts(target))
                 return false;
             var eventData = new PointerEventData(this) { position = ScreenPositionOf(target), button = button };
-            return Press(target, eventData);
+            Press(target, eventData);
+            return Release(eventData);
         }
 
         // STAND-IN ONLY: a click of the button at a screen point, on the nearest UI object there.
         public bool Click(Vector2 screenPosition, PointerEventData.InputButton button = PointerEventData.InputButton.Left)
         {
+            PointerEventData eventData = PressAt(screenPosition, button);
+            return Release(eventData);
+        }
+
+        // The button goes down at the screen point, over the nearest UI object there (if any).
+        internal PointerEventData PressAt(Vector2 screenPosition, PointerEventData.InputButton button)
+        {
             var eventData = new PointerEventData(this) { position = screenPosition, button = button };
             GameObject target = TopmostAt(eventData);
-            return target != null && Press(target, eventData);
+            if (target != null)
+                Press(target, eventData);
+            return eventData;
         }
 
         private GameObject TopmostAt(PointerEventData eventData)
@@ -125,23 +141,34 @@ namespace UnityEngine.EventSystems
             return results.Count > 0 ? results[0].gameObject : null;
         }
 
-        private bool Press(GameObject target, PointerEventData eventData)
+        // The pointer moves onto the target and pointer down goes to the first object up from it that handles
+        // it (or else that handles the click): that object is the pressed one.
+        private void Press(GameObject target, PointerEventData eventData)
         {
             MovePointer(target, eventData);
             eventData.pointerCurrentRaycast = new RaycastResult { gameObject = target, screenPosition = eventData.position };
             eventData.clickCount = 1;
 
             GameObject pressed = ExecuteEvents.ExecuteHierarchy(target, eventData, ExecuteEvents.pointerDownHandler);
-            GameObject clickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
             if (pressed == null)
-                pressed = clickHandler;
+                pressed = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
             eventData.rawPointerPress = target;
             eventData.pointerPress = pressed;
+        }
+
+        // The button comes up: pointer up goes to the pressed object, then the click if the pressed object is
+        // the one that handles clicks where the button went down. Returns whether a click handler was called.
+        internal bool Release(PointerEventData eventData)
+        {
+            GameObject pressed = eventData.pointerPress;
+            GameObject target = eventData.rawPointerPress;
+            if (target == null)
+                return false;
 
             ExecuteEvents.Execute(pressed, eventData, ExecuteEvents.pointerUpHandler);
 
             bool clicked = false;
-            if (pressed != null && pressed == clickHandler)
+            if (pressed != null && pressed == ExecuteEvents.GetEventHandler<IPointerClickHandler>(target))
                 clicked = ExecuteEvents.Execute(pressed, eventData, ExecuteEvents.pointerClickHandler);
 
             eventData.pointerPress = null;
