@@ -1,4 +1,4 @@
-// Stand-in for DOTween's UI module (shortcuts on RectTransform), written from this project's calls.
+// Stand-in for DOTween's UI module (shortcuts on CanvasGroup and RectTransform), written from this project's calls.
 using DG.Tweening.Core;
 using UnityEngine;
 
@@ -7,6 +7,13 @@ namespace DG.Tweening
 	/// <summary>Tweens of the UI components' properties; the game also calls them as static methods.</summary>
 	public static partial class DOTweenModuleUI
 	{
+		// CanvasGroup
+
+		public static TweenerCore<float> DOFade(this CanvasGroup target, float endValue, float duration)
+		{
+			return DOTween.To(() => target.alpha, x => target.alpha = x, endValue, duration).Targeting(target);
+		}
+
 		// RectTransform
 
 		public static TweenerCore<Vector2> DOAnchorPos(this RectTransform target, Vector2 endValue, float duration, bool snapping = false)
