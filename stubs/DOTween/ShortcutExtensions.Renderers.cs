@@ -21,6 +21,17 @@ namespace DG.Tweening
 			return DOTween.To(() => target.GetFloat(property), x => target.SetFloat(property, x), endValue, duration).Targeting(target);
 		}
 
+		public static TweenerCore<Color> DOColor(this Material target, Color endValue, float duration)
+		{
+			return DOTween.To(() => target.color, x => target.color = x, endValue, duration).Targeting(target);
+		}
+
+		public static TweenerCore<Color> DOFade(this Material target, float endValue, float duration)
+		{
+			return DOTween.To(() => target.color, x => target.color = x, WithAlpha(target.color, endValue), duration)
+				.SetOptions(true).Targeting(target);
+		}
+
 		// SpriteRenderer
 
 		public static TweenerCore<Color> DOColor(this SpriteRenderer target, Color endValue, float duration)
