@@ -18,11 +18,6 @@ namespace DG.Tweening
 			return new TweenerCore<float>(getter, setter, endValue, duration, Values.Lerp, (a, b) => a + b);
 		}
 
-		public static TweenerCore<int> To(DOGetter<int> getter, DOSetter<int> setter, int endValue, float duration)
-		{
-			return new TweenerCore<int>(getter, setter, endValue, duration, Values.Lerp, (a, b) => a + b);
-		}
-
 		public static TweenerCore<Vector2> To(DOGetter<Vector2> getter, DOSetter<Vector2> setter, Vector2 endValue, float duration)
 		{
 			return new TweenerCore<Vector2>(getter, setter, endValue, duration, Values.Lerp, Values.Add);

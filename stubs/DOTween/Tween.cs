@@ -30,7 +30,8 @@ namespace DG.Tweening
 		internal TweenCallback onPlay;
 		internal TweenCallback onUpdate;
 		internal TweenCallback onStepComplete;
-		internal TweenCallback onComplete;
+		/// <summary>The callback set by OnComplete; the game reads and calls it directly.</summary>
+		public TweenCallback onComplete;
 		internal TweenCallback onKill;
 
 		internal bool active = true;

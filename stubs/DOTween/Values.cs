@@ -18,11 +18,6 @@ namespace DG.Tweening
 			return a + (b - a) * t;
 		}
 
-		public static int Lerp(int a, int b, float t)
-		{
-			return (int)Math.Round(a + (b - a) * (double)t);
-		}
-
 		public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
 		{
 			return new Vector2(Lerp(a.x, b.x, t), Lerp(a.y, b.y, t));
