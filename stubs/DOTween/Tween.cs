@@ -99,6 +99,11 @@ namespace DG.Tweening
 				return;
 			}
 			deltaTime *= timeScale;
+			if (deltaTime <= 0f && started)
+			{
+				// A frame with no time (Time.timeScale at 0) changes nothing.
+				return;
+			}
 			if (!playFired)
 			{
 				playFired = true;
