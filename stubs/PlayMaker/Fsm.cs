@@ -120,9 +120,15 @@ namespace HutongGames.PlayMaker
 			Event(FsmEvent.GetFsmEvent(_eventName));
 		}
 
+		/// <summary>Sends the event named after the enum value (the game sends its controllers' events as enums).</summary>
+		public void Event(Enum _event)
+		{
+			Event(_event.ToString());
+		}
+
 		public void Event(FsmEvent _fsmEvent)
 		{
-			if (_fsmEvent == null)
+			if (_fsmEvent == null || States.Length == 0)
 				return;
 
 			queue.Enqueue(new QueuedEvent { fsmEvent = _fsmEvent });
