@@ -15,7 +15,7 @@ namespace CryingSuns
 		public bool usesRegex = false;
 		public int priority=0;
 
-		public FsmListenerMethodAttribute(string _stateOrPattern, FsmListenerPhase _phases)
+		public FsmListenerMethodAttribute(string _stateOrPattern, FsmListenerPhase _phases = FsmListenerPhase.OnEntered)
 		{
 			stateOrPattern = _stateOrPattern;
 			phases = _phases;
