@@ -1,7 +1,6 @@
 // Stand-in for the FSM graphs that Unity's scenes hold for PlayMaker; reads them from the game's JSON data.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -18,17 +17,10 @@ namespace HutongGames.PlayMaker
 	/// </summary>
 	public static class FsmGraph
 	{
-		private static readonly Dictionary<string, string> cache = new Dictionary<string, string>();
-
-		/// <summary>The folder of the graph files: Resources/Fsm beside the program.</summary>
-		public static string Folder
-		{
-			get { return Path.Combine(AppContext.BaseDirectory, "Resources", "Fsm"); }
-		}
-
+		/// <summary>The resource path of the graph of that name: Resources/Fsm/&lt;name&gt;.json of the game's data.</summary>
 		public static string PathOf(string _name)
 		{
-			return Path.Combine(Folder, _name + ".json");
+			return "Fsm/" + _name;
 		}
 
 		/// <summary>The JSON text of the graph of that name, or null when there is none.</summary>
@@ -37,17 +29,8 @@ namespace HutongGames.PlayMaker
 			if (string.IsNullOrEmpty(_name))
 				return null;
 
-			lock (cache)
-			{
-				string json;
-				if (!cache.TryGetValue(_name, out json))
-				{
-					string path = PathOf(_name);
-					json = File.Exists(path) ? File.ReadAllText(path) : null;
-					cache[_name] = json;
-				}
-				return json;
-			}
+			TextAsset asset = Resources.Load<TextAsset>(PathOf(_name));
+			return asset != null ? asset.text : null;
 		}
 
 		public static void Apply(Fsm _fsm, string _json)

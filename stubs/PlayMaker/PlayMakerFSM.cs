@@ -77,7 +77,7 @@ public class PlayMakerFSM : MonoBehaviour
 	{
 		string json = FsmGraph.Read(_graphName);
 		if (json == null)
-			throw new FileNotFoundException("No FSM graph named '" + _graphName + "'", FsmGraph.PathOf(_graphName));
+			throw new FileNotFoundException("No FSM graph named '" + _graphName + "' (Resources/" + FsmGraph.PathOf(_graphName) + ".json)");
 
 		graphName = _graphName;
 		EnsureFsm();
