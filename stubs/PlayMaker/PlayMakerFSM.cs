@@ -136,6 +136,8 @@ public class PlayMakerFSM : MonoBehaviour
 		EnsureFsm();
 		if (!graphLoaded)
 			TryLoadGraph(false);
+		if (!graphLoaded && !string.IsNullOrEmpty(graphName))
+			Debug.LogWarning("PlayMakerFSM on '" + gameObject.name + "': no graph Resources/" + FsmGraph.PathOf(graphName) + ".json");
 	}
 
 	private void Start()
