@@ -21,8 +21,10 @@ public class PlayMakerFSM : MonoBehaviour
 	private Fsm fsm;
 	[NonSerialized]
 	private bool graphLoaded;
-	[NonSerialized]
+	[SerializeField]
 	private string fsmName = "FSM";
+	[NonSerialized]
+	private bool started;
 
 	public Fsm Fsm
 	{
@@ -85,9 +87,6 @@ public class PlayMakerFSM : MonoBehaviour
 			fsm.Name = _graphName;
 		Load(json);
 	}
-
-	[NonSerialized]
-	private bool started;
 
 	private void EnsureFsm()
 	{
