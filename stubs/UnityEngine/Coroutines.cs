@@ -44,10 +44,6 @@ namespace UnityEngine
 	{
 	}
 
-	public sealed class WaitForFixedUpdate : YieldInstruction
-	{
-	}
-
 	// A yield that keeps its coroutine waiting while keepWaiting is true.
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
@@ -132,8 +128,6 @@ namespace UnityEngine
 		public bool isDone { get; internal set; }
 
 		public float progress { get; internal set; }
-
-		public int priority { get; set; }
 
 		public bool allowSceneActivation
 		{

@@ -33,10 +33,6 @@ namespace UnityEngine
 
 		public static bool GetMouseButtonUp(int _button) => GetKeyUp(Button(_button));
 
-		public static bool anyKey => s_held.Count > 0;
-
-		public static bool anyKeyDown => s_down.Count > 0;
-
 		public static Vector3 mousePosition => s_mousePosition;
 
 		public static Vector2 mouseScrollDelta => s_scroll;

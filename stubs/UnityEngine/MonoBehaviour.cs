@@ -7,8 +7,6 @@ namespace UnityEngine
 	{
 		internal bool m_started;
 
-		public bool useGUILayout { get; set; } = true;
-
 		public Coroutine StartCoroutine(IEnumerator _routine) => Runtime.StartCoroutine(this, _routine, null);
 
 		public Coroutine StartCoroutine(string _methodName) => StartCoroutine(_methodName, null);

@@ -38,11 +38,9 @@ namespace UnityEngine.SceneManagement
 
 		public string name => m_data?.m_name;
 
-		public int handle => m_data?.m_handle ?? 0;
+		internal int handle => m_data?.m_handle ?? 0;
 
 		public bool isLoaded => m_data != null && m_data.m_loaded;
-
-		public int rootCount => m_data?.m_roots.Count(g => !g.m_destroyed) ?? 0;
 
 		public bool IsValid() => m_data != null;
 
@@ -69,10 +67,6 @@ namespace UnityEngine.SceneManagement
 
 		public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
-		public static event UnityEngine.Events.UnityAction<Scene> sceneUnloaded;
-
-		public static event UnityEngine.Events.UnityAction<Scene, Scene> activeSceneChanged;
-
 		internal static SceneData ActiveSceneData
 		{
 			get
@@ -88,35 +82,7 @@ namespace UnityEngine.SceneManagement
 
 		internal static SceneData DontDestroyOnLoadScene => s_dontDestroyOnLoad ??= new SceneData("DontDestroyOnLoad");
 
-		public static int sceneCount
-		{
-			get
-			{
-				_ = ActiveSceneData;
-				return s_loaded.Count;
-			}
-		}
-
 		public static Scene GetActiveScene() => new Scene(ActiveSceneData);
-
-		public static bool SetActiveScene(Scene _scene)
-		{
-			SceneData data = s_loaded.FirstOrDefault(s => new Scene(s) == _scene);
-			if (data == null)
-			{
-				return false;
-			}
-			Scene previous = GetActiveScene();
-			s_active = data;
-			activeSceneChanged?.Invoke(previous, _scene);
-			return true;
-		}
-
-		public static Scene GetSceneAt(int _index)
-		{
-			_ = ActiveSceneData;
-			return new Scene(s_loaded[_index]);
-		}
 
 		public static Scene GetSceneByName(string _name)
 		{
@@ -135,21 +101,6 @@ namespace UnityEngine.SceneManagement
 		{
 			AsyncOperation operation = new AsyncOperation();
 			operation.m_finish = () => LoadNow(_sceneName, _mode);
-			Runtime.AddOperation(operation);
-			return operation;
-		}
-
-		public static AsyncOperation UnloadSceneAsync(string _sceneName)
-		{
-			AsyncOperation operation = new AsyncOperation();
-			operation.m_finish = () =>
-			{
-				SceneData data = s_loaded.FirstOrDefault(s => s.m_name == _sceneName);
-				if (data != null)
-				{
-					Unload(data);
-				}
-			};
 			Runtime.AddOperation(operation);
 			return operation;
 		}
@@ -195,10 +146,6 @@ namespace UnityEngine.SceneManagement
 				Debug.LogWarning("Scene '" + _sceneName + "' has no builder registered: it is loaded empty.");
 			}
 			sceneLoaded?.Invoke(new Scene(data), _mode);
-			if (_mode == LoadSceneMode.Single && previousActive != data)
-			{
-				activeSceneChanged?.Invoke(new Scene(previousActive), new Scene(data));
-			}
 		}
 
 		private static void Unload(SceneData _data)
@@ -213,7 +160,6 @@ namespace UnityEngine.SceneManagement
 			{
 				s_active = s_loaded.FirstOrDefault();
 			}
-			sceneUnloaded?.Invoke(new Scene(_data));
 		}
 
 		internal static void Reset()

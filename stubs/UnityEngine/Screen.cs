@@ -39,8 +39,6 @@ namespace UnityEngine
 
 		public static int height => s_height;
 
-		public static float dpi => 96f;
-
 		// The display's own mode: the largest one offered.
 		public static Resolution currentResolution => s_resolutions[s_resolutions.Length - 1];
 

@@ -19,8 +19,6 @@ namespace UnityEngine
 
 		public static int frameCount { get; private set; }
 
-		public static float fixedDeltaTime { get; set; } = 0.02f;
-
 		public static float timeScale
 		{
 			get => s_timeScale;
@@ -46,7 +44,6 @@ namespace UnityEngine
 			unscaledTime = 0f;
 			realtimeSinceStartup = 0f;
 			frameCount = 0;
-			fixedDeltaTime = 0.02f;
 		}
 	}
 }

@@ -270,8 +270,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void Translate(float _x, float _y, float _z) => Translate(new Vector3(_x, _y, _z), Space.Self);
-
 		public void Rotate(Vector3 _eulers) => Rotate(_eulers, Space.Self);
 
 		public void Rotate(Vector3 _eulers, Space _relativeTo)
