@@ -1,54 +1,33 @@
-// Stand-in for Unity's RectOffset (the four insets of a layout's padding), written from this project's calls.
-using System;
-
+// Stand-in for Unity's RectOffset (the padding of the UI layout groups), written from this project's calls.
 namespace UnityEngine
 {
-	[Serializable]
-	public class RectOffset
-	{
-		[SerializeField] private int m_Left;
-		[SerializeField] private int m_Right;
-		[SerializeField] private int m_Top;
-		[SerializeField] private int m_Bottom;
+    public class RectOffset
+    {
+        public RectOffset()
+        {
+        }
 
-		public RectOffset()
-		{
-		}
+        public RectOffset(int left, int right, int top, int bottom)
+        {
+            this.left = left;
+            this.right = right;
+            this.top = top;
+            this.bottom = bottom;
+        }
 
-		public RectOffset(int _left, int _right, int _top, int _bottom)
-		{
-			m_Left = _left;
-			m_Right = _right;
-			m_Top = _top;
-			m_Bottom = _bottom;
-		}
+        public int left { get; set; }
+        public int right { get; set; }
+        public int top { get; set; }
+        public int bottom { get; set; }
 
-		public int left
-		{
-			get => m_Left;
-			set => m_Left = value;
-		}
+        public int horizontal
+        {
+            get { return left + right; }
+        }
 
-		public int right
-		{
-			get => m_Right;
-			set => m_Right = value;
-		}
-
-		public int top
-		{
-			get => m_Top;
-			set => m_Top = value;
-		}
-
-		public int bottom
-		{
-			get => m_Bottom;
-			set => m_Bottom = value;
-		}
-
-		public int horizontal => m_Left + m_Right;
-
-		public int vertical => m_Top + m_Bottom;
-	}
+        public int vertical
+        {
+            get { return top + bottom; }
+        }
+    }
 }
