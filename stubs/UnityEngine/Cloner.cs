@@ -126,7 +126,7 @@ namespace UnityEngine
 		}
 
 		// The fields Unity would serialize (public or [SerializeField], not [NonSerialized]) down to Object;
-		// the stand-ins' own holders keep every field.
+		// the stand-ins' own holders keep every field but the readonly and [NonSerialized] ones.
 		private static FieldInfo[] FieldsOf(Type _type)
 		{
 			lock (s_fields)
@@ -141,7 +141,7 @@ namespace UnityEngine
 					bool holder = t.Assembly == typeof(Object).Assembly;
 					foreach (FieldInfo f in t.GetFields(InstanceFields))
 					{
-						if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized && !holder)
+						if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized)
 						{
 							continue;
 						}
