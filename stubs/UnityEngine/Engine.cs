@@ -20,9 +20,9 @@ namespace UnityEngine
 
 		// Runs the [RuntimeInitializeOnLoadMethod] hooks of the given assemblies, once per assembly for the process:
 		// the before-scene kinds first, then the AfterSceneLoad ones.
-		public static void Start(params Assembly[] _assemblies)
+		public static void Start(params Assembly[] assemblies)
 		{
-			MethodInfo[] hooks = (_assemblies ?? Array.Empty<Assembly>())
+			MethodInfo[] hooks = (assemblies ?? Array.Empty<Assembly>())
 				.Where(a => a != null && s_started.Add(a))
 				.SelectMany(a => SafeTypes(a))
 				.SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -53,22 +53,22 @@ namespace UnityEngine
 		// A prefab, as Unity keeps them among its assets: in no scene, never active in the hierarchy (so its behaviours
 		// get no Awake, Start or Update and Find does not see them), ready for Object.Instantiate, whose copy lives.
 		// With a parent (a prefab's own object), the object is placed under it before its components are added.
-		public static GameObject CreatePrefab(string _name, params Type[] _components) => new GameObject(_name, true, null, _components);
+		public static GameObject CreatePrefab(string name, params Type[] components) => new GameObject(name, true, null, components);
 
-		public static GameObject CreatePrefab(string _name, Transform _parent, params Type[] _components) => new GameObject(_name, false, _parent, _components);
+		public static GameObject CreatePrefab(string name, Transform parent, params Type[] components) => new GameObject(name, false, parent, components);
 
 		// One frame: Start of new behaviours, Update, Invoke and coroutines, Ticking, LateUpdate,
 		// end-of-frame coroutines, then the deferred Destroy calls.
-		public static void Step(float _deltaTime = 1f / 60f)
+		public static void Step(float deltaTime = 1f / 60f)
 		{
-			Runtime.Frame(_deltaTime, Ticking);
+			Runtime.Frame(deltaTime, Ticking);
 		}
 
-		public static void Run(int _frames, float _deltaTime = 1f / 60f)
+		public static void Run(int frames, float deltaTime = 1f / 60f)
 		{
-			for (int i = 0; i < _frames; i++)
+			for (int i = 0; i < frames; i++)
 			{
-				Step(_deltaTime);
+				Step(deltaTime);
 			}
 		}
 
