@@ -71,8 +71,6 @@ namespace UnityEngine
 
 		public static void Log(object _message, Object _context) => Log(_message);
 
-		public static void LogFormat(string _format, params object[] _args) => Log(string.Format(_format, _args));
-
 		public static void LogWarning(object _message) => Write(LogType.Warning, Text(_message), null);
 
 		public static void LogWarning(object _message, Object _context) => LogWarning(_message);

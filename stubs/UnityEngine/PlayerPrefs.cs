@@ -55,15 +55,11 @@ namespace UnityEngine
 
 		public static void SetString(string _key, string _value) => Set(_key, "s", _value ?? "");
 
-		public static int GetInt(string _key) => GetInt(_key, 0);
-
 		public static int GetInt(string _key, int _defaultValue)
 		{
 			Entry e = Get(_key, "i");
 			return e != null ? int.Parse(e.Value, CultureInfo.InvariantCulture) : _defaultValue;
 		}
-
-		public static float GetFloat(string _key) => GetFloat(_key, 0f);
 
 		public static float GetFloat(string _key, float _defaultValue)
 		{
@@ -82,8 +78,6 @@ namespace UnityEngine
 		public static bool HasKey(string _key) => Entries.ContainsKey(_key);
 
 		public static void DeleteKey(string _key) => Entries.Remove(_key);
-
-		public static void DeleteAll() => Entries.Clear();
 
 		public static void Save()
 		{
