@@ -5,6 +5,5 @@ namespace UnityEngine
 	public class AnimationClip : Object
 	{
 		public float length { get; set; }
-		public float frameRate { get; set; } = 60f;
 	}
 }

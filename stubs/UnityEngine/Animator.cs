@@ -5,7 +5,7 @@ using System.Text;
 namespace UnityEngine
 {
 	// An Animator without a state graph: it is in the state it was last told to play, per layer, and holds
-	// its parameters. Nothing moves on by itself: no transitions, and normalizedTime stays where Play put it.
+	// its trigger and bool parameters. Nothing moves on by itself: no transitions, and normalizedTime stays where Play put it.
 	public class Animator : Behaviour
 	{
 		private const string BaseLayerName = "Base Layer";
@@ -19,15 +19,13 @@ namespace UnityEngine
 		}
 
 		private readonly Dictionary<int, LayerState> m_Layers = new Dictionary<int, LayerState>();
-		private readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
-		private readonly Dictionary<int, int> m_Ints = new Dictionary<int, int>();
 		private readonly Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
 
 		public float speed { get; set; } = 1f;
 		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
 		// CRC-32 (IEEE) of the UTF-8 name: one stable hash per name.
-		public static int StringToHash(string name)
+		internal static int StringToHash(string name)
 		{
 			if (string.IsNullOrEmpty(name)) return 0;
 			uint crc = 0xFFFFFFFFu;
@@ -39,7 +37,6 @@ namespace UnityEngine
 			return (int)~crc;
 		}
 
-		public void Play(string stateName) => Play(stateName, -1, float.NegativeInfinity);
 		public void Play(string stateName, int layer) => Play(stateName, layer, float.NegativeInfinity);
 
 		// stateName is a short name ("Idle") or a path ("Base Layer.Idle"); layer -1 is the first layer;
@@ -60,8 +57,6 @@ namespace UnityEngine
 			m_Layers[layer < 0 ? 0 : layer] = state;
 		}
 
-		public void Play(int stateNameHash) => Play(stateNameHash, -1, float.NegativeInfinity);
-		public void Play(int stateNameHash, int layer) => Play(stateNameHash, layer, float.NegativeInfinity);
 
 		// A state given by the hash of its short name or of its full path: it answers to both.
 		// The state the layer is in keeps its names when it is played again by either hash.
@@ -80,19 +75,17 @@ namespace UnityEngine
 		{
 			if (!m_Layers.TryGetValue(layerIndex, out LayerState state)) return default;
 			AnimationClip clip = ClipOf(state);
-			return new AnimatorStateInfo(state.fullPathHash, state.shortNameHash, state.normalizedTime, clip != null ? clip.length : 0f, speed);
+			return new AnimatorStateInfo(state.fullPathHash, state.shortNameHash, state.normalizedTime, clip != null ? clip.length : 0f);
 		}
 
 		// No transition is ever under way.
 		public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex) => default;
 
-		public bool IsInTransition(int layerIndex) => false;
-
 		public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
 		{
 			if (!m_Layers.TryGetValue(layerIndex, out LayerState state)) return new AnimatorClipInfo[0];
 			AnimationClip clip = ClipOf(state);
-			return clip != null ? new[] { new AnimatorClipInfo(clip, 1f) } : new AnimatorClipInfo[0];
+			return clip != null ? new[] { new AnimatorClipInfo(clip) } : new AnimatorClipInfo[0];
 		}
 
 		private AnimationClip ClipOf(LayerState state)
@@ -104,23 +97,7 @@ namespace UnityEngine
 		}
 
 		public void SetTrigger(string name) => m_Bools[StringToHash(name)] = true;
-		public void SetTrigger(int id) => m_Bools[id] = true;
-		public void ResetTrigger(string name) => m_Bools[StringToHash(name)] = false;
-		public void ResetTrigger(int id) => m_Bools[id] = false;
 
 		public void SetBool(string name, bool value) => m_Bools[StringToHash(name)] = value;
-		public void SetBool(int id, bool value) => m_Bools[id] = value;
-		public bool GetBool(string name) => m_Bools.TryGetValue(StringToHash(name), out bool v) && v;
-		public bool GetBool(int id) => m_Bools.TryGetValue(id, out bool v) && v;
-
-		public void SetFloat(string name, float value) => m_Floats[StringToHash(name)] = value;
-		public void SetFloat(int id, float value) => m_Floats[id] = value;
-		public float GetFloat(string name) => m_Floats.TryGetValue(StringToHash(name), out float v) ? v : 0f;
-		public float GetFloat(int id) => m_Floats.TryGetValue(id, out float v) ? v : 0f;
-
-		public void SetInteger(string name, int value) => m_Ints[StringToHash(name)] = value;
-		public void SetInteger(int id, int value) => m_Ints[id] = value;
-		public int GetInteger(string name) => m_Ints.TryGetValue(StringToHash(name), out int v) ? v : 0;
-		public int GetInteger(int id) => m_Ints.TryGetValue(id, out int v) ? v : 0;
 	}
 }

@@ -15,7 +15,6 @@ namespace UnityEngine
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5f;
 		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
 		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 		public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
@@ -31,12 +30,10 @@ namespace UnityEngine
 			set => m_Aspect = value;
 		}
 
-		public void ResetAspect() => m_Aspect = -1f;
-
 		private int TargetWidth => targetTexture != null ? targetTexture.width : Screen.width;
 		private int TargetHeight => targetTexture != null ? targetTexture.height : Screen.height;
 
-		public Rect pixelRect
+		private Rect pixelRect
 		{
 			get
 			{
@@ -73,7 +70,7 @@ namespace UnityEngine
 			}
 		}
 
-		public void Render() { }
+		// Nothing is rendered (the game's CameraTools renders through it).
 		public void RenderWithShader(Shader shader, string replacementTag) { }
 
 		// Copies the other camera's settings, and its place and layer, as Unity does.
@@ -84,7 +81,6 @@ namespace UnityEngine
 			orthographic = other.orthographic;
 			orthographicSize = other.orthographicSize;
 			nearClipPlane = other.nearClipPlane;
-			farClipPlane = other.farClipPlane;
 			rect = other.rect;
 			clearFlags = other.clearFlags;
 			backgroundColor = other.backgroundColor;
@@ -131,13 +127,13 @@ namespace UnityEngine
 			return transform.position + transform.rotation * local;
 		}
 
-		public Vector3 ViewportToScreenPoint(Vector3 position)
+		private Vector3 ViewportToScreenPoint(Vector3 position)
 		{
 			Rect p = pixelRect;
 			return new Vector3(p.x + position.x * p.width, p.y + position.y * p.height, position.z);
 		}
 
-		public Vector3 ScreenToViewportPoint(Vector3 position)
+		private Vector3 ScreenToViewportPoint(Vector3 position)
 		{
 			Rect p = pixelRect;
 			return new Vector3(p.width != 0f ? (position.x - p.x) / p.width : 0f, p.height != 0f ? (position.y - p.y) / p.height : 0f, position.z);
@@ -148,7 +144,7 @@ namespace UnityEngine
 		public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
 
 		// From the near plane through the screen point.
-		public Ray ViewportPointToRay(Vector3 position)
+		private Ray ViewportPointToRay(Vector3 position)
 		{
 			Vector3 origin = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
 			Vector3 direction = orthographic ? transform.rotation * Vector3.forward : origin - transform.position;

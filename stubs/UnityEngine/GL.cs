@@ -5,6 +5,5 @@ namespace UnityEngine
 	public static class GL
 	{
 		public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
-		public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor, float depth) { }
 	}
 }

@@ -4,8 +4,6 @@ namespace UnityEngine
 	// Where exposed references find the scene objects they name.
 	public interface IExposedPropertyTable
 	{
-		void SetReferenceValue(PropertyName id, Object value);
 		Object GetReferenceValue(PropertyName id, out bool idValid);
-		void ClearReferenceValue(PropertyName id);
 	}
 }

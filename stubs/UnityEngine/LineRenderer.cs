@@ -14,8 +14,6 @@ namespace UnityEngine
 		public float startWidth { get; set; } = 1f;
 		public float endWidth { get; set; } = 1f;
 		public float widthMultiplier { get; set; } = 1f;
-		public Color startColor { get; set; } = Color.white;
-		public Color endColor { get; set; } = Color.white;
 		public LineAlignment alignment { get; set; } = LineAlignment.View;
 
 		// Growing adds points at the origin, shrinking drops the last ones.
@@ -36,13 +34,6 @@ namespace UnityEngine
 		{
 			if (index < 0 || index >= m_Positions.Count) throw new ArgumentOutOfRangeException(nameof(index));
 			m_Positions[index] = position;
-		}
-
-		public int GetPositions(Vector3[] positions)
-		{
-			int n = Math.Min(positions.Length, m_Positions.Count);
-			for (int i = 0; i < n; i++) positions[i] = m_Positions[i];
-			return n;
 		}
 
 		// Sets the first positionCount points from the array.

@@ -9,8 +9,6 @@ namespace UnityEngine
 		private bool m_EmissionEnabled = true;
 
 		public bool isPlaying { get; private set; }
-		public bool isEmitting => isPlaying && m_EmissionEnabled;
-		public bool isStopped => !isPlaying;
 
 		// The emission settings; like Unity's module, a copy of it still writes to this system.
 		public struct EmissionModule
@@ -37,16 +35,10 @@ namespace UnityEngine
 			if (withChildren) foreach (ParticleSystem child in GetComponentsInChildren<ParticleSystem>()) child.isPlaying = true;
 		}
 
-		public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
-		public void Stop(bool withChildren) => Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
-
 		public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
 		{
 			isPlaying = false;
 			if (withChildren) foreach (ParticleSystem child in GetComponentsInChildren<ParticleSystem>()) child.isPlaying = false;
 		}
-
-		public void Clear() { }
-		public void Clear(bool withChildren) { }
 	}
 }

@@ -4,8 +4,8 @@ namespace UnityEngine
 	// The colour or depth part of a render texture, as handed to Graphics.SetRenderTarget.
 	public struct RenderBuffer
 	{
-		internal RenderTexture owner;
-		internal bool isDepth;
+		internal readonly RenderTexture owner;
+		internal readonly bool isDepth;
 
 		internal RenderBuffer(RenderTexture owner, bool isDepth) { this.owner = owner; this.isDepth = isDepth; }
 	}

@@ -8,7 +8,7 @@ namespace UnityEngine
 	{
 		private static readonly List<RenderTexture> s_FreeTemporaries = new List<RenderTexture>();
 
-		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
+		private bool m_Temporary;
 
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
 		{
@@ -23,21 +23,12 @@ namespace UnityEngine
 		public int depth { get; set; }
 		public RenderTextureFormat format { get; set; }
 		public bool enableRandomWrite { get; set; }
-		public int antiAliasing { get; set; } = 1;
-		public bool useMipMap { get; set; }
-		public bool IsCreated() => m_Created;
-		private bool m_Created;
-		private bool m_Temporary;
 
 		public RenderBuffer colorBuffer => new RenderBuffer(this, false);
 		public RenderBuffer depthBuffer => new RenderBuffer(this, true);
 
-		public bool Create() { m_Created = true; return true; }
-
-		public void Release() { m_Created = false; }
-
-		public static RenderTexture GetTemporary(int width, int height) => GetTemporary(width, height, 0, RenderTextureFormat.Default);
-		public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default);
+		// Frees what the GPU would hold: nothing here.
+		public void Release() { }
 
 		// A free temporary of the same description is handed back again, otherwise a new one is made.
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
@@ -53,7 +44,6 @@ namespace UnityEngine
 			}
 			RenderTexture created = new RenderTexture(width, height, depthBuffer, format);
 			created.m_Temporary = true;
-			created.Create();
 			return created;
 		}
 

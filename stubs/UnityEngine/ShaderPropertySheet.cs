@@ -3,29 +3,23 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	// Shader values by property id: floats, ints, colours, vectors, textures, matrices and arrays.
+	// Shader values by property id: numbers, colours and vectors, textures and arrays.
 	internal sealed class ShaderPropertySheet
 	{
 		internal readonly Dictionary<int, float> floats = new Dictionary<int, float>();
-		internal readonly Dictionary<int, int> ints = new Dictionary<int, int>();
 		internal readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
 		internal readonly Dictionary<int, Vector4> vectors = new Dictionary<int, Vector4>();
 		internal readonly Dictionary<int, Texture> textures = new Dictionary<int, Texture>();
-		internal readonly Dictionary<int, Matrix4x4> matrices = new Dictionary<int, Matrix4x4>();
 		internal readonly Dictionary<int, float[]> floatArrays = new Dictionary<int, float[]>();
 		internal readonly Dictionary<int, Vector4[]> vectorArrays = new Dictionary<int, Vector4[]>();
 
 		internal bool Has(int id)
-			=> floats.ContainsKey(id) || ints.ContainsKey(id) || colors.ContainsKey(id) || vectors.ContainsKey(id)
-			|| textures.ContainsKey(id) || matrices.ContainsKey(id) || floatArrays.ContainsKey(id) || vectorArrays.ContainsKey(id);
-
-		internal bool IsEmpty
-			=> floats.Count == 0 && ints.Count == 0 && colors.Count == 0 && vectors.Count == 0
-			&& textures.Count == 0 && matrices.Count == 0 && floatArrays.Count == 0 && vectorArrays.Count == 0;
+			=> floats.ContainsKey(id) || colors.ContainsKey(id) || vectors.ContainsKey(id)
+			|| textures.ContainsKey(id) || floatArrays.ContainsKey(id) || vectorArrays.ContainsKey(id);
 
 		// Unity keeps one numeric slot per property: an int set is read back as a float and the other way round.
-		internal void SetFloat(int id, float value) { floats[id] = value; ints.Remove(id); }
-		internal void SetInt(int id, int value) { floats[id] = value; ints.Remove(id); }
+		internal void SetFloat(int id, float value) => floats[id] = value;
+		internal void SetInt(int id, int value) => floats[id] = value;
 		internal float GetFloat(int id) => floats.TryGetValue(id, out float f) ? f : 0f;
 		internal int GetInt(int id) => (int)GetFloat(id);
 
@@ -36,23 +30,20 @@ namespace UnityEngine
 		internal Vector4 GetVector(int id) => vectors.TryGetValue(id, out Vector4 v) ? v : colors.TryGetValue(id, out Color c) ? (Vector4)c : Vector4.zero;
 
 		internal Texture GetTexture(int id) => textures.TryGetValue(id, out Texture t) ? t : null;
-		internal Matrix4x4 GetMatrix(int id) => matrices.TryGetValue(id, out Matrix4x4 m) ? m : Matrix4x4.identity;
 
 		internal void Clear()
 		{
-			floats.Clear(); ints.Clear(); colors.Clear(); vectors.Clear();
-			textures.Clear(); matrices.Clear(); floatArrays.Clear(); vectorArrays.Clear();
+			floats.Clear(); colors.Clear(); vectors.Clear();
+			textures.Clear(); floatArrays.Clear(); vectorArrays.Clear();
 		}
 
 		internal void CopyFrom(ShaderPropertySheet other)
 		{
 			Clear();
 			foreach (var kv in other.floats) floats[kv.Key] = kv.Value;
-			foreach (var kv in other.ints) ints[kv.Key] = kv.Value;
 			foreach (var kv in other.colors) colors[kv.Key] = kv.Value;
 			foreach (var kv in other.vectors) vectors[kv.Key] = kv.Value;
 			foreach (var kv in other.textures) textures[kv.Key] = kv.Value;
-			foreach (var kv in other.matrices) matrices[kv.Key] = kv.Value;
 			foreach (var kv in other.floatArrays) floatArrays[kv.Key] = (float[])kv.Value.Clone();
 			foreach (var kv in other.vectorArrays) vectorArrays[kv.Key] = (Vector4[])kv.Value.Clone();
 		}

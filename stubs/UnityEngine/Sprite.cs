@@ -23,8 +23,6 @@ namespace UnityEngine
 			return sprite;
 		}
 
-		public Rect textureRect => rect;
-
 		// The local bounds, in world units, around the pivot.
 		public Bounds bounds
 		{

@@ -11,7 +11,6 @@ namespace UnityEngine
 		public virtual int height { get => m_Height; set => m_Height = value; }
 		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 		public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-		public int anisoLevel { get; set; } = 1;
 		public virtual int mipmapCount => 1;
 	}
 }

@@ -10,8 +10,6 @@ namespace UnityEngine
 		private Color[] m_Pixels;
 		private bool m_MipChain;
 
-		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-
 		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
 		{
 			m_Width = width;
@@ -19,7 +17,6 @@ namespace UnityEngine
 			format = textureFormat;
 			m_MipChain = mipChain;
 			m_Pixels = new Color[Math.Max(0, width * height)];
-			for (int i = 0; i < m_Pixels.Length; i++) m_Pixels[i] = new Color(1f, 1f, 1f, 1f);
 		}
 
 		public TextureFormat format { get; private set; }
@@ -39,7 +36,6 @@ namespace UnityEngine
 		}
 
 		private static Texture2D s_Black;
-		private static Texture2D s_White;
 
 		public static Texture2D blackTexture
 		{
@@ -47,15 +43,6 @@ namespace UnityEngine
 			{
 				if (s_Black == null) s_Black = Filled(new Color(0f, 0f, 0f, 0f), "Black");
 				return s_Black;
-			}
-		}
-
-		public static Texture2D whiteTexture
-		{
-			get
-			{
-				if (s_White == null) s_White = Filled(new Color(1f, 1f, 1f, 1f), "White");
-				return s_White;
 			}
 		}
 
@@ -81,21 +68,18 @@ namespace UnityEngine
 			return Math.Clamp(v, 0, size - 1);
 		}
 
+		// Giving the texture its content (nothing is loaded from image files).
 		public void SetPixel(int x, int y, Color color)
 		{
 			if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
 			m_Pixels[y * m_Width + x] = color;
 		}
 
-		public Color[] GetPixels() => (Color[])m_Pixels.Clone();
-
-		public void SetPixels(Color[] colors)
+		public void SetPixels32(Color32[] colors)
 		{
-			if (colors.Length != m_Pixels.Length) throw new ArgumentException("Array size must be at least width*height");
-			Array.Copy(colors, m_Pixels, colors.Length);
+			if (colors.Length < m_Pixels.Length) throw new ArgumentException("Array size must be at least width*height");
+			for (int i = 0; i < m_Pixels.Length; i++) m_Pixels[i] = colors[i];
 		}
-
-		public Color32[] GetPixels32() => GetPixels32(0);
 
 		public Color32[] GetPixels32(int miplevel)
 		{
@@ -131,19 +115,8 @@ namespace UnityEngine
 			return result;
 		}
 
-		public void SetPixels32(Color32[] colors)
-		{
-			if (colors.Length != m_Pixels.Length) throw new ArgumentException("Array size must be at least width*height");
-			for (int i = 0; i < colors.Length; i++) m_Pixels[i] = colors[i];
-		}
-
-		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-
 		// Nothing is ever rendered, so the active render target holds no image: the pixels stay as they are.
 		public void ReadPixels(Rect source, int destX, int destY) { }
-		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
 
 		public bool Resize(int width, int height)
 		{
@@ -151,12 +124,6 @@ namespace UnityEngine
 			m_Height = height;
 			m_Pixels = new Color[Math.Max(0, width * height)];
 			return true;
-		}
-
-		public bool Resize(int width, int height, TextureFormat textureFormat, bool hasMipMap)
-		{
-			format = textureFormat;
-			return Resize(width, height);
 		}
 	}
 }

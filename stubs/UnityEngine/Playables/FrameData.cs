@@ -1,10 +1,8 @@
 // Stand-in for Unity's FrameData, written from this project's calls.
 namespace UnityEngine.Playables
 {
-	// What a frame of a playable graph is: its time step and weight.
+	// What a frame of a playable graph is; the game reads nothing of it.
 	public struct FrameData
 	{
-		public float deltaTime { get; set; }
-		public float weight { get; set; }
 	}
 }

@@ -5,6 +5,5 @@ namespace UnityEngine.Playables
 	{
 		void OnPlayableCreate(Playable playable);
 		void PrepareFrame(Playable playable, FrameData info);
-		void ProcessFrame(Playable playable, FrameData info, object playerData);
 	}
 }

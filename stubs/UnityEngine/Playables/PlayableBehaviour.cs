@@ -6,6 +6,5 @@ namespace UnityEngine.Playables
 	{
 		public virtual void OnPlayableCreate(Playable playable) { }
 		public virtual void PrepareFrame(Playable playable, FrameData info) { }
-		public virtual void ProcessFrame(Playable playable, FrameData info, object playerData) { }
 	}
 }
