@@ -50,6 +50,10 @@ namespace UnityEngine
 				return;
 			}
 			string line = _type == LogType.Log ? _message : "[" + _type + "] " + _message;
+			if (_type == LogType.Exception && !string.IsNullOrEmpty(_stackTrace))
+			{
+				line += Environment.NewLine + _stackTrace;
+			}
 			if (_type == LogType.Log)
 			{
 				Console.Out.WriteLine(line);
@@ -66,8 +70,6 @@ namespace UnityEngine
 		public static void Log(object _message) => Write(LogType.Log, Text(_message), null);
 
 		public static void Log(object _message, Object _context) => Log(_message);
-
-		public static void LogFormat(string _format, params object[] _args) => Log(string.Format(_format, _args));
 
 		public static void LogWarning(object _message) => Write(LogType.Warning, Text(_message), null);
 
