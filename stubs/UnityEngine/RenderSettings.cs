@@ -5,6 +5,15 @@ namespace UnityEngine
 	public static class RenderSettings
 	{
 		public static Material skybox { get; set; }
-		public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
+		public static Color ambientLight { get; set; } = DefaultAmbientLight;
+
+		private static Color DefaultAmbientLight => new Color(0.2f, 0.2f, 0.2f, 1f);
+
+		// For Engine.Reset.
+		internal static void Reset()
+		{
+			skybox = null;
+			ambientLight = DefaultAmbientLight;
+		}
 	}
 }

@@ -10,6 +10,13 @@ namespace UnityEngine
 
 		private bool m_Temporary;
 
+		// For Engine.Reset: no active target, an empty pool.
+		internal static void Reset()
+		{
+			active = null;
+			s_FreeTemporaries.Clear();
+		}
+
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
 		{
 			m_Width = width;

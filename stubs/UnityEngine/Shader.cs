@@ -11,6 +11,13 @@ namespace UnityEngine
 		private static readonly ShaderPropertySheet s_Globals = new ShaderPropertySheet();
 		private static readonly HashSet<string> s_GlobalKeywords = new HashSet<string>();
 
+		// For Engine.Reset: forgets the global values and keywords.
+		internal static void Reset()
+		{
+			s_Globals.Clear();
+			s_GlobalKeywords.Clear();
+		}
+
 		// There is no shader compiler: Find answers a shader of that name, the same one each time.
 		public static Shader Find(string name)
 		{
