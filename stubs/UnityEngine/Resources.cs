@@ -12,7 +12,8 @@ namespace UnityEngine
 {
 	public static class Resources
 	{
-		private static readonly Dictionary<(string, Type), Object> s_loaded = new Dictionary<(string, Type), Object>();
+		// What was read, by path: a second load of the same asset gives the same object, as in Unity.
+		private static readonly Dictionary<string, List<Object>> s_loaded = new Dictionary<string, List<Object>>();
 
 		// The folder read; beside the running program by default.
 		internal static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -29,9 +30,16 @@ namespace UnityEngine
 			{
 				return null;
 			}
-			if (s_loaded.TryGetValue((_path, _type), out Object cached) && Object.IsAlive(cached))
+			if (!s_loaded.TryGetValue(_path, out List<Object> cached))
 			{
-				return cached;
+				cached = new List<Object>();
+				s_loaded[_path] = cached;
+			}
+			cached.RemoveAll(o => !Object.IsAlive(o));
+			Object known = cached.FirstOrDefault(o => _type.IsInstanceOfType(o));
+			if (known != null)
+			{
+				return known;
 			}
 			Object loaded = null;
 			try
@@ -48,7 +56,7 @@ namespace UnityEngine
 				{
 					loaded.name = Path.GetFileName(_path);
 				}
-				s_loaded[(_path, _type)] = loaded;
+				cached.Add(loaded);
 			}
 			return loaded;
 		}

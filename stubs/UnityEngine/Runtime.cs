@@ -118,8 +118,10 @@ namespace UnityEngine
 
 		internal static IEnumerable<Object> FindObjects(Type _type)
 		{
-			foreach (Object obj in s_objects.ToArray())
+			List<Object> objects = s_objects;
+			for (int i = 0; i < objects.Count; i++)
 			{
+				Object obj = objects[i];
 				if (obj.m_destroyed || !_type.IsInstanceOfType(obj))
 				{
 					continue;
