@@ -1,6 +1,7 @@
 namespace CryingSuns.Expedition {
 using Serialization.Expedition;
 using PlayerStatus;
+using Tools;
 
 using System;
 using System.Collections.Generic;

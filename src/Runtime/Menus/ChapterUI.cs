@@ -1,3 +1,4 @@
+using CryingSuns.Tools;
 using CryingSuns.Tools.Internationalization;
 using DG.Tweening;
 using TMPro;

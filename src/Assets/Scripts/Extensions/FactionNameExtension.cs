@@ -6,7 +6,7 @@ namespace CryingSuns
 {
     public static class FactionNameExtensions
     {
-        public static bool IsValid(string _factionAsString)
+        public static bool IsValid(this string _factionAsString)
         {
             return Enum.IsDefined(typeof(FactionName), _factionAsString);
         }

@@ -245,7 +245,7 @@ namespace CryingSuns.Fight
         {
             foreach (var item in _attributesToAddModifierFrom)
             {
-                foreach (var modifier in item.Modifiers)
+                foreach (AttributeModifier<HcoAttribute> modifier in item.Modifiers)
                 {
                     float modifierDuration = modifier.modifierTimer.IsInitialized ? modifier.modifierTimer.TimeLeft : -1;
                     AddModifier(modifier.Key, modifier.Source, item.AttributeName, modifier.Type, modifier.Value, modifierDuration, modifier.SubKey);
@@ -257,7 +257,7 @@ namespace CryingSuns.Fight
         {
             foreach (var item in _attributesToAddModifierFrom)
             {
-                foreach (var modifier in item.Modifiers)
+                foreach (AttributeModifier<HcoAttribute> modifier in item.Modifiers)
                 {
                     RemoveModifierFrom(modifier.Key, modifier.Source);
                 }

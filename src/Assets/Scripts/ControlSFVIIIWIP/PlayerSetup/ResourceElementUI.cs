@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using DG.Tweening;
+using CryingSuns.Tools;
 
 namespace CryingSuns.PlayerStatus
 {

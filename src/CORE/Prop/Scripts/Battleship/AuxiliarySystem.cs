@@ -2,7 +2,7 @@ using CryingSuns.Fight;
 using CryingSuns.Tools.Internationalization;
 
 namespace CryingSuns.PlayerStatus {
-    public abstract class AuxiliarySystem : IAuxiliarySystem {
+    public abstract class AuxiliarySystem : IAuxiliarySystem, IUpdatable {
         public AuxiliarySystemType Type { get; private set; }
         public AuxiliarySystemDefinition Definition {
             get {

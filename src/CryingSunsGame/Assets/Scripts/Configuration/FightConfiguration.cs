@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using CryingSuns.Tools;
 using Galaxy;
 using UnityEngine;
 using UnityEngine.Assertions;

@@ -1,4 +1,5 @@
 using System;
+using CryingSuns.Tools;
 using CryingSuns.Tools.Internationalization;
 using UnityEngine;
 using UnityEngine.Assertions;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using CryingSuns.Expedition;
 using CryingSuns.PlayerStatus;
+using CryingSuns.Tools;
 using UnityEngine;
 using UnityEngine.UI;
 
