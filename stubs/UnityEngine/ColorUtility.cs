@@ -1,0 +1,21 @@
+// Stand-in for Unity's ColorUtility, written from this project's calls.
+using System.Globalization;
+
+namespace UnityEngine
+{
+	public static class ColorUtility
+	{
+		public static string ToHtmlStringRGB(Color color)
+		{
+			Color32 c = color;
+			return c.r.ToString("X2") + c.g.ToString("X2") + c.b.ToString("X2");
+		}
+
+		public static string ToHtmlStringRGBA(Color color)
+		{
+			Color32 c = color;
+			return c.r.ToString("X2") + c.g.ToString("X2") + c.b.ToString("X2") + c.a.ToString("X2");
+		}
+
+	}
+}
