@@ -21,6 +21,15 @@ namespace CryingSuns
 
 		public event UnityAction<ModelState<T>, T, T> OnStateChanged;
 
+		public void ChangeState(T _state)
+		{
+			T prevS = State;
+			State = _state;
+
+			if(OnStateChanged != null)
+				OnStateChanged(this, prevS, _state);
+		}
+
 		public void ChangeStateIf(T _state, params T[] _stateIfs)
 		{
 			T prevS = State;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using CryingSuns.Serialization;
+using CryingSuns.Fight;
 
 using UnityEngine.Assertions;
 
