@@ -335,6 +335,8 @@ namespace CryingSuns.Fight
         public float ShieldRecoverDelay { get; private set; }
         public float ShieldRecoverAmount { get; private set; }
 
+        public bool Selected { get => ((ISelectable)this).Selected; set => ((ISelectable)this).Selected = value; }
+
         bool ISelectable.Selected
         {
             get => selected;

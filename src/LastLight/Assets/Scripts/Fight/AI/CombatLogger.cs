@@ -42,7 +42,7 @@ namespace CryingSuns.Fight.AI
 
 		public static void LogAction(AbstractCombatAction action, IFleetMember relatedFleetMember) 
 		{
-			if(action.ActionType != ActionType.none)
+			if(action.ActionType != AICombatActionType.NoCombatAction)
 			{
 				if(entries.Count >= MAX_ENTRIES)
 				{
