@@ -277,10 +277,10 @@ namespace CryingSuns.Fight
 
             // build default range
             HexGabarit potentialGabarit = null;
-            HexGabaritCellState state = HexGabaritCellState.Enemy;
+            HexGabaritCellState state = HexGabaritCellState.EnemyCruiserRange;
             if (HexCellObject.Team.IsAllyOf(Team.player))
             {
-                state = HexGabaritCellState.Ally;
+                state = HexGabaritCellState.AllyCruiserRange;
             }
             if (HexCellObject.HasBaseRangedWeapon())
             {

@@ -120,7 +120,7 @@ namespace CryingSuns.Fight
             iter++;
 
 
-            if (randomized.officerAbillity == OfficerAbilityType.e_NONE)
+            if (randomized.officerAbillity == OfficerAbilityType.none)
             {
                 if (_factionSpecific != null)
                     randomized.officerAbillity = GetOfficerAbilityForFaction(_factionSpecific.Value, _randomizer, _battleship, GameState.CurrentChapterNumber, GameState.CurrentRunState.SectorNumber);

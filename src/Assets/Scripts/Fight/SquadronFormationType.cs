@@ -6,6 +6,7 @@ namespace CryingSuns.Fight
         arrowhead,
         grid,
         hexa,
-        line
+        line,
+        circle
     }
 }

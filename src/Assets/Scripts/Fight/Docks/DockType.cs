@@ -7,6 +7,9 @@ namespace CryingSuns.Fight
         officer,
         supportSquadron,
         supportWeapon,
-        supportHull
+        supportHull,
+        hull,
+        radar,
+        squadListSinglePermanent
     }
 }

@@ -27,6 +27,8 @@ namespace CryingSuns.Fight
         WeaponTargetSelecting,
         WeaponTargetAcknowledged,
 
-        OutOfFight
+        OutOfFight,
+
+        Windowing
     }
 }

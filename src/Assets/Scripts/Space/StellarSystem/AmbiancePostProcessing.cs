@@ -213,7 +213,7 @@ namespace CryingSuns.Space
             float fightLerpRatio = 0f;
             Ease easeType = Ease.Linear;
             Ease easeType2 = Ease.Linear;
-            if (FightController != null && FightController.VisibilityStatus != FightController.FightVisibilityStatus.NotFighting)
+            if (FightController != null && FightController.VisibilityStatus != FightController.FightVisibilityStatus.InSystem)
             {
                 fightLerpRatio = 1f;
                 if (FightController.VisibilityStatus == FightController.FightVisibilityStatus.TransitioningToFight)

@@ -56,7 +56,7 @@ namespace CryingSuns.Expedition
             for (int commandoIndex = 0; commandoIndex < _progress.CommandosInExpedition.Length; commandoIndex++) {
                 HurtableStatus commandoBeforeStatus = commandoStateBefore[commandoIndex];
                 CommandoMember commandoAfter = _progress.CommandosInExpedition[commandoIndex];
-                if (commandoBeforeStatus == HurtableStatus.Valid && commandoAfter.Status == HurtableStatus.Injured) {
+                if (commandoBeforeStatus == HurtableStatus.Healthy && commandoAfter.Status == HurtableStatus.Injured) {
                     TotalInjuries++;
                 }else if (commandoBeforeStatus != HurtableStatus.OutOfCombat && commandoAfter.Status == HurtableStatus.OutOfCombat) {
                     TotalDeathCount++;

@@ -22,7 +22,7 @@ namespace CryingSuns.Fight
         #region Has Ability
 
         protected override bool ShouldResetTimer()
-            => hco.State != HcoState.inactive || hco.Life == hco.LifeMax;
+            => hco.State != HcoState.idle || hco.Life == hco.LifeMax;
         
 
         #endregion

@@ -35,7 +35,7 @@ namespace CryingSuns.Fight
 
         #region Has Ability
 
-        protected override bool ShouldResetTimer() => this.hco.State != HcoState.inactive && this.hco.State != HcoState.moving;
+        protected override bool ShouldResetTimer() => this.hco.State != HcoState.idle && this.hco.State != HcoState.moving;
 
         #endregion
 

@@ -68,7 +68,7 @@ namespace CryingSuns
 			float dockSize = DockLayoutGroup.cellSize.y;
 
 			int _maximumDocks = 4;
-			if (docksType == DockType.SQUADRON)
+			if (docksType == DockType.squadron)
 				_maximumDocks = battleshipStateUI.BattleshipState.BattleshipDef.MaxSquadronDockCount;
 			else
 				_maximumDocks = battleshipStateUI.BattleshipState.BattleshipDef.MaxWeaponDockCount;
@@ -127,7 +127,7 @@ namespace CryingSuns
 			DockUI result = null;
 			foreach (DockUI dockUI in dockUIs)
 			{
-				if (dockUI.Dock.State == DockState.AVAILABLE && dockUI.Dock.CanDeploy())
+				if (dockUI.Dock.State == DockState.undeployed && dockUI.Dock.CanDeploy())
 				{
 					result = dockUI;
 					break;

@@ -241,7 +241,7 @@ namespace CryingSuns.PlayerStatus
 		private void OnDockStateChangedCb(ModelState<DockState> _dock, DockState _pstate, DockState _state)
 		{
 			Dock dock = _dock as Dock;
-			if(dock.State == DockState.available)
+			if(dock.State == DockState.undeployed)
 			{
 				if(dock.dockType == DockType.squadron )
 				{

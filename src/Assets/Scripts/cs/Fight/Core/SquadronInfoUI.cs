@@ -84,7 +84,7 @@ namespace CryingSuns.Fight
 			squadronIcon.sprite = squadDif.Icon;
 			squadronNameTMP.text = squadDif.I18nName;
 
-			if (squadDif.Type == SquadronType.None || squadDif.Type == SquadronType.turret)
+			if (squadDif.Type == SquadronType.unknown || squadDif.Type == SquadronType.turret)
 			{
 				squadronTypeTMP.gameObject.SetActive(false);
 				if (squadronTypeIcon != null)

@@ -5,6 +5,8 @@ namespace CryingSuns.UI
 		Auto,
 		Positive,
 		Neutral,
-		Negative
+		Negative,
+		info,
+		readyToDeploy
 	}
 }

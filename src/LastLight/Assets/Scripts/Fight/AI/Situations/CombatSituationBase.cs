@@ -27,7 +27,7 @@ namespace CryingSuns.Fight.AI.Situations
 				bool byTeamAndType = Parameters.AppliesToSelfObjects == _member.Team.Equals(AIController.Team) && Parameters.FleetMemberType == _member.Type;
 				bool bySquadronType = true;
 				if(byTeamAndType && _member.Type.Equals(FleetMemberType.Squadron))
-					if(Parameters.SquadronType != SquadronType.ANY && Parameters.SquadronType != SquadronType.turret)
+					if(Parameters.SquadronType != SquadronType.unknown && Parameters.SquadronType != SquadronType.turret)
 					{
 						HcoSquadron squadron = _member as HcoSquadron;
 						bySquadronType = squadron == null || squadron.Definition.Type == Parameters.SquadronType;

@@ -60,7 +60,7 @@ namespace CryingSuns.Fight
                 return;
             }
 
-            bool movementCompleted = _prev == HcoState.moving && (_current == HcoState.strategy || _current == HcoState.skirmish);
+            bool movementCompleted = _prev == HcoState.moving && (_current == HcoState.idle || _current == HcoState.skirmish);
             float damages = Mathf.Round(GetPercentAcceleration() * bullDamages);
 
             if (movementCompleted)

@@ -33,7 +33,7 @@ namespace CryingSuns.Fight.AI.Actions
 			if(!_squadron.IsChasing && !_squadron.HasTarget())
 			{
 				var lastInfo = _squadron.GetMovementEndInfo();
-				result = lastInfo.EndType == MovementEndType.None ||
+				result = lastInfo.EndType == MovementEndType.NotMoving ||
 						lastInfo.EndType == MovementEndType.WithoutConsequence;
 			}
 
