@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using CryingSuns.Fight;
 using CryingSuns.Serialization;
-using CryingSuns.Fight;
 
 using UnityEngine.Assertions;
 
