@@ -4,7 +4,7 @@ using UnityEngine;
 namespace CryingSuns
 {
 	[CreateAssetMenu(fileName = "default Auxiliary system", menuName = "Crying Suns/Definitions/Auxiliary System")]
-	public class AuxiliarySystemDefinition : GenericDefinitionWithIcon, PlayerStatus.IAuxiliarySystem
+	public class AuxiliarySystemDefinition : GenericDefinitionWithIcon, PlayerStatus.IAuxiliarySystem, IDefinitionI18n
 	{
 		[SerializeField]
 		private AuxiliarySystemType type;
