@@ -102,7 +102,7 @@ namespace CryingSuns.Dialogs
 				endTriggers = new List<DialogTrigger>();
 			}
 
-			if(_endTrigger.TriggerType != DialogTriggerType.PlayerResponse)
+			if(_endTrigger.TriggerType != DialogTriggerType.Waiting)
 				EndTriggers.RemoveAll((DialogTrigger trigger) => { return trigger.TriggerType == DialogTriggerType.Waiting; });
 
 			EndTriggers.Add(_endTrigger);	

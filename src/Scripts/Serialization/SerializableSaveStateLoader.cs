@@ -58,7 +58,7 @@ namespace CryingSuns.Serialization
                 saveState.launchCount = GetInt(_data, ATTNAME_LAUNCH_COUNT, 0);
                 saveState.storyEventsData = LoadStoryEventsData(EnsureGetJsonData(_data, ATTNAME_STORY_EVENTS_DATA));
                 saveState.unlocksData = LoadUnlocksData(EnsureGetJsonData(_data, ATTNAME_UNLOCKS_DATA));
-                saveState.difficulty = (Difficulty)GetInt(_data, ATTNAME_DIFFICULTY, (int)Difficulty.Level2);
+                saveState.difficulty = (Difficulty)GetInt(_data, ATTNAME_DIFFICULTY, (int)Difficulty.Normal);
                 saveState.chapterNumber = EnsureGetInt(_data, ATTNAME_CHAPTER_NUMBER, 1);
                 saveState.firstGameOver = GetBool(_data, ATTNAME_FIRST_GAME_OVER, false);
                 saveState.firstStartDone = GetBool(_data, ATTNAME_FIRST_START_DONE, false);

@@ -79,7 +79,7 @@ namespace CryingSuns
             completionLevelNormal.SetActive(Level == Difficulty.Normal || Level == Difficulty.Hard);
             completionLevelHard.SetActive(Level == Difficulty.Hard);
 
-            if(Level != Difficulty.Uncompleted)
+            if(Level != Difficulty.None)
             {
                 rankContainer.SetActive(true);
                 background.color = colors.DefaultBlack;

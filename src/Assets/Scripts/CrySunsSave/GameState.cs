@@ -191,7 +191,7 @@ namespace CryingSuns
             //Added to fix bug of destination node machting.
             CurrentSaveState.StoryProgression.ResetEndEventAction();
 
-            if(_gameOverType == RunState.GameOverType.playerHasDied &&  HasBattleship)
+            if(_gameOverType == RunState.GameOverType.defeat &&  HasBattleship)
             {
                 CurrentSaveState.ForceSpecialOfficerGrowth(PlayerState.Battleship.initialSpecialOfficerId, -1);
             }

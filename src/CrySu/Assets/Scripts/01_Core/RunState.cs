@@ -133,7 +133,7 @@ namespace CryingSuns {
 
 		public Difficulty CurrentDifficulty {
 			get {
-				if (GameConfig.Configuration.DifficultyOverride != Difficulty.NotSpecified) return GameConfig.Configuration.DifficultyOverride;
+				if (GameConfig.Configuration.DifficultyOverride != Difficulty.None) return GameConfig.Configuration.DifficultyOverride;
 				return difficulty;
 			}
 		}

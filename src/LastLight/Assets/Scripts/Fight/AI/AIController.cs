@@ -192,7 +192,7 @@ namespace CryingSuns.Fight.AI
 				int numberOfApplicableActions = 0;
 				foreach (ReactionResult reaction in _situation.Reactions)
 				{
-					if(reaction.ApplicabilityResult == ApplicabilityResult.APPLICABLE)
+					if(reaction.ApplicabilityResult == ApplicabilityResult.Applicable)
 					{
 						numberOfApplicableActions++;
 					}
@@ -200,7 +200,7 @@ namespace CryingSuns.Fight.AI
 				int chosenActionIndex = Battlefield.Instance.randomizerForAi.Range(1, numberOfApplicableActions + 1);
 				foreach (ReactionResult reaction in _situation.Reactions)
 				{
-					if (reaction.ApplicabilityResult == ApplicabilityResult.APPLICABLE)
+					if (reaction.ApplicabilityResult == ApplicabilityResult.Applicable)
 					{
 						chosenActionIndex--;
 						if(chosenActionIndex <= 0)

@@ -43,7 +43,7 @@ namespace CryingSuns.Fight.AI.Situations
 		{
 			foreach (AbstractCombatAction action in actions)
 			{
-				if (action.ComputeApplicability(_member) == ApplicabilityResult.APPLICABLE)
+				if (action.ComputeApplicability(_member) == ApplicabilityResult.Applicable)
 				{
 					return true;
 				}
@@ -84,7 +84,7 @@ namespace CryingSuns.Fight.AI.Situations
 				AbstractCombatAction action = actions[i];
 				ApplicabilityResult result = action.ComputeApplicability(_member);
 				float priority = -1;
-				if (result == ApplicabilityResult.APPLICABLE)
+				if (result == ApplicabilityResult.Applicable)
 				{
 					priority = action.GetPriority();
 				}
