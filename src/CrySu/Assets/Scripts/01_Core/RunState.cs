@@ -753,7 +753,7 @@ namespace CryingSuns {
 		}
 		
 		public SerializableRunState ToSerializableData() {
-			var serializedRun = new SerializableRunState("1.0.4");
+			var serializedRun = new SerializableRunState("1.0.4", null);
 			serializedRun.runRandomizer = currentRunRandomizer.ToSerializableData();
 			serializedRun.sectorRandomizer = currentSectorRandomizer.ToSerializableData();
 			serializedRun.sectorNumber = SectorNumber;
