@@ -16,7 +16,7 @@ namespace CryingSuns.PlayerStatus
     /// Represents a state of an officer, during the combat or outside
     /// </summary>
     [Serializable]
-    public class OfficerState : FleetUnitState, IHurtable, IOfficer
+    public class OfficerState : FleetUnitState, IHurtable, IOfficer, Fight.ISelectable, Tools.IHoverable
     {
         [SerializeField] private OfficerJob job;
         [SerializeField] private List<OfficerSkill> skills;
