@@ -18,7 +18,7 @@ namespace CryingSuns
         public DatabaseType DatabaseType => databaseType;
         public bool AllowEmptyValue => allowEmptyValue;
 
-        public GenericDatabaseIdAttribute(DatabaseType _databaseType, bool _allowEmptyValue = true)
+        public GenericDatabaseIdAttribute(DatabaseType _databaseType, bool _allowEmptyValue = true, bool requiredReference = false, bool addNoneValue = false, bool fromPrefs = false)
         {
             databaseType = _databaseType;
             allowEmptyValue = _allowEmptyValue;

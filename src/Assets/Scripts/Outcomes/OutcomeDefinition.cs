@@ -74,7 +74,7 @@ namespace CryingSuns.Outcomes
         [SerializeField] private int max = 1;
         public int Max { get { return this.max; } }
 
-        [SerializeField, GenericDatabaseId(DatabaseType.TagFilters, _allowEmpty: true)] private string tagFilterId = default(string);
+        [SerializeField, GenericDatabaseId(DatabaseType.TagFilters, _allowEmptyValue: true)] private string tagFilterId = default(string);
         [SerializeField] private string additionalInformation = default(string);
 
         public OutcomeItemGenerator(OutcomeItemType _type, int _min, int _max = -1, string _tagFilterId = null, string _additionalInformation = null)

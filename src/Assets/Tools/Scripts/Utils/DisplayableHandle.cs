@@ -26,19 +26,6 @@ namespace CryingSuns.Tools
     }
 
     /// <summary>
-    /// Represents when a displayable component is full controlled by the component, allowing to start and end animations.
-    /// </summary>
-    public interface IDisplayable : IDisplayableRead
-    {
-        void StartShowing();
-        void EndShowing();
-        void InstantShow();
-        void StartHidding();
-        void EndHidding();
-        void InstantHide();
-    }
-
-    /// <summary>
     /// Abstract class that manages the state of a displayable and allows to register for state change callback.
     /// </summary>
     public abstract class AbstractDisplayableHandle : IDisplayableRead

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Events;
 using CryingSuns.Tools.Internationalization;
 using System;
 using UnityEngine.Assertions;

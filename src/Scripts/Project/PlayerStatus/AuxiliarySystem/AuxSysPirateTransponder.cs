@@ -1,4 +1,4 @@
-using Tools;
+using CryingSuns.Tools;
 using CryingSuns.Fight;
 
 namespace CryingSuns

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Assertions;
 
-using Tools;
+using CryingSuns.Tools;
 using CryingSuns.Fight;
 
 namespace CryingSuns

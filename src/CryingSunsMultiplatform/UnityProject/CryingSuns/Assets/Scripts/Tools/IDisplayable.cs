@@ -7,6 +7,17 @@ namespace CryingSuns.Tools
         unknown, hidden, hidding, shown, showing
     }
 
+    public interface IDisplayable
+    {
+        void StartShowing();
+
+        void InstantShow();
+
+        void StartHidding();
+
+        void InstantHide();
+    }
+
     public interface IDisplayableWrite : IDisplayable
     {
         void EndShowing();
