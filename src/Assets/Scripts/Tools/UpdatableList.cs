@@ -22,7 +22,14 @@ namespace CryingSuns
 
         public int Count { get { return updatables.Count; } }
 
-        public IUpdatable this[int _index] { get { return updatables[_index]; } }
+        /// <summary>
+        /// The updatable at _index; setting it replaces the entry in place (an updated copy of a struct), without events.
+        /// </summary>
+        public IUpdatable this[int _index]
+        {
+            get { return updatables[_index]; }
+            set { updatables[_index] = value; }
+        }
 
         public IUpdatable GetAt(int _index)
         {
@@ -76,7 +83,7 @@ namespace CryingSuns
             toUpdate.AddRange(updatables);
             foreach (IUpdatable updatable in toUpdate)
             {
-                if (updatables.Contains(updatable))
+                if (IsStillListed(updatable))
                 {
                     updatable.Update(_deltaTime);
                 }
@@ -91,6 +98,21 @@ namespace CryingSuns
                     removable.CleanUponRemoval();
                 }
             }
+        }
+
+        /// <summary>
+        /// Whether this very object (not an equal one: structs are listed boxed) is still in the list.
+        /// </summary>
+        private bool IsStillListed(IUpdatable _updatable)
+        {
+            foreach (IUpdatable listed in updatables)
+            {
+                if (ReferenceEquals(listed, _updatable))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         public IEnumerator<IUpdatable> GetEnumerator()
