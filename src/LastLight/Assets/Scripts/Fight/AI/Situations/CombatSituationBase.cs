@@ -27,7 +27,7 @@ namespace CryingSuns.Fight.AI.Situations
 				bool byTeamAndType = Parameters.AppliesToSelfObjects == _member.Team.Equals(AIController.Team) && Parameters.FleetMemberType == _member.Type;
 				bool bySquadronType = true;
 				if(byTeamAndType && _member.Type.Equals(FleetMemberType.Squadron))
-					if(Parameters.SquadronType != SquadronType.ANY && Parameters.SquadronType != SquadronType.turret)
+					if(Parameters.SquadronType != SquadronType.unknown && Parameters.SquadronType != SquadronType.turret)
 					{
 						HcoSquadron squadron = _member as HcoSquadron;
 						bySquadronType = squadron == null || squadron.Definition.Type == Parameters.SquadronType;
@@ -43,7 +43,7 @@ namespace CryingSuns.Fight.AI.Situations
 		{
 			foreach (AbstractCombatAction action in actions)
 			{
-				if (action.ComputeApplicability(_member) == ApplicabilityResult.APPLICABLE)
+				if (action.ComputeApplicability(_member) == ApplicabilityResult.Applicable)
 				{
 					return true;
 				}
@@ -84,7 +84,7 @@ namespace CryingSuns.Fight.AI.Situations
 				AbstractCombatAction action = actions[i];
 				ApplicabilityResult result = action.ComputeApplicability(_member);
 				float priority = -1;
-				if (result == ApplicabilityResult.APPLICABLE)
+				if (result == ApplicabilityResult.Applicable)
 				{
 					priority = action.GetPriority();
 				}
