@@ -275,9 +275,12 @@ namespace UnityEngine
 				&& (_type.IsValueType || _type.GetCustomAttribute<SerializableAttribute>() != null);
 			if (plainData)
 			{
+				// Like Unity's serializer, a class without a parameterless constructor is made without running one.
 				object target = _current ?? (_type.IsValueType
 					? Activator.CreateInstance(_type)
-					: Activator.CreateInstance(_type, true));
+					: _type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+						? Activator.CreateInstance(_type, true)
+						: System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(_type));
 				Fill(target, _json);
 				(target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
 				return target;
