@@ -29,16 +29,48 @@ namespace UnityEngine
 					return match;
 				case ScriptableObject so:
 					ScriptableObject copy = ScriptableObject.Create(so.GetType());
+					(so as ISerializationCallbackReceiver)?.OnBeforeSerialize();
 					CopyFields(so, copy, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
 					copy.name = so.name + "(Clone)";
+					(copy as ISerializationCallbackReceiver)?.OnAfterDeserialize();
 					ScriptableObject.Enliven(copy);
 					return copy;
 				default:
-					Object plain = (Object)Activator.CreateInstance(_original.GetType(), true);
-					CopyFields(_original, plain, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
+					Object plain = CopyOfPlain(_original);
 					plain.name = _original.name + "(Clone)";
 					return plain;
 			}
+		}
+
+		// Another engine object (a Material, a texture): through its copy constructor when it has one, as Unity's
+		// Instantiate of a material equals new Material(material); else a new one with the fields copied.
+		private static Object CopyOfPlain(Object _original)
+		{
+			Type type = _original.GetType();
+			const BindingFlags constructors = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+			ConstructorInfo copying = type.GetConstructor(constructors, null, new[] { type }, null);
+			if (copying != null)
+			{
+				return (Object)copying.Invoke(new object[] { _original });
+			}
+			Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
+			if (type.GetConstructor(constructors, null, Type.EmptyTypes, null) != null)
+			{
+				Object made = (Object)Activator.CreateInstance(type, true);
+				CopyFields(_original, made, map);
+				return made;
+			}
+			Object bare = (Object)RuntimeHelpers.GetUninitializedObject(type);
+			bare.GiveInstanceId();
+			for (Type t = type; t != typeof(Object); t = t.BaseType)
+			{
+				foreach (FieldInfo field in t.GetFields(InstanceFields))
+				{
+					object value = CopyValue(field.GetValue(_original), true, map);
+					field.SetValue(bare, ReferenceEquals(value, s_skip) ? null : value);
+				}
+			}
+			return bare;
 		}
 
 		private static GameObject CloneHierarchy(GameObject _original, Transform _parent, bool _worldSpace, Vector3? _position, Quaternion? _rotation)

@@ -9,7 +9,7 @@ namespace UnityEngine
 	{
 		private static int s_nextInstanceId = 1;
 
-		private readonly int m_instanceId;
+		private int m_instanceId;
 		private string m_name = "";
 		internal bool m_destroyed;
 
@@ -17,6 +17,11 @@ namespace UnityEngine
 		internal bool m_destroying;
 
 		public Object()
+		{
+			GiveInstanceId();
+		}
+
+		internal void GiveInstanceId()
 		{
 			m_instanceId = s_nextInstanceId++;
 		}
