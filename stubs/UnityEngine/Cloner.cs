@@ -173,7 +173,7 @@ namespace UnityEngine
 					bool holder = t.Assembly == typeof(Object).Assembly;
 					foreach (FieldInfo f in t.GetFields(InstanceFields))
 					{
-						if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized)
+						if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false))
 						{
 							continue;
 						}

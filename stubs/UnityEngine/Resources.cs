@@ -179,7 +179,7 @@ namespace UnityEngine
 				bool holder = t.Assembly == typeof(Object).Assembly;
 				foreach (FieldInfo f in t.GetFields(InstanceFields))
 				{
-					if (f.IsLiteral || f.IsInitOnly && !holder || f.IsNotSerialized)
+					if (f.IsLiteral || f.IsInitOnly && !holder || f.IsDefined(typeof(NonSerializedAttribute), false))
 					{
 						continue;
 					}
