@@ -138,8 +138,6 @@ namespace UnityEngine
 			}
 		}
 
-		internal static IEnumerable<Object> AllObjects => s_objects.Where(o => !o.m_destroyed);
-
 		// ---- life cycle ----
 
 		internal static void Awaken(Component _component)
@@ -200,7 +198,7 @@ namespace UnityEngine
 			while (stack.Count > 0)
 			{
 				GameObject go = stack.Pop();
-				if (go.m_destroyed || !go.activeSelf && go != _root)
+				if (go.m_destroyed || !go.activeSelf && !ReferenceEquals(go, _root))
 				{
 					continue;
 				}
@@ -220,7 +218,7 @@ namespace UnityEngine
 			{
 				foreach (Component component in go.m_components.ToArray())
 				{
-					if (component.m_destroyed || component.m_gameObject != go)
+					if (component.m_destroyed || !ReferenceEquals(component.m_gameObject, go))
 					{
 						continue;
 					}
