@@ -57,6 +57,23 @@ namespace UnityEngine
 
 		public static GameObject CreatePrefab(string name, Transform parent, params Type[] components) => new GameObject(name, false, parent, components);
 
+		// What Unity's inspector does: sets a serialized field (public or [SerializeField], private ones of base
+		// classes too) by name, so that the host and the tests can wire objects before they wake.
+		public static void SetSerialized(object target, string fieldName, object value)
+		{
+			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+			for (Type t = target.GetType(); t != null; t = t.BaseType)
+			{
+				FieldInfo field = t.GetField(fieldName, flags);
+				if (field != null)
+				{
+					field.SetValue(target, value);
+					return;
+				}
+			}
+			throw new MissingFieldException(target.GetType().Name, fieldName);
+		}
+
 		// One frame: Start of new behaviours, Update, Invoke and coroutines, Ticking, LateUpdate,
 		// end-of-frame coroutines, then the deferred Destroy calls.
 		public static void Step(float deltaTime = 1f / 60f)
