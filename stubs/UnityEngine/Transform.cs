@@ -89,6 +89,10 @@ namespace UnityEngine
 			}
 			else
 			{
+				if (gameObject.SceneData == null && !gameObject.m_asset)
+				{
+					gameObject.SetSceneRecursive(SceneManagement.SceneManager.ActiveSceneData);
+				}
 				gameObject.AddToSceneRoots();
 			}
 
