@@ -25,7 +25,7 @@ namespace UnityEngine
 				case GameObject go:
 					return CloneHierarchy(go, _parent, _worldSpace, _position, _rotation);
 				case Component component:
-					GameObject clone = CloneHierarchy(component.gameObject, _parent, _worldSpace, _position, _rotation, component, out Component match);
+					CloneHierarchy(component.gameObject, _parent, _worldSpace, _position, _rotation, component, out Component match);
 					return match;
 				case ScriptableObject so:
 					ScriptableObject copy = ScriptableObject.Create(so.GetType());
