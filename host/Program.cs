@@ -2,7 +2,6 @@
 // (RootScene with its FSM, ConfigurationHolder with the game's Configuration, LoadingController), runs the
 // [RuntimeInitializeOnLoadMethod] hooks, then steps frames until the game shows its first screen, the main menu.
 using System;
-using System.Reflection;
 using CryingSuns;
 using CryingSuns.UI;
 using CryingSuns.UITools;
@@ -52,11 +51,11 @@ namespace CryingSuns.Host
 			root.SetActive(false);
 
 			ConfigurationHolder configurationHolder = root.AddComponent<ConfigurationHolder>();
-			Serialize(configurationHolder, "gameConfig", Resources.Load<Configuration>("Configuration"));
+			Engine.SetSerialized(configurationHolder, "gameConfig", Resources.Load<Configuration>("Configuration"));
 			PlayMakerFSM fsm = root.AddComponent<PlayMakerFSM>();
 			root.AddComponent<RunSeedConfig>();
 			RootScene rootScene = root.AddComponent<RootScene>();
-			Serialize(rootScene, "loadingController", BuildLoadingController(root.transform));
+			Engine.SetSerialized(rootScene, "loadingController", BuildLoadingController(root.transform));
 
 			root.SetActive(true);
 			return fsm;
@@ -68,15 +67,15 @@ namespace CryingSuns.Host
 			LoadingController controller = loading.AddComponent<LoadingController>();
 			foreach (string group in new[] { "endChapterOverlay", "endChapterTexts", "buttonsPanel", "nextSectorOverlay", "nextSectorTexts", "loadingGroupManager" })
 			{
-				Serialize(controller, group, NewObject(group, loading.transform).AddComponent<UIGroupManager>());
+				Engine.SetSerialized(controller, group, NewObject(group, loading.transform).AddComponent<UIGroupManager>());
 			}
 			foreach (string text in new[] { "endChapterText", "nextSectorText", "chapterText", "chapterTitle", "loadingMessage" })
 			{
 				GameObject textObject = NewObject(text, loading.transform);
 				textObject.AddComponent<CanvasGroup>();
-				Serialize(controller, text, textObject.AddComponent<TextMeshProUGUI>());
+				Engine.SetSerialized(controller, text, textObject.AddComponent<TextMeshProUGUI>());
 			}
-			Serialize(controller, "loadingImage", NewObject("loadingImage", loading.transform).AddComponent<UnityEngine.UI.RawImage>());
+			Engine.SetSerialized(controller, "loadingImage", NewObject("loadingImage", loading.transform).AddComponent<UnityEngine.UI.RawImage>());
 			return controller;
 		}
 
@@ -86,8 +85,8 @@ namespace CryingSuns.Host
 			GameObject disclaimer = new GameObject("StartDisclaimer");
 			disclaimer.SetActive(false);
 			StartDisclaimerController controller = disclaimer.AddComponent<StartDisclaimerController>();
-			Serialize(controller, "blackScreen", NewObject("blackScreen", disclaimer.transform).AddComponent<UIGroupManager>());
-			Serialize(controller, "disclaimerText", NewObject("disclaimerText", disclaimer.transform).AddComponent<TextMeshProUGUI>());
+			Engine.SetSerialized(controller, "blackScreen", NewObject("blackScreen", disclaimer.transform).AddComponent<UIGroupManager>());
+			Engine.SetSerialized(controller, "disclaimerText", NewObject("disclaimerText", disclaimer.transform).AddComponent<TextMeshProUGUI>());
 			disclaimer.SetActive(true);
 		}
 
@@ -97,21 +96,6 @@ namespace CryingSuns.Host
 			child.AddComponent<RectTransform>();
 			child.transform.SetParent(_parent, false);
 			return child;
-		}
-
-		// What Unity's scene does for a serialized field: sets it before the component wakes.
-		private static void Serialize(object _component, string _field, object _value)
-		{
-			for (Type type = _component.GetType(); type != null; type = type.BaseType)
-			{
-				FieldInfo field = type.GetField(_field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (field != null)
-				{
-					field.SetValue(_component, _value);
-					return;
-				}
-			}
-			throw new MissingFieldException(_component.GetType().Name, _field);
 		}
 	}
 }

@@ -98,6 +98,10 @@ namespace UnityEngine
 			Input.Reset();
 			PlayerPrefs.Reload();
 			Application.Reset();
+			Shader.Reset();
+			RenderTexture.Reset();
+			RenderSettings.Reset();
+			Gizmos.Reset();
 		}
 	}
 }
