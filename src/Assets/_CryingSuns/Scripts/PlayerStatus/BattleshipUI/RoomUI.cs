@@ -122,7 +122,7 @@ namespace CryingSuns.PlayerStatus
 
         private void OnSupportDockMayBeAdded(UpgradeItem _upgradeItem)
         {
-            var squadronsDockAdded = _upgradeItem.Type == global::GameData.UpgradeType.SquadronsSupportDock && headerUI.Room == BattleshipRoom.Squadrons;
+            var squadronsDockAdded = _upgradeItem.Type == UpgradeType.SquadronsSupportDock && headerUI.Room == BattleshipRoom.Squadrons;
             var weaponsDockAdded = _upgradeItem.Type == UpgradeType.WeaponsSupportDock && headerUI.Room == BattleshipRoom.Weapons;
             var hullDockAdded = _upgradeItem.Type == UpgradeType.HullSupportDock && headerUI.Room == BattleshipRoom.Hull;
             if (squadronsDockAdded || weaponsDockAdded || hullDockAdded)
