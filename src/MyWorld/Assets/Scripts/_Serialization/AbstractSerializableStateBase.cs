@@ -67,9 +67,9 @@ namespace CryingSuns.Serialization
 
             loggedErrors.Add(new SerializationErrorEntry()
                 {message = source, exception = _exception, errorType = _type});
-            Debug.LogError("Save error: " + _erroneousPart);
+            UnityEngine.Debug.LogError("Save error: " + _erroneousPart);
             if (_exception != null)
-                Debug.LogException(_exception);
+                UnityEngine.Debug.LogException(_exception);
         }
 
         public void FlushErrors(StreamWriter _writer)
