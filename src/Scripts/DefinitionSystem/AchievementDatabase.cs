@@ -8,13 +8,13 @@ namespace CryingSuns.Achievements
     [CreateAssetMenu(fileName = "AchievementDatabase.asset", menuName = "Crying Suns/Definitions/Databases/Achievement Database")]
     public class AchievementDatabase : GenericDatabase<AchievementDefinition>
     {
-        [SerializeField, GenericDatabaseId(DatabaseType.Achievements, false)] private string hardRunAchievement;
-        [SerializeField, GenericDatabaseId(DatabaseType.Achievements, false)] private string firstDeathAchievementId;
-        [SerializeField, GenericDatabaseId(DatabaseType.Achievements, false)] private string winExpeditionNoMonsterNoloss;
-        [SerializeField, GenericDatabaseId(DatabaseType.Achievements, false)] private string winExpeditionMonsterNoloss;
-        [SerializeField, GenericDatabaseId(DatabaseType.Achievements, false)] private string winExpeditionAllCommandoLoss;
-        [SerializeField, GenericDatabaseId(DatabaseType.Achievements, false)] private string sandWorm;
-        [SerializeField, GenericDatabaseId(DatabaseType.Achievements, false)] private string robot;
+        [SerializeField, GenericDatabaseId(DatabaseType.Achievements, requiredReference: true)] private string hardRunAchievement;
+        [SerializeField, GenericDatabaseId(DatabaseType.Achievements, requiredReference: true)] private string firstDeathAchievementId;
+        [SerializeField, GenericDatabaseId(DatabaseType.Achievements, requiredReference: true)] private string winExpeditionNoMonsterNoloss;
+        [SerializeField, GenericDatabaseId(DatabaseType.Achievements, requiredReference: true)] private string winExpeditionMonsterNoloss;
+        [SerializeField, GenericDatabaseId(DatabaseType.Achievements, requiredReference: true)] private string winExpeditionAllCommandoLoss;
+        [SerializeField, GenericDatabaseId(DatabaseType.Achievements, requiredReference: true)] private string sandWorm;
+        [SerializeField, GenericDatabaseId(DatabaseType.Achievements, requiredReference: true)] private string robot;
 
         public string HardRunAchievement => hardRunAchievement;
         public string FirstDeathAchievementId => firstDeathAchievementId;
