@@ -11,7 +11,7 @@ namespace CryingSuns.Serialization
 	[System.Serializable]
 	public struct SerializableOfficerState
     {
-		[GenericDatabaseIdAttribute(DatabaseType.Officers, true)]
+		[GenericDatabaseIdAttribute(DatabaseType.Officers, fromPrefs:true)]
         public string officerKey;
         public bool isInjured;
 		public int seed;

@@ -25,12 +25,12 @@ namespace CryingSuns.Fight
         [SerializeField] private SerializableUpgradeState upgrades;
         
         [Header("Initial Deployables")]
-        [SerializeField, GenericDatabaseId(DatabaseType.BattleshipWeapons, false)] private string[] initialWeaponsKey;
-        [SerializeField, GenericDatabaseId(DatabaseType.Officers, false)] private string[] initialOfficersKey;
+        [SerializeField, GenericDatabaseId(DatabaseType.BattleshipWeapons, requiredReference: true)] private string[] initialWeaponsKey;
+        [SerializeField, GenericDatabaseId(DatabaseType.Officers, requiredReference: true)] private string[] initialOfficersKey;
         [SerializeField] private int maxFullLifeSquadronByWave;
 
         [Header("Initial Auxiliary Systems")]
-        [SerializeField, GenericDatabaseId(DatabaseType.AuxiliarySystems, false)] private List<string> initialAuxiliarySystems = new List<string>();
+        [SerializeField, GenericDatabaseId(DatabaseType.AuxiliarySystems, requiredReference: true)] private List<string> initialAuxiliarySystems = new List<string>();
         [SerializeField] private int maxAuxiliarySystemCount = 2;
 
         [Header("Cosmetics")]
@@ -38,9 +38,9 @@ namespace CryingSuns.Fight
 
         [SerializeField] private bool isAutomated;
 
-        [SerializeField, GenericDatabaseId(DatabaseType.BossSuperPower, false)] private string bossSuperPowerId;
+        [SerializeField, GenericDatabaseId(DatabaseType.BossSuperPower, requiredReference: true)] private string bossSuperPowerId;
 
-        [SerializeField, GenericDatabaseId(DatabaseType.Achievements, false)] private string achievementId;
+        [SerializeField, GenericDatabaseId(DatabaseType.Achievements, requiredReference: true)] private string achievementId;
 
         public int MaxAuxiliarySystemCount => maxAuxiliarySystemCount;
         public float StructuresLife => structuresLife;

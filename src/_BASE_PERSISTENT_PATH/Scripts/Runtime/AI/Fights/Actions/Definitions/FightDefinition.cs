@@ -16,10 +16,10 @@ namespace CryingSuns.Fight
         [Multiline]
         public string debugDescription = null;
 
-        [SerializeField, GenericDatabaseId(DatabaseType.Outcomes, false)] private string forcedRewardId;
+        [SerializeField, GenericDatabaseId(DatabaseType.Outcomes, requiredReference: true)] private string forcedRewardId;
         public string ForcedRewardId => forcedRewardId;
 
-        [SerializeField, GenericDatabaseId(DatabaseType.AiConfigs, false), Tooltip("readonly: Will be overrided by the fightConfig Ai.")]
+        [SerializeField, GenericDatabaseId(DatabaseType.AiConfigs, requiredReference: true), Tooltip("readonly: Will be overrided by the fightConfig Ai.")]
         private string aiConfigurationId;
 
         public AIConfig AiConfiguration
@@ -57,7 +57,7 @@ namespace CryingSuns.Fight
         public List<SquadronConfiguration> playerSquadronsAtStart;
 
         [Header("Battleground")]
-        [SerializeField, GenericDatabaseId(DatabaseType.Battlegrounds, false)] string battlegroundDefinitionId;
+        [SerializeField, GenericDatabaseId(DatabaseType.Battlegrounds, requiredReference: true)] string battlegroundDefinitionId;
         BattlegroundDefinition battlegroundDefinition = null;
 
         public BattlegroundDefinition BattlegroundDefinition
