@@ -49,6 +49,17 @@ namespace CryingSuns
 				{ AuxiliarySystemType.TacticalLogs, typeof(AuxSysTacticalLogs) },
 			};
 
+			/// <summary>
+			/// Enumerates the list's auxiliary systems as such.
+			/// </summary>
+			public new IEnumerator<AuxiliarySystem> GetEnumerator()
+			{
+				for (int i = 0; i < Count; i++)
+				{
+					yield return this[i] as AuxiliarySystem;
+				}
+			}
+
 			#region AuxiliarySystem
 
 			/// <summary>

@@ -656,12 +656,26 @@ namespace CryingSuns.PlayerStatus
 			}
 		}
 
-		public void RemoveItem(AuxiliarySystem _auxiliarySystem)
+		/// <summary>
+		/// Removes a prop of the battleship, whatever its kind: officer, squadron, weapon or auxiliary system.
+		/// </summary>
+		public void RemoveItem(IBattleshipProp _prop)
 		{
-			if (_auxiliarySystem != null)
+			if (_prop is OfficerState)
 			{
-				_auxiliarySystem.Deactivate();
-				auxiliarySystems.Remove(_auxiliarySystem);
+				RemoveOfficerState(_prop as OfficerState);
+			}
+			else if (_prop is SquadronState)
+			{
+				RemoveSquadron(_prop as SquadronState);
+			}
+			else if (_prop is BattleshipWeaponState)
+			{
+				RemoveWeapon(_prop as BattleshipWeaponState);
+			}
+			else if (_prop is AuxiliarySystem && auxiliarySystems.Remove(_prop as AuxiliarySystem))
+			{
+				(_prop as AuxiliarySystem).Deactivate();
 				OnAuxilliarySystemListChanged?.Invoke(this);
 			}
 		}
