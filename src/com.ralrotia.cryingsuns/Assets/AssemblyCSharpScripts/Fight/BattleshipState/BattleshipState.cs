@@ -818,9 +818,16 @@ namespace CryingSuns.PlayerStatus
 			return heat;
 		}
 
+		/// <summary>
+		/// The player's rooms hold the heat of their heat capacitor level, the others the fight's default.
+		/// </summary>
 		public float GetRoomMaxHeat(BattleshipRoom _room)
 		{
-			return GameConfig.Configuration.UpgradeConfiguration.GetMaxHeat(UpgradeModel.GetUpgradeCurrentLevel(UpgradeType.HeatCapacitor));
+			if (Team == Team.player)
+			{
+				return GameConfig.Configuration.UpgradeConfiguration.GetMaxHeat(UpgradeModel.GetUpgradeCurrentLevel(UpgradeType.HeatCapacitor));
+			}
+			return GameConfig.Configuration.FightConfiguration.MaxRoomHeat;
 		}
 
 		public float GetRoomHeatNormalizedPercent(BattleshipRoom _room)
