@@ -288,7 +288,7 @@ namespace CryingSuns.PlayerStatus
         public bool HasCritical()
         {
             var bs = Battlefield.HasInstance ? Battlefield.Instance.GetBattleship(BattleshipState.Team) : null;
-            return bs != null ? bs.HasCriticalEffect(room: headerUI.Room) : false;
+            return bs != null ? bs.HasCriticalEffect(_room: headerUI.Room) : false;
         }
 
         /// <summary>

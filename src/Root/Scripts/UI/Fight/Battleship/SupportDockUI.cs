@@ -119,7 +119,7 @@ namespace CryingSuns.PlayerStatus
             tweenSequence.SetUpdate(true);
 
             var hasDeployable = Dock != null && Dock.CurrentDeployable != null;
-            var hasDockCriticalEffect = BFF?.HasCriticalEffect(room: room) ?? false;
+            var hasDockCriticalEffect = BFF?.HasCriticalEffect(_room: room) ?? false;
             var hasSpeedUpCriticalRepairOfficer = Dock != null && Officer != null && Officer.OfficerAbilityType == OfficerAbilityType.speedUpCriticalRepair;
             var isInCriticalMode = hasDockCriticalEffect || hasSpeedUpCriticalRepairOfficer;
             var isBoosterRoomEffective = Dock != null && Officer != null && Officer.OfficerAbilityType.IsBoostingRoom(room);
