@@ -513,10 +513,10 @@ namespace CryingSuns.Fight
         protected virtual void FromDef(HcoDefinition _definition)
         {
             Definition = _definition;
-            SkirmishWeapon = new Weapon(_definition.SkirmishWeapon, owner: this);
+            SkirmishWeapon = new Weapon(_definition.SkirmishWeapon, _owner: this);
             if (_definition.HasRangedWeapon())
             {
-                RangedWeapon = new Weapon(_definition.RangedWeapon, owner: this);
+                RangedWeapon = new Weapon(_definition.RangedWeapon, _owner: this);
             }
 
             AddWeaponsListener();
