@@ -577,15 +577,20 @@ namespace CryingSuns.PlayerStatus
 		}
 
 		/// <summary>
-		/// Adds an officer, hurt if _isInjured, docked in the _dockIndex-th support dock of _dockType's room when given.
+		/// Adds an officer, hurt or not as _isInjured says (as its definition says when not given),
+		/// docked in the _dockIndex-th support dock of _dockType's room when given.
 		/// isInFight tells that the fight and command centre views follow the crew, and are to be told of the change.
 		/// </summary>
-		public OfficerState AddOfficerState(OfficerDefinition _officerDef, bool _isInjured = false, int _dockIndex = -1, DockType _dockType = DockType.supportHull, bool isInFight = true)
+		public OfficerState AddOfficerState(OfficerDefinition _officerDef, bool? _isInjured = null, int _dockIndex = -1, DockType _dockType = DockType.supportHull, bool isInFight = true)
 		{
 			OfficerState officerState = new OfficerState(_officerDef, this);
-			if (_isInjured && !officerState.Damaged)
+			if (_isInjured == true && !officerState.Damaged)
 			{
 				officerState.Hurt();
+			}
+			else if (_isInjured == false && officerState.Damaged)
+			{
+				officerState.Heal();
 			}
 			officers.Add(officerState);
 			DockAtLoading(GetDockAt(GetSupportDocksOfRoom(_dockType.GetSupportedRoom()), _dockIndex), FindDeployable(officerState));
