@@ -118,7 +118,7 @@ namespace CryingSuns.PlayerStatus
 		public static BattleshipState CreateInitialPlayerBattleship(BattleshipDefinition _battleshipDef, SeededRandomizer _randomizer)
 		{
 			BattleshipState battleship = new BattleshipState(_battleshipDef, Team.player);
-			battleship.UpgradeModel.LoadFromData(_battleshipDef.Upgrades);
+			battleship.LoadDefinitionUpgrades();
 			battleship.AddInitialContent(_randomizer, null);
 			return battleship;
 		}
@@ -137,9 +137,20 @@ namespace CryingSuns.PlayerStatus
 		public static BattleshipState CreateFromDefinition(BattleshipDefinition _battleshipDef, Team _team, SeededRandomizer _randomizer)
 		{
 			BattleshipState battleship = new BattleshipState(_battleshipDef, _team);
-			battleship.UpgradeModel.LoadFromData(_battleshipDef.Upgrades);
+			battleship.LoadDefinitionUpgrades();
 			battleship.AddInitialContent(_randomizer, _team == Team.player ? (FactionName?)null : _battleshipDef.Faction);
 			return battleship;
+		}
+
+		/// <summary>
+		/// The upgrade levels the definition starts with, which also make its docks and hull bars.
+		/// </summary>
+		private void LoadDefinitionUpgrades()
+		{
+			if (BattleshipDef.Upgrades.items != null)
+			{
+				UpgradeModel.LoadFromData(BattleshipDef.Upgrades);
+			}
 		}
 
 		private void AddInitialContent(SeededRandomizer _randomizer, FactionName? _faction)
