@@ -122,7 +122,7 @@ namespace CryingSuns.PlayerStatus
 
         private void OnSupportDockMayBeAdded(UpgradeItem _upgradeItem)
         {
-            var squadronsDockAdded = _upgradeItem.Type == global::GameData.UpgradeType.SquadronsSupportDock && headerUI.Room == BattleshipRoom.Squadrons;
+            var squadronsDockAdded = _upgradeItem.Type == UpgradeType.SquadronsSupportDock && headerUI.Room == BattleshipRoom.Squadrons;
             var weaponsDockAdded = _upgradeItem.Type == UpgradeType.WeaponsSupportDock && headerUI.Room == BattleshipRoom.Weapons;
             var hullDockAdded = _upgradeItem.Type == UpgradeType.HullSupportDock && headerUI.Room == BattleshipRoom.Hull;
             if (squadronsDockAdded || weaponsDockAdded || hullDockAdded)
@@ -288,7 +288,7 @@ namespace CryingSuns.PlayerStatus
         public bool HasCritical()
         {
             var bs = Battlefield.HasInstance ? Battlefield.Instance.GetBattleship(BattleshipState.Team) : null;
-            return bs != null ? bs.HasCriticalEffect(room: headerUI.Room) : false;
+            return bs != null ? bs.HasCriticalEffect(_room: headerUI.Room) : false;
         }
 
         /// <summary>
