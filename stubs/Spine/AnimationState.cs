@@ -67,7 +67,16 @@ namespace Spine
 
 			TrackEntry entry = new TrackEntry(trackIndex, animation, loop);
 			if (delay <= 0f)
-				delay += last.Animation.Duration > 0f ? last.Animation.Duration : last.TrackTime;
+			{
+				// From the end of the previous animation: its next loop end when it loops.
+				float duration = last.Animation.Duration;
+				if (duration <= 0f)
+					delay += last.TrackTime;
+				else if (last.Loop)
+					delay += duration * (1 + (int)(last.TrackTime / duration));
+				else
+					delay += Math.Max(duration, last.TrackTime);
+			}
 			entry.Delay = delay;
 			last.Next = entry;
 			return entry;
