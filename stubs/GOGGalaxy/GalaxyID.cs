@@ -10,16 +10,6 @@ namespace Galaxy.Api
 			value = id;
 		}
 
-		public ulong ToUint64()
-		{
-			return value;
-		}
-
-		public bool IsValid()
-		{
-			return value != 0;
-		}
-
 		public override bool Equals(object obj)
 		{
 			return obj is GalaxyID other && other.value == value;

@@ -11,7 +11,7 @@ namespace Spine
 
 		public string Name { get; }
 
-		public float Duration { get; set; }
+		public float Duration { get; }
 
 		public override string ToString()
 		{

@@ -166,19 +166,16 @@ namespace Spine
 					previous.Next = null;
 				RaiseEnd(previous);
 			}
-			entry.OnStart();
 			Start?.Invoke(entry);
 		}
 
 		private void RaiseEnd(TrackEntry entry)
 		{
-			entry.OnEnd();
 			End?.Invoke(entry);
 		}
 
 		private void RaiseComplete(TrackEntry entry)
 		{
-			entry.OnComplete();
 			Complete?.Invoke(entry);
 		}
 

@@ -5,8 +5,6 @@ namespace Spine
 {
 	public class SkeletonData
 	{
-		public string Name { get; set; }
-
 		public List<Animation> Animations { get; } = new List<Animation>();
 
 		public Animation FindAnimation(string animationName)

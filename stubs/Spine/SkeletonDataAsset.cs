@@ -30,7 +30,6 @@ namespace Spine.Unity
 			try
 			{
 				skeletonData = ReadSkeletonData(skeletonJSON.text);
-				skeletonData.Name = name;
 			}
 			catch (Exception exception)
 			{
@@ -39,11 +38,6 @@ namespace Spine.Unity
 				return null;
 			}
 			return skeletonData;
-		}
-
-		public void Clear()
-		{
-			skeletonData = null;
 		}
 
 		private static SkeletonData ReadSkeletonData(string json)

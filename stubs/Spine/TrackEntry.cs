@@ -29,16 +29,6 @@ namespace Spine
 		// The entry queued to play after this one, if any.
 		public TrackEntry Next { get; internal set; }
 
-		public bool IsComplete => TrackTime >= Animation.Duration;
-
-		public event AnimationState.TrackEntryDelegate Start;
-		public event AnimationState.TrackEntryDelegate End;
-		public event AnimationState.TrackEntryDelegate Complete;
-
-		internal void OnStart() { Start?.Invoke(this); }
-		internal void OnEnd() { End?.Invoke(this); }
-		internal void OnComplete() { Complete?.Invoke(this); }
-
 		public override string ToString()
 		{
 			return Animation == null ? "<none>" : Animation.Name;
