@@ -105,6 +105,22 @@ namespace UnityEngine.SceneManagement
 			return operation;
 		}
 
+		// Unloads the loaded scene of that name, its objects destroyed, when the operation runs (at the next frame).
+		public static AsyncOperation UnloadSceneAsync(string _sceneName)
+		{
+			AsyncOperation operation = new AsyncOperation();
+			operation.m_finish = () =>
+			{
+				SceneData data = s_loaded.FirstOrDefault(s => s.m_name == _sceneName);
+				if (data != null)
+				{
+					Unload(data);
+				}
+			};
+			Runtime.AddOperation(operation);
+			return operation;
+		}
+
 		// Builds the scene: an empty named scene, filled by the builder registered for its name on Engine.SceneBuilders.
 		private static void LoadNow(string _sceneName, LoadSceneMode _mode)
 		{

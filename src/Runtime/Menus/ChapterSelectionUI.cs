@@ -87,7 +87,7 @@ namespace CryingSuns
                 }
             }
 
-            foreach (string _battleShipID in Configuration.StartingBattleshipIds)
+            foreach (string _battleShipID in GameConfig.Configuration.StartingBattleshipIds)
             {
                 BattleshipBadgeUI _badge = Instantiate(battleshipBadgeUIPrefab, badgeContainer);
                 _badge.Init(_battleShipID, GetCompletionLevel(CurrentChapterNumber, _battleShipID));

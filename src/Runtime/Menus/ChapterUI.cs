@@ -28,8 +28,8 @@ namespace CryingSuns
         {
             locked.SetActive(_locked);
             chapterTextName.gameObject.SetActive(!_locked);
-            Color _color = _finished ? Configuration.ColorsConfiguration.DefaultNeutral.EWithAlpha(.25f) : 
-                                        Configuration.ColorsConfiguration.DefaultNeutral;
+            Color _color = _finished ? GameConfig.Configuration.ColorsConfiguration.DefaultNeutral.EWithAlpha(.25f) : 
+                                        GameConfig.Configuration.ColorsConfiguration.DefaultNeutral;
             chapterTextName.color = _color;
             _color.a *= .5f;
             chapterText.color = _color;
@@ -65,7 +65,7 @@ namespace CryingSuns
 
         private void SetTexts(int _chapterNumber)
         {
-            string _chapterKey = Configuration.ChaptersConfiguration.GetChapterKey(_chapterNumber);
+            string _chapterKey = GameConfig.Configuration.ChaptersConfiguration.GetChapterKey(_chapterNumber);
             chapterTextName.text = (_chapterKey + ".name").t().ToUpper();
             chapterText.text = (_chapterKey).t();
         }

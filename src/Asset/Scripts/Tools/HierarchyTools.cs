@@ -4,7 +4,7 @@ namespace CryingSuns.Tools
 {
 	public static class HierarchyTools
 	{
-		public static void DestroyChildren(Transform _tree, int startIndex = 0, bool _immediate = false, bool _verbose = false)
+		public static void DestroyChildren(this Transform _tree, int startIndex = 0, bool _immediate = false, bool _verbose = false)
 		{
 			// Destroy from the end
 			for (int i = _tree.childCount - 1; i >= startIndex; --i) {
@@ -16,7 +16,7 @@ namespace CryingSuns.Tools
 			}
 		}
 
-		public static void DestroyChildren<T>(Transform _tree, int startIndex = 0, bool _immediate = false, bool _verbose = false)
+		public static void DestroyChildren<T>(this Transform _tree, int startIndex = 0, bool _immediate = false, bool _verbose = false)
 			where T : MonoBehaviour
 		{
 			for (int i = _tree.childCount - 1; i >= startIndex; --i) {

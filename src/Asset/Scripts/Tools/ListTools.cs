@@ -7,7 +7,7 @@ namespace CryingSuns.Tools
 {
 	public static class ListTools
 	{
-		public static string ToString<T>(IEnumerable<T> _enumerable, bool _multiLine = false, string _splitChar = ",",
+		public static string ToString<T>(this IEnumerable<T> _enumerable, bool _multiLine = false, string _splitChar = ",",
 			ToString<T> _ToString = null)
 		{
 			Assert.IsNotNull(_enumerable, "_enumerable must not be null");

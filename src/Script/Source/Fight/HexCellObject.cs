@@ -1480,7 +1480,7 @@ namespace CryingSuns.Fight
             bool damagesDone = false;
 
             bool resistedDueToArmor = this.isArmoured && (_source == null || !_source.IsAbleToPierceArmor);
-            var inv = Application.isPlaying && (Configuration.InvincibleHCOs || (Team == Team.player && Configuration.InvinciblePlayer));
+            var inv = Application.isPlaying && (GameConfig.Configuration.InvincibleHCOs || (Team == Team.player && GameConfig.Configuration.InvinciblePlayer));
             var sourceIsProjectile = _source is Projectile;
             var projectileIsFromBS = sourceIsProjectile && (_source as Projectile).WeaponOrigin != null && ((_source as Projectile).WeaponOrigin.Owner is BattleshipStateForFight);
             var immuneThanksToBlockade = IsImmuneToBattleshipWeaponDamage() && projectileIsFromBS;
@@ -1545,7 +1545,7 @@ namespace CryingSuns.Fight
                 MainCell.DoOnNeighbors((_neighbourCell) =>
                 {
 
-                    _neighbourCell.RequestBlip(Configuration.ColorsConfiguration.DefaultDanger.EWithAlpha(0.6f));
+                    _neighbourCell.RequestBlip(GameConfig.Configuration.ColorsConfiguration.DefaultDanger.EWithAlpha(0.6f));
 
                     var absorbant = _neighbourCell.GetFirstDamageAbsorber();
                     if (absorbant != null)
@@ -1554,7 +1554,7 @@ namespace CryingSuns.Fight
                         if (absorbant.TryReceiveDamages(baseDamages, damageSource))
                         {
                             if (Battlefield.HasInstance)
-                                Battlefield.Instance.RequireDisapearingTextAndIcon(absorbant.Position, baseDamages.ToString(), Configuration.IconsConfiguration.DamageIcon, FeedbackColorType.Negative);
+                                Battlefield.Instance.RequireDisapearingTextAndIcon(absorbant.Position, baseDamages.ToString(), GameConfig.Configuration.IconsConfiguration.DamageIcon, FeedbackColorType.Negative);
 
                         }
                     }
@@ -1576,7 +1576,7 @@ namespace CryingSuns.Fight
                             if (hco.TryReceiveDamages(actualDamages, damageSource))
                             {
                                 if (Battlefield.HasInstance) 
-                                    Battlefield.Instance.RequireDisapearingTextAndIcon(hco.Position, baseDamages.ToString(), Configuration.IconsConfiguration.DamageIcon, FeedbackColorType.Negative);
+                                    Battlefield.Instance.RequireDisapearingTextAndIcon(hco.Position, baseDamages.ToString(), GameConfig.Configuration.IconsConfiguration.DamageIcon, FeedbackColorType.Negative);
                             }
                         }
 
@@ -2293,7 +2293,7 @@ namespace CryingSuns.Fight
 
             public bool IsInBufferTime()
             {
-                var bufferTime = Configuration.FightConfiguration.ActionBufferTime;
+                var bufferTime = GameConfig.Configuration.FightConfiguration.ActionBufferTime;
                 return Time.unscaledTime - this.damageTime < bufferTime;
             }
         }

@@ -91,7 +91,7 @@ namespace CryingSuns.Fight
          }
          else if (type == CriticalEffectType.fire)
          {
-            return Tools.Internationalization.i18n.t(string.Format($"cs.fight.critical.{type}.description"), "DELAY", Configuration.FightConfiguration.FirePropagationDelay.ToString(), "DAMAGES", CriticalEffectFire.FIRE_DAMAGES.ToString(), "FIRE_EFFECT_MAX_QTY", CriticalEffectFire.MAX_EFFECTS.ToString());
+            return Tools.Internationalization.i18n.t(string.Format($"cs.fight.critical.{type}.description"), "DELAY", GameConfig.Configuration.FightConfiguration.FirePropagationDelay.ToString(), "DAMAGES", CriticalEffectFire.FIRE_DAMAGES.ToString(), "FIRE_EFFECT_MAX_QTY", CriticalEffectFire.MAX_EFFECTS.ToString());
          }
 
          return Tools.Internationalization.i18n.t(string.Format($"cs.fight.critical.{type}.description"));

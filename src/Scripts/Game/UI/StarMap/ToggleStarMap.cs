@@ -1,4 +1,3 @@
-using static CryingSuns.GameConfig;
 using CryingSuns.Tools.Internationalization;
 using DG.Tweening;
 using TMPro;
@@ -54,19 +53,19 @@ namespace CryingSuns
 		public void Activate()
 		{
 			GetComponent<Button>().interactable = true;
-			border.color = Configuration.ColorsConfiguration.PrimaryColor;
-			buttonText.color = Configuration.ColorsConfiguration.DefaultNeutral;
-			StarMapIcon.GetComponent<Image>().color = Configuration.ColorsConfiguration.DefaultNeutral;
-			CloseIcon.GetComponent<Image>().color = Configuration.ColorsConfiguration.DefaultNeutral;
+			border.color = GameConfig.Configuration.ColorsConfiguration.PrimaryColor;
+			buttonText.color = GameConfig.Configuration.ColorsConfiguration.DefaultNeutral;
+			StarMapIcon.GetComponent<Image>().color = GameConfig.Configuration.ColorsConfiguration.DefaultNeutral;
+			CloseIcon.GetComponent<Image>().color = GameConfig.Configuration.ColorsConfiguration.DefaultNeutral;
 		}
 		
 		public void Deactivate()
 		{
 			GetComponent<Button>().interactable = false;
-			border.color = Configuration.ColorsConfiguration.DefaultDeactivated;
-			buttonText.color = Configuration.ColorsConfiguration.DefaultDeactivated;
-			StarMapIcon.GetComponent<Image>().color = Configuration.ColorsConfiguration.DefaultDeactivated;
-			CloseIcon.GetComponent<Image>().color = Configuration.ColorsConfiguration.DefaultDeactivated;
+			border.color = GameConfig.Configuration.ColorsConfiguration.DefaultDeactivated;
+			buttonText.color = GameConfig.Configuration.ColorsConfiguration.DefaultDeactivated;
+			StarMapIcon.GetComponent<Image>().color = GameConfig.Configuration.ColorsConfiguration.DefaultDeactivated;
+			CloseIcon.GetComponent<Image>().color = GameConfig.Configuration.ColorsConfiguration.DefaultDeactivated;
 		}
 
 		void CleanButtonAnimTween()

@@ -1,4 +1,3 @@
-using static CryingSuns.GameConfig;
 using CryingSuns.Tools;
 using CryingSuns.Tools.Audio;
 using DG.Tweening;
@@ -42,9 +41,9 @@ namespace CryingSuns
 			spacing--;
 			
 			if(_isFromUpgrade)
-				gauge.color = Configuration.ColorsConfiguration.PrimaryColor.EWithAlpha(0.5f);
+				gauge.color = GameConfig.Configuration.ColorsConfiguration.PrimaryColor.EWithAlpha(0.5f);
 			else
-				gauge.color = Configuration.ColorsConfiguration.DefaultNeutral.EWithAlpha(0.25f);
+				gauge.color = GameConfig.Configuration.ColorsConfiguration.DefaultNeutral.EWithAlpha(0.25f);
 			maxFuel = _maxFuel + 1 - _minFuel;
 			minFuel = _minFuel;
 			gauge.fillAmount = 0;

@@ -269,15 +269,15 @@ namespace CryingSuns.Fight
                     pathTime.text = stringText;
                     if (hcoSquadron.BaseSpeed < hcoSquadron.Speed)
                     {
-                        pathTime.color = Configuration.ColorsConfiguration.DefaultPositive;
+                        pathTime.color = GameConfig.Configuration.ColorsConfiguration.DefaultPositive;
                     }
                     else if (hcoSquadron.BaseSpeed > hcoSquadron.Speed)
                     {
-                        pathTime.color = Configuration.ColorsConfiguration.DefaultNegative;
+                        pathTime.color = GameConfig.Configuration.ColorsConfiguration.DefaultNegative;
                     }
                     else
                     {
-                        pathTime.color = Configuration.ColorsConfiguration.DefaultNeutral;
+                        pathTime.color = GameConfig.Configuration.ColorsConfiguration.DefaultNeutral;
                         colorDarken = 0.75f;
                     }
                     ChangePathTimeTextColor(pathTime.color.EDarken(colorDarken));
@@ -458,15 +458,15 @@ namespace CryingSuns.Fight
         public void UpdateColor(Color _c)
         {
             Color color = _c;
-            Texture2D texture = Configuration.FightConfiguration.PathDefaulTexture;
+            Texture2D texture = GameConfig.Configuration.FightConfiguration.PathDefaulTexture;
             if (ChasedUnit != null && LineRenderer.positionCount > 0)
             {
-                color = Configuration.ColorsConfiguration.DefaultWarning.EWithAlpha(_c.a);
+                color = GameConfig.Configuration.ColorsConfiguration.DefaultWarning.EWithAlpha(_c.a);
             }
 
             if (IsControlledPath)
             {
-                texture = Configuration.FightConfiguration.PathControlledTexture;
+                texture = GameConfig.Configuration.FightConfiguration.PathControlledTexture;
             }
 
             LineRenderer.GetPropertyBlock(materialPropertyBlock);

@@ -13,7 +13,7 @@ namespace CryingSuns.UI
 
         private void Start()
         {
-            var playMode = Configuration.PlayMode;
+            var playMode = GameConfig.Configuration.PlayMode;
 
             betaVersion.gameObject.SetActive(playMode == PlayMode.Beta);
             demoVersion.gameObject.SetActive(playMode == PlayMode.Demo);

@@ -50,8 +50,8 @@ namespace CryingSuns.UI
             unitInfoPanel.Hide();
             CleanTween();
             backgroundTweener = background.DOFade(0f, 0.15f);
-            icon.color = Configuration.ColorsConfiguration.PrimaryColor;
-            text.color = Configuration.ColorsConfiguration.PrimaryColor;
+            icon.color = GameConfig.Configuration.ColorsConfiguration.PrimaryColor;
+            text.color = GameConfig.Configuration.ColorsConfiguration.PrimaryColor;
         }
 
         private void OnDestroy()
@@ -124,7 +124,7 @@ namespace CryingSuns.UI
 
             if (unit.Wrecked)
             {
-                var color = Configuration.ColorsConfiguration.DefaultBroken;
+                var color = GameConfig.Configuration.ColorsConfiguration.DefaultBroken;
                 icon.color = color;
                 text.color = color;
                 background.color = ColorExtensions.EWithAlpha(color, background.color.a);
@@ -137,7 +137,7 @@ namespace CryingSuns.UI
             base.OnPointerExit(eventData);
             if (Unit.Wrecked)
             {
-                var color = Configuration.ColorsConfiguration.DefaultBroken;
+                var color = GameConfig.Configuration.ColorsConfiguration.DefaultBroken;
                 icon.color = color;
                 text.color = color;
             }
