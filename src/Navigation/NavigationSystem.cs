@@ -233,7 +233,7 @@ namespace CryingSuns.Navigation
                 {
                     foreach (NavigationSystem ns in ConnectedSystems)
                     {
-                        if (NavigationSystemLinkViz.WillPropagateBetween(ns, this))
+                        if (NavigationSystemLinkViz.WillPropagateBetween(ns, this, false))
                         {
                             return true;
                         }

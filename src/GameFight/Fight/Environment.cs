@@ -29,7 +29,7 @@ namespace CryingSuns.Fight
         //
         // --- Private properties -------------------------------------------------------
         //
-        private EnvironmentType type = EnvironmentType.Neutral;
+        private EnvironmentType type = EnvironmentType.None;
         private Tools.SeededRandomizer randomizer;
         private Tools.Timer timer;
         private UpdatableList incomingDangers = new UpdatableList();

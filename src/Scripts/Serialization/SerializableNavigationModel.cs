@@ -12,6 +12,11 @@ namespace CryingSuns.Serialization.Navigation
             public float x;
             public float y;
 
+            public static Position zero
+            {
+                get { return new Position { x = 0, y = 0 }; }
+            }
+
             public static implicit operator Position(UnityEngine.Vector2 _v)
             {
                 return new Position { x = _v.x, y = _v.y };

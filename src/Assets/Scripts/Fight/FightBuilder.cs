@@ -130,7 +130,7 @@ namespace CryingSuns.Fight
         private void SetupFightEnvironmentIfNeeded()
         {
             var environmentType = GameState.PlayerState.CurrentFightDescriptor.EnvironmentType;
-            bool createEnvironment = environmentType != EnvironmentType.NoEnvironment;
+            bool createEnvironment = environmentType != EnvironmentType.None;
 
             if(RootScene.GameInConfinedMode == false && GameState.CurrentRunState.SectorNumber == 1)
             {

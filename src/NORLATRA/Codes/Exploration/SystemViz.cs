@@ -133,7 +133,7 @@ namespace CryingSuns.Exploration
                 poiButtonList.Add(poiButton);
                 poiButton.GetComponent<UIGroupManager>().InstantHide();
 
-                if (poi.Category == POICategory.SUN)
+                if (poi.Category == POICategory.Sun)
                 {
                     var planetViz = sunPoiViz.GetComponent<PlanetViz>();
                     planetViz.Init(poi, poiButton);
@@ -286,7 +286,7 @@ namespace CryingSuns.Exploration
                 CleanHoveredTween();
                 hoveredTween = DOTween.Sequence();
                 selectedIndicator.gameObject.SetActive(true);
-                if (_planetViz.PoiModel.Category == POICategory.SUN)
+                if (_planetViz.PoiModel.Category == POICategory.Sun)
                     planetFactor = 0.5f;
                 else
                     planetFactor = 0.25f;

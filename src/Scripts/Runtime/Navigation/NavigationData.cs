@@ -7,14 +7,18 @@ namespace CryingSuns.Navigation
 		Sun,
 		Planet,
 		Station,
-		Beacon
+		Beacon,
+		Asteroids,
+		Border,
+		horde
 	}
 
 	public enum SystemType
 	{
 		Normal,
 		Enter,
-		Exit
+		Exit,
+		GUARDIAN
 	}
 
 	public enum POIMiddleGroundType
@@ -43,7 +47,8 @@ namespace CryingSuns.Navigation
 	{
 		Hidden,
 		Distant,
-		Known
+		Known,
+		Unknown = Hidden
 	}
 
 	/// <summary>
@@ -54,12 +59,16 @@ namespace CryingSuns.Navigation
 		Allied     = -1,
 		Neutral    = 0,
 		Suspicious = 1,
-		Hostile    = 2
+		Hostile    = 2,
+		None       = Neutral,
+		Safe       = Neutral,
+		Negative   = Allied
 	}
 
 	public enum GenerationStatus
 	{
 		PartiallyGenerated,
-		FullyGenerated
+		FullyGenerated,
+		NoGeneration = PartiallyGenerated
 	}
 }

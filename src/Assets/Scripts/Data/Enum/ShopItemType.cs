@@ -10,6 +10,7 @@ namespace CryingSuns
         Officer,
         Squadron,
         BattleshipWeapon,
-        AuxiliarySystem
+        AuxiliarySystem,
+        Scrap
     }
 }

@@ -171,7 +171,7 @@ namespace CryingSuns.Exploration
                 if (squadron.Wrecked)
                 {
                     ExplorationPOIStationResaleButton button = Instantiate(this.resaleButtonPrefab, selectables);
-                    var shopItem = new ShopItem(squadron, ShopItemType.SquadronRepair);
+                    var shopItem = new ShopItem(squadron, ShopItemType.SquadronRepair, 1);
                     shopItem.SetOwningShop(_squadronRepairItem.OwningShop, _squadronRepairItem.OwningShop);
                     button.AttachTo(shopItem);
                     button.GetComponent<Button>().onClick.AddListener(
@@ -191,7 +191,7 @@ namespace CryingSuns.Exploration
                 if (officer.Damaged)
                 {
                     ExplorationPOIStationResaleButton button = Instantiate(this.resaleButtonPrefab, selectables);
-                    var shopItem = new ShopItem(officer, ShopItemType.OfficerHeal);
+                    var shopItem = new ShopItem(officer, ShopItemType.OfficerHeal, 1);
                     shopItem.SetOwningShop(_officerHealItem.OwningShop, _officerHealItem.OwningShop);
                     button.AttachTo(shopItem);
                     button.GetComponent<Button>().onClick.AddListener(

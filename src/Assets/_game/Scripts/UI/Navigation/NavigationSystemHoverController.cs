@@ -127,7 +127,7 @@ namespace CryingSuns.Navigation
 
             for (int i = 0; i < poiDescriptions.Length; i++)
             {
-                if (i < systemInfo.PointsOfInterest.Count && systemInfo.Visibility >= VisibilityLevel.Visited && _system.SystemModel.AlertLevel != NavigationAlertLevel.Hostile)
+                if (i < systemInfo.PointsOfInterest.Count && systemInfo.Visibility >= SystemVisibilityType.Known && _system.SystemModel.AlertLevel != NavigationAlertLevel.Hostile)
                 {
                     poiDescriptions[i].UpdatePoiData(systemInfo.PointsOfInterest[i]);
                     poiDescriptions[i].gameObject.SetActive(true);

@@ -132,7 +132,7 @@ namespace CryingSuns.Expedition {
         ++predicamentCount;
       } else {
         if (_situation.HasOutcome) {
-          ExpeditionSituationResult lastResult = _situation.situationResults[_situation.situationResults.Count - 1];
+          ExpeditionSituationStepResult lastResult = _situation.situationResults[_situation.situationResults.Count - 1];
           OutcomeResult outcomeResult = lastResult.OutcomeResult;
           foreach (OutcomeItem item in outcomeResult.OutcomeItems) {
             if (item.type == OutcomeItemType.Scrap) {

@@ -382,12 +382,12 @@ namespace CryingSuns.Navigation
                 for (int j = 0; j < pathLength; j++) {
                     var systemRand = randomizerForSystems.CreateChild(iSystem);
                     NavigationSystem nSys = new NavigationSystem(this, systemRand, j + 1, i);
-                    nSys.AddConnectedSystem(prev);
+                    nSys.AddConnectedSystem(prev, true);
                     basePaths[i][pathIndex++] = nSys;
                     prev = nSys;
                     systems[iSystem++] = nSys;
                 }
-                prev.AddConnectedSystem(EndSystem);
+                prev.AddConnectedSystem(EndSystem, true);
             }
 
             ComputeSystemsPositions();

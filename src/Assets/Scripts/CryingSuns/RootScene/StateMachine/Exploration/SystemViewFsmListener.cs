@@ -188,7 +188,7 @@ namespace CryingSuns.Exploration
                 TutorialController.TryStartTutorial(TutorialKey.seconddock);
             }
             if (GameState.CurrentSaveState.StoryProgression.IsInStoryPremises
-                && GameState.CurrentRunState.PlayerState.CurrentPOI.Category == POICategory.Star)
+                && GameState.CurrentRunState.PlayerState.CurrentPOI.Category == POICategory.Sun)
             {
                 TutorialController.TryStartTutorial(TutorialKey.refuel);
             }
