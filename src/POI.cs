@@ -267,7 +267,7 @@ namespace CryingSuns.Navigation
 				shop = Shop.Instantiate(_newShop);
 				shop.originalDefinition = _newShop;
 
-                if (parentSystem.AlertLevel > NavigationAlertLevel.Safe)
+                if (parentSystem.AlertLevel > NavigationAlertLevel.Neutral)
 				{
 					shop.SetInSuspiciousSystem();
 				}

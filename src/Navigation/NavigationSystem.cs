@@ -43,7 +43,7 @@ namespace CryingSuns.Navigation
                 if (visibility != value)
                 {
                     visibility = value;
-                    if (visibility != SystemVisibilityType.Unknown)
+                    if (visibility != SystemVisibilityType.Hidden)
                     {
                         this.FullyGenerateContent();
                     }
@@ -80,15 +80,15 @@ namespace CryingSuns.Navigation
 
         public bool HasVisibleExpedition
         {
-            get { return this.LastVisibilitySeen != SystemVisibilityType.Unknown && this.Type == SystemType.Normal && this.AlertLevel != NavigationAlertLevel.Hostile ? this.HasExpedition : false; }
+            get { return this.LastVisibilitySeen != SystemVisibilityType.Hidden && this.Type == SystemType.Normal && this.AlertLevel != NavigationAlertLevel.Hostile ? this.HasExpedition : false; }
         }
         public bool HasVisibleShop
         {
-            get { return this.LastVisibilitySeen != SystemVisibilityType.Unknown && this.Type == SystemType.Normal && this.AlertLevel != NavigationAlertLevel.Hostile ? this.HasShop : false; }
+            get { return this.LastVisibilitySeen != SystemVisibilityType.Hidden && this.Type == SystemType.Normal && this.AlertLevel != NavigationAlertLevel.Hostile ? this.HasShop : false; }
         }
         public int VisibleThreatCount
         {
-            get { return this.LastVisibilitySeen != SystemVisibilityType.Unknown && this.Type == SystemType.Normal && this.AlertLevel != NavigationAlertLevel.Hostile ? this.ThreatCount : 0; }
+            get { return this.LastVisibilitySeen != SystemVisibilityType.Hidden && this.Type == SystemType.Normal && this.AlertLevel != NavigationAlertLevel.Hostile ? this.ThreatCount : 0; }
         }
         public bool HasVisibleName
         {
@@ -100,7 +100,7 @@ namespace CryingSuns.Navigation
         }
         public bool HasVisiblePOICount
         {
-            get { return this.LastVisibilitySeen != SystemVisibilityType.Unknown && this.Type == SystemType.Normal && this.AlertLevel != NavigationAlertLevel.Hostile; }
+            get { return this.LastVisibilitySeen != SystemVisibilityType.Hidden && this.Type == SystemType.Normal && this.AlertLevel != NavigationAlertLevel.Hostile; }
         }
 
 
@@ -261,7 +261,7 @@ namespace CryingSuns.Navigation
             {
                 int count = 0;
 
-                if (generationStatus == GenerationStatus.NoGeneration)
+                if (generationStatus == GenerationStatus.PartiallyGenerated)
                 {
                     count = threatCountAtCreation;
                 }
@@ -598,7 +598,7 @@ namespace CryingSuns.Navigation
 
         public void PrepareAlertLevelIncrease(NavigationAlertLevel _contaminatingThreatLevel)
         {
-            if (AlertLevel > NavigationAlertLevel.Negative && AlertLevel < NavigationAlertLevel.Hostile)
+            if (AlertLevel > NavigationAlertLevel.Allied && AlertLevel < NavigationAlertLevel.Hostile)
             {
                 nextTurnAlertLevel = (NavigationAlertLevel)Mathf.Max((int)NextTurnAlertLevel, (int)_contaminatingThreatLevel);
             }
@@ -718,7 +718,7 @@ namespace CryingSuns.Navigation
             {
                 foreach (POI poi in PointsOfInterest)
                 {
-                    if (poi.generationStatus == GenerationStatus.NoGeneration)
+                    if (poi.generationStatus == GenerationStatus.PartiallyGenerated)
                     {
                         poi.GeneratePOIContent();
                     }

@@ -47,8 +47,7 @@ namespace CryingSuns.Navigation
 	{
 		Hidden,
 		Distant,
-		Known,
-		Unknown = Hidden
+		Known
 	}
 
 	/// <summary>
@@ -59,16 +58,12 @@ namespace CryingSuns.Navigation
 		Allied     = -1,
 		Neutral    = 0,
 		Suspicious = 1,
-		Hostile    = 2,
-		None       = Neutral,
-		Safe       = Neutral,
-		Negative   = Allied
+		Hostile    = 2
 	}
 
 	public enum GenerationStatus
 	{
 		PartiallyGenerated,
-		FullyGenerated,
-		NoGeneration = PartiallyGenerated
+		FullyGenerated
 	}
 }

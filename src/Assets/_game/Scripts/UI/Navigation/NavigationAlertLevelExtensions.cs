@@ -11,7 +11,7 @@ namespace CryingSuns.Navigation
         public static bool WillPropagateTo(this NavigationAlertLevel _alertLevel, NavigationAlertLevel _other)
         {
             return _alertLevel > NavigationAlertLevel.Suspicious
-                && _other > NavigationAlertLevel.Negative
+                && _other > NavigationAlertLevel.Allied
                 && _other < _alertLevel;
         }
 

@@ -140,7 +140,7 @@ namespace CryingSuns.Navigation
 
             gameObject.SetActive(true);
             specials.gameObject.SetActive(true);
-            if (_system.SystemModel.AlertLevel != NavigationAlertLevel.None)
+            if (_system.SystemModel.AlertLevel != NavigationAlertLevel.Neutral)
             {
                 alertLevelHolder.SetActive(true);
 
