@@ -835,7 +835,7 @@ namespace CryingSuns.Fight
 			if (heat != 0f)
 			{
 				string text = heat > 0 ? "+" + heat.ToString() : heat.ToString();
-				FeedbackColorType feedbackType = heat > 0 ? FeedbackColorType.readyToDeploy : FeedbackColorType.info;
+				FeedbackColorType feedbackType = heat > 0 ? FeedbackColorType.Negative : FeedbackColorType.Neutral;
 				Sprite heatSprite = GameConfig.ProdDefinitions.Prefabs.GetGameObject("Heat-icon").GetComponent<UnityEngine.UI.Image>().sprite;
 				if (Battlefield.HasInstance)
 				{

@@ -5,8 +5,6 @@ namespace CryingSuns.UI
 		Auto,
 		Positive,
 		Neutral,
-		Negative,
-		info,
-		readyToDeploy
+		Negative
 	}
 }
