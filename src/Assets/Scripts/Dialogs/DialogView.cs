@@ -856,7 +856,7 @@ namespace CryingSuns.Dialogs
                         {
                             newBubbleAnchorPosition.x = info.correctedLeftBorderX;
                             dialogBubbleContainer.anchoredPosition = newBubbleAnchorPosition;
-                            AnchorPositionInScreen isKaliban = isCommandCenterKaliban ? AnchorPositionInScreen.Center : AnchorPositionInScreen.Right;
+                            AnchorPositionInScreen isKaliban = isCommandCenterKaliban ? AnchorPositionInScreen.Middle : AnchorPositionInScreen.Right;
                             bubble.forceOrientation = false;
                             bubble.SetArrow(isKaliban, forceHide: isCommandCenterIdaho);
                             bubble.forceOrientation = true;

@@ -5,6 +5,8 @@ namespace CryingSuns
 		None,
 		ContinueGame,
 		RestartGame,
-		ReturnToMenu
+		ReturnToMenu,
+		ShowIntro,
+		SkipIntro
 	}
 }

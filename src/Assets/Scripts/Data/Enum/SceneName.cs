@@ -30,5 +30,7 @@ namespace CryingSuns
         GehennaMenu,
         CS101_Emperor_Ending,
         CS006_Earth_Ending,
+        NOTINUSE,
+        CrewConfigurer,
     }
 }

@@ -90,15 +90,15 @@ namespace CryingSuns
 
 			bool preferRight;
 			bool preferCenterH;
-			if (_preferredPositionning == Positionning.MouseFollow)
+			if (_preferredPositionning == Positionning.Default)
 			{
 				preferRight = Input.mousePosition.x > Screen.width / 2;
 				preferCenterH = false;
 			}
 			else
 			{
-				preferRight = (_preferredPositionning & Positionning.Right) == Positionning.Right;
-				preferCenterH = (_preferredPositionning & Positionning.CenterHorizontal) == Positionning.CenterHorizontal;
+				preferRight = (_preferredPositionning & Positionning.RightAnchored) == Positionning.RightAnchored;
+				preferCenterH = (_preferredPositionning & Positionning.MiddleHorizontalAnchored) == Positionning.MiddleHorizontalAnchored;
 			}
 
 			if (preferRight)
@@ -119,15 +119,15 @@ namespace CryingSuns
 
 			bool preferDown;
 			bool preferCenterV;
-			if (_preferredPositionning == Positionning.MouseFollow)
+			if (_preferredPositionning == Positionning.Default)
 			{
 				preferDown = Input.mousePosition.y < Screen.height / 2;
 				preferCenterV = false;
 			}
 			else
 			{
-				preferDown = (_preferredPositionning & Positionning.Down) == Positionning.Down;
-				preferCenterV = (_preferredPositionning & Positionning.CenterVertical) == Positionning.CenterVertical;
+				preferDown = (_preferredPositionning & Positionning.BottomAnchored) == Positionning.BottomAnchored;
+				preferCenterV = (_preferredPositionning & Positionning.MiddleVerticalAnchored) == Positionning.MiddleVerticalAnchored;
 			}
 
 			if (preferDown)

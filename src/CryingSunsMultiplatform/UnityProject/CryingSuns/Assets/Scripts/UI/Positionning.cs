@@ -13,6 +13,12 @@ namespace CryingSuns.UI
 
         BottomLeft = (int)(Direction.Bottom | Direction.Left),
         BottomCenter = (int)(Direction.Bottom | Direction.Center),
-        BottomRight = (int)(Direction.Bottom | Direction.Right)
+        BottomRight = (int)(Direction.Bottom | Direction.Right),
+
+        // The side of the panel anchored to its target: a panel on the top is anchored by its bottom, and so on.
+        BottomAnchored = (int)Direction.Top,
+        RightAnchored = (int)Direction.Left,
+        MiddleHorizontalAnchored = (int)Direction.Center,
+        MiddleVerticalAnchored = (int)Direction.Middle
     }
 }
