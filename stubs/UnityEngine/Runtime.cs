@@ -118,8 +118,10 @@ namespace UnityEngine
 
 		internal static IEnumerable<Object> FindObjects(Type _type)
 		{
-			foreach (Object obj in s_objects.ToArray())
+			List<Object> objects = s_objects;
+			for (int i = 0; i < objects.Count; i++)
 			{
+				Object obj = objects[i];
 				if (obj.m_destroyed || !_type.IsInstanceOfType(obj))
 				{
 					continue;
@@ -135,8 +137,6 @@ namespace UnityEngine
 				yield return obj;
 			}
 		}
-
-		internal static IEnumerable<Object> AllObjects => s_objects.Where(o => !o.m_destroyed);
 
 		// ---- life cycle ----
 
@@ -198,7 +198,7 @@ namespace UnityEngine
 			while (stack.Count > 0)
 			{
 				GameObject go = stack.Pop();
-				if (go.m_destroyed || !go.activeSelf && go != _root)
+				if (go.m_destroyed || !go.activeSelf && !ReferenceEquals(go, _root))
 				{
 					continue;
 				}
@@ -218,7 +218,7 @@ namespace UnityEngine
 			{
 				foreach (Component component in go.m_components.ToArray())
 				{
-					if (component.m_destroyed || component.m_gameObject != go)
+					if (component.m_destroyed || !ReferenceEquals(component.m_gameObject, go))
 					{
 						continue;
 					}

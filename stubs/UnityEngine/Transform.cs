@@ -89,6 +89,10 @@ namespace UnityEngine
 			}
 			else
 			{
+				if (gameObject.SceneData == null && !gameObject.m_asset)
+				{
+					gameObject.SetSceneRecursive(SceneManagement.SceneManager.ActiveSceneData);
+				}
 				gameObject.AddToSceneRoots();
 			}
 
@@ -269,8 +273,6 @@ namespace UnityEngine
 				position += TransformDirection(_translation);
 			}
 		}
-
-		public void Translate(float _x, float _y, float _z) => Translate(new Vector3(_x, _y, _z), Space.Self);
 
 		public void Rotate(Vector3 _eulers) => Rotate(_eulers, Space.Self);
 

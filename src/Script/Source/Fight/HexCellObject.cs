@@ -245,7 +245,7 @@ namespace CryingSuns.Fight
         {
             foreach (var item in _attributesToAddModifierFrom)
             {
-                foreach (var modifier in item.Modifiers)
+                foreach (AttributeModifier<HcoAttribute> modifier in item.Modifiers)
                 {
                     float modifierDuration = modifier.modifierTimer.IsInitialized ? modifier.modifierTimer.TimeLeft : -1;
                     AddModifier(modifier.Key, modifier.Source, item.AttributeName, modifier.Type, modifier.Value, modifierDuration, modifier.SubKey);
@@ -257,7 +257,7 @@ namespace CryingSuns.Fight
         {
             foreach (var item in _attributesToAddModifierFrom)
             {
-                foreach (var modifier in item.Modifiers)
+                foreach (AttributeModifier<HcoAttribute> modifier in item.Modifiers)
                 {
                     RemoveModifierFrom(modifier.Key, modifier.Source);
                 }
@@ -333,6 +333,8 @@ namespace CryingSuns.Fight
         public float MaxShield { get; private set; }
         public float ShieldRecoverDelay { get; private set; }
         public float ShieldRecoverAmount { get; private set; }
+
+        public bool Selected { get => ((ISelectable)this).Selected; set => ((ISelectable)this).Selected = value; }
 
         bool ISelectable.Selected
         {
@@ -511,10 +513,10 @@ namespace CryingSuns.Fight
         protected virtual void FromDef(HcoDefinition _definition)
         {
             Definition = _definition;
-            SkirmishWeapon = new Weapon(_definition.SkirmishWeapon, owner: this);
+            SkirmishWeapon = new Weapon(_definition.SkirmishWeapon, _owner: this);
             if (_definition.HasRangedWeapon())
             {
-                RangedWeapon = new Weapon(_definition.RangedWeapon, owner: this);
+                RangedWeapon = new Weapon(_definition.RangedWeapon, _owner: this);
             }
 
             AddWeaponsListener();
@@ -1478,7 +1480,7 @@ namespace CryingSuns.Fight
             bool damagesDone = false;
 
             bool resistedDueToArmor = this.isArmoured && (_source == null || !_source.IsAbleToPierceArmor);
-            var inv = Application.isPlaying && (Configuration.InvincibleHCOs || (Team == Team.player && Configuration.InvinciblePlayer));
+            var inv = Application.isPlaying && (GameConfig.Configuration.InvincibleHCOs || (Team == Team.player && GameConfig.Configuration.InvinciblePlayer));
             var sourceIsProjectile = _source is Projectile;
             var projectileIsFromBS = sourceIsProjectile && (_source as Projectile).WeaponOrigin != null && ((_source as Projectile).WeaponOrigin.Owner is BattleshipStateForFight);
             var immuneThanksToBlockade = IsImmuneToBattleshipWeaponDamage() && projectileIsFromBS;
@@ -1543,7 +1545,7 @@ namespace CryingSuns.Fight
                 MainCell.DoOnNeighbors((_neighbourCell) =>
                 {
 
-                    _neighbourCell.RequestBlip(Configuration.ColorsConfiguration.DefaultDanger.EWithAlpha(0.6f));
+                    _neighbourCell.RequestBlip(GameConfig.Configuration.ColorsConfiguration.DefaultDanger.EWithAlpha(0.6f));
 
                     var absorbant = _neighbourCell.GetFirstDamageAbsorber();
                     if (absorbant != null)
@@ -1552,7 +1554,7 @@ namespace CryingSuns.Fight
                         if (absorbant.TryReceiveDamages(baseDamages, damageSource))
                         {
                             if (Battlefield.HasInstance)
-                                Battlefield.Instance.RequireDisapearingTextAndIcon(absorbant.Position, baseDamages.ToString(), Configuration.IconsConfiguration.DamageIcon, FeedbackColorType.Negative);
+                                Battlefield.Instance.RequireDisapearingTextAndIcon(absorbant.Position, baseDamages.ToString(), GameConfig.Configuration.IconsConfiguration.DamageIcon, FeedbackColorType.Negative);
 
                         }
                     }
@@ -1574,7 +1576,7 @@ namespace CryingSuns.Fight
                             if (hco.TryReceiveDamages(actualDamages, damageSource))
                             {
                                 if (Battlefield.HasInstance) 
-                                    Battlefield.Instance.RequireDisapearingTextAndIcon(hco.Position, baseDamages.ToString(), Configuration.IconsConfiguration.DamageIcon, FeedbackColorType.Negative);
+                                    Battlefield.Instance.RequireDisapearingTextAndIcon(hco.Position, baseDamages.ToString(), GameConfig.Configuration.IconsConfiguration.DamageIcon, FeedbackColorType.Negative);
                             }
                         }
 
@@ -2291,7 +2293,7 @@ namespace CryingSuns.Fight
 
             public bool IsInBufferTime()
             {
-                var bufferTime = Configuration.FightConfiguration.ActionBufferTime;
+                var bufferTime = GameConfig.Configuration.FightConfiguration.ActionBufferTime;
                 return Time.unscaledTime - this.damageTime < bufferTime;
             }
         }
