@@ -118,7 +118,7 @@ namespace CryingSuns.PlayerStatus
 		public static BattleshipState CreateInitialPlayerBattleship(BattleshipDefinition _battleshipDef, SeededRandomizer _randomizer)
 		{
 			BattleshipState battleship = new BattleshipState(_battleshipDef, Team.player);
-			battleship.UpgradeModel.LoadFromData(_battleshipDef.Upgrades);
+			battleship.LoadDefinitionUpgrades();
 			battleship.AddInitialContent(_randomizer, null);
 			return battleship;
 		}
@@ -137,9 +137,20 @@ namespace CryingSuns.PlayerStatus
 		public static BattleshipState CreateFromDefinition(BattleshipDefinition _battleshipDef, Team _team, SeededRandomizer _randomizer)
 		{
 			BattleshipState battleship = new BattleshipState(_battleshipDef, _team);
-			battleship.UpgradeModel.LoadFromData(_battleshipDef.Upgrades);
+			battleship.LoadDefinitionUpgrades();
 			battleship.AddInitialContent(_randomizer, _team == Team.player ? (FactionName?)null : _battleshipDef.Faction);
 			return battleship;
+		}
+
+		/// <summary>
+		/// The upgrade levels the definition starts with, which also make its docks and hull bars.
+		/// </summary>
+		private void LoadDefinitionUpgrades()
+		{
+			if (BattleshipDef.Upgrades.items != null)
+			{
+				UpgradeModel.LoadFromData(BattleshipDef.Upgrades);
+			}
 		}
 
 		private void AddInitialContent(SeededRandomizer _randomizer, FactionName? _faction)
@@ -577,15 +588,20 @@ namespace CryingSuns.PlayerStatus
 		}
 
 		/// <summary>
-		/// Adds an officer, hurt if _isInjured, docked in the _dockIndex-th support dock of _dockType's room when given.
+		/// Adds an officer, hurt or not as _isInjured says (as its definition says when not given),
+		/// docked in the _dockIndex-th support dock of _dockType's room when given.
 		/// isInFight tells that the fight and command centre views follow the crew, and are to be told of the change.
 		/// </summary>
-		public OfficerState AddOfficerState(OfficerDefinition _officerDef, bool _isInjured = false, int _dockIndex = -1, DockType _dockType = DockType.supportHull, bool isInFight = true)
+		public OfficerState AddOfficerState(OfficerDefinition _officerDef, bool? _isInjured = null, int _dockIndex = -1, DockType _dockType = DockType.supportHull, bool isInFight = true)
 		{
 			OfficerState officerState = new OfficerState(_officerDef, this);
-			if (_isInjured && !officerState.Damaged)
+			if (_isInjured == true && !officerState.Damaged)
 			{
 				officerState.Hurt();
+			}
+			else if (_isInjured == false && officerState.Damaged)
+			{
+				officerState.Heal();
 			}
 			officers.Add(officerState);
 			DockAtLoading(GetDockAt(GetSupportDocksOfRoom(_dockType.GetSupportedRoom()), _dockIndex), FindDeployable(officerState));
@@ -656,12 +672,26 @@ namespace CryingSuns.PlayerStatus
 			}
 		}
 
-		public void RemoveItem(AuxiliarySystem _auxiliarySystem)
+		/// <summary>
+		/// Removes a prop of the battleship, whatever its kind: officer, squadron, weapon or auxiliary system.
+		/// </summary>
+		public void RemoveItem(IBattleshipProp _prop)
 		{
-			if (_auxiliarySystem != null)
+			if (_prop is OfficerState)
 			{
-				_auxiliarySystem.Deactivate();
-				auxiliarySystems.Remove(_auxiliarySystem);
+				RemoveOfficerState(_prop as OfficerState);
+			}
+			else if (_prop is SquadronState)
+			{
+				RemoveSquadron(_prop as SquadronState);
+			}
+			else if (_prop is BattleshipWeaponState)
+			{
+				RemoveWeapon(_prop as BattleshipWeaponState);
+			}
+			else if (_prop is AuxiliarySystem && auxiliarySystems.Remove(_prop as AuxiliarySystem))
+			{
+				(_prop as AuxiliarySystem).Deactivate();
 				OnAuxilliarySystemListChanged?.Invoke(this);
 			}
 		}
@@ -804,9 +834,16 @@ namespace CryingSuns.PlayerStatus
 			return heat;
 		}
 
+		/// <summary>
+		/// The player's rooms hold the heat of their heat capacitor level, the others the fight's default.
+		/// </summary>
 		public float GetRoomMaxHeat(BattleshipRoom _room)
 		{
-			return GameConfig.Configuration.UpgradeConfiguration.GetMaxHeat(UpgradeModel.GetUpgradeCurrentLevel(UpgradeType.HeatCapacitor));
+			if (Team == Team.player)
+			{
+				return GameConfig.Configuration.UpgradeConfiguration.GetMaxHeat(UpgradeModel.GetUpgradeCurrentLevel(UpgradeType.HeatCapacitor));
+			}
+			return GameConfig.Configuration.FightConfiguration.MaxRoomHeat;
 		}
 
 		public float GetRoomHeatNormalizedPercent(BattleshipRoom _room)
