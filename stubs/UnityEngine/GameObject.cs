@@ -159,6 +159,7 @@ namespace UnityEngine
 				}
 			}
 			Component component = (Component)Activator.CreateInstance(_type, true);
+			Resources.InitSerializedDefaults(component);
 			component.m_gameObject = this;
 			m_components.Add(component);
 			Runtime.Register(component);

@@ -191,6 +191,48 @@ namespace UnityEngine
 			}
 		}
 
+		// What Unity's serializer gives a new component or asset: a serialized string, array, list or [Serializable]
+		// class of the game that its constructor left null starts empty (Unity keeps no null there).
+		internal static void InitSerializedDefaults(object _target, int _depth = 0)
+		{
+			if (_depth > 7)
+			{
+				return;
+			}
+			foreach (FieldInfo field in SerializedFields(_target.GetType()))
+			{
+				Type type = field.FieldType;
+				if (field.DeclaringType.Assembly == typeof(Object).Assembly || type.IsValueType || field.GetValue(_target) != null)
+				{
+					continue;
+				}
+				object value = null;
+				if (type == typeof(string))
+				{
+					value = "";
+				}
+				else if (type.IsArray && type.GetArrayRank() == 1)
+				{
+					value = Array.CreateInstance(type.GetElementType(), 0);
+				}
+				else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+				{
+					value = Activator.CreateInstance(type);
+				}
+				else if (!type.IsAbstract && !typeof(Object).IsAssignableFrom(type) && type.GetCustomAttribute<SerializableAttribute>() != null
+					&& (type.Namespace == null || !type.Namespace.StartsWith("System"))
+					&& type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+				{
+					value = Activator.CreateInstance(type, true);
+					InitSerializedDefaults(value, _depth + 1);
+				}
+				if (value != null)
+				{
+					field.SetValue(_target, value);
+				}
+			}
+		}
+
 		private static void Fill(object _target, JsonElement _json)
 		{
 			if (_json.ValueKind != JsonValueKind.Object)

@@ -18,6 +18,7 @@ namespace UnityEngine
 		internal static ScriptableObject Create(Type _type)
 		{
 			ScriptableObject instance = (ScriptableObject)Activator.CreateInstance(_type, true);
+			Resources.InitSerializedDefaults(instance);
 			Runtime.Register(instance);
 			return instance;
 		}
