@@ -50,7 +50,7 @@ namespace CryingSuns.Rendering {
 		}
 
 		/// <param name="_onComplete">Called when the transition from black is finished</param>
-		public void FadeFromBlack (float _fadeDuration, UnityAction _onComplete = null, Ease _ease = Ease.InQuad, bool _force = false) {
+		public void FadeFromBlack (float _fadeDuration = 1f, UnityAction _onComplete = null, Ease _ease = Ease.InQuad, bool _force = false) {
 			if (fadingRatio != 0.0f || _force) {
 				CleanCurrentTween ();
 				currentTween = Fade (1.0f, 0.0f, _fadeDuration, _onComplete, _ease);

@@ -69,6 +69,8 @@ namespace UnityEngine.Assertions
 			}
 		}
 
+		public static void IsNotNull(Object value, string message) => IsNotNull<Object>(value, message);
+
 		public static void AreEqual<T>(T expected, T actual) => AreEqual(expected, actual, null);
 
 		public static void AreEqual<T>(T expected, T actual, string message)

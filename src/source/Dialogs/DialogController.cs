@@ -548,7 +548,7 @@ namespace CryingSuns.Dialogs
 			return CurrentDialog != null && !dialogComplete;
 		}
 		[ContextMenu("Continue Dialog")]
-		public void Continue(bool _fromDeferredTrigger)
+		public void Continue(bool _fromDeferredTrigger = false)
 		{
 			UnityAction _proceed = () =>
 			{

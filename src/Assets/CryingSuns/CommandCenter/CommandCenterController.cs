@@ -556,7 +556,7 @@ namespace CryingSuns
             //SPECIAL SUN
             if(dialogDef.HasTag( "special=goto-sun") && GameState.PlayerState.CurrentPOI.Category != POICategory.Border) {
                 GameState.PlayerState.CurrentSystem.Sun.ForceFolderAmbiance();
-                stellarSystemController.MoveToSunAnchor(instantTransition: false);
+                stellarSystemController.MoveToSunAnchor(_immediate: false);
             }
             //BROKEN CC
             if(dialogDef.HasTag( "special=brokencc")) {

@@ -568,7 +568,7 @@ namespace CryingSuns
         private void ConfirmResolutionChange()
         {
             ConfirmPanel.Display(i18n.t("cs.ui.warning"), i18n.t("cs.options.resolutionchange.message"),
-    i18n.t("global.labels.continue"));
+    i18n.t("global.labels.continue"), null);
         }
 
         private void RefreshFPSLimiterDropdown()

@@ -227,7 +227,7 @@ namespace CryingSuns.Customization
                 {
                     normalizedScrollPosition = 1f;
                     SelectBattleship(battleshipUI.StartingBattleshipId);
-                    battleshipUI.Init(true, initForPreview: false, isNew: isNew);
+                    battleshipUI.Init(true, _isPreview: false, _isNew: isNew);
                     UpadteBattleshipPreview(battleshipUI);
                 }
                 else if (GameState.LastSelectedBattleship == battleshipUI.StartingBattleshipId)
@@ -237,12 +237,12 @@ namespace CryingSuns.Customization
                         normalizedScrollPosition = 0f;
                     }
                     SelectBattleship(battleshipUI.StartingBattleshipId);
-                    battleshipUI.Init(true, initForPreview: false, isNew: isNew);
+                    battleshipUI.Init(true, _isPreview: false, _isNew: isNew);
                     UpadteBattleshipPreview(battleshipUI);
                 }
                 else
                 {
-                    battleshipUI.Init(false, initForPreview: false, isNew);
+                    battleshipUI.Init(false, _isPreview: false, isNew);
                 }
                 battleshipUI.OnBattleshipButtonClicked -= OnButtonClickedCb;
                 battleshipUI.OnBattleshipButtonClicked += OnButtonClickedCb;
@@ -273,7 +273,7 @@ namespace CryingSuns.Customization
             BattleshipButtonUI battlePreview = Instantiate(_battleShip, battleshipPreviewHolder);
             battlePreview.playSound = false;
             battlePreview.transform.localScale = Vector3.one;
-            battlePreview.Init(selected: true, initForPreview: true, isNew: false);
+            battlePreview.Init(select: true, _isPreview: true, _isNew: false);
             battlePreview.gameObject.SetActive(true);
             battlePreview.GetComponent<CanvasGroup>().alpha = 1;
             battlePreview.GetComponent<RectTransform>().sizeDelta = battlePreview.GetComponent<RectTransform>().sizeDelta.EWithY(140);

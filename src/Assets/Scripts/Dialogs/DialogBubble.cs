@@ -29,8 +29,9 @@ namespace CryingSuns.Dialogs
             gameObject.AddComponent<DialogBackgroundBlurManager>().Init(GetComponent<CanvasGroup>());
         }
 
-        public void SetArrow(AnchorPositionInScreen _orientation, bool _forceInvertArrowXOrientation = false)
+        public void SetArrow(AnchorPositionInScreen _orientation, bool _forceInvertArrowXOrientation = false, bool _forceHide = false)
         {
+            arrow.enabled = !_forceHide;
             ReplaceArrow(_orientation, _forceInvertArrowXOrientation);
         }
 

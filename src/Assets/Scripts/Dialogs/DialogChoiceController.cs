@@ -176,7 +176,7 @@ namespace CryingSuns.Dialogs
                     {
                         StartCoroutine(WaitTheEndOfFrame(() =>
                         {
-                            _choiceView.Show();
+                            _choiceView.Show(0f);
                         }, visibleViews * DialogChoiceView.BETWEEN_2_DELAY));
                         visibleViews++;
                     }

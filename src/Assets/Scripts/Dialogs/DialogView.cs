@@ -407,7 +407,7 @@ namespace CryingSuns.Dialogs
                 var info = GetAnchoredPositionInfoForSpeaker();
                 if (DialogController.CurrentDialogId == "introduction_localizer" || GameState.IsInScene(SceneName.Menu))
                 {
-                    dialogBubbleContainer.GetComponent<DialogBubble>().SetArrow(info.anchorPositionInScreen, forceHide: true);
+                    dialogBubbleContainer.GetComponent<DialogBubble>().SetArrow(info.anchorPositionInScreen, _forceHide: true);
                 }
                 else
                 {
@@ -858,13 +858,13 @@ namespace CryingSuns.Dialogs
                             dialogBubbleContainer.anchoredPosition = newBubbleAnchorPosition;
                             AnchorPositionInScreen isKaliban = isCommandCenterKaliban ? AnchorPositionInScreen.Center : AnchorPositionInScreen.Right;
                             bubble.forceOrientation = false;
-                            bubble.SetArrow(isKaliban, forceHide: isCommandCenterIdaho);
+                            bubble.SetArrow(isKaliban, _forceHide: isCommandCenterIdaho);
                             bubble.forceOrientation = true;
                         }
                         else
                         {
                             bubble.forceOrientation = false;
-                            bubble.SetArrow(AnchorPositionInScreen.Left, forceHide: false);
+                            bubble.SetArrow(AnchorPositionInScreen.Left, _forceHide: false);
                             bubble.forceOrientation = true;
                         }
                     }

@@ -814,7 +814,7 @@ namespace CryingSuns.Fight
                     if (_additionalWeights != null) {
                         _additionalWeights.TryGetValue(c, out addCost);
                     }
-                    float weight = c.GetMoveCost(_team, cellRiskFactor: _cellRiskFactor) + addCost;
+                    float weight = c.GetMoveCost(_team, _riskFactor: _cellRiskFactor) + addCost;
 
                     float newCost = costsParts[index].cost + weight;
                     if (costsParts[newIndex].cost > newCost) {

@@ -569,7 +569,7 @@ namespace CryingSuns.Exploration
                     }
                     else
                     {
-                        shopUI.Init(GameState.PlayerState.CurrentPOI.Shop, this, isDroping: true);
+                        shopUI.Init(GameState.PlayerState.CurrentPOI.Shop, this, _forceSell: true);
                         shopUI.Toggle(() => { ToggleShopStatus(); CheckForOverflowingBattleshipProps(); });
                         ToggleShopStatus();
                     }

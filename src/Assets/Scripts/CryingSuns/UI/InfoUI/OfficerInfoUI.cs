@@ -101,9 +101,9 @@ namespace CryingSuns.UI
 
             if (unit is OfficerState)
             {
-                OfficerState os = unit as OfficerState;
-                os.OnHealed += UpdateOfficerStatus;
-                os.OnDamaged += UpdateOfficerStatus;
+                OfficerState officerState = unit as OfficerState;
+                officerState.OnHealed += UpdateOfficerStatus;
+                officerState.OnDamaged += UpdateOfficerStatus;
             }
             if (AreSkillsVisible)
                 officerSkillGrid.LoadSkills(_unit.Skills, teamOverwrite);
