@@ -15,7 +15,7 @@ namespace CryingSuns.Dialogs
             Assert.IsNotNull(localizer, "localizer not found for id " + _dialogLocalizerId);
 
             if (localizer != null) {
-                foreach (DialogDefinition d in localizer) {
+                foreach (DialogDefinition d in (System.Collections.Generic.IEnumerable<DialogDefinition>)localizer) {
                     Assert.IsNotNull(d, "Null localised dialog found in dialog " + localizer);
                     if (desiredLang == d.Locale) {
                         localizedDialog = d;

@@ -375,7 +375,7 @@ namespace CryingSuns.Navigation
             }
             else
             {
-                this.systemAmbiance = GameConfig.Definitions.SystemAmbiances.GetRandomDefinition(Randomizer, null);
+                this.systemAmbiance = GameConfig.Definitions.SystemAmbiances.GetRandomDefinition(Randomizer, (TagFilter)null);
             }
 
             SystemVisualizationRandomizer = Randomizer.CreateChild(1);

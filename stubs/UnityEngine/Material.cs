@@ -36,6 +36,7 @@ namespace UnityEngine
 		public int GetInt(string name) => properties.GetInt(Shader.PropertyToID(name));
 
 		public void SetColor(string name, Color value) => properties.SetColor(Shader.PropertyToID(name), value);
+		public void SetColor(int nameID, Color value) => properties.SetColor(nameID, value);
 		public Color GetColor(string name) => properties.GetColor(Shader.PropertyToID(name));
 
 		// A texture's tiling and offset live in the vector "<texture>_ST" (scale in xy, offset in zw), (1, 1, 0, 0) until set.

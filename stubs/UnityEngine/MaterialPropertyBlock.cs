@@ -10,6 +10,7 @@ namespace UnityEngine
 		public float GetFloat(string name) => properties.GetFloat(Shader.PropertyToID(name));
 
 		public void SetColor(string name, Color value) => properties.SetColor(Shader.PropertyToID(name), value);
+		public void SetColor(int nameID, Color value) => properties.SetColor(nameID, value);
 		public Color GetColor(string name) => properties.GetColor(Shader.PropertyToID(name));
 
 		public void SetVector(string name, Vector4 value) => properties.SetVector(Shader.PropertyToID(name), value);

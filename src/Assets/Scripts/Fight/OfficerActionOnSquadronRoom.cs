@@ -119,14 +119,14 @@ namespace CryingSuns.Fight
         public void InitMintKiller()
         {
             Battlefield.Instance.OnHcoCreated += MintKillerOnHcoCreated;
-            foreach (var hco in Battlefield.Instance.GetReadOnlyList<HexCellObject>(this.officer.Team))
+            foreach (HexCellObject hco in Battlefield.Instance.GetReadOnlyList<HexCellObject>(this.officer.Team))
                 TryAddMintKillerTo(hco);
         }    
         
         public void DeInitMintKiller()
         {
             Battlefield.Instance.OnHcoCreated -= MintKillerOnHcoCreated;
-            foreach (var hco in Battlefield.Instance.GetReadOnlyList<HexCellObject>(this.officer.Team))
+            foreach (HexCellObject hco in Battlefield.Instance.GetReadOnlyList<HexCellObject>(this.officer.Team))
                 RemoveMintKillerTo(hco);
         }
 

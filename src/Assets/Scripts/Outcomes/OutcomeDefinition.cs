@@ -127,7 +127,7 @@ namespace CryingSuns.Outcomes
                     break;
 
                 case OutcomeItemType.BattleshipWeapon:
-                    GenericDefinition _weaponDef = GameState.CurrentRunState.GetWeaponDefinitionFromFilterId(this.tagFilterId, _randomizer, definitionOwner, _basicOutcomeWeapon: false);
+                    GenericDefinition _weaponDef = GameState.CurrentRunState.GetWeaponDefinitionFromFilterId(this.tagFilterId, _randomizer, definitionOwner, _betterDrop: false);
                     this.AddGeneratedItemToList(_itemsGenerated, this.type, 1, _definition: _weaponDef);
                     break;
 

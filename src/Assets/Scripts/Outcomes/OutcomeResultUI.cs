@@ -194,7 +194,7 @@ namespace CryingSuns.Outcomes
             if (panelInfo.outcomeContext == OutcomeContext.PrepareToFight)
             {
                 fightModifierListUI.gameObject.SetActive(true);
-                Fight fightToPrepare = _outcomeResultToDisplay.GeneratedFight.Value.GetFightData();
+                string fightToPrepare = _outcomeResultToDisplay.GeneratedFight.Value.GetFightData();
                 FightDescriptor fightDescriptor = new FightDescriptor(new SeededRandomizer(-1, 0), fightToPrepare);
                 float fightModifierPanelSize = fightModifierListUI.RefreshFrom(fightDescriptor);
 

@@ -235,9 +235,9 @@ namespace CryingSuns.Exploration {
             GameState.CurrentRunState.PlayerState.UpdateFromSunRefuelRolls(this.linkedPoi.GeneratedFuel);
 
             GameState.CurrentRunState.CreateSimpleOutcomeAndApply(
-                ctx: OutcomeContext.SunRefuel,
-                itemType: OutcomeItemType.Fuel,
-                value: this.linkedPoi.GeneratedFuel);
+                _outcomeContext: OutcomeContext.SunRefuel,
+                _outcomeItemType: OutcomeItemType.Fuel,
+                amount: this.linkedPoi.GeneratedFuel);
             this.RefreshState();
         }
 

@@ -513,10 +513,10 @@ namespace CryingSuns.Fight
         protected virtual void FromDef(HcoDefinition _definition)
         {
             Definition = _definition;
-            SkirmishWeapon = new Weapon(_definition.SkirmishWeapon, _owner: this);
+            SkirmishWeapon = new Weapon(_definition.SkirmishWeapon, _owner: this as IFleetMember);
             if (_definition.HasRangedWeapon())
             {
-                RangedWeapon = new Weapon(_definition.RangedWeapon, _owner: this);
+                RangedWeapon = new Weapon(_definition.RangedWeapon, _owner: this as IFleetMember);
             }
 
             AddWeaponsListener();
@@ -813,7 +813,7 @@ namespace CryingSuns.Fight
 
         public bool IsCloseToHome(int _range = 2)
         {
-            return MainCell.AtLeastOneHcoNeighbour(_neighbor=>IsAllyOf(_neighbor) && (_neighbor is HcoBattleshipPart), _range: _range);
+            return MainCell.AtLeastOneHcoNeighbour(_neighbor=>IsAllyOf(_neighbor) && (_neighbor is HcoBattleshipPart), _maxDistIncluded: _range);
         }
 
         public virtual void CleanUponRemoval()
@@ -1406,7 +1406,7 @@ namespace CryingSuns.Fight
                 {
                     _cell.risks.RemoveAllRisksFrom(this, CellRiskType.Skirmish);
                     return true;
-                }, _range: 1);
+                }, _maxDistIncluded: 1);
             }
         }
 
@@ -1432,7 +1432,7 @@ namespace CryingSuns.Fight
                         _neighbor.risks.AddRisk(this, CellRiskType.Ranged, RangedWeapon.DPS);
                     }
                     return true;
-                }, _range: RangedWeapon.Range, _range2: 2);
+                }, _maxDistIncluded: RangedWeapon.Range, _minDistIncluded: 2);
             }
         }
         private void UnregisterRangedRisks()
@@ -1443,7 +1443,7 @@ namespace CryingSuns.Fight
                 {
                     _neighbor.risks.RemoveAllRisksFrom(this, CellRiskType.Ranged);
                     return true;
-                }, _range: RangedWeapon.Range, _range2: 2);
+                }, _maxDistIncluded: RangedWeapon.Range, _minDistIncluded: 2);
             }
         }
         #endregion risks
@@ -2258,7 +2258,7 @@ namespace CryingSuns.Fight
                     List<HexCell> partialPath = new List<HexCell>();
                     RemoveComputedCellFromControledPath();
 
-                    MainCell.Grid.FillWithPathWithSpaceAtDest(this, LastControlPoint, TargetToChase.MainCell, partialPath, minCellDist, Team, _allowEnemyPlaces: true);
+                    MainCell.Grid.FillWithPathWithSpaceAtDest(this, LastControlPoint, TargetToChase.MainCell, partialPath, minCellDist, Team, _attack: true);
                     if (partialPath.Count > 0)
                         partialPath.RemoveAt(0);//remove the cell the hco is on
                     previousControlPath.AddRange(partialPath);
@@ -2272,7 +2272,7 @@ namespace CryingSuns.Fight
                         additionalWeights = PoolDictionary<HexCell, float>.Reserve();
                         AddAdditionalSkirmishRisksIfFleeing(additionalWeights);
                     }
-                    MainCell.Grid.FillWithPathWithSpaceAtDest(this, MainCell, TargetToChase.MainCell, previousControlPath, minCellDist, Team, _allowEnemyPlaces: true, _additionalWeights: additionalWeights);
+                    MainCell.Grid.FillWithPathWithSpaceAtDest(this, MainCell, TargetToChase.MainCell, previousControlPath, minCellDist, Team, _attack: true, _additionalWeights: additionalWeights);
                     if (additionalWeights != null)
                         PoolDictionary<HexCell, float>.Free(additionalWeights);
                 }

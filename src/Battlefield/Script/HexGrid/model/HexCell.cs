@@ -131,7 +131,7 @@ namespace CryingSuns.Fight
 		}
 
 		public float FillWithSafestPathBetween(List<HexCell> _pathToFill, HexCell _dest, Team _team) {
-			return Grid.FillWithPathBetween(this, _dest, _pathToFill, team: _team);
+			return Grid.FillWithPathBetween(this, _dest, _pathToFill, 1f, _team: _team);
 		}
 		#endregion PathFinding
 

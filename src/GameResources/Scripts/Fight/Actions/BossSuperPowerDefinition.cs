@@ -197,7 +197,7 @@ namespace CryingSuns.Fight
                 Vector3 endPos = superPowerConf.ASCriticalsTargetRect.ERandomPosition();
                 Projectile shot = new Projectile(new PositionVector(Vector3.zero.EWithZ(superPowerConf.ASCriticalsStartingPositionZ.GetValue())),
                     new PositionVector(endPos),
-                    superPowerConf.ASCriticalsProjectileData);
+                    superPowerConf.ASCriticalsProjectileData, 1f);
                 Battlefield.Instance.ProjectileCreated(null, shot);
                 shot.OnImpact += OnCriticalProjectileImpactCb;
             }

@@ -46,7 +46,7 @@ namespace CryingSuns.Fight
         {
             HcoSquadron replicant = HcoSquadronFactory.CreateFromDefinition(
                 hco.Team, hco.MainCell, GameConfig.Configuration.FightConfiguration.HcoAbilities.ReplicantSquadronId, 
-                includeDependencies: true);
+                _isWrecked: false);
 
             replicant.AddModifier(HcoAttributeModifierName.Krafted.ToString(), this, HcoAttribute.Krafted, AttributeModifierType.Set, 1, -1);
 

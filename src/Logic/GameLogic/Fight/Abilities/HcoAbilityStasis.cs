@@ -29,7 +29,7 @@ namespace CryingSuns.Fight
 
             _damagedHco.AddRateOfFireFactor(
                 _source: this,
-                _modifierName: HcoAttributeModifierName.Stasis,
+                _key: HcoAttributeModifierName.Stasis,
                 _factor: StatisFireRateFactor,
                 _duration: StatisEffectDuration);
 

@@ -158,7 +158,7 @@ namespace CryingSuns.Fight.AI.Actions
                 {
                     float pathToIntermediateCellRisk = Battlefield.Instance.HexGrid.FillWithSafestPathBetween(
                         pathFromCellToTarget, _squadronAction.squadron.MainCell, randomIntermediateCell,
-                        _squadronAction.squadron.Team, goal_dist_weight: 1f, skirmishRisks: skirmishRisks);
+                        _squadronAction.squadron.Team, _cellRiskFactor: 1f, _additionalWeights: skirmishRisks);
 
                     float baseline = pathFromCellToTarget.Count * 0.1f;
                     if (pathToIntermediateCellRisk == baseline)
@@ -167,7 +167,7 @@ namespace CryingSuns.Fight.AI.Actions
 
                         float pathFromRadomIntermediateCellToTargetRisk = Battlefield.Instance.HexGrid.FillWithSafestPathBetween(
                             pathFromIntermediateCellToTarget, randomIntermediateCell, targetCell,
-                            _squadronAction.squadron.Team, goal_dist_weight: 1f, skirmishRisks: skirmishRisks);
+                            _squadronAction.squadron.Team, _cellRiskFactor: 1f, _additionalWeights: skirmishRisks);
 
                         baseline = pathFromIntermediateCellToTarget.Count * 0.1f;
                         PoolList<HexCell>.Free(pathFromIntermediateCellToTarget);
@@ -185,7 +185,7 @@ namespace CryingSuns.Fight.AI.Actions
             {
                 Battlefield.Instance.HexGrid.FillWithSafestPathBetween(
                     pathFromCellToTarget, _squadronAction.squadron.MainCell, targetCell,
-                    _squadronAction.squadron.Team, goal_dist_weight: 1f, skirmishRisks: skirmishRisks);
+                    _squadronAction.squadron.Team, _cellRiskFactor: 1f, _additionalWeights: skirmishRisks);
             }
 
             pathFromCellToTarget.RemoveAt(0);

@@ -8,7 +8,7 @@ namespace CryingSuns.Fight
 
         protected override void OnAbilityAdded()
         {
-            hco.SetDecoy(this, HcoAttributeModifierName.AbilityDecoy);
+            hco.SetDecoy(this, HcoAttributeModifierName.AbilityDecoy, true);
         }
         protected override void OnAbilityRemoved()
         {

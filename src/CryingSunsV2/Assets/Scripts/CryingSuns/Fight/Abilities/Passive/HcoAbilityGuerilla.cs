@@ -11,7 +11,7 @@ namespace CryingSuns.Fight
 
         protected override void OnAbilityAdded()
         {
-            hco.SetGuerilla(this, HcoAttributeModifierName.AbilityGuerilla);
+            hco.SetGuerilla(this, HcoAttributeModifierName.AbilityGuerilla, true);
         }
         protected override void OnAbilityRemoved()
         {

@@ -7,7 +7,7 @@ using UnityEngine.Assertions;
 
 namespace CryingSuns.Fight {
   public static class HcoAttributeModifierExtensions {
-    public static Sprite GetIcon(string _name, string _subKey) {
+    public static Sprite GetIcon(this string _name, string _subKey) {
       Sprite icon = null;
 
       if(_subKey != null && _subKey != HcoAttributeModifierSubName.None.ToString()) {
@@ -67,7 +67,7 @@ namespace CryingSuns.Fight {
       }
     }
 
-    public static Color GetIconColor(string _name, string _subName) {
+    public static Color GetIconColor(this string _name, string _subName) {
       if(Enum.TryParse(_name, true, out HcoAttributeModifierName name)) {
         HcoAttributeModifierSubName subname = HcoAttributeModifierSubName.None;
         if(_subName == null || Enum.TryParse(_subName, true, out subname)) {
