@@ -113,7 +113,7 @@ namespace CryingSuns.Navigation
             }
         }
 
-        public void AddConnectedSystem(NavigationSystem _system, bool _unbreakable)
+        public void AddConnectedSystem(NavigationSystem _system, bool _unbreakable = false)
         {
             if (!IsConnectedTo(_system))
             {

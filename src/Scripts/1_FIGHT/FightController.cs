@@ -591,14 +591,14 @@ namespace CryingSuns.Fight
 				{
 					TutorialController.Instance.OnTutorialEnded += OnOfficerTutorialEndedCb;
 
-					if (!TutorialController.TryStartTutorial(TutorialKey.officer_deploy, notify:false)) OnOfficerTutorialEndedCb(TutorialKey.officer_deploy);
+					if (!TutorialController.TryStartTutorial(TutorialKey.officer_deploy, _notify: false)) OnOfficerTutorialEndedCb(TutorialKey.officer_deploy);
 					else BattlefieldUI.Instance.ShowUIElements();
 				}
 				else
 				{
 					TutorialController.Instance.OnTutorialEnded += OnAllTutorialEndedCb;
 
-					if (!TutorialController.TryStartTutorial(TutorialKey.squadron_strong_against, notify: false))
+					if (!TutorialController.TryStartTutorial(TutorialKey.squadron_strong_against, _notify: false))
 					{
 						OnAllTutorialEndedCb(TutorialKey.squadron_strong_against);
 					}
@@ -615,7 +615,7 @@ namespace CryingSuns.Fight
 				TutorialController.Instance.OnTutorialEnded -= OnOfficerTutorialEndedCb;
 				TutorialController.Instance.OnTutorialEnded += OnSquadronTutorialEndedCb;
 
-				if (!TutorialController.TryStartTutorial(TutorialKey.squadron_deploy, notify: false)) OnAllTutorialEndedCb(TutorialKey.squadron_deploy);
+				if (!TutorialController.TryStartTutorial(TutorialKey.squadron_deploy, _notify: false)) OnAllTutorialEndedCb(TutorialKey.squadron_deploy);
 			}
 		}
 
@@ -627,7 +627,7 @@ namespace CryingSuns.Fight
 				TutorialController.Instance.OnTutorialEnded -= OnSquadronTutorialEndedCb;
 				TutorialController.Instance.OnTutorialEnded += OnWeaponTutorialEndedCb;
 
-				if (!TutorialController.TryStartTutorial(TutorialKey.weapon_deploy, notify: false)) OnWeaponTutorialEndedCb(TutorialKey.weapon_deploy);
+				if (!TutorialController.TryStartTutorial(TutorialKey.weapon_deploy, _notify: false)) OnWeaponTutorialEndedCb(TutorialKey.weapon_deploy);
 			}
 		}
 		
@@ -637,7 +637,7 @@ namespace CryingSuns.Fight
 			TutorialController.Instance.OnTutorialEnded -= OnWeaponTutorialEndedCb;
 			TutorialController.Instance.OnTutorialEnded += OnAllTutorialEndedCb;
 
-			if (!TutorialController.TryStartTutorial(TutorialKey.pause, notify: false)) OnAllTutorialEndedCb(TutorialKey.pause);
+			if (!TutorialController.TryStartTutorial(TutorialKey.pause, _notify: false)) OnAllTutorialEndedCb(TutorialKey.pause);
 		}
 
 		//===============================================================================

@@ -289,7 +289,7 @@ namespace CryingSuns.Dialogs
 		/// <param name="_view"></param>
 		public void AddView(DialogView _view)
 		{
-			_view.Hide(immediately: true);
+			_view.Hide(_instantly: true);
 			if (!views.Contains(_view))
 			{
 				views.Add(_view);
@@ -460,7 +460,7 @@ namespace CryingSuns.Dialogs
 			// What is a dialog without the custom triggers
 			if (customTriggerController != null)
 			{
-				customTriggerController.Init(CurrentDialog, controller: this);
+				customTriggerController.Init(CurrentDialog, _dialogController: this);
 			}
 		}
 		/// <summary>
@@ -934,7 +934,7 @@ namespace CryingSuns.Dialogs
 
 			if (CommandCenterView.Instance != null)
 			{
-				CommandCenterView.Instance.RetrieveOfficerFromMission(fromDialogue: true);
+				CommandCenterView.Instance.RetrieveOfficerFromMission(_forceReturn: true);
 			}
 
 			OnDialogIsActiveChanged?.Invoke(false);
@@ -1159,7 +1159,7 @@ namespace CryingSuns.Dialogs
 				else
 				{
 					dialogView.Hidden += OnShownOrHidden;
-					dialogView.Hide(immediately: false);
+					dialogView.Hide(_instantly: false);
 				}
 			}
 			private void OnShownOrHidden(DialogView _view)

@@ -70,7 +70,7 @@ namespace CryingSuns.Tutorial
 
         Queue<TutorialKey> tutorialQueue = new Queue<TutorialKey>();
 
-        static public bool TryStartTutorial(TutorialKey _key, float _delay = 0f, bool _force = false)
+        static public bool TryStartTutorial(TutorialKey _key, float _delay = 0f, bool _force = false, bool _notify = true)
         {
             if (TutorialController.Instance != null)
             {
@@ -85,7 +85,7 @@ namespace CryingSuns.Tutorial
                         return Instance.TryStartTutorialFrom(_key, _delay, _force);
                     }
                 }
-                else
+                else if (_notify)
                 {
                     Instance.EndTutorial(true);  // ensures the done tutorial won't show up on any case
                 }

@@ -431,7 +431,7 @@ namespace CryingSuns.Fight
         {
             if (HasLinkedDock)
             {
-                cannotActOverlay.Hide(duration: GameConfig.Configuration.TimingsConfiguration.FadeInDefault);
+                cannotActOverlay.Hide(0f, _duration: GameConfig.Configuration.TimingsConfiguration.FadeInDefault);
             }
             else
             {
@@ -444,7 +444,7 @@ namespace CryingSuns.Fight
         {
             if (HasLinkedDock)
             {
-                cannotActOverlay.Show(duration: GameConfig.Configuration.TimingsConfiguration.FadeInDefault);
+                cannotActOverlay.Show(-1f, _duration: GameConfig.Configuration.TimingsConfiguration.FadeInDefault);
             }
             else
             {

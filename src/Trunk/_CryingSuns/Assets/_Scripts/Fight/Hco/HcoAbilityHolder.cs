@@ -21,7 +21,7 @@ namespace CryingSuns.Fight {
       get { return i18n.t("cs.fight.hco.hover." + HcoTypeKey + ".name"); }
     }
     string IWithInfo.Info {
-      get { return Abilities.TimedAbility.AbilityName.GetTranslatedDescription(); }
+      get { return Abilities.TimedAbility.AbilityName.GetTranslatedDescription(null); }
     }
     Sprite IWithInfo.Icon {
       get { return Abilities.TimedAbility.AbilityName.GetIcon(); }

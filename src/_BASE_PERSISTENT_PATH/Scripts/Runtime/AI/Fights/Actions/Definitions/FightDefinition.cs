@@ -31,7 +31,7 @@ namespace CryingSuns.Fight
                     Assert.IsTrue(RootScene.GameInConfinedMode, "Passive Ai is only allowed in confined mode.");
                     return null;
                 }
-                return GameConfig.GetDefinition<AIConfig>(DatabaseType.AiConfigs, aiConfigurationId, host: this);
+                return GameConfig.GetDefinition<AIConfig>(DatabaseType.AiConfigs, aiConfigurationId, _source: this);
             }
         }
 
@@ -68,7 +68,7 @@ namespace CryingSuns.Fight
                     return null;
 
                 if (battlegroundDefinition == null)
-                    battlegroundDefinition = GameConfig.GetDefinition<BattlegroundDefinition>(DatabaseType.Battlegrounds, battlegroundDefinitionId, host: this);
+                    battlegroundDefinition = GameConfig.GetDefinition<BattlegroundDefinition>(DatabaseType.Battlegrounds, battlegroundDefinitionId, _source: this);
                 return battlegroundDefinition;
             }
         }
