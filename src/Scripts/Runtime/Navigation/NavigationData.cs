@@ -7,14 +7,18 @@ namespace CryingSuns.Navigation
 		Sun,
 		Planet,
 		Station,
-		Beacon
+		Beacon,
+		Asteroids,
+		Border,
+		horde
 	}
 
 	public enum SystemType
 	{
 		Normal,
 		Enter,
-		Exit
+		Exit,
+		GUARDIAN
 	}
 
 	public enum POIMiddleGroundType
