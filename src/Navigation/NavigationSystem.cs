@@ -113,7 +113,7 @@ namespace CryingSuns.Navigation
             }
         }
 
-        public void AddConnectedSystem(NavigationSystem _system, bool _unbreakable)
+        public void AddConnectedSystem(NavigationSystem _system, bool _unbreakable = false)
         {
             if (!IsConnectedTo(_system))
             {
@@ -375,7 +375,7 @@ namespace CryingSuns.Navigation
             }
             else
             {
-                this.systemAmbiance = GameConfig.Definitions.SystemAmbiances.GetRandomDefinition(Randomizer, null);
+                this.systemAmbiance = GameConfig.Definitions.SystemAmbiances.GetRandomDefinition(Randomizer, (TagFilter)null);
             }
 
             SystemVisualizationRandomizer = Randomizer.CreateChild(1);
