@@ -513,10 +513,10 @@ namespace CryingSuns.Fight
         protected virtual void FromDef(HcoDefinition _definition)
         {
             Definition = _definition;
-            SkirmishWeapon = new Weapon(_definition.SkirmishWeapon, _owner: this);
+            SkirmishWeapon = new Weapon(_definition.SkirmishWeapon, _owner: this as IFleetMember);
             if (_definition.HasRangedWeapon())
             {
-                RangedWeapon = new Weapon(_definition.RangedWeapon, _owner: this);
+                RangedWeapon = new Weapon(_definition.RangedWeapon, _owner: this as IFleetMember);
             }
 
             AddWeaponsListener();
@@ -813,7 +813,7 @@ namespace CryingSuns.Fight
 
         public bool IsCloseToHome(int _range = 2)
         {
-            return MainCell.AtLeastOneHcoNeighbour(_neighbor=>IsAllyOf(_neighbor) && (_neighbor is HcoBattleshipPart), _range: _range);
+            return MainCell.AtLeastOneHcoNeighbour(_neighbor=>IsAllyOf(_neighbor) && (_neighbor is HcoBattleshipPart), _maxDistIncluded: _range);
         }
 
         public virtual void CleanUponRemoval()
@@ -1406,7 +1406,7 @@ namespace CryingSuns.Fight
                 {
                     _cell.risks.RemoveAllRisksFrom(this, CellRiskType.Skirmish);
                     return true;
-                }, _range: 1);
+                }, _maxDistIncluded: 1);
             }
         }
 
@@ -1432,7 +1432,7 @@ namespace CryingSuns.Fight
                         _neighbor.risks.AddRisk(this, CellRiskType.Ranged, RangedWeapon.DPS);
                     }
                     return true;
-                }, _range: RangedWeapon.Range, _range2: 2);
+                }, _maxDistIncluded: RangedWeapon.Range, _minDistIncluded: 2);
             }
         }
         private void UnregisterRangedRisks()
@@ -1443,7 +1443,7 @@ namespace CryingSuns.Fight
                 {
                     _neighbor.risks.RemoveAllRisksFrom(this, CellRiskType.Ranged);
                     return true;
-                }, _range: RangedWeapon.Range, _range2: 2);
+                }, _maxDistIncluded: RangedWeapon.Range, _minDistIncluded: 2);
             }
         }
         #endregion risks
@@ -1480,7 +1480,7 @@ namespace CryingSuns.Fight
             bool damagesDone = false;
 
             bool resistedDueToArmor = this.isArmoured && (_source == null || !_source.IsAbleToPierceArmor);
-            var inv = Application.isPlaying && (Configuration.InvincibleHCOs || (Team == Team.player && Configuration.InvinciblePlayer));
+            var inv = Application.isPlaying && (GameConfig.Configuration.InvincibleHCOs || (Team == Team.player && GameConfig.Configuration.InvinciblePlayer));
             var sourceIsProjectile = _source is Projectile;
             var projectileIsFromBS = sourceIsProjectile && (_source as Projectile).WeaponOrigin != null && ((_source as Projectile).WeaponOrigin.Owner is BattleshipStateForFight);
             var immuneThanksToBlockade = IsImmuneToBattleshipWeaponDamage() && projectileIsFromBS;
@@ -1545,7 +1545,7 @@ namespace CryingSuns.Fight
                 MainCell.DoOnNeighbors((_neighbourCell) =>
                 {
 
-                    _neighbourCell.RequestBlip(Configuration.ColorsConfiguration.DefaultDanger.EWithAlpha(0.6f));
+                    _neighbourCell.RequestBlip(GameConfig.Configuration.ColorsConfiguration.DefaultDanger.EWithAlpha(0.6f));
 
                     var absorbant = _neighbourCell.GetFirstDamageAbsorber();
                     if (absorbant != null)
@@ -1554,7 +1554,7 @@ namespace CryingSuns.Fight
                         if (absorbant.TryReceiveDamages(baseDamages, damageSource))
                         {
                             if (Battlefield.HasInstance)
-                                Battlefield.Instance.RequireDisapearingTextAndIcon(absorbant.Position, baseDamages.ToString(), Configuration.IconsConfiguration.DamageIcon, FeedbackColorType.Negative);
+                                Battlefield.Instance.RequireDisapearingTextAndIcon(absorbant.Position, baseDamages.ToString(), GameConfig.Configuration.IconsConfiguration.DamageIcon, FeedbackColorType.Negative);
 
                         }
                     }
@@ -1576,7 +1576,7 @@ namespace CryingSuns.Fight
                             if (hco.TryReceiveDamages(actualDamages, damageSource))
                             {
                                 if (Battlefield.HasInstance) 
-                                    Battlefield.Instance.RequireDisapearingTextAndIcon(hco.Position, baseDamages.ToString(), Configuration.IconsConfiguration.DamageIcon, FeedbackColorType.Negative);
+                                    Battlefield.Instance.RequireDisapearingTextAndIcon(hco.Position, baseDamages.ToString(), GameConfig.Configuration.IconsConfiguration.DamageIcon, FeedbackColorType.Negative);
                             }
                         }
 
@@ -2258,7 +2258,7 @@ namespace CryingSuns.Fight
                     List<HexCell> partialPath = new List<HexCell>();
                     RemoveComputedCellFromControledPath();
 
-                    MainCell.Grid.FillWithPathWithSpaceAtDest(this, LastControlPoint, TargetToChase.MainCell, partialPath, minCellDist, Team, _allowEnemyPlaces: true);
+                    MainCell.Grid.FillWithPathWithSpaceAtDest(this, LastControlPoint, TargetToChase.MainCell, partialPath, minCellDist, Team, _attack: true);
                     if (partialPath.Count > 0)
                         partialPath.RemoveAt(0);//remove the cell the hco is on
                     previousControlPath.AddRange(partialPath);
@@ -2272,7 +2272,7 @@ namespace CryingSuns.Fight
                         additionalWeights = PoolDictionary<HexCell, float>.Reserve();
                         AddAdditionalSkirmishRisksIfFleeing(additionalWeights);
                     }
-                    MainCell.Grid.FillWithPathWithSpaceAtDest(this, MainCell, TargetToChase.MainCell, previousControlPath, minCellDist, Team, _allowEnemyPlaces: true, _additionalWeights: additionalWeights);
+                    MainCell.Grid.FillWithPathWithSpaceAtDest(this, MainCell, TargetToChase.MainCell, previousControlPath, minCellDist, Team, _attack: true, _additionalWeights: additionalWeights);
                     if (additionalWeights != null)
                         PoolDictionary<HexCell, float>.Free(additionalWeights);
                 }
@@ -2293,7 +2293,7 @@ namespace CryingSuns.Fight
 
             public bool IsInBufferTime()
             {
-                var bufferTime = Configuration.FightConfiguration.ActionBufferTime;
+                var bufferTime = GameConfig.Configuration.FightConfiguration.ActionBufferTime;
                 return Time.unscaledTime - this.damageTime < bufferTime;
             }
         }
