@@ -16,7 +16,8 @@ namespace CryingSuns.Tests.Fsm
 				{ ""name"": ""Opening"", ""transitions"": { ""FINISHED"": ""Opened"" } },
 				{ ""name"": ""Opened"", ""transitions"": { ""close"": ""Closing"" } },
 				{ ""name"": ""Closing"", ""transitions"": { ""open"": ""Opening"" } }
-			]
+			],
+			""globalTransitions"": { ""jam"": ""Closed"" }
 		}";
 
 		private class DoorListener : FsmListenerBehaviour
@@ -81,6 +82,8 @@ namespace CryingSuns.Tests.Fsm
 			door.SendEvent("open");
 			Assert.Equal(new[] { "OnExited Closed", "OnEntered Opening from Closed", "OnEntered Opened from Opening" }, door.calls);
 			Assert.Equal("Opened", door.CurrentStateStr);
+			door.SendEvent("jam");
+			Assert.Equal("Closed", door.CurrentStateStr);
 		}
 
 		[Fact]

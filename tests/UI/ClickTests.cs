@@ -30,6 +30,7 @@ namespace CryingSuns.Tests.UI
 			Assert.NotNull(list);
 			Assert.Equal(4, blocker.GetComponent<Canvas>().sortingOrder);
 
+			events.Click(blocker.gameObject, PointerEventData.InputButton.Right);
 			blocker.GetComponent<Button>().interactable = false;
 			events.Click(blocker.gameObject);
 			Engine.Step();
