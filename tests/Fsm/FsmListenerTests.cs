@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using CryingSuns;
-using HutongGames.PlayMaker;
 using UnityEngine;
 using Xunit;
 

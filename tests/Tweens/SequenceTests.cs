@@ -1,4 +1,3 @@
-using CryingSuns;
 using CryingSuns.UI;
 using CryingSuns.UITools;
 using TMPro;
