@@ -8,7 +8,7 @@ namespace UnityEngine.EventSystems
     {
         public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
 
-        public static T ValidateEventData<T>(BaseEventData data) where T : class
+        private static T ValidateEventData<T>(BaseEventData data) where T : class
         {
             T typed = data as T;
             if (typed == null && data != null)
@@ -63,7 +63,7 @@ namespace UnityEngine.EventSystems
             return null;
         }
 
-        public static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler
+        private static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler
         {
             return GetHandlers<T>(go).Count > 0;
         }

@@ -78,12 +78,6 @@ namespace UnityEngine.UI
             }
         }
 
-        // The nearest canvas above (or on) the object.
-        public Canvas canvas
-        {
-            get { return GetComponentInParent<Canvas>(); }
-        }
-
         public virtual void SetMaterialDirty()
         {
             if (IsActive())
@@ -94,16 +88,11 @@ namespace UnityEngine.UI
         {
         }
 
-        public virtual void SetAllDirty()
-        {
-            SetVerticesDirty();
-            SetMaterialDirty();
-        }
-
         protected override void OnEnable()
         {
             base.OnEnable();
-            SetAllDirty();
+            SetVerticesDirty();
+            SetMaterialDirty();
         }
 
         internal void UpdateMaterial()
