@@ -26,7 +26,7 @@ namespace CryingSuns
 
         [Header("Kosh Buendia")]
         [SerializeField]
-        private HcoSpawnedData kbMissileData = null;
+        private HcoSpawnedData kbMissileData = default;
         public HcoSpawnedData KBMissileData => kbMissileData;
         [SerializeField]
         private IncomingDangerViz kbIncomingDangerPrefab = null;

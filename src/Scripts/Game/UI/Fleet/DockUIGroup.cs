@@ -36,7 +36,7 @@ namespace CryingSuns
 		{
 			RefreshSize(_docks.Count);
 
-			docksParent.DestroyChildren(resetTransform: false);
+			docksParent.DestroyChildren();
 			for (var i = 0; i < _docks.Count; i++)
 			{
 				AddDock(_docks[i], _candidatesPanelUI);
