@@ -18,7 +18,6 @@ namespace CryingSuns.Host
 
 		public static int Main()
 		{
-			Application.logMessageReceived += (_message, _stack, _type) => Console.WriteLine("[" + _type + "] " + _message);
 			Engine.SceneBuilders[SceneName.StartDisclaimer.ToString()] = BuildStartDisclaimer;
 
 			PlayMakerFSM rootFsm = BuildRootScene();
