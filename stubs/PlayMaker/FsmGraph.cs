@@ -1,4 +1,4 @@
-// Stand-in for the FSM graphs that Unity's scenes hold for PlayMaker; reads them from the game's JSON data.
+// Stand-in for the FSM graphs that Unity's scenes hold for PlayMaker (read from the game's JSON data), written from this project's calls.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
