@@ -1,5 +1,5 @@
 // The start: does Unity's part for the game. It builds the persistent root scene in code from the game's own classes
-// (RootScene with its FSM, ConfigurationHolder with the game's Configuration, LoadingController), runs the
+// (RootScene with its FSM and music manager, ConfigurationHolder with the game's Configuration, LoadingController), runs the
 // [RuntimeInitializeOnLoadMethod] hooks, then steps frames until the game shows its first screen, the main menu.
 using System;
 using CryingSuns;
@@ -53,6 +53,7 @@ namespace CryingSuns.Host
 			Engine.SetSerialized(configurationHolder, "gameConfig", Resources.Load<Configuration>("Configuration"));
 			PlayMakerFSM fsm = root.AddComponent<PlayMakerFSM>();
 			root.AddComponent<RunSeedConfig>();
+			root.AddComponent<MusicManagerBehaviour>();
 			RootScene rootScene = root.AddComponent<RootScene>();
 			Engine.SetSerialized(rootScene, "loadingController", BuildLoadingController(root.transform));
 
