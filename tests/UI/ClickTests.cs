@@ -1,4 +1,5 @@
 using CryingSuns.Exploration;
+using CryingSuns.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -44,18 +45,28 @@ namespace CryingSuns.Tests.UI
 		}
 
 		[Fact]
-		public void ClickOnAChildGraphicReachesTheGameClickTriggerAbove()
+		public void ClickOnTheLabelOfAGameButtonCallsItsListenersAndPlaysItsSoundOnlyWhenInteractable()
 		{
 			Engine.Reset();
 			EventSystem events = new GameObject("EventSystem").AddComponent<EventSystem>();
 			RectTransform canvas = NewUI("Canvas", null, typeof(Canvas), typeof(GraphicRaycaster));
-			RectTransform button = NewUI("SoundButton", canvas, typeof(WwiseTriggerPointerClick));
-			RectTransform icon = NewUI("Icon", button, typeof(Image));
-			int triggers = 0;
-			button.GetComponent<WwiseTriggerPointerClick>().triggerDelegate = _ => triggers++;
+			RectTransform buttonRect = NewUI("Button", canvas, typeof(Image), typeof(GenericButton));
+			RectTransform label = NewUI("Label", buttonRect, typeof(Image));
+			GenericButton button = buttonRect.GetComponent<GenericButton>();
+			int clicks = 0;
+			int gameClicks = 0;
+			button.onClick.AddListener(() => clicks++);
+			button.onPointerClicked += _ => gameClicks++;
 
-			Assert.True(events.Click(icon.gameObject));
-			Assert.Equal(1, triggers);
+			events.Click(label.gameObject);
+			Assert.Equal(1, clicks);
+			Assert.Equal("Play_UI_Validate_Gen", AkSoundEngine.Posted[AkSoundEngine.Posted.Count - 1].eventName);
+
+			button.interactable = false;
+			events.Click(label.gameObject);
+			Assert.Equal(1, clicks);
+			Assert.Equal(2, gameClicks);
+			Assert.Equal("Play_UI_Action_Impossible_Gen", AkSoundEngine.Posted[AkSoundEngine.Posted.Count - 1].eventName);
 		}
 
 		private static RectTransform NewUI(string _name, Transform _parent, params System.Type[] _components)
