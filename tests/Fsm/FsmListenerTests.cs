@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using CryingSuns.Battleships;
+using Spine.Unity;
 using UnityEngine;
 using Xunit;
 
@@ -63,6 +65,32 @@ namespace CryingSuns.Tests.Fsm
 
 			Assert.Equal(MagicPlaymakerNames.MainMusic, music.CurrentStateStr);
 			Assert.True(audio.isPlaying);
+		}
+
+		[Fact]
+		public void WeaponsDoorPlaysTheAnimationOfEachStateItsFsmEnters()
+		{
+			Engine.Reset();
+			SkeletonDataAsset skeletonData = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+			skeletonData.skeletonJSON = new TextAsset("{\"animations\": {\"Open\": {\"bones\": {\"door\": {\"translate\": [{\"time\": 0.5}]}}}, \"Close\": {\"bones\": {\"door\": {\"translate\": [{\"time\": 0.5}]}}}}}");
+			GameObject go = new GameObject("WeaponsDoor");
+			go.SetActive(false);
+			SkeletonAnimation skeleton = go.AddComponent<SkeletonAnimation>();
+			skeleton.skeletonDataAsset = skeletonData;
+			go.AddComponent<PlayMakerFSM>();
+			BattleshipWeaponsDoorController door = go.AddComponent<BattleshipWeaponsDoorController>();
+			Engine.SetSerialized(door, "doorsSkeletons", new[] { skeleton });
+			go.SetActive(true);
+			Engine.Step();
+
+			door.Close();
+			Assert.Equal("Closed", door.CurrentStateStr);
+			door.Open();
+			Assert.Equal("Opening", door.CurrentStateStr);
+			Assert.Equal("Open", skeleton.AnimationName);
+			door.Close();
+			Assert.Equal("Closing", door.CurrentStateStr);
+			Assert.Equal("Close", skeleton.AnimationName);
 		}
 
 		[Fact]
