@@ -26,9 +26,8 @@ namespace CryingSuns.Tests.Ships
 
 		// A configuration and a player battleship made in code: 2 weapon docks, 1 squadron dock, 2 hull support docks,
 		// 1 weapons support dock, 1 hull bar (a second one can be bought).
-		private static BattleshipDefinition BuildConfiguration()
+		internal static BattleshipDefinition BuildConfiguration()
 		{
-			Engine.Reset();
 			Configuration configuration = ScriptableObject.CreateInstance<Configuration>();
 			UpgradeConfiguration upgrades = configuration.UpgradeConfiguration;
 			Engine.SetSerialized(upgrades, "lifeAddedByLifeBar", 0);
@@ -71,6 +70,7 @@ namespace CryingSuns.Tests.Ships
 		[Fact]
 		public void APlayerShipSavedInTheRunComesBackTheSame()
 		{
+			Engine.Reset();
 			BattleshipDefinition ship = BuildConfiguration();
 			PlayerState player = new PlayerState();
 			player.CreateInitialPlayerBattleship(ship, new SeededRandomizer(1));
@@ -117,6 +117,7 @@ namespace CryingSuns.Tests.Ships
 		[Fact]
 		public void ACriticalLocksTheDocksOfItsRoomUntilItHasRecovered()
 		{
+			Engine.Reset();
 			BattleshipState ship = BattleshipState.CreateFromDefinition(BuildConfiguration(), Team.player, new SeededRandomizer(1));
 			List<BattleshipRoom> changes = new List<BattleshipRoom>();
 			ship.OnCriticalRecoveryStateChanged += changes.Add;

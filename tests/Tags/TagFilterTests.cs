@@ -21,7 +21,6 @@ namespace CryingSuns.Tests.Tags
 		// The game's configuration, as a scene holds it: prefabs with tags, and a named filter "filter.empire".
 		private static void BuildConfiguration()
 		{
-			Engine.Reset();
 			prefabs = ScriptableObject.CreateInstance<PrefabDatabase>();
 			Engine.SetSerialized(prefabs, "entries", new List<PrefabDefinition>
 			{
@@ -60,6 +59,7 @@ namespace CryingSuns.Tests.Tags
 		[Fact]
 		public void AParsedFilterPicksExactlyTheDefinitionsItsLeavesAndOperatorsAllow()
 		{
+			Engine.Reset();
 			BuildConfiguration();
 
 			Assert.Equal(new[] { "ship.boss", "ship.empire" }, Picked("faction=empire"));
@@ -75,6 +75,7 @@ namespace CryingSuns.Tests.Tags
 		[Fact]
 		public void AFilterIdPicksAsItsWeightsSay()
 		{
+			Engine.Reset();
 			BuildConfiguration();
 			TagFilterDefinition weighted = Definition<TagFilterDefinition>("filter.mostly.rebels");
 			Engine.SetSerialized(weighted, "filter", "[3]faction=rebels || [1]faction=empire");
