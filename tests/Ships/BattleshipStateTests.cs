@@ -40,6 +40,7 @@ namespace CryingSuns.Tests.Ships
 			Engine.SetSerialized(upgrades, "squadronLockTimePerUpgradeLevel", new List<float> { 5f });
 			Engine.SetSerialized(configuration.FightConfiguration, "weaponCriticalRecoveryDuration", 5f);
 			Engine.SetSerialized(configuration.FightConfiguration, "roomCoolingBySec", 2f);
+			Engine.SetSerialized(configuration.OfficerConfiguration, "officerRosterCount", 1);
 
 			BattleshipDefinition ship = ScriptableObject.CreateInstance<BattleshipDefinition>();
 			ship.Init("bs.test", "player");
@@ -140,6 +141,24 @@ namespace CryingSuns.Tests.Ships
 			Assert.False(ship.IsRoomRecoveringFromCritical(BattleshipRoom.Weapons));
 			Assert.All(ship.WeaponDocks, dock => Assert.False(dock.IsRecoveringFromCritical));
 			Assert.Equal(new[] { BattleshipRoom.Weapons, BattleshipRoom.Weapons }, changes);
+		}
+
+		[Fact]
+		public void AnOfficerOverTheRosterOverflowsUntilOneIsRemovedFromItsDock()
+		{
+			Engine.Reset();
+			BattleshipState ship = BattleshipState.CreateFromDefinition(BuildConfiguration(), Team.player, new SeededRandomizer(1));
+			OfficerState ada = ship.AddOfficerState(GameConfig.GetDefinition<OfficerDefinition>(DatabaseType.Officers, "officer.ada"), false, 0, DockType.supportHull);
+			Assert.False(ship.HasOverflowingProp());
+			Assert.True(ship.PropWillOverFLow(BufferedListType.Officers));
+
+			ship.AddOfficerState(GameConfig.GetDefinition<OfficerDefinition>(DatabaseType.Officers, "officer.bo"));
+			Assert.Equal(BufferedListType.Officers, ship.GetFirstOverflowingPropType());
+
+			ship.RemoveItem(ada);
+			Assert.False(ship.HasOverflowingProp());
+			Assert.Equal("officer.bo", Assert.Single(ship.Officers).Id);
+			Assert.Null(ship.GetSupportDocksOfRoom(BattleshipRoom.Hull)[0].CurrentDeployable);
 		}
 	}
 }
