@@ -30,6 +30,33 @@ namespace CryingSuns.Tests.Randomizer
 			return JsonMapper.ToObject<SerializableExpeditionModel>(JsonMapper.ToJson(saved)).randomizer.ToSeededRandomizer();
 		}
 
+		private static string[] Situations(ExpeditionModel _expedition)
+		{
+			return _expedition.ExpeditionsSituations.Select(situation => situation.type + ":" + string.Join(",", situation.ExpectedOfficerSkills)).ToArray();
+		}
+
+		[Fact]
+		public void AnExpeditionSavedInTheRunIsReplayedIdentically()
+		{
+			Engine.Reset();
+			Configuration configuration = ScriptableObject.CreateInstance<Configuration>();
+			GameObject root = new GameObject("root");
+			root.SetActive(false);
+			Engine.SetSerialized(root.AddComponent<ConfigurationHolder>(), "gameConfig", configuration);
+			root.SetActive(true);
+			ExpeditionModel expedition = new ExpeditionModel(3, new SeededRandomizer(42), "artefact", new List<string>());
+			DrawSkills(expedition.Randomizer, 3);
+
+			SerializableExpeditionModel saved = JsonMapper.ToObject<SerializableExpeditionModel>(JsonMapper.ToJson(expedition.ToSerializableData()));
+			ExpeditionModel loaded = ExpeditionModel.CreateFromData(saved);
+
+			Assert.Equal(expedition.MainSkillForTreasures, loaded.MainSkillForTreasures);
+			Assert.Equal(expedition.MainSkillForDangers, loaded.MainSkillForDangers);
+			Assert.Equal(Situations(expedition), Situations(loaded));
+			Assert.Equal(11, loaded.ExpeditionsSituations.Count);
+			Assert.NotEqual(Situations(expedition), Situations(new ExpeditionModel(3, new SeededRandomizer(43), "artefact", new List<string>())));
+		}
+
 		[Fact]
 		public void ARandomizerSavedInTheRunGoesOnWithTheSameDrawsOrReplaysFromItsStart()
 		{
@@ -40,29 +67,15 @@ namespace CryingSuns.Tests.Randomizer
 
 			Assert.Equal(DrawSkills(expedition), DrawSkills(loaded));
 
-			// the navigation graph saves its randomizer without its draws: loading it replays the sequence from the seed
-			SerializableNavigationModel navigation = new SerializableNavigationModel { currentTurn = 3, graph = new SerializableNavigationGraph { randomizer = expedition.ToSerializableData(setCallCountToSelfValue: false) } };
-			SeededRandomizer graph = JsonMapper.ToObject<SerializableNavigationModel>(JsonMapper.ToJson(navigation)).graph.randomizer.ToSeededRandomizer();
-			Assert.Equal(drawnBeforeSave, DrawSkills(graph, 5));
-		}
-
-		[Fact]
-		public void ChildStreamsOfAReloadedRandomizerAreTheOnesOfTheOriginal()
-		{
-			// ExpeditionModel draws its main skills from CreateChild(0) and CreateChild(1), before and after a reload
-			SeededRandomizer expedition = new SeededRandomizer(99);
-			List<OfficerSkill> treasures = DrawSkills(expedition.CreateChild(0));
-			List<OfficerSkill> dangers = DrawSkills(expedition.CreateChild(1));
-			DrawSkills(expedition, 7);
-			SeededRandomizer loaded = SavedAndLoaded(expedition);
-
-			Assert.Equal(treasures, DrawSkills(loaded.CreateChild(0)));
-			Assert.NotEqual(treasures, dangers);
-
 			// a child of no given seed is drawn from its parent: the same for the reloaded one, and it moves both on alike
 			Assert.Equal(DrawSkills(expedition.CreateChild()), DrawSkills(loaded.CreateChild()));
 			Assert.Equal(DrawSkills(expedition, 5), DrawSkills(loaded, 5));
 			Assert.NotEqual(DrawSkills(expedition.CreateChild()), DrawSkills(expedition.CreateChild()));
+
+			// the navigation graph saves its randomizer without its draws: loading it replays the sequence from the seed
+			SerializableNavigationModel navigation = new SerializableNavigationModel { currentTurn = 3, graph = new SerializableNavigationGraph { randomizer = expedition.ToSerializableData(setCallCountToSelfValue: false) } };
+			SeededRandomizer graph = JsonMapper.ToObject<SerializableNavigationModel>(JsonMapper.ToJson(navigation)).graph.randomizer.ToSeededRandomizer();
+			Assert.Equal(drawnBeforeSave, DrawSkills(graph, 5));
 		}
 
 		[Fact]
