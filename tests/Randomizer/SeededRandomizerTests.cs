@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using CryingSuns;
 using CryingSuns.Expedition;
 using CryingSuns.Serialization.Expedition;
 using CryingSuns.Serialization.Navigation;
