@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using CryingSuns.PlatformConnectors;
+using Galaxy.Api;
 using UnityEngine.Assertions;
 
 namespace CryingSuns.Achievements
@@ -18,6 +19,11 @@ namespace CryingSuns.Achievements
                 if (handler == null && GOGGalaxyConnector.Instance != null && GOGGalaxyConnector.Instance.Initialized)
                 {
                     handler = new GOGAchievementHandler();
+                    // A handler made once the user is signed in missed the achievements' retrieval: ask for it again
+                    if (GOGGalaxyConnector.Instance.IsSignedIn(true))
+                    {
+                        GalaxyInstance.Stats().RequestUserStatsAndAchievements();
+                    }
                 }
                 return handler;
             }
