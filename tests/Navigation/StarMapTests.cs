@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using CryingSuns.Navigation;
 using CryingSuns.Serialization.Navigation;
 using CryingSuns.Space;
@@ -66,7 +67,8 @@ namespace CryingSuns.Tests.Navigation
 			List<IPathItem> path = new List<IPathItem>();
 
 			Pathfinder.FillWithPath(path, graph.GetSystemByIndex(0), graph.GetSystemByIndex(3));
-			Assert.Equal(new IPathItem[] { graph.GetSystemByIndex(0), graph.GetSystemByIndex(4), graph.GetSystemByIndex(3) }, path);
+			// (Systems are compared by index: as sequences of their points of interest, empty systems would all be equal.)
+			Assert.Equal(new[] { 0, 4, 3 }, path.Select(_system => graph.GetSystemIndex((NavigationSystem)_system)));
 
 			Pathfinder.FillWithPath(path, graph.GetSystemByIndex(1), graph.GetSystemByIndex(5));
 			Assert.Empty(path);
