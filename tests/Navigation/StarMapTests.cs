@@ -14,7 +14,7 @@ namespace CryingSuns.Tests.Navigation
 	{
 		private static readonly NavigationAlertLevel[] ALERT_LEVELS =
 		{
-			NavigationAlertLevel.Neutral, NavigationAlertLevel.Hostile, NavigationAlertLevel.Neutral,
+			NavigationAlertLevel.Neutral, NavigationAlertLevel.Hostile, NavigationAlertLevel.Hostile,
 			NavigationAlertLevel.Allied, NavigationAlertLevel.Suspicious, NavigationAlertLevel.Neutral,
 		};
 
@@ -73,7 +73,6 @@ namespace CryingSuns.Tests.Navigation
 			Pathfinder.FillWithPath(path, graph.GetSystemByIndex(1), graph.GetSystemByIndex(5));
 			Assert.Empty(path);
 		}
-	
 
 		[Fact]
 		public void NoAlertSpreadsUpwardsToAnAlliedOrEqualSystemOrFromASuspiciousOne()
@@ -88,7 +87,7 @@ namespace CryingSuns.Tests.Navigation
 
 			Assert.False(NavigationSystemLinkViz.WillPropagateBetween(neutral, hostile, false));
 			Assert.False(NavigationSystemLinkViz.WillPropagateBetween(hostile, allied, false));
-			Assert.False(NavigationSystemLinkViz.WillPropagateBetween(hostile, graph.GetSystemByIndex(1), false));
+			Assert.False(NavigationSystemLinkViz.WillPropagateBetween(hostile, graph.GetSystemByIndex(2), false));
 			Assert.False(NavigationSystemLinkViz.WillPropagateBetween(suspicious, neutral, false));
 		}
 	}

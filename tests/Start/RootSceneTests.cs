@@ -61,6 +61,7 @@ namespace CryingSuns.Tests.Start
 		public void TheGameStartsOnTheDisclaimerThenReachesTheMainMenu()
 		{
 			Engine.Reset();
+			GameState.CleanSaveState();
 			PlayMakerFSM fsm = BuildRootScene();
 			Engine.Start(typeof(RootScene).Assembly);
 
@@ -89,6 +90,7 @@ namespace CryingSuns.Tests.Start
 		public void EndingARunGoesThroughTheReloadingScreenToANewRunOrToTheMainMenu()
 		{
 			Engine.Reset();
+			GameState.CleanSaveState();
 			PlayMakerFSM fsm = BuildRootScene();
 			Engine.Run(5);
 			Assert.Equal("Menu", fsm.ActiveStateName);
