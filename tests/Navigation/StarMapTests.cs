@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using CryingSuns.Navigation;
 using CryingSuns.Serialization.Navigation;
 using CryingSuns.Space;
@@ -13,7 +14,7 @@ namespace CryingSuns.Tests.Navigation
 	{
 		private static readonly NavigationAlertLevel[] ALERT_LEVELS =
 		{
-			NavigationAlertLevel.Neutral, NavigationAlertLevel.Hostile, NavigationAlertLevel.Neutral,
+			NavigationAlertLevel.Neutral, NavigationAlertLevel.Hostile, NavigationAlertLevel.Hostile,
 			NavigationAlertLevel.Allied, NavigationAlertLevel.Suspicious, NavigationAlertLevel.Neutral,
 		};
 
@@ -66,12 +67,12 @@ namespace CryingSuns.Tests.Navigation
 			List<IPathItem> path = new List<IPathItem>();
 
 			Pathfinder.FillWithPath(path, graph.GetSystemByIndex(0), graph.GetSystemByIndex(3));
-			Assert.Equal(new IPathItem[] { graph.GetSystemByIndex(0), graph.GetSystemByIndex(4), graph.GetSystemByIndex(3) }, path);
+			// (Systems are compared by index: as sequences of their points of interest, empty systems would all be equal.)
+			Assert.Equal(new[] { 0, 4, 3 }, path.Select(_system => graph.GetSystemIndex((NavigationSystem)_system)));
 
 			Pathfinder.FillWithPath(path, graph.GetSystemByIndex(1), graph.GetSystemByIndex(5));
 			Assert.Empty(path);
 		}
-	
 
 		[Fact]
 		public void NoAlertSpreadsUpwardsToAnAlliedOrEqualSystemOrFromASuspiciousOne()
@@ -86,7 +87,7 @@ namespace CryingSuns.Tests.Navigation
 
 			Assert.False(NavigationSystemLinkViz.WillPropagateBetween(neutral, hostile, false));
 			Assert.False(NavigationSystemLinkViz.WillPropagateBetween(hostile, allied, false));
-			Assert.False(NavigationSystemLinkViz.WillPropagateBetween(hostile, graph.GetSystemByIndex(1), false));
+			Assert.False(NavigationSystemLinkViz.WillPropagateBetween(hostile, graph.GetSystemByIndex(2), false));
 			Assert.False(NavigationSystemLinkViz.WillPropagateBetween(suspicious, neutral, false));
 		}
 	}
