@@ -12,14 +12,11 @@ namespace DG.Tweening
 	{
 		private static readonly List<Tween> running = new List<Tween>();
 		private static readonly List<Tween> snapshot = new List<Tween>();
-		// The last frame seen; when the frame count goes back, the engine was reset (Engine.Reset).
-		private static int lastFrame;
 
 		internal static IEnumerable<Tween> Running => running;
 
 		internal static void Add(Tween tween)
 		{
-			DropAfterEngineReset();
 			// Unsubscribing first keeps a single subscription, and brings it back after an engine reset.
 			Engine.Ticking -= Tick;
 			Engine.Ticking += Tick;
@@ -31,24 +28,18 @@ namespace DG.Tweening
 			running.Remove(tween);
 		}
 
-		/// <summary>Tweens left from before an engine reset are dropped quietly, as the objects they drove are gone.</summary>
-		private static void DropAfterEngineReset()
+		/// <summary>Called by Engine.Reset: the tweens are dropped quietly, as the objects they drove are gone.</summary>
+		internal static void Reset()
 		{
-			int frame = Time.frameCount;
-			if (frame < lastFrame)
+			foreach (Tween stale in running)
 			{
-				foreach (Tween stale in running)
-				{
-					stale.Deactivate();
-				}
-				running.Clear();
+				stale.Deactivate();
 			}
-			lastFrame = frame;
+			running.Clear();
 		}
 
 		private static void Tick()
 		{
-			DropAfterEngineReset();
 			snapshot.Clear();
 			snapshot.AddRange(running);
 			float scaled = Time.deltaTime;

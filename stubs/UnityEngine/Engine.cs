@@ -102,6 +102,7 @@ namespace UnityEngine
 			RenderTexture.Reset();
 			RenderSettings.Reset();
 			Gizmos.Reset();
+			DG.Tweening.TweenManager.Reset();
 		}
 	}
 }
