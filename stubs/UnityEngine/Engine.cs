@@ -89,7 +89,7 @@ namespace UnityEngine
 			}
 		}
 
-		// For tests: destroys every object and resets Time, Input, the scenes, PlayerPrefs' memory and the quit request (the hooks stay run).
+		// For tests: destroys every object, drops the running tweens and resets Time, Input, the scenes, PlayerPrefs' memory and the quit request (the hooks stay run).
 		public static void Reset()
 		{
 			Runtime.Reset();
