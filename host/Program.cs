@@ -18,8 +18,6 @@ namespace CryingSuns.Host
 
 		public static int Main()
 		{
-			Engine.SceneBuilders[SceneName.StartDisclaimer.ToString()] = BuildStartDisclaimer;
-
 			PlayMakerFSM rootFsm = BuildRootScene();
 			Engine.Start(typeof(RootScene).Assembly);
 
@@ -43,9 +41,11 @@ namespace CryingSuns.Host
 			return reached ? 0 : 1;
 		}
 
-		// The root scene as its Unity scene holds it: the game's root with its FSM, configuration and loading screen.
-		private static PlayMakerFSM BuildRootScene()
+		// The root scene as its Unity scene holds it: the game's root with its FSM, configuration and loading screen;
+		// the start disclaimer's scene is built when the root FSM loads it. The tests start the game through it too.
+		public static PlayMakerFSM BuildRootScene()
 		{
+			Engine.SceneBuilders[SceneName.StartDisclaimer.ToString()] = BuildStartDisclaimer;
 			GameObject root = new GameObject("RootScene");
 			root.SetActive(false);
 

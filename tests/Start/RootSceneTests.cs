@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using CryingSuns.UI;
-using CryingSuns.UITools;
-using TMPro;
+using CryingSuns.Host;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
@@ -12,57 +10,12 @@ namespace CryingSuns.Tests.Start
 	[Collection("Engine")]
 	public class RootSceneTests
 	{
-		// The persistent root scene and the start disclaimer's scene, as host/Program.cs builds them.
-		private static PlayMakerFSM BuildRootScene()
-		{
-			Engine.SceneBuilders[SceneName.StartDisclaimer.ToString()] = BuildStartDisclaimer;
-			GameObject root = new GameObject("RootScene");
-			root.SetActive(false);
-			Engine.SetSerialized(root.AddComponent<ConfigurationHolder>(), "gameConfig", Resources.Load<Configuration>("Configuration"));
-			PlayMakerFSM fsm = root.AddComponent<PlayMakerFSM>();
-			root.AddComponent<RunSeedConfig>();
-			RootScene rootScene = root.AddComponent<RootScene>();
-			LoadingController loading = NewObject("LoadingController", root.transform).AddComponent<LoadingController>();
-			foreach (string group in new[] { "endChapterOverlay", "endChapterTexts", "buttonsPanel", "nextSectorOverlay", "nextSectorTexts", "loadingGroupManager" })
-			{
-				Engine.SetSerialized(loading, group, NewObject(group, loading.transform).AddComponent<UIGroupManager>());
-			}
-			foreach (string text in new[] { "endChapterText", "nextSectorText", "chapterText", "chapterTitle", "loadingMessage" })
-			{
-				GameObject textObject = NewObject(text, loading.transform);
-				textObject.AddComponent<CanvasGroup>();
-				Engine.SetSerialized(loading, text, textObject.AddComponent<TextMeshProUGUI>());
-			}
-			Engine.SetSerialized(loading, "loadingImage", NewObject("loadingImage", loading.transform).AddComponent<UnityEngine.UI.RawImage>());
-			Engine.SetSerialized(rootScene, "loadingController", loading);
-			root.SetActive(true);
-			return fsm;
-		}
-
-		private static void BuildStartDisclaimer(Scene _scene)
-		{
-			GameObject disclaimer = new GameObject("StartDisclaimer");
-			disclaimer.SetActive(false);
-			StartDisclaimerController controller = disclaimer.AddComponent<StartDisclaimerController>();
-			Engine.SetSerialized(controller, "blackScreen", NewObject("blackScreen", disclaimer.transform).AddComponent<UIGroupManager>());
-			Engine.SetSerialized(controller, "disclaimerText", NewObject("disclaimerText", disclaimer.transform).AddComponent<TextMeshProUGUI>());
-			disclaimer.SetActive(true);
-		}
-
-		private static GameObject NewObject(string _name, Transform _parent)
-		{
-			GameObject child = new GameObject(_name);
-			child.AddComponent<RectTransform>();
-			child.transform.SetParent(_parent, false);
-			return child;
-		}
-
 		[Fact]
 		public void TheGameStartsOnTheDisclaimerThenReachesTheMainMenu()
 		{
 			Engine.Reset();
 			GameState.CleanSaveState();
-			PlayMakerFSM fsm = BuildRootScene();
+			PlayMakerFSM fsm = Program.BuildRootScene();
 			Engine.Start(typeof(RootScene).Assembly);
 
 			List<string> loaded = new List<string>();
@@ -84,14 +37,13 @@ namespace CryingSuns.Tests.Start
 			Assert.True(SceneManager.GetSceneByName("Menu").isLoaded);
 			Assert.False(SceneManager.GetSceneByName("StartDisclaimer").isLoaded);
 		}
-	
 
 		[Fact]
 		public void EndingARunGoesThroughTheReloadingScreenToANewRunOrToTheMainMenu()
 		{
 			Engine.Reset();
 			GameState.CleanSaveState();
-			PlayMakerFSM fsm = BuildRootScene();
+			PlayMakerFSM fsm = Program.BuildRootScene();
 			Engine.Run(5);
 			Assert.Equal("Menu", fsm.ActiveStateName);
 
