@@ -58,7 +58,7 @@ namespace CryingSuns.Tools
 		/// </summary>
 		public static string EColorize(this string _string, Color _color)
 		{
-			return "<color=#" + ToHex(_color.r) + ToHex(_color.g) + ToHex(_color.b) + ToHex(_color.a) + ">" + _string + "</color>";
+			return "<color=#" + ColorUtility.ToHtmlStringRGBA(_color) + ">" + _string + "</color>";
 		}
 
 		/// <summary>
@@ -80,12 +80,6 @@ namespace CryingSuns.Tools
 				}
 			}
 			return builder.ToString().Normalize(NormalizationForm.FormC);
-		}
-
-		private static string ToHex(float _channel)
-		{
-			int value = (int)System.Math.Round(System.Math.Min(1f, System.Math.Max(0f, _channel)) * 255f);
-			return value.ToString("X2");
 		}
 	}
 }
