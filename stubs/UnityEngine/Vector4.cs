@@ -16,22 +16,6 @@ namespace UnityEngine
 		public Vector4(float x, float y, float z) { this.x = x; this.y = y; this.z = z; w = 0f; }
 		public Vector4(float x, float y) { this.x = x; this.y = y; z = 0f; w = 0f; }
 
-		public float this[int index]
-		{
-			get => index switch { 0 => x, 1 => y, 2 => z, 3 => w, _ => throw new IndexOutOfRangeException("Invalid Vector4 index!") };
-			set
-			{
-				switch (index)
-				{
-					case 0: x = value; break;
-					case 1: y = value; break;
-					case 2: z = value; break;
-					case 3: w = value; break;
-					default: throw new IndexOutOfRangeException("Invalid Vector4 index!");
-				}
-			}
-		}
-
 		public static Vector4 zero => new Vector4(0f, 0f, 0f, 0f);
 		public static Vector4 one => new Vector4(1f, 1f, 1f, 1f);
 
