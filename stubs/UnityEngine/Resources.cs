@@ -41,6 +41,11 @@ namespace UnityEngine
 			{
 				return known;
 			}
+			GameObject knownPrefab = cached.OfType<GameObject>().FirstOrDefault();
+			if (knownPrefab != null && typeof(Component).IsAssignableFrom(_type))
+			{
+				return knownPrefab.GetComponent(_type);
+			}
 			Object loaded = null;
 			try
 			{
@@ -90,8 +95,16 @@ namespace UnityEngine
 							type = found;
 						}
 					}
-					if (!type.IsAbstract && type != typeof(Object) && typeof(Object).IsAssignableFrom(type)
-						&& !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject))
+					if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+					{
+						GameObject prefab = CreatePrefab(document.RootElement);
+						if (type != typeof(GameObject))
+						{
+							s_loaded[_path].Add(prefab);
+						}
+						return type == typeof(GameObject) ? prefab : prefab.GetComponent(type);
+					}
+					if (!type.IsAbstract && type != typeof(Object) && typeof(Object).IsAssignableFrom(type))
 					{
 						return CreateFrom(type, document.RootElement);
 					}
@@ -130,6 +143,96 @@ namespace UnityEngine
 				target.name = name.GetString();
 			}
 			return target;
+		}
+
+		// ---- prefabs ----
+
+		// A prefab asset: { "name", "active", "components": [ { "$type", fields... } ], "children": [ the same ] }.
+		// A field holding an object of the prefab names it "#" (the root) or "#Child/Grandchild", as Unity's references inside a prefab.
+		private static List<(object target, FieldInfo field, JsonElement value)> s_prefabReferences;
+
+		private static GameObject CreatePrefab(JsonElement _json)
+		{
+			var outer = s_prefabReferences;
+			s_prefabReferences = new List<(object, FieldInfo, JsonElement)>();
+			try
+			{
+				GameObject root = Engine.CreatePrefab(_json.TryGetProperty("name", out JsonElement name) ? name.GetString() : "Prefab");
+				FillPrefabObject(root, _json);
+				foreach ((object target, FieldInfo field, JsonElement value) in s_prefabReferences)
+				{
+					field.SetValue(target, PrefabReference(root, value, field.FieldType));
+				}
+				return root;
+			}
+			finally
+			{
+				s_prefabReferences = outer;
+			}
+		}
+
+		private static void FillPrefabObject(GameObject _object, JsonElement _json)
+		{
+			if (_json.TryGetProperty("components", out JsonElement components))
+			{
+				foreach (JsonElement json in components.EnumerateArray())
+				{
+					Type type = json.TryGetProperty("$type", out JsonElement typeName) ? FindType(typeName.GetString()) : null;
+					if (type == null)
+					{
+						Debug.LogWarning("Resources: prefab " + _object.name + " names an unknown component: " + json);
+						continue;
+					}
+					Component component = typeof(Transform).IsAssignableFrom(type) || type.GetCustomAttribute<DisallowMultipleComponent>(true) != null
+						? _object.GetComponent(type) ?? _object.AddComponent(type) : _object.AddComponent(type);
+					Fill(component, json);
+				}
+			}
+			if (_json.TryGetProperty("children", out JsonElement children))
+			{
+				foreach (JsonElement json in children.EnumerateArray())
+				{
+					GameObject child = Engine.CreatePrefab(json.TryGetProperty("name", out JsonElement name) ? name.GetString() : "Child", _object.transform);
+					FillPrefabObject(child, json);
+				}
+			}
+			if (_json.TryGetProperty("active", out JsonElement active) && active.ValueKind == JsonValueKind.False)
+			{
+				_object.SetActive(false);
+			}
+		}
+
+		private static bool IsPrefabReference(JsonElement _json) => _json.ValueKind == JsonValueKind.String && _json.GetString().StartsWith("#");
+
+		private static object PrefabReference(GameObject _root, JsonElement _json, Type _type)
+		{
+			if (_json.ValueKind == JsonValueKind.Array)
+			{
+				Type element = _type.IsArray ? _type.GetElementType() : _type.GetGenericArguments()[0];
+				IList items = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
+				foreach (JsonElement item in _json.EnumerateArray())
+				{
+					items.Add(PrefabReference(_root, item, element));
+				}
+				if (!_type.IsArray)
+				{
+					return items;
+				}
+				Array array = Array.CreateInstance(element, items.Count);
+				items.CopyTo(array, 0);
+				return array;
+			}
+			Transform found = _root.transform;
+			foreach (string part in _json.GetString().Substring(1).Split('/', StringSplitOptions.RemoveEmptyEntries))
+			{
+				found = found?.Find(part);
+			}
+			if (found is null)
+			{
+				Debug.LogWarning("Resources: prefab " + _root.name + " has no object " + _json.GetString());
+				return null;
+			}
+			return _type == typeof(GameObject) ? found.gameObject : (object)found.GetComponent(_type);
 		}
 
 		private static Type FindType(string _name)
@@ -243,6 +346,12 @@ namespace UnityEngine
 			{
 				if (!TryGetProperty(_json, field, out JsonElement value))
 				{
+					continue;
+				}
+				if (s_prefabReferences != null && (IsPrefabReference(value)
+					|| value.ValueKind == JsonValueKind.Array && value.GetArrayLength() > 0 && value.EnumerateArray().All(IsPrefabReference)))
+				{
+					s_prefabReferences.Add((_target, field, value));
 					continue;
 				}
 				try
