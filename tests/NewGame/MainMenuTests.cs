@@ -1,0 +1,50 @@
+using CryingSuns.Customization;
+using CryingSuns.UI;
+using CryingSuns.UITools;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace CryingSuns.Tests.NewGame
+{
+	[Collection("Engine")]
+	public class MainMenuTests
+	{
+		[Fact]
+		public void TheMenuLoadsTheSaveAndGreysOutContinueWithoutARun()
+		{
+			PlayMakerFSM root = Scenes.StartAtMenu();
+
+			Assert.NotNull(GameState.CurrentSaveState);
+			Assert.False(GameState.HasCurrentRunState);
+			Assert.False(Scenes.Find<GenericButton>(Scenes.Menu, "ContinueButton").interactable);
+		}
+
+		[Fact]
+		public void ANewGameGoesThroughTheRunCustomizationToTheCommandCenterWithAGeneratedSector()
+		{
+			PlayMakerFSM root = Scenes.StartAtMenu();
+			Scenes.ShowMenu();
+			Assert.True(Scenes.Events.Click(Scenes.Find<GenericButton>(Scenes.Menu, "NewGameButton").gameObject));
+			Assert.True(Scenes.RunUntil(() => root.ActiveStateName == "RunCustomization" && Scenes.Customization != null));
+			RunCustomizationController customization = Scenes.Customization;
+			Engine.Run(120);
+
+			Scenes.Events.Click(Scenes.Find<GenericButton>(customization, "Button").gameObject);
+			Engine.Run(120);
+			Scenes.Events.Click(Scenes.Find<OfficerSelectionButton>(customization, "Officer1").gameObject);
+			GenericButton start = Scenes.Find<GenericButton>(customization, "StartButton");
+			Assert.False(start.interactable);
+			Scenes.Events.Click(Scenes.Find<OfficerSelectionButton>(customization, "Officer2").gameObject);
+			Assert.True(start.interactable);
+			Scenes.Events.Click(Scenes.Find<Toggle>(customization, "Hard").gameObject);
+			Scenes.Events.Click(start.gameObject);
+			Assert.True(Scenes.RunUntil(() => root.ActiveStateName == "CommandCenter"));
+
+			Assert.True(GameState.HasGraphGenerated);
+			Assert.Equal("player-empire", GameState.PlayerState.Battleship.BattleShipId);
+			Assert.Equal(2, GameState.PlayerState.Battleship.Officers.Count);
+			Assert.Equal(Difficulty.Hard, GameState.CurrentRunState.RunDifficulty);
+		}
+	}
+}

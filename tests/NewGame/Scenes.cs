@@ -1,0 +1,368 @@
+using System;
+using System.IO;
+using CryingSuns.Host;
+using System.Collections.Generic;
+using CryingSuns.Customization;
+using CryingSuns.Dialogs;
+using CryingSuns.Space;
+using CryingSuns.MainMenu;
+using CryingSuns.Tools.Audio;
+using CryingSuns.Tools.Internationalization;
+using CryingSuns.UI;
+using CryingSuns.UITools;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace CryingSuns.Tests.NewGame
+{
+	// The Menu scene as its Unity scene holds it (Unity's part): the main menu's controller with its FSM, its buttons (their
+	// clicks call the controller, as the scene's listeners do), its chapter panel and timeline, over a canvas and an event system.
+	// Registered for the root FSM's loads by Register(); the other developers' tests may use it to start runs.
+	public static class Scenes
+	{
+		public static EventSystem Events => EventSystem.current;
+
+		public static void Register()
+		{
+			Engine.SceneBuilders[SceneName.Menu.ToString()] = BuildMenu;
+			Engine.SceneBuilders[SceneName.RunCustomization.ToString()] = BuildRunCustomization;
+		}
+
+		// The root scene stepped to the main menu, with the menu's scene built, from no save at all.
+		public static PlayMakerFSM StartAtMenu()
+		{
+			Engine.Reset();
+			CleanSave();
+			Register();
+			PlayMakerFSM root = Program.BuildRootScene();
+			Engine.Start(typeof(RootScene).Assembly);
+			RunUntil(() => root.ActiveStateName == "Menu" && Menu != null, 600);
+			return root;
+		}
+
+		// No save on disk nor in memory: the game as a new user starts it.
+		public static void CleanSave()
+		{
+			GameState.CleanSaveState();
+			if (Directory.Exists(GameState.GetMainSaveDirectory()))
+			{
+				Directory.Delete(GameState.GetMainSaveDirectory(), true);
+			}
+		}
+
+		// What the menu scene's intro does once the title is shown: the menu's buttons appear.
+		public static void ShowMenu()
+		{
+			Menu.DelayedInitialization();
+			RunUntil(() => Find<UIGroupManager>(Menu, "UIControl").State == UIGroupManagerState.shown);
+		}
+
+		public static MainMenuControllerBehaviour Menu => UnityEngine.Object.FindObjectOfType<MainMenuControllerBehaviour>();
+
+		// The scene's object of that name under the scene's root (active or not).
+		public static T Find<T>(Component _root, string _name) where T : Component
+		{
+			return Array.Find(_root.GetComponentsInChildren<T>(true), _found => _found.name == _name);
+		}
+
+		// Steps frames until the condition holds; false if it never did.
+		public static bool RunUntil(Func<bool> _condition, int _maxFrames = 600)
+		{
+			for (int i = 0; i < _maxFrames && !_condition(); i++)
+			{
+				Engine.Step();
+			}
+			return _condition();
+		}
+
+		private static void BuildMenu(Scene _scene)
+		{
+			GameObject menu = new GameObject("MainMenu");
+			menu.SetActive(false);
+			menu.AddComponent<RectTransform>();
+			menu.AddComponent<Canvas>();
+			menu.AddComponent<GraphicRaycaster>();
+			new GameObject("EventSystem").AddComponent<EventSystem>().transform.SetParent(menu.transform, false);
+			menu.AddComponent<PlayMakerFSM>();
+			MainMenuControllerBehaviour controller = menu.AddComponent<MainMenuControllerBehaviour>();
+
+			Set(controller, "blackScreen", Ui<UIGroupManager>("BlackScreen", menu.transform));
+			UIGroupManager uiControl = Ui<UIGroupManager>("UIControl", menu.transform);
+			Set(controller, "uIControl", uiControl);
+			Button("NewGameButton", uiControl.transform).onClick.AddListener(controller.StartGameButtonClick);
+			GenericButton continueButton = Button("ContinueButton", uiControl.transform);
+			continueButton.onClick.AddListener(controller.ContinueGameButtonClick);
+			Set(controller, "continueGameButton", continueButton);
+			Set(controller, "continueText", Ui<TextMeshProUGUI>("Label", continueButton.transform));
+			GenericButton chapterButton = Button("ChapterButton", uiControl.transform);
+			chapterButton.onClick.AddListener(controller.OnChapterButtonClicked);
+			Ui<Tooltip>("Tooltip", chapterButton.transform);
+			Set(controller, "chapterButton", chapterButton);
+			GenericButton introButton = Button("IntroButton", uiControl.transform);
+			introButton.onClick.AddListener(controller.CinematicButtonClick);
+			Set(controller, "introButton", introButton);
+			Set(controller, "versionID", Ui<TextMeshProUGUI>("Version", uiControl.transform));
+			Set(controller, "title", Ui<RectTransform>("Title", menu.transform).gameObject);
+			Set(controller, "clickBlocker", Ui<Image>("ClickBlocker", menu.transform));
+			Set(controller, "achievementAllEasyNormal", Ui<RectTransform>("AchievementAllEasyNormal", menu.transform).gameObject);
+			Set(controller, "achievementAllHard", Ui<RectTransform>("AchievementAllHard", menu.transform).gameObject);
+			Set(controller, "musicEvent", Ui<WwiseEventBehaviour>("MenuMusic", menu.transform));
+			Set(controller, "menuRunStateUI", BuildRunStateUI(uiControl.transform));
+			Set(controller, "ChapterTimeline", BuildChapterTimeline(uiControl.transform));
+			Set(controller, "chapterPanel", BuildChapterPanel(menu.transform));
+			BuildUnlockablePopup(menu.transform);
+
+			menu.SetActive(true);
+		}
+
+		private static MenuRunStateUI BuildRunStateUI(Transform _parent)
+		{
+			MenuRunStateUI runState = Ui<MenuRunStateUI>("RunState", _parent);
+			Set(runState, "runStateUIContainer", Ui<CanvasGroup>("Container", runState.transform));
+			foreach (string text in new[] { "chapterText", "factionText", "sectorText", "systemNameText", "difficultyText" })
+			{
+				Set(runState, text, Ui<TextMeshProUGUI>(text, runState.transform));
+			}
+			return runState;
+		}
+
+		private static ChapterTimeline BuildChapterTimeline(Transform _parent)
+		{
+			ChapterTimeline timeline = Ui<ChapterTimeline>("ChapterTimeline", _parent);
+			Set(timeline, "chapterTimelineContainer", Ui<CanvasGroup>("Container", timeline.transform));
+			Set(timeline, "chapterUIs", new ChapterUI[0]);
+			Set(timeline, "fillers", new[] { Ui<RectTransform>("FillerStart", timeline.transform).gameObject, Ui<RectTransform>("FillerEnd", timeline.transform).gameObject });
+			Set(timeline, "lines", new[] { Ui<RectTransform>("LineBefore", timeline.transform).gameObject, Ui<RectTransform>("LineAfter", timeline.transform).gameObject });
+			return timeline;
+		}
+
+		private static ChapterSelectionUI BuildChapterPanel(Transform _parent)
+		{
+			ChapterSelectionUI panel = Ui<ChapterSelectionUI>("ChapterPanel", _parent);
+			CanvasGroup container = Ui<CanvasGroup>("Container", panel.transform);
+			Set(panel, "chapterUIContainer", container);
+			DialogBackgroundBlurManager overlay = Ui<DialogBackgroundBlurManager>("Overlay", container.transform);
+			overlay.gameObject.AddComponent<Image>();
+			Set(panel, "overlay", overlay);
+			Set(panel, "battleshipBadgeUIPrefab", Resources.Load<BattleshipBadgeUI>("Prefabs/BattleshipBadge"));
+			Set(panel, "chapterVignetteUIPrefab", Resources.Load<ChapterVignetteUI>("Prefabs/ChapterVignette"));
+			Set(panel, "badgeContainer", Ui<RectTransform>("Badges", container.transform));
+			Set(panel, "vignetteContainer", Ui<RectTransform>("Vignettes", container.transform));
+			CanvasGroup status = Ui<CanvasGroup>("BadgeStatus", container.transform);
+			Set(panel, "badgeStatus", Ui<TextMeshProUGUI>("Text", status.transform));
+			Set(panel, "leftButton", Ui<Button>("Left", container.transform));
+			Set(panel, "rightButton", Ui<Button>("Right", container.transform));
+			GenericButton reset = Button("Reset", container.transform);
+			reset.onClick.AddListener(panel.OnResetChapterClickedCb);
+			Set(panel, "resetButton", reset);
+			RectTransform positions = Ui<RectTransform>("Positions", container.transform);
+			Set(panel, "positionContainer", positions);
+			Set(panel, "positionPrefab", Ui<Image>("Position", positions));
+			return panel;
+		}
+
+		private static void BuildUnlockablePopup(Transform _parent)
+		{
+			UnlockablePopup popup = Ui<UnlockablePopup>("UnlockablePopup", _parent);
+			Set(popup, "popupCanvas", Ui<CanvasGroup>("Popup", popup.transform));
+			Set(popup, "unlockWindow", Ui<RectTransform>("Window", popup.transform));
+			Set(popup, "unlockWindowText", Ui<TextMeshProUGUI>("WindowText", popup.transform));
+			Set(popup, "messageUnlockWindowText", Ui<TextMeshProUGUI>("MessageText", popup.transform));
+			Set(popup, "battleshipImageContainer", Ui<Image>("Battleship", popup.transform));
+			Set(popup, "officerImageContainer", Ui<RectTransform>("Officer", popup.transform));
+			Set(popup, "chapterImageContainer", Ui<RectTransform>("Chapter", popup.transform));
+			Set(popup, "skinImageContainer", Ui<Image>("Skin", popup.transform));
+		}
+
+		public static RunCustomizationController Customization => UnityEngine.Object.FindObjectOfType<RunCustomizationController>();
+
+		// The RunCustomization scene: its controller with its FSM, the ship page (the starting battleships' buttons, the ship's
+		// units and upgrades), the officers page (the roster's four buttons, the unlockable officers), the difficulty toggles
+		// and the start panel; the prefabs it instantiates come from the game's data (Prefabs/).
+		private static void BuildRunCustomization(Scene _scene)
+		{
+			GameObject root = new GameObject("RunCustomization");
+			root.SetActive(false);
+			root.AddComponent<RectTransform>();
+			Canvas canvas = root.AddComponent<Canvas>();
+			root.AddComponent<GraphicRaycaster>();
+			new GameObject("EventSystem").AddComponent<EventSystem>().transform.SetParent(root.transform, false);
+			root.AddComponent<PlayMakerFSM>();
+			RunCustomizationController controller = root.AddComponent<RunCustomizationController>();
+			Set(controller, "canvases", new[] { canvas });
+			Set(controller, "stellarAmbianceManager", Ui<StellarAmbianceManager>("Ambiance", root.transform));
+			Set(controller, "difficultyController", BuildDifficulty(root.transform));
+
+			UIGroupManager startPanel = Ui<UIGroupManager>("StartPanel", root.transform);
+			Set(controller, "startPanel", startPanel);
+			GenericButton start = Button("StartButton", startPanel.transform);
+			start.onClick.AddListener(controller.ButtonClickLaunchRun);
+			Set(controller, "startGameButton", start);
+			Set(controller, "globalWarningMessage", Translated("GlobalWarning", root.transform, "cs.ui.custo.officers.remaining"));
+			Set(controller, "neoNInfo", Ui<TextMeshProUGUI>("Fuel", startPanel.transform));
+			Set(controller, "commandoInfo", Ui<TextMeshProUGUI>("Commandos", startPanel.transform));
+			Set(controller, "scrapInfo", Ui<TextMeshProUGUI>("Scrap", startPanel.transform));
+
+			UnitInfoPopupUI popup = UnityEngine.Object.Instantiate(Resources.Load<UnitInfoPopupUI>("Prefabs/UnitInfoPopup"), root.transform);
+			Set(controller, "unitInfoPopupUI", popup);
+			BuildShipPage(controller, root.transform, popup);
+			BuildOfficersPage(controller, root.transform);
+
+			root.SetActive(true);
+		}
+
+		private static DifficultyController BuildDifficulty(Transform _parent)
+		{
+			DifficultyController difficulty = Ui<DifficultyController>("Difficulty", _parent);
+			ToggleGroup group = difficulty.gameObject.AddComponent<ToggleGroup>();
+			Toggle easy = Toggle("Easy", difficulty.transform, group);
+			easy.onValueChanged.AddListener(_on => difficulty.OnEasyToggleChanged());
+			Toggle normal = Toggle("Normal", difficulty.transform, group);
+			normal.onValueChanged.AddListener(_on => difficulty.OnNormalToggleChanged());
+			Toggle hard = Toggle("Hard", difficulty.transform, group);
+			hard.onValueChanged.AddListener(_on => difficulty.OnHardToggleChanged());
+			Set(difficulty, "easyToggle", easy);
+			Set(difficulty, "normalToggle", normal);
+			Set(difficulty, "hardToggle", hard);
+			return difficulty;
+		}
+
+		private static void BuildShipPage(RunCustomizationController _controller, Transform _parent, UnitInfoPopupUI _popup)
+		{
+			UIGroupManager window = Ui<UIGroupManager>("ShipWindow", _parent);
+			Set(_controller, "shipSelectionWindow", window);
+			RectTransform title = Ui<RectTransform>("ShipTitle", _parent);
+			Set(_controller, "shipSelectionTitleContainer", title);
+			Set(_controller, "shipSelectionTitleText", Ui<TextMeshProUGUI>("Text", title));
+
+			ScrollRect scroll = Ui<ScrollRect>("Battleships", window.transform);
+			Set(_controller, "battleshipSrollView", scroll);
+			List<BattleshipButtonUI> buttons = new List<BattleshipButtonUI>();
+			BattleshipButtonUI prefab = Resources.Load<BattleshipButtonUI>("Prefabs/BattleshipButton");
+			foreach (string id in GameConfig.Configuration.StartingBattleshipIds)
+			{
+				BattleshipButtonUI button = UnityEngine.Object.Instantiate(prefab, scroll.transform);
+				button.name = id;
+				Set(button, "startingBattleshipId", id);
+				buttons.Add(button);
+			}
+			Set(_controller, "battleshipsList", buttons);
+			RectTransform preview = Ui<RectTransform>("Preview", _parent);
+			preview.gameObject.AddComponent<CanvasGroup>();
+			Set(_controller, "battleshipPreview", preview);
+			Set(_controller, "battleshipPreviewHolder", Ui<RectTransform>("Holder", preview));
+
+			Set(_controller, "squadronsCountText", Ui<TextMeshProUGUI>("SquadronsCount", window.transform));
+			Set(_controller, "weaponsCountText", Ui<TextMeshProUGUI>("WeaponsCount", window.transform));
+			Set(_controller, "officersCountText", Ui<TextMeshProUGUI>("OfficersCount", window.transform));
+			Set(_controller, "squadronsHolder", Ui<RectTransform>("Squadrons", window.transform));
+			Set(_controller, "weaponsHolder", Ui<RectTransform>("Weapons", window.transform));
+			Set(_controller, "officerHolder", Ui<RectTransform>("Officers", window.transform));
+			Set(_controller, "startingUnitLineSquadronPrefab", Resources.Load<StartingUnitLineSquadron>("Prefabs/StartingUnitLineSquadron"));
+			Set(_controller, "startingUnitLineWeaponPrefab", Resources.Load<StartingUnitLineWeapon>("Prefabs/StartingUnitLineWeapon"));
+			Set(_controller, "startingUnitLIneOfficerPrefab", Resources.Load<StartingUnitLineOfficer>("Prefabs/StartingUnitLineOfficer"));
+			Set(_controller, "unselectedMessage", Ui<RectTransform>("Unselected", window.transform).gameObject);
+			Set(_controller, "changeOfficerButton", Button("ChangeOfficers", window.transform).gameObject);
+			_controller.transform.Find("ShipWindow/ChangeOfficers").GetComponent<GenericButton>().onClick.AddListener(_controller.ShowOfficerSelectionWindow);
+			RectTransform choose = Ui<RectTransform>("ChooseOfficers", window.transform);
+			Set(_controller, "chooseOfficerButtonContainer", choose.gameObject);
+			GenericButton chooseButton = Button("Button", choose);
+			chooseButton.onClick.AddListener(_controller.ShowOfficerSelectionWindow);
+			Set(_controller, "chooseOfficerButton", chooseButton);
+
+			AuxiliarySystemsListUI auxiliary = Ui<AuxiliarySystemsListUI>("AuxiliarySystems", window.transform);
+			AuxiliarySystemUI[] slots = new AuxiliarySystemUI[2];
+			for (int i = 0; i < slots.Length; i++)
+			{
+				slots[i] = Ui<AuxiliarySystemUI>("Slot" + (i + 1), auxiliary.transform);
+				slots[i].gameObject.AddComponent<Image>();
+				Set(slots[i], "icon", Ui<Image>("Icon", slots[i].transform));
+				Set(slots[i], "number", Ui<RectTransform>("Number", slots[i].transform).gameObject);
+			}
+			Set(auxiliary, "auxiliarySystemsUI", slots);
+			Set(auxiliary, "popupUI", _popup);
+			Set(_controller, "auxiliarySystemsListUI", auxiliary);
+			UpgradeListUI upgrades = Ui<UpgradeListUI>("Upgrades", window.transform);
+			Set(upgrades, "upgradeItemPrefab", Resources.Load<InitialUpgradeItemUI>("Prefabs/InitialUpgradeItem"));
+			foreach (string holder in new[] { "upgradeSquadronsItemHolder", "upgradeWeaponsItemHolder", "upgradeHullItemHolder", "upgradeSubSystemsItemHolder" })
+			{
+				Set(upgrades, holder, Ui<RectTransform>(holder, upgrades.transform));
+			}
+			Set(upgrades, "upgradeDescriptionField", Ui<TextMeshProUGUI>("Description", upgrades.transform));
+			Set(upgrades, "upgradeDescriptionLevelField", Ui<TextMeshProUGUI>("DescriptionLevel", upgrades.transform));
+			Set(upgrades, "descriptionGroup", Ui<UIGroupManager>("DescriptionGroup", upgrades.transform));
+			Set(_controller, "upgradeListUI", upgrades);
+		}
+
+		private static void BuildOfficersPage(RunCustomizationController _controller, Transform _parent)
+		{
+			UIGroupManager window = Ui<UIGroupManager>("OfficerWindow", _parent);
+			Set(_controller, "officerSelectionWindow", window);
+			RectTransform title = Ui<RectTransform>("OfficerTitle", _parent);
+			Set(_controller, "officerSelectionTitleContainer", title);
+			Set(_controller, "officerSelectionTitleText", Ui<TextMeshProUGUI>("Text", title));
+			OfficerSelectionButton prefab = Resources.Load<OfficerSelectionButton>("Prefabs/OfficerSelectionButton");
+			Set(_controller, "officerSelectedPrefab", prefab);
+			RectTransform roster = Ui<RectTransform>("Roster", window.transform);
+			for (int i = 0; i < GameConfig.Configuration.OfficerConfiguration.OfficerRosterCount; i++)
+			{
+				OfficerSelectionButton button = UnityEngine.Object.Instantiate(prefab, roster);
+				button.name = "Officer" + (i + 1);
+				button.onClick.AddListener(button.OnClick);
+			}
+			Set(_controller, "officerButtonContainer", roster);
+			Set(_controller, "specialOfficerButtonContainer", Ui<RectTransform>("SpecialOfficer", window.transform));
+			Set(_controller, "warningOfficerSelection", Translated("Warning", window.transform, "cs.ui.custo.officers.remaining"));
+			Set(_controller, "unlockableOfficers", new List<OfficerLockableUI>());
+			Set(_controller, "unlockableOfficerPrefab", Resources.Load<OfficerLockableUI>("Prefabs/OfficerLockable"));
+			Set(_controller, "unlockableOfficersContainer", Ui<RectTransform>("Unlockables", window.transform));
+			Set(_controller, "unlockableOfficersMessage", Ui<TextMeshProUGUI>("UnlockablesMessage", window.transform));
+			foreach (string state in new[] { "specialOfficerClick", "specialOfficerNone", "specialOfficerNoneUnlock", "specialOfficerNoneUnlockMask" })
+			{
+				Set(_controller, state, Ui<RectTransform>(state, window.transform).gameObject);
+			}
+			Button("BackToShip", window.transform).onClick.AddListener(_controller.ShowShipSelectionWindow);
+		}
+
+		private static UITranslate Translated(string _name, Transform _parent, string _key)
+		{
+			UITranslate translate = Ui<UITranslate>(_name, _parent);
+			translate.gameObject.AddComponent<CanvasGroup>();
+			translate.gameObject.AddComponent<TextMeshProUGUI>();
+			Set(translate, "translationKey", _key);
+			Set(translate, "handlePlural", true);
+			return translate;
+		}
+
+		private static Toggle Toggle(string _name, Transform _parent, ToggleGroup _group)
+		{
+			Toggle toggle = Ui<Toggle>(_name, _parent);
+			toggle.gameObject.AddComponent<Image>();
+			toggle.group = _group;
+			return toggle;
+		}
+
+		private static GenericButton Button(string _name, Transform _parent)
+		{
+			GenericButton button = Ui<GenericButton>(_name, _parent);
+			button.gameObject.AddComponent<Image>();
+			return button;
+		}
+
+		internal static T Ui<T>(string _name, Transform _parent) where T : Component
+		{
+			GameObject child = new GameObject(_name);
+			child.AddComponent<RectTransform>();
+			child.transform.SetParent(_parent, false);
+			return child.GetComponent<T>() ?? child.AddComponent<T>();
+		}
+
+		internal static void Set(object _target, string _field, object _value)
+		{
+			Engine.SetSerialized(_target, _field, _value);
+		}
+	}
+}
