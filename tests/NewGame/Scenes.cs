@@ -4,6 +4,7 @@ using CryingSuns.Host;
 using System.Collections.Generic;
 using CryingSuns.Customization;
 using CryingSuns.Dialogs;
+using CryingSuns.GameOver;
 using CryingSuns.Space;
 using CryingSuns.MainMenu;
 using CryingSuns.Tools.Audio;
@@ -29,18 +30,14 @@ namespace CryingSuns.Tests.NewGame
 		{
 			Engine.SceneBuilders[SceneName.Menu.ToString()] = BuildMenu;
 			Engine.SceneBuilders[SceneName.RunCustomization.ToString()] = BuildRunCustomization;
+			Engine.SceneBuilders[SceneName.Defeat.ToString()] = BuildDefeat;
 		}
 
 		// The root scene stepped to the main menu, with the menu's scene built, from no save at all.
 		public static PlayMakerFSM StartAtMenu()
 		{
-			Engine.Reset();
 			CleanSave();
-			Register();
-			PlayMakerFSM root = Program.BuildRootScene();
-			Engine.Start(typeof(RootScene).Assembly);
-			RunUntil(() => root.ActiveStateName == "Menu" && Menu != null, 600);
-			return root;
+			return Restart();
 		}
 
 		// No save on disk nor in memory: the game as a new user starts it.
@@ -51,6 +48,39 @@ namespace CryingSuns.Tests.NewGame
 			{
 				Directory.Delete(GameState.GetMainSaveDirectory(), true);
 			}
+		}
+
+		// A new run as a player starts it, from no save: New game, the first starting battleship, the first two officers of the
+		// roster, the difficulty chosen, Start; returns the root FSM once it stands in CommandCenter and the run is saved.
+		public static PlayMakerFSM StartNewRun(Difficulty _difficulty = Difficulty.Normal)
+		{
+			PlayMakerFSM root = StartAtMenu();
+			ShowMenu();
+			Events.Click(Find<GenericButton>(Menu, "NewGameButton").gameObject);
+			RunUntil(() => Customization != null);
+			RunCustomizationController customization = Customization;
+			Engine.Run(120);
+			Events.Click(Find<GenericButton>(customization, "Button").gameObject);
+			Engine.Run(120);
+			Events.Click(Find<OfficerSelectionButton>(customization, "Officer1").gameObject);
+			Events.Click(Find<OfficerSelectionButton>(customization, "Officer2").gameObject);
+			Events.Click(Find<Toggle>(customization, _difficulty.ToString()).gameObject);
+			Events.Click(Find<GenericButton>(customization, "StartButton").gameObject);
+			RunUntil(() => root.ActiveStateName == "CommandCenter");
+			Engine.Run(60);
+			return root;
+		}
+
+		// The program quits and is started again on the same save: the root scene stepped to the main menu.
+		public static PlayMakerFSM Restart()
+		{
+			Engine.Reset();
+			GameState.CleanSaveState();
+			Register();
+			PlayMakerFSM root = Program.BuildRootScene();
+			Engine.Start(typeof(RootScene).Assembly);
+			RunUntil(() => root.ActiveStateName == "Menu" && Menu != null);
+			return root;
 		}
 
 		// What the menu scene's intro does once the title is shown: the menu's buttons appear.
@@ -325,6 +355,32 @@ namespace CryingSuns.Tests.NewGame
 				Set(_controller, state, Ui<RectTransform>(state, window.transform).gameObject);
 			}
 			Button("BackToShip", window.transform).onClick.AddListener(_controller.ShowShipSelectionWindow);
+		}
+
+		public static DefeatController Defeat => UnityEngine.Object.FindObjectOfType<DefeatController>();
+
+		// The Defeat scene: its controller, the defeat panel with its text and its buttons (restart, main menu).
+		private static void BuildDefeat(Scene _scene)
+		{
+			GameObject root = new GameObject("Defeat");
+			root.SetActive(false);
+			root.AddComponent<RectTransform>();
+			root.AddComponent<Canvas>();
+			root.AddComponent<GraphicRaycaster>();
+			new GameObject("EventSystem").AddComponent<EventSystem>().transform.SetParent(root.transform, false);
+			DefeatController controller = root.AddComponent<DefeatController>();
+			UIGroupManager panel = Ui<UIGroupManager>("DefeatPanel", root.transform);
+			Set(controller, "defeatPanel", panel);
+			Set(controller, "defeatFeedbackText", Ui<TextMeshProUGUI>("Text", panel.transform));
+			RectTransform buttons = Ui<RectTransform>("Buttons", panel.transform);
+			Set(controller, "buttonPanel", buttons);
+			GenericButton restart = Button("RestartButton", buttons);
+			restart.onClick.AddListener(controller.RestartButtonClick);
+			Set(controller, "restartAfterDefeatButton", restart.gameObject);
+			Button("MainMenuButton", buttons).onClick.AddListener(controller.MainMenuClicked);
+			Set(controller, "demoSpecificContent", Ui<RectTransform>("Demo", panel.transform));
+			Set(controller, "betaSpecificContent", Ui<RectTransform>("Beta", panel.transform));
+			root.SetActive(true);
 		}
 
 		private static UITranslate Translated(string _name, Transform _parent, string _key)

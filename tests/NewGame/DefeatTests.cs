@@ -1,0 +1,30 @@
+using CryingSuns.UI;
+using UnityEngine;
+using Xunit;
+
+namespace CryingSuns.Tests.NewGame
+{
+	[Collection("Engine")]
+	public class DefeatTests
+	{
+		[Fact]
+		public void TheDefeatScreenEndsTheRunAndGoesBackToTheMenu()
+		{
+			PlayMakerFSM root = Scenes.StartNewRun();
+			RootScene.TriggerEvent("defeat");
+			Assert.True(Scenes.RunUntil(() => Scenes.Defeat != null));
+			Engine.Run(120);
+
+			Assert.False(GameState.HasCurrentRunState);
+			Assert.False(GameState.RunStateFileExists);
+			Assert.True(GameState.CurrentSaveState.AchievementsModel.IsAchievementUnlocked(GameConfig.ProdDefinitions.Achievements.FirstDeathAchievementId));
+			Assert.False(Scenes.Find<GenericButton>(Scenes.Defeat, "RestartButton").gameObject.activeSelf);
+
+			Scenes.Events.Click(Scenes.Find<GenericButton>(Scenes.Defeat, "MainMenuButton").gameObject);
+			Assert.True(Scenes.RunUntil(() => root.ActiveStateName == "ReloadingScreen"));
+			Assert.Equal(ReloadingStrategy.ReturnToMenu, ReloadingScreenController.reloadingStrategy);
+			Scenes.Restart();
+			Assert.False(Scenes.Find<GenericButton>(Scenes.Menu, "ContinueButton").interactable);
+		}
+	}
+}
