@@ -30,11 +30,16 @@ namespace CryingSuns.Tests.NewGame
 			RunCustomizationController customization = Scenes.Customization;
 			Engine.Run(120);
 
+			Scenes.Events.Click(Scenes.Find<BattleshipButtonUI>(customization, "player-scrapper").gameObject);
+			Assert.Equal("player-empire", GameState.PlayerState.Battleship.BattleShipId);
 			Scenes.Events.Click(Scenes.Find<GenericButton>(customization, "Button").gameObject);
 			Engine.Run(120);
 			Scenes.Events.Click(Scenes.Find<OfficerSelectionButton>(customization, "Officer1").gameObject);
 			GenericButton start = Scenes.Find<GenericButton>(customization, "StartButton");
 			Assert.False(start.interactable);
+			Scenes.Events.Click(start.gameObject);
+			Engine.Run(60);
+			Assert.Equal("RunCustomization", root.ActiveStateName);
 			Scenes.Events.Click(Scenes.Find<OfficerSelectionButton>(customization, "Officer2").gameObject);
 			Assert.True(start.interactable);
 			Scenes.Events.Click(Scenes.Find<Toggle>(customization, "Hard").gameObject);
@@ -42,6 +47,7 @@ namespace CryingSuns.Tests.NewGame
 			Assert.True(Scenes.RunUntil(() => root.ActiveStateName == "CommandCenter"));
 
 			Assert.True(GameState.HasGraphGenerated);
+			Assert.Contains(GameState.CurrentRunState.CurrentSectorNavigationModel.Graph, _system => _system.systemAmbiance.HasTag("story-premises"));
 			Assert.Equal("player-empire", GameState.PlayerState.Battleship.BattleShipId);
 			Assert.Equal(2, GameState.PlayerState.Battleship.Officers.Count);
 			Assert.Equal(Difficulty.Hard, GameState.CurrentRunState.RunDifficulty);
