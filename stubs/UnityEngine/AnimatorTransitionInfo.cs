@@ -1,11 +1,13 @@
 // Stand-in for Unity's AnimatorTransitionInfo, written from this project's calls.
 namespace UnityEngine
 {
-	// The transition an Animator layer is in; the stand-in's Animator has no transitions, so it is always
-	// the default value: no name.
+	// The transition an Animator layer is taking. The stand-in's transitions take no time: one has a name only while
+	// the states it joins are told of it (OnStateEnter, OnStateExit); otherwise it is the default value, no name.
 	public struct AnimatorTransitionInfo
 	{
 		private readonly int m_Name;
+
+		internal AnimatorTransitionInfo(int name) { m_Name = name; }
 
 		public int nameHash => m_Name;
 

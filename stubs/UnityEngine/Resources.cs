@@ -108,7 +108,7 @@ namespace UnityEngine
 			return null;
 		}
 
-		private static Object CreateFrom(Type _type, JsonElement _json)
+		internal static Object CreateFrom(Type _type, JsonElement _json)
 		{
 			Object target;
 			if (typeof(ScriptableObject).IsAssignableFrom(_type))
@@ -132,7 +132,7 @@ namespace UnityEngine
 			return target;
 		}
 
-		private static Type FindType(string _name)
+		internal static Type FindType(string _name)
 		{
 			if (string.IsNullOrEmpty(_name))
 			{
