@@ -1,6 +1,7 @@
 // Stand-in for Unity's Animator, written from this project's calls.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Text.Json;
 
@@ -223,21 +224,7 @@ namespace UnityEngine
 		}
 
 		private static StateMachineBehaviour[] MakeBehaviours(JsonElement[] _behaviours)
-		{
-			List<StateMachineBehaviour> made = new List<StateMachineBehaviour>();
-			foreach (JsonElement json in _behaviours ?? new JsonElement[0])
-			{
-				string typeName = json.ValueKind == JsonValueKind.Object && json.TryGetProperty("$type", out JsonElement named) ? named.GetString() : null;
-				Type type = Resources.FindType(typeName);
-				if (type == null || !typeof(StateMachineBehaviour).IsAssignableFrom(type) || type.IsAbstract)
-				{
-					Debug.LogError("Animator: no StateMachineBehaviour named " + typeName);
-					continue;
-				}
-				made.Add((StateMachineBehaviour)Resources.CreateFrom(type, json));
-			}
-			return made.ToArray();
-		}
+			=> (_behaviours ?? new JsonElement[0]).Select(StateMachineBehaviour.Create).Where(b => b != null).ToArray();
 
 		private static void StepAll()
 		{
@@ -328,7 +315,7 @@ namespace UnityEngine
 			}
 			foreach (AnimatorControllerTransition t in _layer.current.data.transitions ?? new AnimatorControllerTransition[0])
 			{
-				if (string.IsNullOrEmpty(t.trigger) && string.IsNullOrEmpty(t.@bool) ? _layer.normalizedTime >= 1f : Holds(t))
+				if (string.IsNullOrEmpty(t.trigger) && string.IsNullOrEmpty(t.@bool) ? _layer.normalizedTime > 1f : Holds(t))
 				{
 					return t;
 				}

@@ -108,7 +108,7 @@ namespace UnityEngine
 			return null;
 		}
 
-		internal static Object CreateFrom(Type _type, JsonElement _json)
+		private static Object CreateFrom(Type _type, JsonElement _json)
 		{
 			Object target;
 			if (typeof(ScriptableObject).IsAssignableFrom(_type))
@@ -132,7 +132,7 @@ namespace UnityEngine
 			return target;
 		}
 
-		internal static Type FindType(string _name)
+		private static Type FindType(string _name)
 		{
 			if (string.IsNullOrEmpty(_name))
 			{

@@ -37,7 +37,7 @@ namespace UnityEngine
 		public JsonElement[] behaviours = new JsonElement[0];
 	}
 
-	// To "to": on a trigger, on a bool parameter equal to "value", or, with neither, once the clip has played to its end.
+	// To "to": on a trigger, on a bool parameter equal to "value", or, with neither, once the clip has played past its end.
 	[Serializable]
 	internal class AnimatorControllerTransition
 	{

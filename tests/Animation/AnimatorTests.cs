@@ -38,5 +38,21 @@ namespace CryingSuns.Tests.Animation
 			Assert.True(InState(animator, "ClosedDoors"));
 			Assert.Equal(CommandType.None, LastCommand(doors));
 		}
+
+		[Fact]
+		public void AProjectileImpactDestroysItselfAtTheEndOfItsAnimation()
+		{
+			Engine.Reset();
+			GameObject prefab = Engine.CreatePrefab("ProjectileImpact", typeof(Animator));
+			prefab.GetComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("Animators/ProjectileImpact");
+
+			GameObject impact = Object.Instantiate(prefab, Vector3.one, Quaternion.identity, null);
+			Engine.Run(20);
+			Assert.True(impact != null);
+			Engine.Run(20);
+
+			Assert.True(impact == null);
+			Assert.True(prefab != null);
+		}
 	}
 }
