@@ -1,5 +1,9 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using CryingSuns.Battleships;
+using CryingSuns.Dialogs;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -54,5 +58,37 @@ namespace CryingSuns.Tests.Animation
 			Assert.True(impact == null);
 			Assert.True(prefab != null);
 		}
-	}
+	
+
+		[Fact]
+		public void AnAnimatedDialogViewTellsItIsShownOnceItHasAppearedAndHiddenOnceItHasDisappeared()
+		{
+			Engine.Reset();
+			GameObject go = new GameObject("DialogView");
+			go.SetActive(false);
+			go.AddComponent<CanvasGroup>();
+			go.AddComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("Animators/AnimatedDialogView");
+			AnimatedDialogView view = go.AddComponent<AnimatedDialogView>();
+			GameObject speaker = new GameObject("Speaker");
+			speaker.transform.SetParent(go.transform);
+			Engine.SetSerialized(view, "speakerLabel", speaker.AddComponent<TextMeshProUGUI>());
+			List<string> told = new List<string>();
+			view.Shown += _view => told.Add("shown");
+			view.Hidden += _view => told.Add("hidden");
+			int posted = AkSoundEngine.Posted.Count;
+
+			view.Show();
+			Engine.Run(20);
+			Assert.Empty(told);
+			Engine.Run(15);
+			Assert.Equal(new[] { "shown" }, told);
+			view.Hide();
+			Engine.Run(35);
+
+			Assert.Equal(new[] { "shown", "hidden" }, told);
+			Assert.False(go.activeSelf);
+			Assert.Equal(new[] { "Play_DialogCenterBubbleBuilding", "Play_DialogCenterBubbleDeconstructing" },
+				AkSoundEngine.Posted.Skip(posted).Select(_e => _e.eventName).Where(_e => _e.Contains("Bubble")));
+		}
+}
 }
