@@ -1,4 +1,5 @@
 using System.Linq;
+using CryingSuns.GameOver;
 using CryingSuns.Host;
 using CryingSuns.Tools.Internationalization;
 using CryingSuns.UI;
@@ -24,10 +25,28 @@ namespace CryingSuns.Tests.Internationalization
 		}
 
 		[Fact]
-		public void TheChapterScreensAndTheOptionsMenuReadTheirEnglishTexts()
+		public void TheDefeatChapterAndOptionsScreensReadTheirEnglishTexts()
 		{
 			Engine.Reset();
 			i18n.CleanSingleton();
+			// The defeat screen opened on its own (the game's confined mode): the game's configuration and a new save.
+			GameObject defeatScene = new GameObject("Defeat");
+			defeatScene.SetActive(false);
+			Configuration configuration = Resources.Load<Configuration>("Configuration");
+			Engine.SetSerialized(defeatScene.AddComponent<ConfigurationHolder>(), "gameConfig", configuration);
+			// (The start data is not shipped yet: a new save needs a story configuration, empty.)
+			Engine.SetSerialized(configuration, "normalStoryConfiguration", ScriptableObject.CreateInstance<StoryConfiguration>());
+			DefeatController defeat = defeatScene.AddComponent<DefeatController>();
+			NewPart<UIGroupManager>(defeat, "defeatPanel", defeatScene.transform).gameObject.AddComponent<CanvasGroup>();
+			TMP_Text defeatText = NewPart<TextMeshProUGUI>(defeat, "defeatFeedbackText", defeatScene.transform);
+			Engine.SetSerialized(defeat, "restartAfterDefeatButton", NewPart<RectTransform>(defeat, "buttonPanel", defeatScene.transform).gameObject);
+			NewPart<RectTransform>(defeat, "demoSpecificContent", defeatScene.transform);
+			NewPart<RectTransform>(defeat, "betaSpecificContent", defeatScene.transform);
+			defeatScene.SetActive(true);
+			GameState.NewSaveState();
+			Engine.Step();
+			Assert.Equal("Your ship is lost. The run is over.", defeatText.text);
+
 			Program.BuildRootScene();
 			LoadingController loading = Object.FindObjectOfType<LoadingController>();
 			TMP_Text Text(string _name) => loading.transform.Find(_name).GetComponent<TMP_Text>();
@@ -60,9 +79,8 @@ namespace CryingSuns.Tests.Internationalization
 			Assert.Equal("16:9 (recommended)", dropdowns[2].options[2].text);
 			Assert.All(dropdowns[2].options, _option => Assert.Matches(@"^\d+:\d+", _option.text));
 
-			// The defeat screen, the star map's first and last systems and the fight's feedback need a run or a fight:
-			// the texts they name read as text.
-			foreach (string key in new[] { "cs.gameOver.defeat.text", "cs.navigation.system.entry.sector.1", "cs.navigation.system.exit.sector.4", "cs.fight.feedback.resist", "cs.fight.feedback.noeffect" })
+			// The star map's first and last systems and the fight's feedback need a run or a fight: their texts read as text.
+			foreach (string key in new[] { "cs.navigation.system.entry.sector.1", "cs.navigation.system.exit.sector.4", "cs.fight.feedback.resist", "cs.fight.feedback.noeffect" })
 			{
 				Assert.True(i18n.HasT(key), key);
 			}
