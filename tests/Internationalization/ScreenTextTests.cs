@@ -39,9 +39,13 @@ namespace CryingSuns.Tests.Internationalization
 			DefeatController defeat = defeatScene.AddComponent<DefeatController>();
 			NewPart<UIGroupManager>(defeat, "defeatPanel", defeatScene.transform).gameObject.AddComponent<CanvasGroup>();
 			TMP_Text defeatText = NewPart<TextMeshProUGUI>(defeat, "defeatFeedbackText", defeatScene.transform);
-			Engine.SetSerialized(defeat, "restartAfterDefeatButton", NewPart<RectTransform>(defeat, "buttonPanel", defeatScene.transform).gameObject);
-			NewPart<RectTransform>(defeat, "demoSpecificContent", defeatScene.transform);
-			NewPart<RectTransform>(defeat, "betaSpecificContent", defeatScene.transform);
+			foreach (string part in new[] { "buttonPanel", "demoSpecificContent", "betaSpecificContent" })
+			{
+				NewPart<RectTransform>(defeat, part, defeatScene.transform);
+			}
+			GameObject restart = new GameObject("restartAfterDefeatButton");
+			restart.transform.SetParent(defeatScene.transform.Find("buttonPanel"), false);
+			Engine.SetSerialized(defeat, "restartAfterDefeatButton", restart);
 			defeatScene.SetActive(true);
 			GameState.NewSaveState();
 			Engine.Step();
