@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using CryingSuns.UI;
 using UnityEngine;
@@ -6,8 +7,10 @@ using Xunit;
 namespace CryingSuns.Tests.NewGame
 {
 	[Collection("Engine")]
-	public class ContinueTests
+	public class ContinueTests : IDisposable
 	{
+		public void Dispose() => Scenes.Unregister();
+
 		[Fact]
 		public void AfterQuittingContinueRestoresTheSavedRun()
 		{

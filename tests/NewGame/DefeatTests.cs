@@ -1,3 +1,4 @@
+using System;
 using CryingSuns.UI;
 using UnityEngine;
 using Xunit;
@@ -5,8 +6,10 @@ using Xunit;
 namespace CryingSuns.Tests.NewGame
 {
 	[Collection("Engine")]
-	public class DefeatTests
+	public class DefeatTests : IDisposable
 	{
+		public void Dispose() => Scenes.Unregister();
+
 		[Fact]
 		public void TheDefeatScreenEndsTheRunAndGoesBackToTheMenu()
 		{

@@ -1,3 +1,4 @@
+using System;
 using CryingSuns.Customization;
 using CryingSuns.UI;
 using CryingSuns.UITools;
@@ -8,8 +9,10 @@ using Xunit;
 namespace CryingSuns.Tests.NewGame
 {
 	[Collection("Engine")]
-	public class MainMenuTests
+	public class MainMenuTests : IDisposable
 	{
+		public void Dispose() => Scenes.Unregister();
+
 		[Fact]
 		public void TheMenuLoadsTheSaveAndGreysOutContinueWithoutARun()
 		{

@@ -33,6 +33,15 @@ namespace CryingSuns.Tests.NewGame
 			Engine.SceneBuilders[SceneName.Defeat.ToString()] = BuildDefeat;
 		}
 
+		// The scenes' builders are dropped after each test, so that the next tests load these scenes empty unless they ask for them.
+		public static void Unregister()
+		{
+			foreach (SceneName scene in new[] { SceneName.Menu, SceneName.RunCustomization, SceneName.Defeat })
+			{
+				Engine.SceneBuilders.Remove(scene.ToString());
+			}
+		}
+
 		// The root scene stepped to the main menu, with the menu's scene built, from no save at all.
 		public static PlayMakerFSM StartAtMenu()
 		{
