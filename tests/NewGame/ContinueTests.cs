@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using CryingSuns.UI;
 using UnityEngine;
@@ -32,6 +33,35 @@ namespace CryingSuns.Tests.NewGame
 			Assert.Equal("player-empire", restored.PlayerState.Battleship.BattleShipId);
 			Assert.Equal(2, restored.PlayerState.Battleship.Officers.Count);
 			Assert.Equal(systems, restored.CurrentSectorNavigationModel.Graph.Count());
+		}
+
+		[Fact]
+		public void AnUnreadableRunIsNotOfferedToContinueAndTheMetaSaveIsKept()
+		{
+			Scenes.StartNewRun();
+			GameState.CurrentSaveState.AchievementsModel.Achieve("achievement_first_death");
+			Engine.Run(60);
+			GameState.ImmediateSave();
+			File.WriteAllText(GameState.GetRunStatePath(), "not a run");
+
+			Scenes.Restart();
+
+			Assert.False(GameState.HasCurrentRunState);
+			Assert.False(Scenes.Find<GenericButton>(Scenes.Menu, "ContinueButton").interactable);
+			Assert.True(GameState.CurrentSaveState.AchievementsModel.IsAchievementUnlocked("achievement_first_death"));
+		}
+
+		[Fact]
+		public void AMetaSavePastTheFifthChapterIsGivenTheAchievementOfMeetingTheGuide()
+		{
+			Scenes.StartAtMenu();
+			GameState.SetChapter(6);
+			GameState.ImmediateSave();
+
+			Scenes.Restart();
+
+			Assert.Equal(6, GameState.CurrentChapterNumber);
+			Assert.True(GameState.CurrentSaveState.AchievementsModel.IsAchievementUnlocked("achievement_story_meet_okonkwo"));
 		}
 	}
 }

@@ -29,5 +29,21 @@ namespace CryingSuns.Tests.NewGame
 			Scenes.Restart();
 			Assert.False(Scenes.Find<GenericButton>(Scenes.Menu, "ContinueButton").interactable);
 		}
+
+		[Fact]
+		public void AfterAFirstDefeatTheDefeatScreenOffersToRestartARun()
+		{
+			PlayMakerFSM root = Scenes.StartNewRun();
+			GameState.CurrentSaveState.firstGameOver = true;
+			RootScene.TriggerEvent("defeat");
+			Assert.True(Scenes.RunUntil(() => Scenes.Defeat != null));
+			Engine.Run(120);
+
+			GenericButton restart = Scenes.Find<GenericButton>(Scenes.Defeat, "RestartButton");
+			Assert.True(restart.gameObject.activeSelf);
+			Scenes.Events.Click(restart.gameObject);
+			Assert.True(Scenes.RunUntil(() => root.ActiveStateName == "ReloadingScreen"));
+			Assert.Equal(ReloadingStrategy.SkipIntro, ReloadingScreenController.reloadingStrategy);
+		}
 	}
 }
