@@ -1,12 +1,12 @@
 using System;
-using System.IO;
-using CryingSuns.Host;
 using System.Collections.Generic;
+using System.IO;
 using CryingSuns.Customization;
 using CryingSuns.Dialogs;
 using CryingSuns.GameOver;
-using CryingSuns.Space;
+using CryingSuns.Host;
 using CryingSuns.MainMenu;
+using CryingSuns.Space;
 using CryingSuns.Tools.Audio;
 using CryingSuns.Tools.Internationalization;
 using CryingSuns.UI;
@@ -19,9 +19,10 @@ using UnityEngine.UI;
 
 namespace CryingSuns.Tests.NewGame
 {
-	// The Menu scene as its Unity scene holds it (Unity's part): the main menu's controller with its FSM, its buttons (their
-	// clicks call the controller, as the scene's listeners do), its chapter panel and timeline, over a canvas and an event system.
-	// Registered for the root FSM's loads by Register(); the other developers' tests may use it to start runs.
+	// The Menu, RunCustomization and Defeat scenes as their Unity scenes hold them (Unity's part), built when the root FSM loads
+	// them once Register() was called: each controller with its FSM, its buttons (their clicks call the controller, as the scene's
+	// listeners do) and its panels, over a canvas and an event system; the prefabs they instantiate come from the game's data.
+	// StartAtMenu, StartNewRun and Restart drive the game as a player does; other tests may use them to start runs.
 	public static class Scenes
 	{
 		public static EventSystem Events => EventSystem.current;
@@ -192,8 +193,12 @@ namespace CryingSuns.Tests.NewGame
 			Set(panel, "vignetteContainer", Ui<RectTransform>("Vignettes", container.transform));
 			CanvasGroup status = Ui<CanvasGroup>("BadgeStatus", container.transform);
 			Set(panel, "badgeStatus", Ui<TextMeshProUGUI>("Text", status.transform));
-			Set(panel, "leftButton", Ui<Button>("Left", container.transform));
-			Set(panel, "rightButton", Ui<Button>("Right", container.transform));
+			Button left = Ui<Button>("Left", container.transform);
+			left.onClick.AddListener(panel.SelectPreviousChapter);
+			Set(panel, "leftButton", left);
+			Button right = Ui<Button>("Right", container.transform);
+			right.onClick.AddListener(panel.SelectNextChapter);
+			Set(panel, "rightButton", right);
 			GenericButton reset = Button("Reset", container.transform);
 			reset.onClick.AddListener(panel.OnResetChapterClickedCb);
 			Set(panel, "resetButton", reset);
