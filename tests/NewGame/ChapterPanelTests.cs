@@ -9,7 +9,7 @@ namespace CryingSuns.Tests.NewGame
 	[Collection("Engine")]
 	public class ChapterPanelTests : IDisposable
 	{
-		public void Dispose() => Scenes.Unregister();
+		public void Dispose() => Scenes.Leave();
 
 		[Fact]
 		public void OnceTheGameIsFinishedTheChapterPanelShowsTheStartingBattleshipsAndTheirBadges()

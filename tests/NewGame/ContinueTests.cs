@@ -10,7 +10,7 @@ namespace CryingSuns.Tests.NewGame
 	[Collection("Engine")]
 	public class ContinueTests : IDisposable
 	{
-		public void Dispose() => Scenes.Unregister();
+		public void Dispose() => Scenes.Leave();
 
 		[Fact]
 		public void AfterQuittingContinueRestoresTheSavedRun()

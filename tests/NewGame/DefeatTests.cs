@@ -8,7 +8,7 @@ namespace CryingSuns.Tests.NewGame
 	[Collection("Engine")]
 	public class DefeatTests : IDisposable
 	{
-		public void Dispose() => Scenes.Unregister();
+		public void Dispose() => Scenes.Leave();
 
 		[Fact]
 		public void TheDefeatScreenEndsTheRunAndGoesBackToTheMenu()

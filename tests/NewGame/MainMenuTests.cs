@@ -11,7 +11,7 @@ namespace CryingSuns.Tests.NewGame
 	[Collection("Engine")]
 	public class MainMenuTests : IDisposable
 	{
-		public void Dispose() => Scenes.Unregister();
+		public void Dispose() => Scenes.Leave();
 
 		[Fact]
 		public void TheMenuLoadsTheSaveAndGreysOutContinueWithoutARun()

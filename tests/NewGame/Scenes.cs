@@ -34,13 +34,14 @@ namespace CryingSuns.Tests.NewGame
 			Engine.SceneBuilders[SceneName.Defeat.ToString()] = BuildDefeat;
 		}
 
-		// The scenes' builders are dropped after each test, so that the next tests load these scenes empty unless they ask for them.
-		public static void Unregister()
+		// After a test: the scenes' builders and the save are dropped, so that the next tests start as they would without these.
+		public static void Leave()
 		{
 			foreach (SceneName scene in new[] { SceneName.Menu, SceneName.RunCustomization, SceneName.Defeat })
 			{
 				Engine.SceneBuilders.Remove(scene.ToString());
 			}
+			CleanSave();
 		}
 
 		// The root scene stepped to the main menu, with the menu's scene built, from no save at all.
