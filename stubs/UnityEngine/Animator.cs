@@ -56,7 +56,8 @@ namespace UnityEngine
 		private readonly Dictionary<int, LayerState> m_Layers = new Dictionary<int, LayerState>();
 		private readonly Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
 
-		// The controller, set in the scene or prefab (here by the code that builds them, by its Resources path).
+		// The controller, set in the scene or the prefab: by the code that builds the scene, or in a prefab's JSON as
+		// {"$type": "UnityEngine.Animator", "m_Controller": "Animators/<name>"} (its Resources path).
 		private RuntimeAnimatorController m_Controller;
 		[NonSerialized] private RuntimeAnimatorController m_Bound;
 		[NonSerialized] private LayerRun[] m_Graph;
