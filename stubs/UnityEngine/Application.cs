@@ -1,4 +1,4 @@
-// Stand-in for Unity's Application (a playing standalone player whose data folder is under the temp folder), written from this project's calls.
+// Stand-in for Unity's Application (a playing standalone player whose data folder is beside the program), written from this project's calls.
 using System;
 using System.Globalization;
 using System.IO;
@@ -27,14 +27,14 @@ namespace UnityEngine
 		// Stand-in only: set when the game asked to quit; the host may stop stepping frames.
 		public static bool QuitRequested { get; private set; }
 
-		// A folder under the temp folder by default; the host or the tests may point it elsewhere (stand-in only setter).
+		// A folder beside the program by default (one per checkout); the host or the tests may point it elsewhere (stand-in only setter).
 		public static string persistentDataPath
 		{
 			get
 			{
 				if (s_persistentDataPath == null)
 				{
-					s_persistentDataPath = Path.Combine(Path.GetTempPath(), "CryingSuns", "persistent");
+					s_persistentDataPath = Path.Combine(AppContext.BaseDirectory, "persistent");
 				}
 				Directory.CreateDirectory(s_persistentDataPath);
 				return s_persistentDataPath;
