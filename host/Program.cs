@@ -1,13 +1,17 @@
 // The start: does Unity's part for the game. It builds the persistent root scene in code from the game's own classes
-// (RootScene with its FSM and music manager, ConfigurationHolder with the game's Configuration, LoadingController), runs the
-// [RuntimeInitializeOnLoadMethod] hooks, then steps frames until the game shows its first screen, the main menu.
+// (RootScene with its FSM and music manager, ConfigurationHolder with the game's Configuration, LoadingController, the game
+// and options menus, the data disclaimer, the GOG Galaxy connector), runs the [RuntimeInitializeOnLoadMethod] hooks, then
+// steps frames until the game shows its first screen, the main menu, and quits.
 using System;
 using CryingSuns;
+using CryingSuns.PlatformConnectors;
 using CryingSuns.UI;
 using CryingSuns.UITools;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 namespace CryingSuns.Host
 {
@@ -38,11 +42,12 @@ namespace CryingSuns.Host
 			Console.WriteLine(reached
 				? "The game reached its first screen (" + FIRST_SCREEN + ") after " + frame + " frames."
 				: "The game did not reach its first screen in " + frame + " frames; it stands in " + rootFsm.ActiveStateName + ".");
+			Application.Quit();
 			return reached ? 0 : 1;
 		}
 
-		// The root scene as its Unity scene holds it: the game's root with its FSM, configuration and loading screen;
-		// the start disclaimer's scene is built when the root FSM loads it. The tests start the game through it too.
+		// The root scene as its Unity scene holds it: the game's root with its FSM, configuration, loading screen, menus,
+		// data disclaimer and GOG Galaxy connector; the start disclaimer's scene is built when the root FSM loads it. The tests start the game through it too.
 		public static PlayMakerFSM BuildRootScene()
 		{
 			Engine.SceneBuilders[SceneName.StartDisclaimer.ToString()] = BuildStartDisclaimer;
@@ -56,6 +61,10 @@ namespace CryingSuns.Host
 			root.AddComponent<MusicManagerBehaviour>();
 			RootScene rootScene = root.AddComponent<RootScene>();
 			Engine.SetSerialized(rootScene, "loadingController", BuildLoadingController(root.transform));
+			Engine.SetSerialized(rootScene, "gameMenu", BuildGameMenu(root.transform));
+			Engine.SetSerialized(rootScene, "gameOptionsMenu", BuildGameOptionsMenu(root.transform));
+			Engine.SetSerialized(rootScene, "dataDisclaimer", BuildDataDisclaimer(root.transform));
+			NewObject("GOGGalaxyConnector", root.transform).AddComponent<GOGGalaxyConnector>();
 
 			root.SetActive(true);
 			return fsm;
@@ -79,6 +88,74 @@ namespace CryingSuns.Host
 			return controller;
 		}
 
+		// The in-game menu: its panel, the menu button that opens it, the run's summary, the texts it fills.
+		private static GameMenu BuildGameMenu(Transform _parent)
+		{
+			GameMenu menu = NewObject("GameMenu", _parent).AddComponent<GameMenu>();
+			Part<UIGroupManager>(menu, "panelMenu").gameObject.SetActive(false);
+			Part<UIGroupManager>(menu, "buttonsPanel");
+			Part<GenericButton>(menu, "restartButton");
+			Part<TextMeshProUGUI>(menu, "difficultyText");
+			Part<TextMeshProUGUI>(menu, "versionID");
+			MenuButtonController menuButton = Part<MenuButtonController>(menu, "menuButton");
+			menuButton.gameObject.AddComponent<Image>();
+			Button button = Part<Button>(menuButton, "menuButton");
+			button.gameObject.AddComponent<Image>();
+			button.onClick.AddListener(menu.Show);
+			foreach (string anchor in new[] { "hiddenAnchor", "shownAnchor" })
+			{
+				Engine.SetSerialized(menuButton, anchor, NewObject(anchor, menuButton.transform).transform);
+			}
+			MenuRunStateUI runState = Part<MenuRunStateUI>(menu, "menuRunStateUI");
+			Part<CanvasGroup>(runState, "runStateUIContainer");
+			foreach (string text in new[] { "chapterText", "factionText", "sectorText", "systemNameText", "difficultyText" })
+			{
+				Part<TextMeshProUGUI>(runState, text);
+			}
+			return menu;
+		}
+
+		// The options menu: its panel and overlay, and each control wired to the menu's handler of its changes.
+		private static GameOptionsMenu BuildGameOptionsMenu(Transform _parent)
+		{
+			GameOptionsMenu options = NewObject("GameOptionsMenu", _parent).AddComponent<GameOptionsMenu>();
+			Part<UIGroupManager>(options, "panelMenu");
+			Part<Image>(options, "overlayImage");
+			Part<Button>(options, "optoutButton");
+			Part<GenericButton>(options, "resetAllData").onClick.AddListener(options.OnResetPlayerSaveButtonClicked);
+			foreach (string container in new[] { "extraTextContainer", "idahoEmperorSkinContainer" })
+			{
+				Engine.SetSerialized(options, container, NewObject(container, options.transform));
+			}
+			Engine.SetSerialized(options, "extraSectionItems", new GameObject[0]);
+			foreach ((string toggle, UnityAction<bool> changed) in new (string, UnityAction<bool>)[] {
+				("hideExtraTextsToggle", options.OnHideExtraTextsToggle), ("idahoEmperorSkin", options.OnSkinIdahoEmperorToggle),
+				("fullscreenToggle", options.ToggleFullscreenMode), ("rimToggle", options.ToggleRim), ("soundToggle", options.ToggleSound),
+				("musicToggle", options.ToggleMusic), ("typewritingToggle", options.ToggleTypewriting) })
+			{
+				Part<Toggle>(options, toggle).onValueChanged.AddListener(changed);
+			}
+			Part<Slider>(options, "soundSlider").onValueChanged.AddListener(options.OnSoundVolumeChanged);
+			Part<Slider>(options, "musicSlider").onValueChanged.AddListener(options.OnMusicVolumeChanged);
+			foreach ((string dropdown, UnityAction<int> changed) in new (string, UnityAction<int>)[] {
+				("languageDropdown", options.OnLanguageChangedCB), ("fpsLimiterDropdown", options.OnFPSLimiterDropdownValueChanged),
+				("aspectRatioDropdown", options.OnAspectRatioDropdownValueChanged), ("resolutionDropdown", options.OnResolutionDropdownValueChanged) })
+			{
+				Part<TMP_Dropdown>(options, dropdown).onValueChanged.AddListener(changed);
+			}
+			return options;
+		}
+
+		// The data disclaimer, hidden until shown, with the button that closes it.
+		private static UIGroupManager BuildDataDisclaimer(Transform _parent)
+		{
+			GameObject disclaimer = NewObject("DataDisclaimer", _parent);
+			UIGroupManager group = disclaimer.AddComponent<UIGroupManager>();
+			NewObject("closeButton", disclaimer.transform).AddComponent<Button>().onClick.AddListener(() => group.Hide());
+			disclaimer.SetActive(false);
+			return group;
+		}
+
 		// The start disclaimer's scene: its controller over a black screen and the disclaimer's text.
 		private static void BuildStartDisclaimer(Scene _scene)
 		{
@@ -88,6 +165,14 @@ namespace CryingSuns.Host
 			Engine.SetSerialized(controller, "blackScreen", NewObject("blackScreen", disclaimer.transform).AddComponent<UIGroupManager>());
 			Engine.SetSerialized(controller, "disclaimerText", NewObject("disclaimerText", disclaimer.transform).AddComponent<TextMeshProUGUI>());
 			disclaimer.SetActive(true);
+		}
+
+		// A part of a controller: a child object holding the component, set on the controller's field of that name.
+		private static T Part<T>(Component _owner, string _field) where T : Component
+		{
+			T part = NewObject(_field, _owner.transform).AddComponent<T>();
+			Engine.SetSerialized(_owner, _field, part);
+			return part;
 		}
 
 		private static GameObject NewObject(string _name, Transform _parent)

@@ -66,9 +66,11 @@ namespace UnityEngine
 			}
 		}
 
+		// As Unity does when the game quits, the PlayerPrefs are written.
 		public static void Quit()
 		{
 			QuitRequested = true;
+			PlayerPrefs.Save();
 			Debug.Log("Application.Quit");
 		}
 

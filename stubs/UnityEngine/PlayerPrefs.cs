@@ -1,4 +1,4 @@
-// Stand-in for Unity's PlayerPrefs (kept in memory, written by Save to PlayerPrefs.json under Application.persistentDataPath), written from this project's calls.
+// Stand-in for Unity's PlayerPrefs (kept in memory, written by Save and when the game quits to PlayerPrefs.json under Application.persistentDataPath), written from this project's calls.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -153,6 +153,8 @@ namespace CryingSuns
             panelMenu.InstantHide(false);
             RefreshHideExtraTextsStatus();
             RefreshOptOutButton();
+            GameOptions.UpdateSoundEngine();
+            FixResolutionIfNeeded();
         }
 
         /// <summary>

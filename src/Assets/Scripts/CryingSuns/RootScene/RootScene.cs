@@ -45,13 +45,28 @@ namespace CryingSuns
             instance = this;
             fsm = GetComponent<PlayMakerFSM>();
             DontDestroyOnLoad(gameObject);
+            SceneManager.sceneLoaded += OnSceneLoaded;
         }
 
         private void OnDestroy()
         {
             if (instance == this)
             {
+                SceneManager.sceneLoaded -= OnSceneLoaded;
                 instance = null;
+            }
+        }
+
+        /// <summary> The game menu is active while a run's scenes are up, and inactive in the main menu </summary>
+        private void OnSceneLoaded(Scene _scene, LoadSceneMode _mode)
+        {
+            if (_scene.name == SceneName.RunCustomization.ToString() || _scene.name == SceneName.CommandCenter.ToString())
+            {
+                ActivateGameMenu(true);
+            }
+            else if (_scene.name == SceneName.Menu.ToString())
+            {
+                ActivateGameMenu(false);
             }
         }
 
@@ -111,6 +126,7 @@ namespace CryingSuns
         public static void EndCurrentChapter(bool _showEndChapter)
         {
             int endedChapter = GameState.CurrentChapterNumber;
+            GameState.CurrentSaveState.AchievementsModel.AchieveChapterBadge(endedChapter, GameState.PlayerState.Battleship.BattleShipId, GameState.CurrentRunState.RunDifficulty);
 
             GameState.NextChapter();
             GameState.ImmediateSave();
