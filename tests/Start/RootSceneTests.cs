@@ -1,8 +1,11 @@
 using System.Collections.Generic;
+using CryingSuns.Credits;
 using CryingSuns.Host;
+using CryingSuns.UI;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace CryingSuns.Tests.Start
@@ -62,6 +65,50 @@ namespace CryingSuns.Tests.Start
 			Assert.Equal("ReloadingScreen", fsm.ActiveStateName);
 			Assert.Equal(ReloadingStrategy.ReturnToMenu, ReloadingScreenController.reloadingStrategy);
 			Assert.Equal(RunState.GameOverType.returnToMenu, GameState.gameOverType);
+		}
+
+		[Fact]
+		public void AfterTheCreditsAreSkippedOnlyTheMainMenuIsLoaded()
+		{
+			Engine.Reset();
+			GameState.CleanSaveState();
+			PlayMakerFSM fsm = Program.BuildRootScene();
+			Engine.SceneBuilders[SceneName.Credits.ToString()] = BuildCredits;
+			Engine.SceneBuilders[SceneName.ReloadingScreen.ToString()] = _scene => new GameObject("ReloadingScreen").AddComponent<ReloadingScreenController>();
+			try
+			{
+				Engine.Run(5);
+				RootScene.LaunchCutscene(SceneName.Credits, null);
+				Engine.Run(120);
+				Assert.True(SceneManager.GetSceneByName(SceneName.Credits.ToString()).isLoaded);
+
+				Object.FindObjectOfType<CreditSceneController>().OnSkipCreditsClicked();
+				Engine.Run(5);
+			}
+			finally
+			{
+				Engine.SceneBuilders.Remove(SceneName.Credits.ToString());
+				Engine.SceneBuilders.Remove(SceneName.ReloadingScreen.ToString());
+			}
+
+			Assert.Equal("Menu", fsm.ActiveStateName);
+			Assert.True(SceneManager.GetSceneByName(SceneName.Menu.ToString()).isLoaded);
+			Assert.False(SceneManager.GetSceneByName(SceneName.Credits.ToString()).isLoaded);
+			Assert.False(SceneManager.GetSceneByName(SceneName.ReloadingScreen.ToString()).isLoaded);
+		}
+
+		// The credits' scene: its controller over the scrolled credits, with the fast-forward and skip buttons.
+		private static void BuildCredits(Scene _scene)
+		{
+			GameObject credits = new GameObject("Credits");
+			credits.SetActive(false);
+			CreditSceneController controller = credits.AddComponent<CreditSceneController>();
+			ScrollRect scrollView = new GameObject("creditsScrollView").AddComponent<ScrollRect>();
+			scrollView.transform.SetParent(credits.transform, false);
+			Engine.SetSerialized(controller, "creditsScrollView", scrollView);
+			Engine.SetSerialized(controller, "creditsContent", new GameObject("creditsContent").AddComponent<RectTransform>());
+			Engine.SetSerialized(controller, "fastForwardbutton", new GameObject("fastForward").AddComponent<GenericButton>());
+			credits.SetActive(true);
 		}
 
 		[Fact]
