@@ -46,8 +46,9 @@ namespace CryingSuns.Host
 			return reached ? 0 : 1;
 		}
 
-		// The root scene as its Unity scene holds it: the game's root with its FSM, configuration, loading screen, menus,
-		// data disclaimer and GOG Galaxy connector; the start disclaimer's scene is built when the root FSM loads it. The tests start the game through it too.
+		// The root scene as its Unity scene holds it: the game's root with its FSM, configuration, loading screen, menus, data
+		// disclaimer and GOG Galaxy connector; the start disclaimer's scene is built when the root FSM loads it. The tests
+		// start the game through it too.
 		public static PlayMakerFSM BuildRootScene()
 		{
 			Engine.SceneBuilders[SceneName.StartDisclaimer.ToString()] = BuildStartDisclaimer;
