@@ -1,0 +1,67 @@
+using System;
+using System.IO;
+using System.Linq;
+using CryingSuns.UI;
+using UnityEngine;
+using Xunit;
+
+namespace CryingSuns.Tests.NewGame
+{
+	[Collection("Engine")]
+	public class ContinueTests : IDisposable
+	{
+		public void Dispose() => Scenes.Leave();
+
+		[Fact]
+		public void AfterQuittingContinueRestoresTheSavedRun()
+		{
+			Scenes.StartNewRun(Difficulty.Easy);
+			RunState run = GameState.CurrentRunState;
+			int systems = run.CurrentSectorNavigationModel.Graph.Count();
+
+			PlayMakerFSM root = Scenes.Restart();
+			GenericButton continueButton = Scenes.Find<GenericButton>(Scenes.Menu, "ContinueButton");
+			Assert.True(continueButton.interactable);
+			Scenes.ShowMenu();
+			Assert.True(Scenes.Events.Click(continueButton.gameObject));
+			Assert.True(Scenes.RunUntil(() => root.ActiveStateName == "CommandCenter"));
+
+			RunState restored = GameState.CurrentRunState;
+			Assert.NotSame(run, restored);
+			Assert.Equal(run.currentRunRandomizer.Seed, restored.currentRunRandomizer.Seed);
+			Assert.Equal(Difficulty.Easy, restored.RunDifficulty);
+			Assert.Equal("player-empire", restored.PlayerState.Battleship.BattleShipId);
+			Assert.Equal(2, restored.PlayerState.Battleship.Officers.Count);
+			Assert.Equal(systems, restored.CurrentSectorNavigationModel.Graph.Count());
+		}
+
+		[Fact]
+		public void AnUnreadableRunIsNotOfferedToContinueAndTheMetaSaveIsKept()
+		{
+			Scenes.StartNewRun();
+			GameState.CurrentSaveState.AchievementsModel.Achieve("achievement_first_death");
+			Engine.Run(60);
+			GameState.ImmediateSave();
+			File.WriteAllText(GameState.GetRunStatePath(), "not a run");
+
+			Scenes.Restart();
+
+			Assert.False(GameState.HasCurrentRunState);
+			Assert.False(Scenes.Find<GenericButton>(Scenes.Menu, "ContinueButton").interactable);
+			Assert.True(GameState.CurrentSaveState.AchievementsModel.IsAchievementUnlocked("achievement_first_death"));
+		}
+
+		[Fact]
+		public void AMetaSavePastTheFifthChapterIsGivenTheAchievementOfMeetingTheGuide()
+		{
+			Scenes.StartAtMenu();
+			GameState.SetChapter(6);
+			GameState.ImmediateSave();
+
+			Scenes.Restart();
+
+			Assert.Equal(6, GameState.CurrentChapterNumber);
+			Assert.True(GameState.CurrentSaveState.AchievementsModel.IsAchievementUnlocked("achievement_story_meet_okonkwo"));
+		}
+	}
+}
