@@ -3,6 +3,7 @@ using System.Text;
 using CryingSuns.Events;
 using CryingSuns.Outcomes;
 using CryingSuns.PlayerStatus;
+using CryingSuns.Tools;
 using UnityEngine;
 
 namespace CryingSuns.Analytics
@@ -69,7 +70,7 @@ namespace CryingSuns.Analytics
 			AddRunData(_data);
 			AddResourcesData(_data);
 			AddBattleshipData(_data);
-			_data["latest_events"] = new List<string>(recordedEvents);
+			_data["latest_events"] = recordedEvents.EToReadableString();
 		}
 
 		private static void AddRunData(Dictionary<string, object> _data)
@@ -115,28 +116,28 @@ namespace CryingSuns.Analytics
 				{
 					officers.Add(officer.Id + (officer.Damaged ? " (hurt)" : ""));
 				}
-				_data["officers"] = officers;
+				_data["officers"] = officers.EToReadableString();
 
 				List<string> squadrons = new List<string>();
 				foreach (SquadronState squadron in battleship.Squadrons)
 				{
 					squadrons.Add(squadron.Id + (squadron.Wrecked ? " (wrecked)" : ""));
 				}
-				_data["squadrons"] = squadrons;
+				_data["squadrons"] = squadrons.EToReadableString();
 
 				List<string> weapons = new List<string>();
 				foreach (BattleshipWeaponState weapon in battleship.Weapons)
 				{
 					weapons.Add(weapon.Id);
 				}
-				_data["weapons"] = weapons;
+				_data["weapons"] = weapons.EToReadableString();
 
 				List<string> auxiliarySystems = new List<string>();
 				foreach (AuxiliarySystem auxiliarySystem in battleship.AuxiliarySystems)
 				{
 					auxiliarySystems.Add(auxiliarySystem.Type.ToString());
 				}
-				_data["auxiliary_systems"] = auxiliarySystems;
+				_data["auxiliary_systems"] = auxiliarySystems.EToReadableString();
 			}
 		}
 
@@ -162,15 +163,7 @@ namespace CryingSuns.Analytics
 					builder.Append(", ");
 				}
 				first = false;
-				builder.Append(entry.Key).Append(": ");
-				if (entry.Value is IEnumerable<string> values)
-				{
-					builder.Append("[").Append(string.Join(", ", values)).Append("]");
-				}
-				else
-				{
-					builder.Append(entry.Value);
-				}
+				builder.Append(entry.Key).Append(": ").Append(entry.Value);
 			}
 			return builder.Append("}").ToString();
 		}
