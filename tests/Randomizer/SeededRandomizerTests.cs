@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using CryingSuns.Expedition;
+using CryingSuns.Host;
 using CryingSuns.Serialization.Expedition;
 using CryingSuns.Serialization.Navigation;
 using CryingSuns.Tools;
@@ -23,58 +24,48 @@ namespace CryingSuns.Tests.Randomizer
 			return skills;
 		}
 
-		private static SeededRandomizer SavedAndLoaded(SeededRandomizer _randomizer)
-		{
-			SerializableExpeditionModel saved = new SerializableExpeditionModel { expeditionType = "artefact", randomizer = _randomizer.ToSerializableData(true), expeditionModifiers = new List<string>() };
-			return JsonMapper.ToObject<SerializableExpeditionModel>(JsonMapper.ToJson(saved)).randomizer.ToSeededRandomizer();
-		}
-
 		private static string[] Situations(ExpeditionModel _expedition)
 		{
 			return _expedition.ExpeditionsSituations.Select(situation => situation.type + ":" + string.Join(",", situation.ExpectedOfficerSkills)).ToArray();
 		}
 
-		[Fact]
-		public void AnExpeditionSavedInTheRunIsReplayedIdentically()
+		private static T SavedAndLoaded<T>(T _saved)
 		{
-			Engine.Reset();
-			Configuration configuration = ScriptableObject.CreateInstance<Configuration>();
-			GameObject root = new GameObject("root");
-			root.SetActive(false);
-			Engine.SetSerialized(root.AddComponent<ConfigurationHolder>(), "gameConfig", configuration);
-			root.SetActive(true);
-			ExpeditionModel expedition = new ExpeditionModel(3, new SeededRandomizer(42), "artefact", new List<string>());
-			DrawSkills(expedition.Randomizer, 3);
-
-			SerializableExpeditionModel saved = JsonMapper.ToObject<SerializableExpeditionModel>(JsonMapper.ToJson(expedition.ToSerializableData()));
-			ExpeditionModel loaded = ExpeditionModel.CreateFromData(saved);
-
-			Assert.Equal(expedition.MainSkillForTreasures, loaded.MainSkillForTreasures);
-			Assert.Equal(expedition.MainSkillForDangers, loaded.MainSkillForDangers);
-			Assert.Equal(Situations(expedition), Situations(loaded));
-			Assert.Equal(11, loaded.ExpeditionsSituations.Count);
-			Assert.NotEqual(Situations(expedition), Situations(new ExpeditionModel(3, new SeededRandomizer(43), "artefact", new List<string>())));
+			return JsonMapper.ToObject<T>(JsonMapper.ToJson(_saved));
 		}
 
 		[Fact]
-		public void ARandomizerSavedInTheRunGoesOnWithTheSameDrawsOrReplaysFromItsStart()
+		public void AnExpeditionSavedInTheRunIsTheSameAfterALoad()
 		{
-			SeededRandomizer expedition = new SeededRandomizer(1234);
-			List<OfficerSkill> drawnBeforeSave = DrawSkills(expedition, 5);
+			Engine.Reset();
+			Program.BuildRootScene();
+			SeededRandomizer poi = new SeededRandomizer(42);
+			ExpeditionModel expedition = new ExpeditionModel(GameConfig.Configuration.ExpeditionConfiguration.MinExpeditionTeamSize, poi.CreateChild(), "artefact", 0);
+			// the expedition's progress draws its randomizer from the expedition's
+			int progressSeed = expedition.Randomizer.CreateChild(-1).Seed;
 
-			SeededRandomizer loaded = SavedAndLoaded(expedition);
+			ExpeditionModel loaded = ExpeditionModel.CreateFromData(SavedAndLoaded(expedition.ToSerializableData()));
+			ExpeditionModel loadedTwice = ExpeditionModel.CreateFromData(SavedAndLoaded(loaded.ToSerializableData()));
 
-			Assert.Equal(DrawSkills(expedition), DrawSkills(loaded));
+			Assert.Equal(Situations(expedition), Situations(loadedTwice));
+			Assert.Equal(progressSeed, loadedTwice.Randomizer.CreateChild(-1).Seed);
+			Assert.Equal(JsonMapper.ToJson(expedition.ToSerializableData()), JsonMapper.ToJson(loadedTwice.ToSerializableData()));
+		}
 
-			// a child of no given seed is drawn from its parent: the same for the reloaded one, and it moves both on alike
-			Assert.Equal(DrawSkills(expedition.CreateChild()), DrawSkills(loaded.CreateChild()));
-			Assert.Equal(DrawSkills(expedition, 5), DrawSkills(loaded, 5));
-			Assert.NotEqual(DrawSkills(expedition.CreateChild()), DrawSkills(expedition.CreateChild()));
+		[Fact]
+		public void TheRunsRandomizersGoOnWhereTheyWereAndTheNavigationGraphsReplaysFromItsSeed()
+		{
+			SeededRandomizer run = new SeededRandomizer(1234);
+			List<OfficerSkill> drawnBeforeSave = DrawSkills(run, 5);
+
+			// as the run state saves its run's and sector's randomizers
+			SeededRandomizer loaded = SavedAndLoaded(run.ToSerializableData()).ToSeededRandomizer();
+
+			Assert.Equal(DrawSkills(run), DrawSkills(loaded));
 
 			// the navigation graph saves its randomizer without its draws: loading it replays the sequence from the seed
-			SerializableNavigationModel navigation = new SerializableNavigationModel { currentTurn = 3, graph = new SerializableNavigationGraph { randomizer = expedition.ToSerializableData(setCallCountToSelfValue: false) } };
-			SeededRandomizer graph = JsonMapper.ToObject<SerializableNavigationModel>(JsonMapper.ToJson(navigation)).graph.randomizer.ToSeededRandomizer();
-			Assert.Equal(drawnBeforeSave, DrawSkills(graph, 5));
+			SerializableNavigationModel navigation = new SerializableNavigationModel { currentTurn = 3, graph = new SerializableNavigationGraph { randomizer = run.ToSerializableData(setCallCountToSelfValue: false) } };
+			Assert.Equal(drawnBeforeSave, DrawSkills(SavedAndLoaded(navigation).graph.randomizer.ToSeededRandomizer(), 5));
 		}
 
 		[Fact]

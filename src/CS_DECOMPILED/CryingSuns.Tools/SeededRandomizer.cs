@@ -16,6 +16,7 @@ namespace CryingSuns.Tools
 
 		private int seed;
 		private int generationCount;
+		private int startGenerationCount;
 		private ulong streamKey;
 
 		public int Seed { get { return seed; } }
@@ -44,6 +45,7 @@ namespace CryingSuns.Tools
 			seed = _seed >= 0 ? _seed : NewUnpredictableSeed();
 			streamKey = Mix((ulong)(uint)seed);
 			Reset(_generationCount);
+			startGenerationCount = generationCount;
 		}
 		#endregion
 
@@ -204,12 +206,24 @@ namespace CryingSuns.Tools
 		}
 		#endregion
 
-		public SerializableSeededRandomizer ToSerializableData(bool setCallCountToSelfValue = true)
+		/// <summary>
+		/// The save form of a randomizer that goes on from where it is.
+		/// </summary>
+		public SerializableSeededRandomizer ToSerializableData()
+		{
+			return new SerializableSeededRandomizer() { seed = seed, generationCount = generationCount };
+		}
+
+		/// <summary>
+		/// The save form of a randomizer that replays its draws when loaded: from where it was created (its own start) if
+		/// setCallCountToSelfValue, else from the start of its seed's sequence.
+		/// </summary>
+		public SerializableSeededRandomizer ToSerializableData(bool setCallCountToSelfValue)
 		{
 			return new SerializableSeededRandomizer()
 			{
 				seed = seed,
-				generationCount = setCallCountToSelfValue ? generationCount : 0
+				generationCount = setCallCountToSelfValue ? startGenerationCount : 0
 			};
 		}
 
