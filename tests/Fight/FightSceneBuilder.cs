@@ -2,6 +2,7 @@ using CryingSuns.Battleships;
 using CryingSuns.Fight;
 using CryingSuns.Fight.AI;
 using CryingSuns.PlayerStatus;
+using CryingSuns.UITools;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
@@ -42,6 +43,17 @@ namespace CryingSuns.Tests.Fight
 			scene.BattlefieldUI = battlefield.AddComponent<BattlefieldUI>();
 			Engine.SetSerialized(scene.BattlefieldUI, "aiController", scene.Ai);
 			Engine.SetSerialized(scene.BattlefieldUI, "hcoHolder", Child(battlefield, "Hcos"));
+			GameObject criticalWarning = Child(battlefield, "VictoryCriticalWarning").gameObject;
+			criticalWarning.AddComponent<CanvasGroup>();
+			Engine.SetSerialized(scene.BattlefieldUI, "victoryCriticalWarning", criticalWarning.AddComponent<UIGroupManager>());
+			GameObject grid = new GameObject("HexGrid");
+			grid.transform.SetParent(root.transform);
+			HexGridUI gridUI = grid.AddComponent<HexGridUI>();
+			Engine.SetSerialized(gridUI, "nbCellH", FightDefinition.GRID_WIDTH);
+			Engine.SetSerialized(gridUI, "nbCellV", FightDefinition.GRID_HEIGHT);
+			Engine.SetSerialized(gridUI, "halfCellSize", 1f);
+			Engine.SetSerialized(gridUI, "cellPrefab", Resources.Load<GameObject>("Prefabs/HexCellUI"));
+			Engine.SetSerialized(gridUI, "cellUis", new List<HexCellUI>());
 			root.SetActive(true);
 			Transform playerAnchor = Child(root, "PlayerAnchor");
 			Transform enemyAnchor = Child(root, "EnemyAnchor");
@@ -49,7 +61,7 @@ namespace CryingSuns.Tests.Fight
 			// CommandCenterController.SetFightMode, then the FightSetup state (FightController.SetupNewFight).
 			GameState.SetCurrentScene(SceneName.Fight);
 			Battlefield.CreateInstance();
-			Battlefield.Instance.HexGrid.Resize(FightDefinition.GRID_WIDTH, FightDefinition.GRID_HEIGHT, 1f);
+			gridUI.AttachTo(Battlefield.Instance.HexGrid);
 			FightDescriptor descriptor = GameState.PlayerState.CurrentFightDescriptor;
 			Battlefield.Instance.randomizer = descriptor.FightRandomizer.CreateChild(0);
 			Battlefield.Instance.randomizerForAi = descriptor.FightRandomizer.CreateChild(1);
@@ -94,7 +106,7 @@ namespace CryingSuns.Tests.Fight
 		}
 
 		// A ship's state panel (BattleshipStateUI), which steps its ship's state each frame; only the ship it shows and its
-		// recovery counters are bound (its docks, rooms and candidate panels are not built).
+		// recovery counters and its candidate panels are bound (its docks, rooms and life bars are not built).
 		private static void StateUI(GameObject _parent, string _name, BattleshipState _state)
 		{
 			GameObject go = new GameObject(_name);
@@ -104,6 +116,10 @@ namespace CryingSuns.Tests.Fight
 			Engine.SetSerialized(ui, "battleshipState", _state);
 			Engine.SetSerialized(ui, "weaponCriticalRecoveryText", Child(go, "WeaponRecovery").gameObject.AddComponent<TextMeshProUGUI>());
 			Engine.SetSerialized(ui, "squadronCriticalRecoveryText", Child(go, "SquadronRecovery").gameObject.AddComponent<TextMeshProUGUI>());
+			foreach (string panel in new[] { "officerCandidatesPanelUI", "weaponCandidatesPanelUI", "squadronCandidatesPanelUI" })
+			{
+				Engine.SetSerialized(ui, panel, Child(go, panel).gameObject.AddComponent<DeployableCandidatesPanelUI>());
+			}
 			Engine.SetSerialized(ui, "hullCriticalRecoveryTexts", new List<TMP_Text> { Child(go, "HullRecovery").gameObject.AddComponent<TextMeshProUGUI>() });
 			go.SetActive(true);
 		}
