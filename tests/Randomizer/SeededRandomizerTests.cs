@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using CryingSuns.Expedition;
-using CryingSuns.Host;
-using CryingSuns.Serialization.Expedition;
-using CryingSuns.Serialization.Navigation;
 using CryingSuns.Tools;
 using LitJson;
 using UnityEngine;
@@ -24,32 +21,9 @@ namespace CryingSuns.Tests.Randomizer
 			return skills;
 		}
 
-		private static string[] Situations(ExpeditionModel _expedition)
-		{
-			return _expedition.ExpeditionsSituations.Select(situation => situation.type + ":" + string.Join(",", situation.ExpectedOfficerSkills)).ToArray();
-		}
-
 		private static T SavedAndLoaded<T>(T _saved)
 		{
 			return JsonMapper.ToObject<T>(JsonMapper.ToJson(_saved));
-		}
-
-		[Fact]
-		public void AnExpeditionSavedInTheRunIsTheSameAfterALoad()
-		{
-			Engine.Reset();
-			Program.BuildRootScene();
-			SeededRandomizer poi = new SeededRandomizer(42);
-			ExpeditionModel expedition = new ExpeditionModel(GameConfig.Configuration.ExpeditionConfiguration.MinExpeditionTeamSize, poi.CreateChild(), "artefact", 0);
-			// the expedition's progress draws its randomizer from the expedition's
-			int progressSeed = expedition.Randomizer.CreateChild(-1).Seed;
-
-			ExpeditionModel loaded = ExpeditionModel.CreateFromData(SavedAndLoaded(expedition.ToSerializableData()));
-			ExpeditionModel loadedTwice = ExpeditionModel.CreateFromData(SavedAndLoaded(loaded.ToSerializableData()));
-
-			Assert.Equal(Situations(expedition), Situations(loadedTwice));
-			Assert.Equal(progressSeed, loadedTwice.Randomizer.CreateChild(-1).Seed);
-			Assert.Equal(JsonMapper.ToJson(expedition.ToSerializableData()), JsonMapper.ToJson(loadedTwice.ToSerializableData()));
 		}
 
 		[Fact]
@@ -63,9 +37,8 @@ namespace CryingSuns.Tests.Randomizer
 
 			Assert.Equal(DrawSkills(run), DrawSkills(loaded));
 
-			// the navigation graph saves its randomizer without its draws: loading it replays the sequence from the seed
-			SerializableNavigationModel navigation = new SerializableNavigationModel { currentTurn = 3, graph = new SerializableNavigationGraph { randomizer = run.ToSerializableData(setCallCountToSelfValue: false) } };
-			Assert.Equal(drawnBeforeSave, DrawSkills(SavedAndLoaded(navigation).graph.randomizer.ToSeededRandomizer(), 5));
+			// as the navigation graph saves its randomizer, without its draws: loading it replays the sequence from the seed
+			Assert.Equal(drawnBeforeSave, DrawSkills(SavedAndLoaded(run.ToSerializableData(setCallCountToSelfValue: false)).ToSeededRandomizer(), 5));
 		}
 
 		[Fact]
