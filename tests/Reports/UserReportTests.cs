@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using CryingSuns.Host;
+using CryingSuns.Tests.NewGame;
 using Unity.Cloud.UserReporting;
 using UnityEngine;
 using UnityEngine.Events;
@@ -10,8 +11,10 @@ using Xunit;
 namespace CryingSuns.Tests.Reports
 {
 	[Collection("Engine")]
-	public class UserReportTests
+	public class UserReportTests : IDisposable
 	{
+		public void Dispose() => Scenes.Leave();
+
 		private static string Attachment(UserReport _report, string _name)
 		{
 			return Encoding.UTF8.GetString(Convert.FromBase64String(_report.Attachments.Single(attachment => attachment.Name == _name).DataBase64));
@@ -56,6 +59,20 @@ namespace CryingSuns.Tests.Reports
 				UserReportCSSpecifics.OnBugReportOpened -= onOpened;
 				UserReportCSSpecifics.OnBugReportClosed -= onClosed;
 			}
+		}
+
+		[Fact]
+		public void TheReportsPlayerDataListsTheRunsLatestEvents()
+		{
+			Scenes.StartNewRun();
+			UserReportCSSpecifics reporting = new GameObject("UserReporting").AddComponent<UserReportCSSpecifics>();
+
+			reporting.CreateUserReport();
+			Engine.Run(2);
+
+			string playerData = Attachment(reporting.CurrentUserReport, "PlayerData.txt");
+			Assert.Matches(@"\[latest_events, \[.*run_start \{chapter: 1, sector: 1, .*\}\]\]", playerData);
+			reporting.CancelUserReport();
 		}
 	}
 }
