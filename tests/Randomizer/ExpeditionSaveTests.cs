@@ -13,7 +13,15 @@ namespace CryingSuns.Tests.Randomizer
 	[Collection("Engine")]
 	public class ExpeditionSaveTests : IDisposable
 	{
-		public void Dispose() => Scenes.Leave();
+		// The run is ended as the game ends one, so that no later test finds it in memory.
+		public void Dispose()
+		{
+			if (GameState.HasCurrentRunState)
+			{
+				GameState.EndRun(RunState.GameOverType.restart);
+			}
+			Scenes.Leave();
+		}
 
 		// Each expedition of the run's sector: its save form, its randomizer's place, its situations and whom it lets die last.
 		private static List<string> Expeditions(RunState _run)

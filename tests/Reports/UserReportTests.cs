@@ -13,7 +13,15 @@ namespace CryingSuns.Tests.Reports
 	[Collection("Engine")]
 	public class UserReportTests : IDisposable
 	{
-		public void Dispose() => Scenes.Leave();
+		// The run is ended as the game ends one, so that no later test finds it in memory.
+		public void Dispose()
+		{
+			if (GameState.HasCurrentRunState)
+			{
+				GameState.EndRun(RunState.GameOverType.restart);
+			}
+			Scenes.Leave();
+		}
 
 		private static string Attachment(UserReport _report, string _name)
 		{
