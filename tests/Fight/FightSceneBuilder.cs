@@ -9,9 +9,11 @@ using UnityEngine;
 
 namespace CryingSuns.Tests.Fight
 {
-	// The Fight scene's objects as the scene holds them (the player's controller, the AI, the battlefield UI, the
-	// battleships' anchors), then the fight set up from the run's current fight descriptor in the steps of the game's
-	// FightBuilder.SetupNewFight and FightController (its camera, grid and command center views are not built).
+	// The Fight scene's objects as the scene holds them (the player's controller, the AI, the battlefield UI, the hex grid,
+	// the battleships' anchors and state panels), then the fight set up from the run's current fight descriptor in the steps
+	// of the game's FightBuilder.SetupNewFight and FightController's states. Not built: FightController itself, whose Awake
+	// needs the command center's stellar system view (cameras, sun, anchors), so the squadrons' and projectiles' vizzes that
+	// BattlefieldUI places through it, and the command center's views.
 	internal sealed class FightScene
 	{
 		public PlayerController Player { get; private set; }
@@ -85,6 +87,7 @@ namespace CryingSuns.Tests.Fight
 			scene.Ai.Init();
 			scene.Ai.MakeMultipleActionChoices(descriptor.FightDefinition.enemySquadronsAtStart.Count + enemyShip.SquadronDocks.Count + enemyShip.WeaponDocks.Count + 3);
 			scene.BattlefieldUI.InitAfterFightBuilt();
+			GameState.CurrentRunState.SavePreFightState();
 
 			// The grid shown (FightController.OnHexGridUIShownCb), then the Fight state (FightController.OnFightEntered).
 			scene.Player.Init();
