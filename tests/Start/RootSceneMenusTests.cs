@@ -1,5 +1,7 @@
-using CryingSuns.Host;
+using CryingSuns.PlayerStatus;
+using CryingSuns.Tests.NewGame;
 using CryingSuns.UITools;
+using Galaxy.Api;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -8,114 +10,137 @@ using Xunit;
 
 namespace CryingSuns.Tests.Start
 {
-	// The root scene's menus, data disclaimer and options, as the host builds them.
+	// The root scene's game menu, options menu and data disclaimer, as the host builds them, reached from the game's scenes.
 	[Collection("Engine")]
 	public class RootSceneMenusTests
 	{
-		private static PlayMakerFSM StartTheGame()
+		private static T Root<T>(string _name) where T : Component
 		{
-			Engine.Reset();
-			GameState.CleanSaveState();
-			PlayMakerFSM fsm = Program.BuildRootScene();
-			Engine.Start(typeof(RootScene).Assembly);
-			Engine.Run(5);
-			return fsm;
-		}
-
-		// A part of the root scene, by its object's name.
-		private static T Find<T>(string _name) where T : Component
-		{
-			return System.Array.Find(RootScene.Instance.GetComponentsInChildren<T>(true), _part => _part.name == _name);
+			return Scenes.Find<T>(RootScene.Instance, _name);
 		}
 
 		[Fact]
-		public void TheDataDisclaimerShowsOnceThenNeverAgainEvenAfterARestart()
+		public void TheMainMenuShowsTheDataDisclaimerOnceThenNeverAgainEvenAfterARestart()
 		{
 			Engine.Reset();
 			PlayerPrefs.DeleteKey(PlayerPrefsTools.PLAYER_PREFS_DISCLAIMER_SEEN);
 			PlayerPrefs.Save();
-			StartTheGame();
-			UIGroupManager disclaimer = Find<UIGroupManager>("DataDisclaimer");
+			try
+			{
+				Scenes.StartAtMenu();
+				Scenes.ShowMenu();
+				UIGroupManager disclaimer = Root<UIGroupManager>("DataDisclaimer");
+				Assert.True(Scenes.RunUntil(() => disclaimer.State == UIGroupManagerState.shown));
+				Scenes.Events.Click(Root<Button>("closeButton").gameObject);
+				Assert.True(Scenes.RunUntil(() => disclaimer.State == UIGroupManagerState.hidden));
 
-			RootScene.TryShowDataDisclaimer();
-			Engine.Run(40);
-			Assert.Equal(UIGroupManagerState.shown, disclaimer.State);
-			Find<Button>("closeButton").onClick.Invoke();
-			Engine.Run(40);
-			RootScene.TryShowDataDisclaimer();
-			Assert.Equal(UIGroupManagerState.hidden, disclaimer.State);
-
-			StartTheGame();
-			RootScene.TryShowDataDisclaimer();
-			Assert.Equal(UIGroupManagerState.hidden, Find<UIGroupManager>("DataDisclaimer").State);
+				Scenes.Restart();
+				Scenes.ShowMenu();
+				Engine.Run(60);
+				Assert.Equal(UIGroupManagerState.hidden, Root<UIGroupManager>("DataDisclaimer").State);
+			}
+			finally
+			{
+				Scenes.Leave();
+			}
 		}
 
 		[Fact]
-		public void EscapeOpensTheGameMenuOnlyDuringARunAndItsMainMenuKeyReturnsToTheMainMenu()
+		public void EscapeOpensTheGameMenuDuringARunItsMainMenuKeyReturnsToTheMainMenuWhereTheGameMenuIsOff()
 		{
-			PlayMakerFSM fsm = StartTheGame();
-			Engine.SceneBuilders[SceneName.ReloadingScreen.ToString()] = _scene => new GameObject("ReloadingScreen").AddComponent<ReloadingScreenController>();
 			try
 			{
-				Input.TapKey(KeyCode.Escape);
-				Engine.Run(2);
-				Assert.False(RootScene.MenuIsOpen());
-
-				RootScene.ContinueRunAndLoadScenes();
-				Engine.Step();
+				PlayMakerFSM root = Scenes.StartNewRun();
+				Engine.SceneBuilders[SceneName.ReloadingScreen.ToString()] = _scene => new GameObject("ReloadingScreen").AddComponent<ReloadingScreenController>();
 				Input.TapKey(KeyCode.Escape);
 				Engine.Run(40);
 				Assert.True(RootScene.MenuIsOpen());
 				Assert.Equal(0f, Time.timeScale);
 
 				Input.TapKey(KeyCode.M);
-				Engine.Run(120);
+				Assert.True(Scenes.RunUntil(() => root.ActiveStateName == "Menu" && Scenes.Menu != null));
 				Assert.False(RootScene.MenuIsOpen());
-				Assert.Equal("Menu", fsm.ActiveStateName);
 				Assert.False(SceneManager.GetSceneByName(SceneName.CommandCenter.ToString()).isLoaded);
 
-				// back in the main menu from the defeat screen: the game menu is off too
-				RootScene.ContinueRunAndLoadScenes();
-				Engine.Step();
+				// the run continued, then left from the defeat screen for the main menu: there the game menu is off too
+				Scenes.ShowMenu();
+				Scenes.Events.Click(Scenes.Find<Button>(Scenes.Menu, "ContinueButton").gameObject);
+				Assert.True(Scenes.RunUntil(() => root.ActiveStateName == "CommandCenter"));
 				RootScene.EndRunAndMainMenu(RunState.GameOverType.defeat);
-				Engine.Run(5);
-				Assert.Equal("Menu", fsm.ActiveStateName);
+				Assert.True(Scenes.RunUntil(() => root.ActiveStateName == "Menu" && Scenes.Menu != null));
 				Input.TapKey(KeyCode.Escape);
-				Engine.Run(2);
+				Engine.Run(40);
 				Assert.False(RootScene.MenuIsOpen());
 			}
 			finally
 			{
 				Engine.SceneBuilders.Remove(SceneName.ReloadingScreen.ToString());
+				Scenes.Leave();
 			}
 		}
 
 		[Fact]
-		public void VolumesAndResolutionSetInTheOptionsAndQuitAreAppliedWhenTheGameStartsAgain()
+		public void AChapterWonOnHardGivesItsBadgeForTheRunsBattleshipUpToGalaxy()
+		{
+			try
+			{
+				Scenes.StartNewRun(Difficulty.Hard);
+				string battleship = GameState.PlayerState.Battleship.BattleShipId;
+
+				RootScene.EndCurrentChapter(true);
+				Engine.Run(60);
+
+				AchievementsModel achievements = GameState.CurrentSaveState.AchievementsModel;
+				Assert.Equal(Difficulty.Hard, achievements.GetChapterBadgeCompletionLevel(1, battleship));
+				Assert.Equal(Difficulty.None, achievements.GetChapterBadgeCompletionLevel(1, battleship == "player-scrapper" ? "player-empire" : "player-scrapper"));
+				Assert.Equal(2, GameState.CurrentSaveState.ChapterNumber);
+				bool onGalaxy = false;
+				uint unlockTime = 0;
+				GalaxyInstance.Stats().GetAchievement("achievement_win_chapter_1_" + battleship.Substring(7) + "_hard", ref onGalaxy, ref unlockTime);
+				Assert.True(onGalaxy);
+			}
+			finally
+			{
+				Scenes.Leave();
+			}
+		}
+
+		[Fact]
+		public void VolumesAndResolutionSetInTheOptionsAreKeptWhenTheGameQuitsAndAppliedWhenItStartsAgain()
 		{
 			Engine.Reset();
 			PlayerPrefsTools.DeleteUXRelatedPrefs();
 			PlayerPrefs.Save();
-			StartTheGame();
+			try
+			{
+				Scenes.StartAtMenu();
+				Scenes.Menu.OnOptionsButtonClicked();
+				Root<Slider>("musicSlider").value = 0.25f;
+				Root<Slider>("soundSlider").value = 0.5f;
+				Root<Toggle>("soundToggle").isOn = false;
+				TMP_Dropdown resolutions = Root<TMP_Dropdown>("resolutionDropdown");
+				resolutions.value = resolutions.options.FindIndex(_option => _option.text == "1600 x 900");
+				Engine.Run(40);
+				Input.TapKey(KeyCode.Escape);
+				Engine.Run(2);
+				Scenes.Menu.OnQuitButtonClicked();
+				Assert.True(Scenes.RunUntil(() => Application.QuitRequested));
 
-			RootScene.OpenOptionsMenu();
-			Find<Slider>("musicSlider").value = 0.25f;
-			Find<Slider>("soundSlider").value = 0.5f;
-			Find<Toggle>("soundToggle").isOn = false;
-			TMP_Dropdown resolutions = Find<TMP_Dropdown>("resolutionDropdown");
-			resolutions.value = resolutions.options.FindIndex(_option => _option.text == "1600 x 900");
-			Application.Quit();
+				// a new process: the sound engine and the window start at their defaults
+				AkSoundEngine.SetRTPCValue("Music_Volume", 1f);
+				AkSoundEngine.SetRTPCValue("SFX_Volume", 1f);
+				Screen.SetResolution(3840, 2160, true);
+				Scenes.Restart();
 
-			// a new process: the sound engine and the window start at their defaults
-			AkSoundEngine.SetRTPCValue("Music_Volume", 1f);
-			AkSoundEngine.SetRTPCValue("SFX_Volume", 1f);
-			Screen.SetResolution(3840, 2160, true);
-			StartTheGame();
-
-			Assert.Equal(0.25f, AkSoundEngine.RTPCValues["Music_Volume"]);
-			Assert.Equal(0f, AkSoundEngine.RTPCValues["SFX_Volume"]);
-			Assert.Equal(1600, Screen.width);
-			Assert.Equal(900, Screen.height);
+				Assert.Equal(0.25f, AkSoundEngine.RTPCValues["Music_Volume"]);
+				Assert.Equal(0f, AkSoundEngine.RTPCValues["SFX_Volume"]);
+				Assert.Equal(1600, Screen.width);
+				Assert.Equal(900, Screen.height);
+			}
+			finally
+			{
+				Scenes.Leave();
+			}
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using CryingSuns.Credits;
 using CryingSuns.Host;
+using CryingSuns.Tests.NewGame;
 using CryingSuns.UI;
 using UnityEngine;
 using UnityEngine.Events;
@@ -70,31 +71,29 @@ namespace CryingSuns.Tests.Start
 		[Fact]
 		public void AfterTheCreditsAreSkippedOnlyTheMainMenuIsLoaded()
 		{
-			Engine.Reset();
-			GameState.CleanSaveState();
-			PlayMakerFSM fsm = Program.BuildRootScene();
 			Engine.SceneBuilders[SceneName.Credits.ToString()] = BuildCredits;
 			Engine.SceneBuilders[SceneName.ReloadingScreen.ToString()] = _scene => new GameObject("ReloadingScreen").AddComponent<ReloadingScreenController>();
 			try
 			{
-				Engine.Run(5);
-				RootScene.LaunchCutscene(SceneName.Credits, null);
-				Engine.Run(120);
-				Assert.True(SceneManager.GetSceneByName(SceneName.Credits.ToString()).isLoaded);
+				PlayMakerFSM fsm = Scenes.StartAtMenu();
+				Scenes.ShowMenu();
+				Scenes.Menu.OnCreditsButtonClicked();
+				Assert.True(Scenes.RunUntil(() => SceneManager.GetSceneByName(SceneName.Credits.ToString()).isLoaded));
 
 				Object.FindObjectOfType<CreditSceneController>().OnSkipCreditsClicked();
-				Engine.Run(5);
+				Assert.True(Scenes.RunUntil(() => fsm.ActiveStateName == "Menu" && Scenes.Menu != null));
+				Engine.Step();
+
+				Assert.True(SceneManager.GetSceneByName(SceneName.Menu.ToString()).isLoaded);
+				Assert.False(SceneManager.GetSceneByName(SceneName.Credits.ToString()).isLoaded);
+				Assert.False(SceneManager.GetSceneByName(SceneName.ReloadingScreen.ToString()).isLoaded);
 			}
 			finally
 			{
 				Engine.SceneBuilders.Remove(SceneName.Credits.ToString());
 				Engine.SceneBuilders.Remove(SceneName.ReloadingScreen.ToString());
+				Scenes.Leave();
 			}
-
-			Assert.Equal("Menu", fsm.ActiveStateName);
-			Assert.True(SceneManager.GetSceneByName(SceneName.Menu.ToString()).isLoaded);
-			Assert.False(SceneManager.GetSceneByName(SceneName.Credits.ToString()).isLoaded);
-			Assert.False(SceneManager.GetSceneByName(SceneName.ReloadingScreen.ToString()).isLoaded);
 		}
 
 		// The credits' scene: its controller over the scrolled credits, with the fast-forward and skip buttons.
