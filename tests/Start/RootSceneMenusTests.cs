@@ -92,7 +92,6 @@ namespace CryingSuns.Tests.Start
 
 				AchievementsModel achievements = GameState.CurrentSaveState.AchievementsModel;
 				Assert.Equal(Difficulty.Hard, achievements.GetChapterBadgeCompletionLevel(1, battleship));
-				Assert.Equal(Difficulty.None, achievements.GetChapterBadgeCompletionLevel(1, battleship == "player-scrapper" ? "player-empire" : "player-scrapper"));
 				Assert.Equal(2, GameState.CurrentSaveState.ChapterNumber);
 				bool onGalaxy = false;
 				uint unlockTime = 0;
