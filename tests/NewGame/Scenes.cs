@@ -55,9 +55,18 @@ namespace CryingSuns.Tests.NewGame
 		public static void CleanSave()
 		{
 			GameState.CleanSaveState();
-			if (Directory.Exists(GameState.GetMainSaveDirectory()))
+			if (!Directory.Exists(GameState.GetMainSaveDirectory()))
 			{
-				Directory.Delete(GameState.GetMainSaveDirectory(), true);
+				return;
+			}
+			foreach (string file in new[] { GameState.GetSaveStatePath(), GameState.PreviousSaveStatePath, GameState.SaveStateTmpPath,
+				GameState.GetRunStatePath(), GameState.PreviousRunStatePath, GameState.RunStateTmpPath })
+			{
+				File.Delete(file);
+			}
+			foreach (string backup in Directory.GetDirectories(GameState.GetMainSaveDirectory(), "backup_*"))
+			{
+				Directory.Delete(backup, true);
 			}
 		}
 
