@@ -16,7 +16,7 @@ namespace CryingSuns.Tests.NewGame
 		[Fact]
 		public void TheMenuLoadsTheSaveAndGreysOutContinueWithoutARun()
 		{
-			PlayMakerFSM root = Scenes.StartAtMenu();
+			Scenes.StartAtMenu();
 
 			Assert.NotNull(GameState.CurrentSaveState);
 			Assert.False(GameState.HasCurrentRunState);
