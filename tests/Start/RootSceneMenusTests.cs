@@ -138,6 +138,8 @@ namespace CryingSuns.Tests.Start
 			}
 			finally
 			{
+				PlayerPrefsTools.DeleteUXRelatedPrefs();
+				PlayerPrefs.Save();
 				Scenes.Leave();
 			}
 		}
