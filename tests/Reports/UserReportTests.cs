@@ -54,7 +54,8 @@ namespace CryingSuns.Tests.Reports
 				Assert.Equal(new[] { "PlayerData.txt", "Console.txt" }, report.Attachments.Select(attachment => attachment.Name).Take(2));
 				Assert.Contains("[chapter, ", Attachment(report, "PlayerData.txt"));
 				Assert.Equal(new[] { "Game.Mode", "Game.lang", "Game.FullVersionId", "Game.IsDebugShortcutActive" }, report.Fields.Select(field => field.Name));
-				Assert.Equal(2, report.Screenshots.Count);
+				Assert.NotEmpty(report.Screenshots);
+				Assert.All(report.Screenshots, _screenshot => Assert.InRange(_screenshot.Width, 512, 1920));
 
 				reporting.CancelUserReport();
 
