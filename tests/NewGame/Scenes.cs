@@ -34,9 +34,14 @@ namespace CryingSuns.Tests.NewGame
 			Engine.SceneBuilders[SceneName.Defeat.ToString()] = BuildDefeat;
 		}
 
-		// After a test: the scenes' builders and the save are dropped, so that the next tests start as they would without these.
+		// After a test: its run is ended as the game ends one, and the scenes' builders and the save are dropped, so that the
+		// next tests start as they would without these.
 		public static void Leave()
 		{
+			if (GameState.HasCurrentRunState)
+			{
+				GameState.EndRun(RunState.GameOverType.restart);
+			}
 			foreach (SceneName scene in new[] { SceneName.Menu, SceneName.RunCustomization, SceneName.Defeat })
 			{
 				Engine.SceneBuilders.Remove(scene.ToString());

@@ -13,13 +13,8 @@ namespace CryingSuns.Tests.Reports
 	[Collection("Engine")]
 	public class UserReportTests : IDisposable
 	{
-		// The run is ended as the game ends one, so that no later test finds it in memory.
 		public void Dispose()
 		{
-			if (GameState.HasCurrentRunState)
-			{
-				GameState.EndRun(RunState.GameOverType.restart);
-			}
 			Scenes.Leave();
 		}
 
