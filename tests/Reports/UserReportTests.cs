@@ -30,8 +30,6 @@ namespace CryingSuns.Tests.Reports
 			Program.BuildRootScene();
 			Engine.Start(typeof(RootScene).Assembly);
 			Engine.Run(5);
-			// a window of 1920 x 1080: the game keeps the report's first screenshot (it drops any wider than 1920)
-			Screen.SetResolution(1920, 1080, true);
 			UserReportCSSpecifics reporting = new GameObject("UserReporting").AddComponent<UserReportCSSpecifics>();
 			int opened = 0;
 			int closed = 0;
