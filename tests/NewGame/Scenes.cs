@@ -34,9 +34,14 @@ namespace CryingSuns.Tests.NewGame
 			Engine.SceneBuilders[SceneName.Defeat.ToString()] = BuildDefeat;
 		}
 
-		// After a test: the scenes' builders and the save are dropped, so that the next tests start as they would without these.
+		// After a test: its run is ended as the game ends one, and the scenes' builders and the save are dropped, so that the
+		// next tests start as they would without these.
 		public static void Leave()
 		{
+			if (GameState.HasCurrentRunState)
+			{
+				GameState.EndRun(RunState.GameOverType.restart);
+			}
 			foreach (SceneName scene in new[] { SceneName.Menu, SceneName.RunCustomization, SceneName.Defeat })
 			{
 				Engine.SceneBuilders.Remove(scene.ToString());
@@ -55,9 +60,18 @@ namespace CryingSuns.Tests.NewGame
 		public static void CleanSave()
 		{
 			GameState.CleanSaveState();
-			if (Directory.Exists(GameState.GetMainSaveDirectory()))
+			if (!Directory.Exists(GameState.GetMainSaveDirectory()))
 			{
-				Directory.Delete(GameState.GetMainSaveDirectory(), true);
+				return;
+			}
+			foreach (string file in new[] { GameState.GetSaveStatePath(), GameState.PreviousSaveStatePath, GameState.SaveStateTmpPath,
+				GameState.GetRunStatePath(), GameState.PreviousRunStatePath, GameState.RunStateTmpPath })
+			{
+				File.Delete(file);
+			}
+			foreach (string backup in Directory.GetDirectories(GameState.GetMainSaveDirectory(), "backup_*"))
+			{
+				Directory.Delete(backup, true);
 			}
 		}
 

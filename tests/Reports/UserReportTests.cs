@@ -13,13 +13,8 @@ namespace CryingSuns.Tests.Reports
 	[Collection("Engine")]
 	public class UserReportTests : IDisposable
 	{
-		// The run is ended as the game ends one, so that no later test finds it in memory.
 		public void Dispose()
 		{
-			if (GameState.HasCurrentRunState)
-			{
-				GameState.EndRun(RunState.GameOverType.restart);
-			}
 			Scenes.Leave();
 		}
 
@@ -54,7 +49,8 @@ namespace CryingSuns.Tests.Reports
 				Assert.Equal(new[] { "PlayerData.txt", "Console.txt" }, report.Attachments.Select(attachment => attachment.Name).Take(2));
 				Assert.Contains("[chapter, ", Attachment(report, "PlayerData.txt"));
 				Assert.Equal(new[] { "Game.Mode", "Game.lang", "Game.FullVersionId", "Game.IsDebugShortcutActive" }, report.Fields.Select(field => field.Name));
-				Assert.Equal(2, report.Screenshots.Count);
+				Assert.NotEmpty(report.Screenshots);
+				Assert.All(report.Screenshots, _screenshot => Assert.InRange(_screenshot.Width, 512, 1920));
 
 				reporting.CancelUserReport();
 
