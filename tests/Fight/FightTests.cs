@@ -54,7 +54,7 @@ namespace CryingSuns.Tests.Fight
 		}
 
 		[Fact]
-		public void TheAiDeploysItsWeaponAndItsShotsHitThePlayer()
+		public void TheAiDeploysItsWeaponAndItsShotsHitThePlayerUntilTheFightIsLost()
 		{
 			FightScene fight = StartFight();
 			try
@@ -62,9 +62,19 @@ namespace CryingSuns.Tests.Fight
 				BattleshipLife playerLife = fight.PlayerShip.BattleshipState.BattleshipLife;
 				float fullLife = playerLife.GetTotalHullLife();
 
+				BattleshipLife enemyLife = fight.EnemyShip.BattleshipState.BattleshipLife;
+				bool defeated = false;
+				Battlefield.Instance.OnPlayerDefeat += () => defeated = true;
+
 				Assert.True(RunUntil(() => playerLife.GetTotalHullLife() < fullLife));
 				Assert.Contains(fight.Ai.ActionHistory, action => action.ActionType == CombatActionType.Deploy);
 				Assert.Contains(fight.Ai.ActionHistory, action => action.ActionType == CombatActionType.FireWeapon);
+
+				// left undefended, the player's hull goes down shot after shot until the fight is lost
+				Assert.True(Scenes.RunUntil(() => defeated, 6000));
+				Assert.False(playerLife.IsAlive());
+				Assert.True(enemyLife.IsAlive());
+				Assert.False(Battlefield.HasInstance);
 			}
 			finally
 			{
