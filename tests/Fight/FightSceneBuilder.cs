@@ -2,6 +2,10 @@ using CryingSuns.Battleships;
 using CryingSuns.Fight;
 using CryingSuns.Fight.AI;
 using CryingSuns.PlayerStatus;
+using CryingSuns.Rendering;
+using CryingSuns.Tests.NewGame;
+using CryingSuns.Space;
+using CryingSuns.UI;
 using CryingSuns.UITools;
 using System.Collections.Generic;
 using TMPro;
@@ -9,13 +13,14 @@ using UnityEngine;
 
 namespace CryingSuns.Tests.Fight
 {
-	// The Fight scene's objects as the scene holds them (the player's controller, the AI, the battlefield UI, the hex grid,
-	// the battleships' anchors and state panels), then the fight set up from the run's current fight descriptor in the steps
-	// of the game's FightBuilder.SetupNewFight and FightController's states. Not built: FightController itself, whose Awake
-	// needs the command center's stellar system view (cameras, sun, anchors), so the squadrons' and projectiles' vizzes that
-	// BattlefieldUI places through it, and the command center's views.
+	// The CommandCenter scene's stellar system view (the part FightController reads: the system camera, the anchors of the
+	// points of interest, the sun's and planet's holders) and the Fight scene's objects as the scene holds them (FightController
+	// with its FSM over the battlefield UI, the player's controller, the AI, the hex grid, the battleships' anchors and state
+	// panels), then the fight set up from the run's current fight descriptor in the steps of the game's FightBuilder.SetupNewFight
+	// and FightController's states.
 	internal sealed class FightScene
 	{
+		public FightController Controller { get; private set; }
 		public PlayerController Player { get; private set; }
 		public AIController Ai { get; private set; }
 		public BattlefieldUI BattlefieldUI { get; private set; }
@@ -24,11 +29,22 @@ namespace CryingSuns.Tests.Fight
 		public BattleshipStateForFight PlayerShip => Battlefield.Instance.PlayerBattleship;
 		public BattleshipStateForFight EnemyShip => Battlefield.Instance.EnemyBattleship;
 
-		public static FightScene Build()
+		// _views: the battlefield UI follows the battlefield (BattlefieldUI.InitBeforeFightBuilt, as FightBuilder.SetupNewFight
+		// does): the squadrons', projectiles' and feedbacks' views, and its hooks on the fight's end, which need the event of the
+		// point of interest (CurrentPOI.EventDefinition, for the end music) and the command center's views, not built yet.
+		public static FightScene Build(bool _views)
 		{
 			FightScene scene = new FightScene();
+			BuildStellarSystem();
 			GameObject root = new GameObject("Fight");
 			root.SetActive(false);
+			root.AddComponent<PlayMakerFSM>().graphName = "FightController";
+			scene.Controller = root.AddComponent<FightController>();
+			Engine.SetSerialized(scene.Controller, "cameraAngleViewPosition", Child(root, "CameraAngleView"));
+			GameObject light = Child(root, "DirectionalLight").gameObject;
+			FightDirectionalLightSetup lightSetup = light.AddComponent<FightDirectionalLightSetup>();
+			Engine.SetSerialized(lightSetup, "directionalLight", light.AddComponent<FakeLight>());
+			Engine.SetSerialized(scene.Controller, "directionalLightSetup", lightSetup);
 
 			GameObject player = new GameObject("PlayerController");
 			player.transform.SetParent(root.transform);
@@ -45,6 +61,14 @@ namespace CryingSuns.Tests.Fight
 			scene.BattlefieldUI = battlefield.AddComponent<BattlefieldUI>();
 			Engine.SetSerialized(scene.BattlefieldUI, "aiController", scene.Ai);
 			Engine.SetSerialized(scene.BattlefieldUI, "hcoHolder", Child(battlefield, "Hcos"));
+			RectTransform canvas = Scenes.Ui<RectTransform>("Canvas", battlefield.transform);
+			Engine.SetSerialized(scene.BattlefieldUI, "hcoUIHolder", Scenes.Ui<RectTransform>("HcoUIs", canvas));
+			Engine.SetSerialized(scene.BattlefieldUI, "hcoUIHudHolder", Scenes.Ui<RectTransform>("HcoHuds", canvas));
+			Transform appearing = Resources.Load<Transform>("Prefabs/SquadronAppearingEffect");
+			Engine.SetSerialized(scene.BattlefieldUI, "hcoPlayerAppearingEffectPrefab", appearing);
+			Engine.SetSerialized(scene.BattlefieldUI, "hcoEnemyAppearingEffectPrefab", appearing);
+			Engine.SetSerialized(scene.BattlefieldUI, "enemyUnitInfoPopupUI", Object.Instantiate(Resources.Load<UnitInfoPopupUI>("Prefabs/UnitInfoPopup"), battlefield.transform));
+			Object.Instantiate(Resources.Load<UnitInfoPopupUI>("Prefabs/UnitInfoPopup"), root.transform).name = "PlayerUnitInfoPopup";
 			GameObject criticalWarning = Child(battlefield, "VictoryCriticalWarning").gameObject;
 			criticalWarning.AddComponent<CanvasGroup>();
 			Engine.SetSerialized(scene.BattlefieldUI, "victoryCriticalWarning", criticalWarning.AddComponent<UIGroupManager>());
@@ -64,6 +88,10 @@ namespace CryingSuns.Tests.Fight
 			GameState.SetCurrentScene(SceneName.Fight);
 			Battlefield.CreateInstance();
 			gridUI.AttachTo(Battlefield.Instance.HexGrid);
+			if (_views)
+			{
+				scene.BattlefieldUI.InitBeforeFightBuilt();
+			}
 			FightDescriptor descriptor = GameState.PlayerState.CurrentFightDescriptor;
 			Battlefield.Instance.randomizer = descriptor.FightRandomizer.CreateChild(0);
 			Battlefield.Instance.randomizerForAi = descriptor.FightRandomizer.CreateChild(1);
@@ -99,6 +127,44 @@ namespace CryingSuns.Tests.Fight
 			Battlefield.ChangeState(Battlefield.FightState.InProgress);
 			Battlefield.SetNormalSpeed();
 			return scene;
+		}
+
+		// The stellar system view of the CommandCenter scene: its system camera, the anchors its points of interest are laid on
+		// around the sun, and the holders of the sun, the planet and the point of interest's objects.
+		private static void BuildStellarSystem()
+		{
+			GameObject root = new GameObject("StellarSystem");
+			root.SetActive(false);
+			StellarSystemController system = root.AddComponent<StellarSystemController>();
+			GameObject camera = Child(root, "SystemCamera").gameObject;
+			camera.AddComponent<Camera>();
+			Engine.SetSerialized(system, "systemCamera", camera.AddComponent<PerspectiveCameraFieldMaintainer>());
+			Engine.SetSerialized(system, "spaceCameraPostProcessingController", camera.AddComponent<PostProcessingController>());
+			Engine.SetSerialized(system, "particleInterstice", Child(root, "ParticleInterstice").gameObject);
+			Engine.SetSerialized(system, "stellarAmbianceConsumers", new List<AbstractStellarAmbianceConsumer>());
+			Transform content = Child(root, "POIContent");
+			Engine.SetSerialized(system, "poiContentHolderTransform", content);
+			foreach (string holder in new[] { "poiMiddleGroundHolder", "poiMiddleGroundHolder2", "poiMiddlegroundMainAnchorTransform", "poiMiddlegroundSecondaryAnchorTransform",
+				"planetMainAnchorTransform", "planetSecondaryAnchorTransform" })
+			{
+				Engine.SetSerialized(system, holder, Child(content.gameObject, holder));
+			}
+			system.poiBattleshipHolder = Child(content.gameObject, "poiBattleshipHolder");
+			Transform planet = Child(content.gameObject, "PlanetHolder");
+			Engine.SetSerialized(system, "planetHolderTransform", planet);
+			Engine.SetSerialized(system, "planetTransform", Child(planet.gameObject, "Planet"));
+			Engine.SetSerialized(system, "planetReplacementPrefabHolder", Child(planet.gameObject, "PlanetReplacement"));
+			Engine.SetSerialized(system, "sunHolder", Child(root, "Sun"));
+			Engine.SetSerialized(system, "sunReplacementPrefabHolder", Child(root, "SunReplacement"));
+			Engine.SetSerialized(system, "sunCameraAnchorTransform", Child(root, "SunCameraAnchor"));
+			// the anchors' layout: a grid of angles around the sun, at distances between the two bounds
+			Engine.SetSerialized(system, "anchorAngleDistance", 10f);
+			Engine.SetSerialized(system, "maxAngle", 90f);
+			Engine.SetSerialized(system, "verticalIndexDispersion", 1);
+			Engine.SetSerialized(system, "horizontalMinIndexDistance", 1);
+			Engine.SetSerialized(system, "minPoiSunDistance", 1000f);
+			Engine.SetSerialized(system, "maxPoiSunDistance", 2000f);
+			root.SetActive(true);
 		}
 
 		private static Transform Child(GameObject _parent, string _name)

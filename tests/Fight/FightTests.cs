@@ -12,12 +12,12 @@ namespace CryingSuns.Tests.Fight
 	{
 		// A new run started from the main menu, then the fight its current point of interest generates, as the command
 		// center does on an event's fight (CommandCenterController.OnFightGeneratedCb), built in the Fight scene.
-		private static FightScene StartFight()
+		private static FightScene StartFight(bool _views = true)
 		{
 			Engine.Reset();
 			Scenes.StartNewRun();
 			GameState.PlayerState.CurrentFightDescriptor = new FightDescriptor(GameState.PlayerState.CurrentPOI.Randomizer.CreateChild(-1));
-			return FightScene.Build();
+			return FightScene.Build(_views);
 		}
 
 		private static bool RunUntil(System.Func<bool> _condition) => Scenes.RunUntil(_condition, 3000);
@@ -56,7 +56,7 @@ namespace CryingSuns.Tests.Fight
 		[Fact]
 		public void TheAiDeploysItsWeaponAndItsShotsHitThePlayerUntilTheFightIsLost()
 		{
-			FightScene fight = StartFight();
+			FightScene fight = StartFight(false);
 			try
 			{
 				BattleshipLife playerLife = fight.PlayerShip.BattleshipState.BattleshipLife;
@@ -119,7 +119,7 @@ namespace CryingSuns.Tests.Fight
 		[Fact]
 		public void DestroyingTheEnemyHullEndsTheFightInVictory()
 		{
-			FightScene fight = StartFight();
+			FightScene fight = StartFight(false);
 			try
 			{
 				bool? perfect = null;
