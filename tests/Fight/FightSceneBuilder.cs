@@ -64,6 +64,7 @@ namespace CryingSuns.Tests.Fight
 			RectTransform canvas = Scenes.Ui<RectTransform>("Canvas", battlefield.transform);
 			Engine.SetSerialized(scene.BattlefieldUI, "hcoUIHolder", Scenes.Ui<RectTransform>("HcoUIs", canvas));
 			Engine.SetSerialized(scene.BattlefieldUI, "hcoUIHudHolder", Scenes.Ui<RectTransform>("HcoHuds", canvas));
+			Engine.SetSerialized(scene.BattlefieldUI, "notificationHolder", Scenes.Ui<RectTransform>("Notifications", canvas));
 			Transform appearing = Resources.Load<Transform>("Prefabs/SquadronAppearingEffect");
 			Engine.SetSerialized(scene.BattlefieldUI, "hcoPlayerAppearingEffectPrefab", appearing);
 			Engine.SetSerialized(scene.BattlefieldUI, "hcoEnemyAppearingEffectPrefab", appearing);

@@ -83,7 +83,7 @@ namespace CryingSuns.Tests.Fight
 		}
 
 		[Fact]
-		public void ASquadronLaunchesMovesOnTheGridOnlyAndTheEnemysIsDestroyedByTheBattleshipWeapon()
+		public void ASquadronLaunchesMovesOnTheGridOnlyAttacksInSkirmishAndIsDestroyed()
 		{
 			FightScene fight = StartFight();
 			try
@@ -98,17 +98,16 @@ namespace CryingSuns.Tests.Fight
 				Assert.True(fight.Player.TryMoveSquadron(squadron, destination));
 				Assert.True(RunUntil(() => squadron.Squadron.MainCell == destination && squadron.Squadron.IsIdle()));
 
-				DeployableWeapon weapon = fight.PlayerShip.DeployableWeapons[0];
-				while (enemy.Life > 0f)
-				{
-					float life = enemy.Life;
-					Assert.True(RunUntil(() => fight.Player.CanFireWeaponAt(weapon, enemy.MainCell) == ApplicabilityResult.Applicable));
-					Assert.True(fight.Player.TryFireWeaponAt(weapon, enemy.MainCell));
-					Assert.True(RunUntil(() => enemy.Life < life));
-				}
-				Assert.True(RunUntil(() => Battlefield.Instance.GetCount<HcoSquadron>(Team.enemy) == 0));
-				Assert.Equal(HcoState.beingRemoved, enemy.State);
-				Assert.True(fight.EnemyShip.BattleshipState.BattleshipLife.IsAlive());
+				// sent after the enemy's, it engages it in skirmish: its close-range weapon fires from its ship's viz and hits, until
+				// the enemy's destroys it
+				HcoSquadron ours = squadron.Squadron;
+				Assert.True(fight.Player.TryChaseHco(squadron, enemy));
+				Assert.True(RunUntil(() => ours.EngagedTargetHco == enemy && enemy.Life < enemy.LifeMax));
+				Assert.NotNull(ours.SkirmishWeapon.source);
+				Assert.Equal(HcoState.skirmish, ours.State);
+				Assert.True(RunUntil(() => Battlefield.Instance.GetCount<HcoSquadron>(Team.player) == 0));
+				Assert.Equal(HcoState.beingRemoved, ours.State);
+				Assert.True(enemy.Life > 0f && enemy.Life < enemy.LifeMax);
 			}
 			finally
 			{
