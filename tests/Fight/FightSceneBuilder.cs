@@ -13,14 +13,15 @@ using UnityEngine;
 
 namespace CryingSuns.Tests.Fight
 {
-	// The CommandCenter scene's stellar system view (the part FightController reads: the system camera, the anchors of the
-	// points of interest, the sun's and planet's holders) and the Fight scene's objects as the scene holds them (FightController
-	// with its FSM over the battlefield UI, the player's controller, the AI, the hex grid, the battleships' anchors and state
-	// panels), then the fight set up from the run's current fight descriptor in the steps of the game's FightBuilder.SetupNewFight
-	// and FightController's states.
+	// The CommandCenter scene's stellar system view (the part FightController's Awake reads: the system camera, the anchors of
+	// the points of interest, the sun's and planet's holders) and the Fight scene's objects as the scene holds them
+	// (FightController with its FSM over the battlefield UI, the player's controller, the AI, the hex grid, the battleships'
+	// anchors and state panels), then the fight set up from the run's current fight descriptor in the steps of the game's
+	// FightBuilder.SetupNewFight and FightController's states. FightController's FSM is not driven (it rests in Hidden): its
+	// FightSetup state runs FightBuilder.SetupNewFight, whose fight music reads the event of the point of interest
+	// (CurrentPOI.EventDefinition), and no shipped point of interest has one yet.
 	internal sealed class FightScene
 	{
-		public FightController Controller { get; private set; }
 		public PlayerController Player { get; private set; }
 		public AIController Ai { get; private set; }
 		public BattlefieldUI BattlefieldUI { get; private set; }
@@ -30,8 +31,9 @@ namespace CryingSuns.Tests.Fight
 		public BattleshipStateForFight EnemyShip => Battlefield.Instance.EnemyBattleship;
 
 		// _views: the battlefield UI follows the battlefield (BattlefieldUI.InitBeforeFightBuilt, as FightBuilder.SetupNewFight
-		// does): the squadrons', projectiles' and feedbacks' views, and its hooks on the fight's end, which need the event of the
-		// point of interest (CurrentPOI.EventDefinition, for the end music) and the command center's views, not built yet.
+		// does): the squadrons', projectiles' and feedbacks' views, and its hooks on the fight's end, which stop the AI, then
+		// read the point of interest's event for the end music (none ships yet); on a victory they first hide the command
+		// center's views, not built here.
 		public static FightScene Build(bool _views)
 		{
 			FightScene scene = new FightScene();
@@ -39,12 +41,12 @@ namespace CryingSuns.Tests.Fight
 			GameObject root = new GameObject("Fight");
 			root.SetActive(false);
 			root.AddComponent<PlayMakerFSM>().graphName = "FightController";
-			scene.Controller = root.AddComponent<FightController>();
-			Engine.SetSerialized(scene.Controller, "cameraAngleViewPosition", Child(root, "CameraAngleView"));
+			FightController controller = root.AddComponent<FightController>();
+			Engine.SetSerialized(controller, "cameraAngleViewPosition", Child(root, "CameraAngleView"));
 			GameObject light = Child(root, "DirectionalLight").gameObject;
 			FightDirectionalLightSetup lightSetup = light.AddComponent<FightDirectionalLightSetup>();
 			Engine.SetSerialized(lightSetup, "directionalLight", light.AddComponent<FakeLight>());
-			Engine.SetSerialized(scene.Controller, "directionalLightSetup", lightSetup);
+			Engine.SetSerialized(controller, "directionalLightSetup", lightSetup);
 
 			GameObject player = new GameObject("PlayerController");
 			player.transform.SetParent(root.transform);

@@ -54,27 +54,26 @@ namespace CryingSuns.Tests.Fight
 		}
 
 		[Fact]
-		public void TheAiDeploysItsWeaponAndItsShotsHitThePlayerUntilTheFightIsLost()
+		public void TheAiDeploysItsWeaponAndItsShotsHitThePlayerUntilTheFightIsLostAndItStops()
 		{
-			FightScene fight = StartFight(false);
+			FightScene fight = StartFight();
 			try
 			{
 				BattleshipLife playerLife = fight.PlayerShip.BattleshipState.BattleshipLife;
 				float fullLife = playerLife.GetTotalHullLife();
-
 				BattleshipLife enemyLife = fight.EnemyShip.BattleshipState.BattleshipLife;
-				bool defeated = false;
-				Battlefield.Instance.OnPlayerDefeat += () => defeated = true;
+				Battlefield battlefield = Battlefield.Instance;
 
 				Assert.True(RunUntil(() => playerLife.GetTotalHullLife() < fullLife));
 				Assert.Contains(fight.Ai.ActionHistory, action => action.ActionType == CombatActionType.Deploy);
 				Assert.Contains(fight.Ai.ActionHistory, action => action.ActionType == CombatActionType.FireWeapon);
 
-				// left undefended, the player's hull goes down shot after shot until the fight is lost
-				Assert.True(Scenes.RunUntil(() => defeated, 6000));
+				// left undefended, the player's hull goes down shot after shot until the fight is lost, and the AI stops
+				Assert.True(fight.Ai.enabled);
+				Assert.True(Scenes.RunUntil(() => battlefield.CurrentFightState == Battlefield.FightState.EnemyWon, 6000));
 				Assert.False(playerLife.IsAlive());
 				Assert.True(enemyLife.IsAlive());
-				Assert.False(Battlefield.HasInstance);
+				Assert.False(fight.Ai.enabled);
 			}
 			finally
 			{
