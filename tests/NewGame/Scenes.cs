@@ -133,14 +133,21 @@ namespace CryingSuns.Tests.NewGame
 			return _condition();
 		}
 
+		// A scene's inactive root canvas with its raycaster and event system, woken once its objects are built.
+		private static GameObject SceneRoot(string _name)
+		{
+			GameObject root = new GameObject(_name);
+			root.SetActive(false);
+			root.AddComponent<RectTransform>();
+			root.AddComponent<Canvas>();
+			root.AddComponent<GraphicRaycaster>();
+			new GameObject("EventSystem").AddComponent<EventSystem>().transform.SetParent(root.transform, false);
+			return root;
+		}
+
 		private static void BuildMenu(Scene _scene)
 		{
-			GameObject menu = new GameObject("MainMenu");
-			menu.SetActive(false);
-			menu.AddComponent<RectTransform>();
-			menu.AddComponent<Canvas>();
-			menu.AddComponent<GraphicRaycaster>();
-			new GameObject("EventSystem").AddComponent<EventSystem>().transform.SetParent(menu.transform, false);
+			GameObject menu = SceneRoot("MainMenu");
 			menu.AddComponent<PlayMakerFSM>();
 			MainMenuControllerBehaviour controller = menu.AddComponent<MainMenuControllerBehaviour>();
 
@@ -243,12 +250,8 @@ namespace CryingSuns.Tests.NewGame
 		// and the start panel; the prefabs it instantiates come from the game's data (Prefabs/).
 		private static void BuildRunCustomization(Scene _scene)
 		{
-			GameObject root = new GameObject("RunCustomization");
-			root.SetActive(false);
-			root.AddComponent<RectTransform>();
-			Canvas canvas = root.AddComponent<Canvas>();
-			root.AddComponent<GraphicRaycaster>();
-			new GameObject("EventSystem").AddComponent<EventSystem>().transform.SetParent(root.transform, false);
+			GameObject root = SceneRoot("RunCustomization");
+			Canvas canvas = root.GetComponent<Canvas>();
 			root.AddComponent<PlayMakerFSM>();
 			RunCustomizationController controller = root.AddComponent<RunCustomizationController>();
 			Set(controller, "canvases", new[] { canvas });
@@ -391,12 +394,7 @@ namespace CryingSuns.Tests.NewGame
 		// The Defeat scene: its controller, the defeat panel with its text and its buttons (restart, main menu).
 		private static void BuildDefeat(Scene _scene)
 		{
-			GameObject root = new GameObject("Defeat");
-			root.SetActive(false);
-			root.AddComponent<RectTransform>();
-			root.AddComponent<Canvas>();
-			root.AddComponent<GraphicRaycaster>();
-			new GameObject("EventSystem").AddComponent<EventSystem>().transform.SetParent(root.transform, false);
+			GameObject root = SceneRoot("Defeat");
 			DefeatController controller = root.AddComponent<DefeatController>();
 			UIGroupManager panel = Ui<UIGroupManager>("DefeatPanel", root.transform);
 			Set(controller, "defeatPanel", panel);
