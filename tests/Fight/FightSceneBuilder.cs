@@ -34,7 +34,7 @@ namespace CryingSuns.Tests.Fight
 		// does): the squadrons', projectiles' and feedbacks' views, and its hooks on the fight's end, which stop the AI, then
 		// read the point of interest's event for the end music (none ships yet); on a victory they first hide the command
 		// center's views, not built here.
-		public static FightScene Build(bool _views)
+		public static FightScene Build(bool _views = true)
 		{
 			FightScene scene = new FightScene();
 			BuildStellarSystem();
