@@ -273,14 +273,15 @@ namespace UnityEngine
 				CopyPlain(_value, boxed, _map);
 				return boxed;
 			}
-			if (!system && type.GetCustomAttribute<SerializableAttribute>() != null
-				&& type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+			if (!system && type.GetCustomAttribute<SerializableAttribute>() != null)
 			{
 				if (_map.TryGetValue(_value, out object done))
 				{
 					return done;
 				}
-				object copy = Activator.CreateInstance(type, true);
+				// Like Unity's serializer, a class without a parameterless constructor is made without running one.
+				object copy = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+					? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type);
 				_map[_value] = copy;
 				CopyPlain(_value, copy, _map);
 				return copy;
