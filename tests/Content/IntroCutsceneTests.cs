@@ -13,7 +13,7 @@ namespace CryingSuns.Tests.Content
 	[Collection("Engine")]
 	public class IntroCutsceneTests
 	{
-		private const string INTRO_DIALOG_ID = "intro-awakening_localizer";
+		private const string INTRO_DIALOG_ID = "introduction_localizer";
 
 		// The opening cutscene's scene as Unity holds it: its controller, the dialog controller naming the scene's dialog,
 		// and the narrator's view.
