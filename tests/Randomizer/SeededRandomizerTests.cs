@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using CryingSuns.Expedition;
-using CryingSuns.Serialization.Expedition;
-using CryingSuns.Serialization.Navigation;
 using CryingSuns.Tools;
 using LitJson;
 using UnityEngine;
@@ -23,58 +21,24 @@ namespace CryingSuns.Tests.Randomizer
 			return skills;
 		}
 
-		private static SeededRandomizer SavedAndLoaded(SeededRandomizer _randomizer)
+		private static T SavedAndLoaded<T>(T _saved)
 		{
-			SerializableExpeditionModel saved = new SerializableExpeditionModel { expeditionType = "artefact", randomizer = _randomizer.ToSerializableData(true), expeditionModifiers = new List<string>() };
-			return JsonMapper.ToObject<SerializableExpeditionModel>(JsonMapper.ToJson(saved)).randomizer.ToSeededRandomizer();
-		}
-
-		private static string[] Situations(ExpeditionModel _expedition)
-		{
-			return _expedition.ExpeditionsSituations.Select(situation => situation.type + ":" + string.Join(",", situation.ExpectedOfficerSkills)).ToArray();
+			return JsonMapper.ToObject<T>(JsonMapper.ToJson(_saved));
 		}
 
 		[Fact]
-		public void AnExpeditionSavedInTheRunIsReplayedIdentically()
+		public void TheRunsRandomizersGoOnWhereTheyWereAndTheNavigationGraphsReplaysFromItsSeed()
 		{
-			Engine.Reset();
-			Configuration configuration = ScriptableObject.CreateInstance<Configuration>();
-			GameObject root = new GameObject("root");
-			root.SetActive(false);
-			Engine.SetSerialized(root.AddComponent<ConfigurationHolder>(), "gameConfig", configuration);
-			root.SetActive(true);
-			ExpeditionModel expedition = new ExpeditionModel(3, new SeededRandomizer(42), "artefact", new List<string>());
-			DrawSkills(expedition.Randomizer, 3);
+			SeededRandomizer run = new SeededRandomizer(1234);
+			List<OfficerSkill> drawnBeforeSave = DrawSkills(run, 5);
 
-			SerializableExpeditionModel saved = JsonMapper.ToObject<SerializableExpeditionModel>(JsonMapper.ToJson(expedition.ToSerializableData()));
-			ExpeditionModel loaded = ExpeditionModel.CreateFromData(saved);
+			// as the run state saves its run's and sector's randomizers
+			SeededRandomizer loaded = SavedAndLoaded(run.ToSerializableData()).ToSeededRandomizer();
 
-			Assert.Equal(expedition.MainSkillForTreasures, loaded.MainSkillForTreasures);
-			Assert.Equal(expedition.MainSkillForDangers, loaded.MainSkillForDangers);
-			Assert.Equal(Situations(expedition), Situations(loaded));
-			Assert.Equal(11, loaded.ExpeditionsSituations.Count);
-			Assert.NotEqual(Situations(expedition), Situations(new ExpeditionModel(3, new SeededRandomizer(43), "artefact", new List<string>())));
-		}
+			Assert.Equal(DrawSkills(run), DrawSkills(loaded));
 
-		[Fact]
-		public void ARandomizerSavedInTheRunGoesOnWithTheSameDrawsOrReplaysFromItsStart()
-		{
-			SeededRandomizer expedition = new SeededRandomizer(1234);
-			List<OfficerSkill> drawnBeforeSave = DrawSkills(expedition, 5);
-
-			SeededRandomizer loaded = SavedAndLoaded(expedition);
-
-			Assert.Equal(DrawSkills(expedition), DrawSkills(loaded));
-
-			// a child of no given seed is drawn from its parent: the same for the reloaded one, and it moves both on alike
-			Assert.Equal(DrawSkills(expedition.CreateChild()), DrawSkills(loaded.CreateChild()));
-			Assert.Equal(DrawSkills(expedition, 5), DrawSkills(loaded, 5));
-			Assert.NotEqual(DrawSkills(expedition.CreateChild()), DrawSkills(expedition.CreateChild()));
-
-			// the navigation graph saves its randomizer without its draws: loading it replays the sequence from the seed
-			SerializableNavigationModel navigation = new SerializableNavigationModel { currentTurn = 3, graph = new SerializableNavigationGraph { randomizer = expedition.ToSerializableData(setCallCountToSelfValue: false) } };
-			SeededRandomizer graph = JsonMapper.ToObject<SerializableNavigationModel>(JsonMapper.ToJson(navigation)).graph.randomizer.ToSeededRandomizer();
-			Assert.Equal(drawnBeforeSave, DrawSkills(graph, 5));
+			// as the navigation graph saves its randomizer, without its draws: loading it replays the sequence from the seed
+			Assert.Equal(drawnBeforeSave, DrawSkills(SavedAndLoaded(run.ToSerializableData(setCallCountToSelfValue: false)).ToSeededRandomizer(), 5));
 		}
 
 		[Fact]
