@@ -1,8 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using CryingSuns.Cutscenes;
 using CryingSuns.Dialogs;
-using CryingSuns.Host;
+using CryingSuns.Tests.NewGame;
+using CryingSuns.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -11,8 +13,10 @@ using Xunit;
 namespace CryingSuns.Tests.Content
 {
 	[Collection("Engine")]
-	public class IntroCutsceneTests
+	public class IntroCutsceneTests : IDisposable
 	{
+		public void Dispose() => Scenes.Leave();
+
 		private const string INTRO_DIALOG_ID = "introduction_localizer";
 
 		// The opening cutscene's scene as Unity holds it: its controller, the dialog controller naming the scene's dialog,
@@ -45,21 +49,21 @@ namespace CryingSuns.Tests.Content
 		}
 
 		[Fact]
-		public void TheIntroCutscenePlaysItsDialogToItsEndThenLeaves()
+		public void TheMenusIntroButtonPlaysTheOpeningCutscenesDialogToItsEndThenLeaves()
 		{
-			Engine.Reset();
-			GameState.CleanSaveState();
-			Program.BuildRootScene();
-			Engine.Run(5);
+			// The menu offers the opening again to a player who has started a game.
+			Scenes.StartNewRun();
+			Scenes.Restart();
+			Scenes.ShowMenu();
 			Engine.SceneBuilders[SceneName.CS001_Gehenna_TheAwakening.ToString()] = BuildIntroScene;
 			try
 			{
-				RootScene.LaunchCutscene(SceneName.CS001_Gehenna_TheAwakening, null);
+				Scenes.Events.Click(Scenes.Find<GenericButton>(Scenes.Menu, "IntroButton").gameObject);
 				Engine.Run(120);
 				Assert.True(SceneManager.GetSceneByName(SceneName.CS001_Gehenna_TheAwakening.ToString()).isLoaded);
 
 				// The scene's animation starts the dialog.
-				Object.FindObjectOfType<CutsceneController>().StartDialogFromAnimationEvent();
+				UnityEngine.Object.FindObjectOfType<CutsceneController>().StartDialogFromAnimationEvent();
 				Assert.Equal(INTRO_DIALOG_ID, s_dialogController.CurrentDialogId);
 				List<string> lines = new List<string>();
 				for (int i = 0; i < 10 && !s_dialogController.DialogIsComplete; i++)

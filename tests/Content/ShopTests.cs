@@ -1,0 +1,103 @@
+using System;
+using System.Linq;
+using CryingSuns.Fight;
+using CryingSuns.Navigation;
+using CryingSuns.PlayerStatus;
+using CryingSuns.UI;
+using CryingSuns.Tests.NewGame;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace CryingSuns.Tests.Content
+{
+	[Collection("Engine")]
+	public class ShopTests : IDisposable
+	{
+		public void Dispose() => Scenes.Leave();
+
+		private static Shop VisitAShop()
+		{
+			NavigationSystem system = GameState.CurrentRunState.CurrentSectorNavigationModel.Graph
+				.First(_system => _system.AlertLevel == NavigationAlertLevel.Neutral && _system.PointsOfInterest.Any(_poi => _poi.hasShop));
+			GameState.PlayerState.ChangeCurrentSystem(system);
+			POI poi = system.PointsOfInterest.First(_poi => _poi.hasShop);
+			GameState.PlayerState.ChangeCurrentPOI(poi);
+			return poi.Shop;
+		}
+
+		[Fact]
+		public void TheShopSellsAndBuysAtItsConfiguredPricesAndRefusesWithoutEnoughScrap()
+		{
+			Scenes.StartNewRun();
+			PlayerState player = GameState.PlayerState;
+			ShopConfiguration prices = GameConfig.Configuration.ShopConfiguration;
+			Shop shop = VisitAShop();
+			ShopItem fuel = shop.ShopItems.First(_item => _item.type == ShopItemType.Fuel);
+			player.SetScrap(prices.FuelCost + prices.FuelCost / 2);
+			int fuelBefore = player.Fuel, stock = fuel.stock;
+
+			Assert.Equal(prices.FuelCost, fuel.Price);
+			Assert.True(fuel.TryBuy());
+			Assert.Equal(prices.FuelCost / 2, player.Scrap);
+			Assert.Equal(fuelBefore + 1, player.Fuel);
+			Assert.False(fuel.TryBuy());
+			Assert.Equal(stock - 1, fuel.stock);
+			Assert.Equal(fuelBefore + 1, player.Fuel);
+
+			shop.RefreshResellingList();
+			ShopItem officer = shop.ResalableShopItems.OfType<ShopItem>().First(_item => _item.type == ShopItemType.Officer);
+			int officers = player.Battleship.Officers.Count, scrap = player.Scrap;
+			officer.Sell();
+			Assert.Equal(officers - 1, player.Battleship.Officers.Count);
+			Assert.Equal(scrap + Mathf.FloorToInt(prices.GetOfficerPrice((OfficerDefinition)officer.Definition) * prices.ResaleFactor), player.Scrap);
+		}
+
+		// One upgrade of the upgrade screen, as its prefab holds it.
+		private static UpgradeItemUI BuildUpgradeItemUI(out GenericButton _increase)
+		{
+			GameObject level = Engine.CreatePrefab("UpgradeLevel", typeof(UpgradeLevelItemUI));
+			foreach (string indicator in new[] { "activeIndicator", "inactiveIndicator" })
+			{
+				GameObject child = Engine.CreatePrefab(indicator, level.transform, typeof(Image));
+				Engine.SetSerialized(level.GetComponent<UpgradeLevelItemUI>(), indicator, child);
+			}
+
+			GameObject item = new GameObject("UpgradeItem");
+			item.SetActive(false);
+			UpgradeItemUI ui = item.AddComponent<UpgradeItemUI>();
+			Engine.SetSerialized(ui, "upgradeLevelPrefab", level.GetComponent<UpgradeLevelItemUI>());
+			Engine.SetSerialized(ui, "upgradeLevelItemHolder", new GameObject("Levels").transform);
+			Engine.SetSerialized(ui, "background", new GameObject("Background").AddComponent<Image>());
+			Engine.SetSerialized(ui, "pico", new GameObject("Pico").AddComponent<Image>());
+			_increase = new GameObject("Increase").AddComponent<GenericButton>();
+			Engine.SetSerialized(ui, "increaseLevelButton", _increase);
+			Engine.SetSerialized(ui, "upgradeTitle", new GameObject("Title").AddComponent<TextMeshProUGUI>());
+			Engine.SetSerialized(ui, "upgradeCost", new GameObject("Cost").AddComponent<TextMeshProUGUI>());
+			Engine.SetSerialized(ui, "maxReached", new GameObject("MaxReached"));
+			item.SetActive(true);
+			return ui;
+		}
+
+		[Fact]
+		public void UpgradesAreBoughtWithScrapAtTheirConfiguredCost()
+		{
+			Scenes.StartNewRun();
+			PlayerState player = GameState.PlayerState;
+			UpgradeModel upgrades = player.Battleship.UpgradeModel;
+			UpgradeItem hull = upgrades.GetUpgradeItem(UpgradeType.Hull);
+			int price = GameConfig.Configuration.UpgradeConfiguration.GetCosts(UpgradeType.Hull)[0];
+			UpgradeItemUI ui = BuildUpgradeItemUI(out GenericButton increase);
+			player.SetScrap(price - 1);
+			ui.AttachTo(hull, upgrades);
+			Assert.False(increase.interactable);
+
+			player.SetScrap(price + 5);
+			Assert.True(increase.interactable);
+			ui.OnIncreaseButtonClicked();
+			Assert.Equal(1, hull.CurrentLevel);
+			Assert.Equal(5, player.Scrap);
+		}
+	}
+}
