@@ -74,6 +74,31 @@ namespace CryingSuns.Tests.Content
 		}
 
 		[Fact]
+		public void AThreatenedAPatrolledAndTheExitPointOfInterestReachTheirOwnKindsOfEvents()
+		{
+			Scenes.StartNewRun();
+			PlayerState player = GameState.PlayerState;
+			NavigationGraph graph = GameState.CurrentRunState.CurrentSectorNavigationModel.Graph;
+			NavigationSystem[] systems = graph.Where(_system => _system.Type == SystemType.Normal).ToArray();
+
+			POI threatened = systems.SelectMany(_system => _system.PointsOfInterest).First(_poi => _poi.HasPotentialThreat());
+			player.ChangeCurrentSystem(threatened.ParentSystem);
+			player.ChangeCurrentPOI(threatened);
+			// An anomaly, never a bad one at the start of a run.
+			Assert.True(threatened.EventDefinition.HasTag("outcome=positive"));
+
+			NavigationSystem patrolled = systems.First(_system => _system != threatened.ParentSystem);
+			patrolled.ForceAlertLevel(NavigationAlertLevel.Suspicious);
+			player.ChangeCurrentSystem(patrolled);
+			player.ChangeCurrentPOI(patrolled.Sun);
+			Assert.True(patrolled.Sun.EventDefinition.HasTag("local-ruler=police"));
+
+			player.ChangeCurrentSystem(graph.EndSystem);
+			player.ChangeCurrentPOI(graph.EndSystem.Sun);
+			Assert.True(graph.EndSystem.Sun.EventDefinition.HasTag("boss"));
+		}
+
+		[Fact]
 		public void ADialogsChoicesLeadToOutcomesThatChangeTheRunAndOneIsRefusedByItsCondition()
 		{
 			Scenes.StartNewRun();

@@ -17,10 +17,11 @@ namespace CryingSuns.Tests.Content
 	{
 		public void Dispose() => Scenes.Leave();
 
-		private static Shop VisitAShop()
+		private static Shop VisitAShop(NavigationAlertLevel _alert = NavigationAlertLevel.Neutral)
 		{
 			NavigationSystem system = GameState.CurrentRunState.CurrentSectorNavigationModel.Graph
-				.First(_system => _system.AlertLevel == NavigationAlertLevel.Neutral && _system.PointsOfInterest.Any(_poi => _poi.hasShop));
+				.First(_system => _system.PointsOfInterest.Any(_poi => _poi.hasShop));
+			system.ForceAlertLevel(_alert);
 			GameState.PlayerState.ChangeCurrentSystem(system);
 			POI poi = system.PointsOfInterest.First(_poi => _poi.hasShop);
 			GameState.PlayerState.ChangeCurrentPOI(poi);
@@ -52,6 +53,19 @@ namespace CryingSuns.Tests.Content
 			officer.Sell();
 			Assert.Equal(officers - 1, player.Battleship.Officers.Count);
 			Assert.Equal(scrap + Mathf.FloorToInt(prices.GetOfficerPrice((OfficerDefinition)officer.Definition) * prices.ResaleFactor), player.Scrap);
+		}
+
+		[Fact]
+		public void AShopOfASuspiciousSystemSellsDearerAndBuysCheaper()
+		{
+			Scenes.StartNewRun();
+			ShopConfiguration prices = GameConfig.Configuration.ShopConfiguration;
+			Shop shop = VisitAShop(NavigationAlertLevel.Suspicious);
+			shop.RefreshResellingList();
+			ShopItem officer = shop.ResalableShopItems.OfType<ShopItem>().First(_item => _item.type == ShopItemType.Officer);
+
+			Assert.Equal(Mathf.FloorToInt(prices.FuelCost * prices.ExpensiveShopBuyFactor), shop.ShopItems.First(_item => _item.type == ShopItemType.Fuel).Price);
+			Assert.Equal(Mathf.FloorToInt(prices.GetResalableItemPrice(officer) * prices.ExpensiveShopResaleFactor), officer.ResalePrice);
 		}
 
 		// One upgrade of the upgrade screen, as its prefab holds it.
