@@ -119,6 +119,10 @@ namespace CryingSuns.Tests.Content
 			int officers = player.Battleship.Officers.Count;
 			Choose(StartEventDialog("escape-pod_event"), 0);
 			Assert.Equal(officers + 1, player.Battleship.Officers.Count);
+
+			int hull = player.Battleship.BattleshipLife.GetNonBrokenHullPartCount();
+			Choose(StartEventDialog("escape-pod_event"), 1);
+			Assert.Equal(hull - 1, player.Battleship.BattleshipLife.GetNonBrokenHullPartCount());
 		}
 	}
 }
