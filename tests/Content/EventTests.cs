@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CryingSuns.Dialogs;
 using CryingSuns.Events;
+using CryingSuns.Fight;
 using CryingSuns.Navigation;
 using CryingSuns.Outcomes;
 using CryingSuns.PlayerStatus;
@@ -45,6 +46,13 @@ namespace CryingSuns.Tests.Content
 			EventDefinition definition = GameConfig.GetDefinition<EventDefinition>(DatabaseType.Events, _eventId);
 			DialogModel dialog = definition.InstantiateLocalizedDialogModel(GameState.PlayerState.CurrentPOI.Randomizer);
 			dialog.OnOutcomeTrigger += _result => s_outcome = _result;
+			// A fight is an outcome too (the dialog controller's OnFightCb).
+			dialog.OnFightTrigger += _data =>
+			{
+				OutcomeResult fight = new OutcomeResult();
+				fight.Add(OutcomeItemType.Fight, 1, null, _data);
+				s_outcome = fight;
+			};
 			PlayUntilChoiceOrEnd(dialog);
 			return dialog;
 		}
@@ -84,8 +92,8 @@ namespace CryingSuns.Tests.Content
 			POI threatened = systems.SelectMany(_system => _system.PointsOfInterest).First(_poi => _poi.HasPotentialThreat());
 			player.ChangeCurrentSystem(threatened.ParentSystem);
 			player.ChangeCurrentPOI(threatened);
-			// An anomaly, never a bad one at the start of a run.
-			Assert.True(threatened.EventDefinition.HasTag("outcome=positive"));
+			// An anomaly: a fight or a find, never a bad one at the start of a run.
+			Assert.True(threatened.EventDefinition.HasTag("forced-fight") || threatened.EventDefinition.HasTag("outcome=positive"));
 
 			NavigationSystem patrolled = systems.First(_system => _system != threatened.ParentSystem);
 			patrolled.ForceAlertLevel(NavigationAlertLevel.Suspicious);
@@ -123,6 +131,18 @@ namespace CryingSuns.Tests.Content
 			int hull = player.Battleship.BattleshipLife.GetNonBrokenHullPartCount();
 			Choose(StartEventDialog("escape-pod_event"), 1);
 			Assert.Equal(hull - 1, player.Battleship.BattleshipLife.GetNonBrokenHullPartCount());
+		}
+
+		[Fact]
+		public void AnAmbushsDialogEndsInOneOfTheShippedFights()
+		{
+			Scenes.StartNewRun();
+			FightDescriptor fight = null;
+			// The command center makes the fight that the outcome brings.
+			GameState.CurrentRunState.OnFightGenerated += _data => fight = new FightDescriptor(GameState.PlayerState.CurrentPOI.Randomizer.CreateChild(-1), _data);
+
+			Assert.True(StartEventDialog("ambush_event").DialogIsComplete);
+			Assert.Contains(fight.FightDefinition, GameConfig.GetDatabase<GenericDatabase<FightDefinition>>(DatabaseType.FightConfigurations));
 		}
 	}
 }
