@@ -29,16 +29,20 @@ namespace CryingSuns.Tests.Content
 			ExpeditionModel expedition = poi.Expedition;
 			expedition.SimplifyExpeditionFor(officer.Skills);
 			expedition.SetSafeStops();
-			Assert.Equal(GameConfig.Configuration.UpgradeConfiguration.GetExpeditionSafeStopCount(0),
-				expedition.ExpeditionsSituations.Count(_situation => _situation.isSafeStop));
 			Assert.True(GameConfig.Configuration.UpgradeConfiguration.GetExpeditionSafeStopCount(0) > 0);
 
+			// After each situation the scene listens to orders: at a safe stop, the retreat is offered.
 			ExpeditionProgress progress = new ExpeditionProgress(officer, expedition);
+			int retreatsOffered = 0;
 			for (int i = 0; i < 50 && progress.ProgressStatus == ExpeditionProgressStatus.InProgress; i++)
 			{
-				progress.AdvanceExpedition();
+				if (progress.AdvanceExpedition() && progress.LastSituationComputed.isSafeStop && !progress.LastSituationComputed.IsFinalSituation)
+				{
+					retreatsOffered++;
+				}
 			}
 			Assert.NotEqual(ExpeditionProgressStatus.InProgress, progress.ProgressStatus);
+			Assert.Equal(GameConfig.Configuration.UpgradeConfiguration.GetExpeditionSafeStopCount(0), retreatsOffered);
 
 			OutcomeResult result = progress.OutcomeToApply;
 			int scrap = player.Scrap, fuel = player.Fuel, commandos = player.Commandos;
