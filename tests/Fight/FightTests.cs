@@ -1,5 +1,9 @@
+using System.Linq;
 using CryingSuns.Battleships;
+using CryingSuns.Dialogs;
 using CryingSuns.Fight;
+using CryingSuns.Navigation;
+using CryingSuns.Outcomes;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Tests.NewGame;
 using UnityEngine;
@@ -18,6 +22,59 @@ namespace CryingSuns.Tests.Fight
 			Scenes.StartNewRun();
 			GameState.PlayerState.CurrentFightDescriptor = new FightDescriptor(GameState.PlayerState.CurrentPOI.Randomizer.CreateChild(-1));
 			return FightScene.Build(_views);
+		}
+
+		// A new run started from the main menu; the player goes from threatened point of interest to threatened point of interest
+		// of the sector's calm systems (where a won fight draws its reward) until one holds an ambush; its dialog played as the dialog controller plays it,
+		// whose fight is an outcome applied to the run, and the fight the command center makes of it
+		// (CommandCenterController.OnFightGeneratedCb), built in the Fight scene.
+		private static FightScene StartAmbushFight()
+		{
+			Engine.Reset();
+			Scenes.StartNewRun();
+			PlayerState player = GameState.PlayerState;
+			POI poi = null;
+			foreach (POI threatened in GameState.CurrentRunState.CurrentSectorNavigationModel.Graph
+				.Where(_system => _system.Type == SystemType.Normal && _system.AlertLevel <= NavigationAlertLevel.Neutral)
+				.SelectMany(_system => _system.PointsOfInterest).Where(_poi => _poi.HasPotentialThreat()))
+			{
+				player.ChangeCurrentSystem(threatened.ParentSystem);
+				player.ChangeCurrentPOI(threatened);
+				if (threatened.EventId == "ambush_event")
+				{
+					poi = threatened;
+					break;
+				}
+			}
+			Assert.NotNull(poi);
+			GameState.CurrentRunState.OnFightGenerated += _data => player.CurrentFightDescriptor = new FightDescriptor(poi.Randomizer.CreateChild(-1), _data);
+			DialogModel dialog = poi.EventDefinition.InstantiateLocalizedDialogModel(poi.Randomizer);
+			dialog.OnFightTrigger += _data =>
+			{
+				OutcomeResult fight = new OutcomeResult();
+				fight.Add(OutcomeItemType.Fight, 1, null, _data);
+				GameState.CurrentRunState.ApplyOutcome(fight);
+			};
+			for (int i = 0; i < 10 && player.CurrentFightDescriptor == null; i++)
+			{
+				dialog.Update(60f);
+				dialog.AdvanceToNextEntry();
+			}
+			return FightScene.Build();
+		}
+
+		// The player's first weapon fired at the enemy's hull each time it is ready, until the enemy is destroyed.
+		private static void DestroyEnemy(FightScene _fight)
+		{
+			DeployableWeapon weapon = _fight.PlayerShip.DeployableWeapons[0];
+			BattleshipLife enemyLife = _fight.EnemyShip.BattleshipState.BattleshipLife;
+			while (enemyLife.IsAlive())
+			{
+				Assert.True(RunUntil(() => _fight.Player.CanFireWeapon(weapon) == ApplicabilityResult.Applicable));
+				float life = enemyLife.GetTotalHullLife();
+				Assert.True(_fight.Player.TryFireWeaponAt(weapon, _fight.EnemyShip.BattleshipParts[0].MainCell));
+				Assert.True(RunUntil(() => enemyLife.GetTotalHullLife() < life));
+			}
 		}
 
 		private static bool RunUntil(System.Func<bool> _condition) => Scenes.RunUntil(_condition, 3000);
@@ -138,6 +195,29 @@ namespace CryingSuns.Tests.Fight
 				Assert.False(enemyLife.IsAlive());
 				Assert.False(Battlefield.HasInstance);
 				Assert.True(playerLife.IsAlive());
+			}
+			finally
+			{
+				Scenes.Leave();
+			}
+		}
+
+		[Fact]
+		public void AFightWonAfterAnAmbushDrawsItsRewardForTheRun()
+		{
+			FightScene fight = StartAmbushFight();
+			try
+			{
+				PlayerState player = GameState.PlayerState;
+				OutcomeResult reward = player.CurrentFightDescriptor.GetFightOutcomeResult();
+				Battlefield battlefield = Battlefield.Instance;
+				DestroyEnemy(fight);
+				Assert.True(RunUntil(() => battlefield.CurrentFightState == Battlefield.FightState.PlayerWon));
+
+				int scrap = player.Scrap;
+				GameState.CurrentRunState.ApplyOutcome(reward);
+				Assert.Equal(OutcomeContext.FightVictory, reward.OutcomeResultContext);
+				Assert.InRange(player.Scrap - scrap, 20, 30);
 			}
 			finally
 			{
