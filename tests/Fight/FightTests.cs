@@ -5,6 +5,7 @@ using CryingSuns.Fight;
 using CryingSuns.Navigation;
 using CryingSuns.Outcomes;
 using CryingSuns.PlayerStatus;
+using CryingSuns.Tools;
 using CryingSuns.Tests.NewGame;
 using UnityEngine;
 using Xunit;
@@ -218,6 +219,28 @@ namespace CryingSuns.Tests.Fight
 				GameState.CurrentRunState.ApplyOutcome(reward);
 				Assert.Equal(OutcomeContext.FightVictory, reward.OutcomeResultContext);
 				Assert.InRange(player.Scrap - scrap, 20, 30);
+			}
+			finally
+			{
+				Scenes.Leave();
+			}
+		}
+
+		[Fact]
+		public void ASurrenderDrawsItsOwnRewardAndTheExitSystemsFightTheSectorsReward()
+		{
+			Scenes.StartNewRun();
+			try
+			{
+				PlayerState player = GameState.PlayerState;
+				RunState run = GameState.CurrentRunState;
+				SeededRandomizer randomizer = player.CurrentPOI.Randomizer.CreateChild(-1);
+				Assert.InRange(run.GetSurrenderOutcomeResult(randomizer).ScrapAmount, 10, 15);
+
+				player.ChangeCurrentSystem(run.CurrentSectorNavigationModel.Graph.EndSystem);
+				OutcomeResult reward = run.GetFightOutcomeResult(randomizer);
+				Assert.InRange(reward.ScrapAmount, 40, 50);
+				Assert.Equal(2, reward.FuelAmount);
 			}
 			finally
 			{
