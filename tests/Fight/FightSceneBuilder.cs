@@ -18,8 +18,9 @@ namespace CryingSuns.Tests.Fight
 	// (FightController with its FSM over the battlefield UI, the player's controller, the AI, the hex grid, the battleships'
 	// anchors and state panels), then the fight set up from the run's current fight descriptor in the steps of the game's
 	// FightBuilder.SetupNewFight and FightController's states. FightController's FSM is not driven (it rests in Hidden): its
-	// FightSetup state runs FightBuilder.SetupNewFight, whose fight music reads the event of the point of interest
-	// (CurrentPOI.EventDefinition), and no shipped point of interest has one yet.
+	// FightSetup state runs FightBuilder.SetupNewFight, and its Fight state (BattlefieldUI.ShowUIElements), like its Victory
+	// state (ShowVictoryDialog), reads the CommandCenter scene's controllers and views (CommandCenterController with its
+	// dialog controller, officers, outcome panel; CommandCenterView; the navigation map), which are not built.
 	internal sealed class FightScene
 	{
 		public PlayerController Player { get; private set; }
@@ -32,8 +33,8 @@ namespace CryingSuns.Tests.Fight
 
 		// _views: the battlefield UI follows the battlefield (BattlefieldUI.InitBeforeFightBuilt, as FightBuilder.SetupNewFight
 		// does): the squadrons', projectiles' and feedbacks' views, and its hooks on the fight's end, which stop the AI, then
-		// read the point of interest's event for the end music (none ships yet); on a victory they first hide the command
-		// center's views, not built here.
+		// read the point of interest's event for the end music; on a victory they first hide the command center's views, not
+		// built here.
 		public static FightScene Build(bool _views = true)
 		{
 			FightScene scene = new FightScene();

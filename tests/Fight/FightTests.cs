@@ -28,7 +28,8 @@ namespace CryingSuns.Tests.Fight
 		// A new run started from the main menu; the player goes from threatened point of interest to threatened point of interest
 		// of the sector's calm systems (where a won fight draws its reward) until one holds an ambush; its dialog played as the dialog controller plays it,
 		// whose fight is an outcome applied to the run, and the fight the command center makes of it
-		// (CommandCenterController.OnFightGeneratedCb), built in the Fight scene.
+		// (CommandCenterController.OnFightGeneratedCb), built in the Fight scene without the battlefield UI's hooks on the
+		// fight's end, which hide the command center's views (not built).
 		private static FightScene StartAmbushFight()
 		{
 			Engine.Reset();
@@ -61,7 +62,7 @@ namespace CryingSuns.Tests.Fight
 				dialog.Update(60f);
 				dialog.AdvanceToNextEntry();
 			}
-			return FightScene.Build();
+			return FightScene.Build(false);
 		}
 
 		// The player's first weapon fired at the enemy's hull each time it is ready, until the enemy is destroyed.
@@ -211,9 +212,10 @@ namespace CryingSuns.Tests.Fight
 			{
 				PlayerState player = GameState.PlayerState;
 				OutcomeResult reward = player.CurrentFightDescriptor.GetFightOutcomeResult();
-				Battlefield battlefield = Battlefield.Instance;
+				bool won = false;
+				Battlefield.Instance.OnPlayerVictory += _perfect => won = true;
 				DestroyEnemy(fight);
-				Assert.True(RunUntil(() => battlefield.CurrentFightState == Battlefield.FightState.PlayerWon));
+				Assert.True(RunUntil(() => won));
 
 				int scrap = player.Scrap;
 				GameState.CurrentRunState.ApplyOutcome(reward);
