@@ -247,11 +247,15 @@ namespace UnityEngine
 		}
 
 		// Depth first, this object first, skipping inactive objects unless asked.
+		// Within a prefab asset, which is never live, the components of its active objects are found too, as in Unity.
 		private IEnumerable<Component> CollectInChildren(Type _type, bool _includeInactive)
 		{
-			if (!_includeInactive && !activeInHierarchy)
+			for (Transform t = m_transform; !_includeInactive && t is not null; t = t.m_parent)
 			{
-				yield break;
+				if (!t.m_gameObject.m_activeSelf)
+				{
+					yield break;
+				}
 			}
 			foreach (Component c in m_components.ToArray())
 			{
