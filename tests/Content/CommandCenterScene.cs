@@ -1,4 +1,8 @@
+using System.Collections.Generic;
+using CryingSuns.Dialogs;
 using CryingSuns.Exploration;
+using CryingSuns.Fight;
+using CryingSuns.Space;
 using CryingSuns.Outcomes;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Tests.NewGame;
@@ -23,6 +27,9 @@ namespace CryingSuns.Tests.Content
 		public ShopPreviewUI ShopPreview;
 		public OutcomeResultUI Outcome;
 		public GenericButton OutcomeContinue;
+		public DialogChoiceController Dialog;
+		public TextMeshProUGUI DialogText;
+		public RectTransform Choices;
 
 		public static CommandCenterScene Build()
 		{
@@ -41,15 +48,70 @@ namespace CryingSuns.Tests.Content
 			CommandCenterView view = Ui<CommandCenterView>("CommandCenterView", root.transform);
 			view.enabled = false;
 			Set(view, "resourcesUI", BuildResources(root.transform));
+			// The glass between the command center and space, tinted under the outcome screen; its lights and its officers
+			// (the 3D part, asleep here: no officer is shown).
+			Set(view, "glassImage", Ui<RawImage>("Glass", root.transform));
+			Set(view, "reflexionImage", Ui<RawImage>("Reflexion", root.transform));
+			GameObject space = new GameObject("CommandCenter3D");
+			space.SetActive(false);
+			space.transform.SetParent(root.transform);
+			Set(view, "lightsController", space.AddComponent<CommandCenterLightsController>());
+			AllCharactersController officers = space.AddComponent<AllCharactersController>();
 			CommandCenterController controller = Ui<CommandCenterController>("CommandCenterController", root.transform);
 			controller.enabled = false;
 			Set(controller, "commandCenterView", view);
+			Set(controller, "allCharacterController", officers);
 			scene.Outcome = BuildOutcome(root.transform, out scene.OutcomeContinue);
 			Set(controller, "outcomeResultUI", scene.Outcome);
 			scene.Shop = BuildShop(root.transform, out scene.ShopPreview);
+			scene.Dialog = scene.BuildDialog(root.transform);
+			Set(view, "dialogController", scene.Dialog);
+			Set(controller, "dialogController", scene.Dialog);
 
 			root.SetActive(true);
 			return scene;
+		}
+
+		private static T Hidden<T>(string _name, Transform _parent) where T : Component
+		{
+			GameObject hidden = new GameObject(_name);
+			hidden.SetActive(false);
+			hidden.AddComponent<RectTransform>();
+			hidden.transform.SetParent(_parent, false);
+			return hidden.AddComponent<T>();
+		}
+
+		// The dialog's controller with the narrator's view (the speaker the events' dialogs name) and the choices' holder.
+		private DialogChoiceController BuildDialog(Transform _parent)
+		{
+			RectTransform holder = Ui<RectTransform>("Dialogs", _parent);
+			DialogView narrator = Ui<DialogView>("Narrator", holder);
+			Set(narrator, "key", DialogController.DEFAULT_SPEAKER_KEY);
+			DialogText = Ui<TextMeshProUGUI>("Text", narrator.transform);
+			Choices = Ui<RectTransform>("Choices", holder);
+			Choices.gameObject.AddComponent<VerticalLayoutGroup>();
+			DialogChoiceController dialog = holder.gameObject.AddComponent<DialogChoiceController>();
+			Set(dialog, "views", new List<DialogView>());
+			Set(dialog, "defaultView", narrator);
+			Set(dialog, "choiceViewsContainer", Choices);
+			return dialog;
+		}
+
+		// What the command center does with a dialog's outcome (CommandCenterController.DisplayDialogOutcome): the outcome
+		// screen shows it, and once the player acknowledges it the dialog goes on.
+		public void ShowDialogOutcomes()
+		{
+			Dialog.OnOutcomeGenerated += _outcome =>
+			{
+				UnityEngine.Events.UnityAction<OutcomeResult> acknowledged = null;
+				acknowledged = _result =>
+				{
+					Outcome.OnOutcomeAcknowledged -= acknowledged;
+					Dialog.Continue();
+				};
+				Outcome.OnOutcomeAcknowledged += acknowledged;
+				Outcome.Init(_outcome, OutcomeContext.EventOutcome);
+			};
 		}
 
 		private static UIGroupManager BuildResources(Transform _parent)
@@ -72,6 +134,8 @@ namespace CryingSuns.Tests.Content
 		private static OutcomeResultUI BuildOutcome(Transform _parent, out GenericButton _continue)
 		{
 			OutcomeResultUI outcome = Ui<OutcomeResultUI>("OutcomeResultUI", _parent);
+			// What the screen turns off when hidden is its backdrop: its panel is only faded, so that it is filled while hidden.
+			Set(outcome, "optionalContentHolder", Ui<Image>("Backdrop", outcome.transform).gameObject);
 			RectTransform panel = Ui<RectTransform>("Panel", outcome.transform);
 			foreach (string text in new[] { "outcomePanelTitle", "outcomeHeaderTitle", "outcomeHeaderContentText" })
 			{
@@ -161,6 +225,17 @@ namespace CryingSuns.Tests.Content
 			Set(shop, "warningMessage", warning);
 			Set(shop, "warningMessageText", Ui<TextMeshProUGUI>("Text", warning.transform));
 			Set(shop, "closeShopButton", Ui<GenericButton>("CloseButton", container));
+			// The panel describing the hovered item: the units' info panels (hidden) and the resources' plain one.
+			UIGroupManager info = Ui<UIGroupManager>("ItemInfo", shop.transform);
+			Set(shop, "itemInfo", info);
+			Set(shop, "officerInfoUI", Hidden<OfficerInfoUI>("OfficerInfo", info.transform));
+			Set(shop, "squadronInfoUI", Hidden<SquadronInfoUI>("SquadronInfo", info.transform));
+			Set(shop, "weaponInfoUI", Hidden<WeaponInfoUI>("WeaponInfo", info.transform));
+			Set(shop, "auxiliarySystemInfoUI", Hidden<AuxiliarySystemInfoUI>("AuxiliarySystemInfo", info.transform));
+			RectTransform defaultInfo = Ui<RectTransform>("DefaultInfo", info.transform);
+			Set(shop, "defaultInfoUI", defaultInfo.gameObject);
+			Set(shop, "defaultInfoUITitle", Ui<TextMeshProUGUI>("Title", defaultInfo));
+			Set(shop, "defaultInfoUIDescription", Ui<TextMeshProUGUI>("Description", defaultInfo));
 			RectTransform forceSell = Ui<RectTransform>("ForceSellPanel", container);
 			Set(shop, "forceSellPanel", forceSell.gameObject);
 			Set(shop, "forceSellPanelText", Ui<TextMeshProUGUI>("Text", forceSell));
