@@ -5,7 +5,6 @@ using CryingSuns.Fight;
 using CryingSuns.Space;
 using CryingSuns.Outcomes;
 using CryingSuns.PlayerStatus;
-using CryingSuns.Tests.NewGame;
 using CryingSuns.UI;
 using CryingSuns.UITools;
 using TMPro;
