@@ -1,0 +1,244 @@
+using System.Collections.Generic;
+using CryingSuns.Dialogs;
+using CryingSuns.Exploration;
+using CryingSuns.Fight;
+using CryingSuns.Space;
+using CryingSuns.Outcomes;
+using CryingSuns.PlayerStatus;
+using CryingSuns.UI;
+using CryingSuns.UITools;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using static CryingSuns.Tests.NewGame.Scenes;
+
+namespace CryingSuns.Tests.Content
+{
+	// The parts of the command center's scene that its content screens read, as the Unity scene holds them (Unity's part):
+	// its canvas with the event system and the mouse feedback, the command center's controller and view (left unstarted:
+	// nothing of these screens goes through their start), the resources' display, the outcome screen, the shop's screen.
+	// The prefabs they instantiate come from the game's data.
+	public class CommandCenterScene
+	{
+		public GameObject Root;
+		public ShopUI Shop;
+		public ShopPreviewUI ShopPreview;
+		public OutcomeResultUI Outcome;
+		public GenericButton OutcomeContinue;
+		public DialogChoiceController Dialog;
+		public TextMeshProUGUI DialogText;
+		public RectTransform Choices;
+
+		public static CommandCenterScene Build()
+		{
+			CommandCenterScene scene = new CommandCenterScene();
+			GameObject root = scene.Root = new GameObject("CommandCenter");
+			root.SetActive(false);
+			root.AddComponent<RectTransform>();
+			root.AddComponent<Canvas>();
+			root.AddComponent<GraphicRaycaster>();
+			Ui<EventSystem>("EventSystem", root.transform);
+
+			MouseFeedback mouse = Ui<MouseFeedback>("MouseFeedback", root.transform);
+			Set(mouse, "additionalText", Ui<TextMeshProUGUI>("Text", mouse.transform));
+			Set(mouse, "costContainer", Ui<RectTransform>("Cost", mouse.transform).gameObject);
+
+			CommandCenterView view = Ui<CommandCenterView>("CommandCenterView", root.transform);
+			view.enabled = false;
+			Set(view, "resourcesUI", BuildResources(root.transform));
+			// The glass between the command center and space, tinted under the outcome screen; its lights and its officers
+			// (the 3D part, asleep here: no officer is shown).
+			Set(view, "glassImage", Ui<RawImage>("Glass", root.transform));
+			Set(view, "reflexionImage", Ui<RawImage>("Reflexion", root.transform));
+			GameObject space = new GameObject("CommandCenter3D");
+			space.SetActive(false);
+			space.transform.SetParent(root.transform);
+			Set(view, "lightsController", space.AddComponent<CommandCenterLightsController>());
+			AllCharactersController officers = space.AddComponent<AllCharactersController>();
+			CommandCenterController controller = Ui<CommandCenterController>("CommandCenterController", root.transform);
+			controller.enabled = false;
+			Set(controller, "commandCenterView", view);
+			Set(controller, "allCharacterController", officers);
+			scene.Outcome = BuildOutcome(root.transform, out scene.OutcomeContinue);
+			Set(controller, "outcomeResultUI", scene.Outcome);
+			scene.Shop = BuildShop(root.transform, out scene.ShopPreview);
+			scene.Dialog = scene.BuildDialog(root.transform);
+			Set(view, "dialogController", scene.Dialog);
+			Set(controller, "dialogController", scene.Dialog);
+
+			root.SetActive(true);
+			return scene;
+		}
+
+		private static T Hidden<T>(string _name, Transform _parent) where T : Component
+		{
+			GameObject hidden = new GameObject(_name);
+			hidden.SetActive(false);
+			hidden.AddComponent<RectTransform>();
+			hidden.transform.SetParent(_parent, false);
+			return hidden.AddComponent<T>();
+		}
+
+		// The dialog's controller with the narrator's view (the speaker the events' dialogs name) and the choices' holder.
+		private DialogChoiceController BuildDialog(Transform _parent)
+		{
+			RectTransform holder = Ui<RectTransform>("Dialogs", _parent);
+			DialogView narrator = Ui<DialogView>("Narrator", holder);
+			Set(narrator, "key", DialogController.DEFAULT_SPEAKER_KEY);
+			DialogText = Ui<TextMeshProUGUI>("Text", narrator.transform);
+			Choices = Ui<RectTransform>("Choices", holder);
+			Choices.gameObject.AddComponent<VerticalLayoutGroup>();
+			DialogChoiceController dialog = holder.gameObject.AddComponent<DialogChoiceController>();
+			Set(dialog, "views", new List<DialogView>());
+			Set(dialog, "defaultView", narrator);
+			Set(dialog, "choiceViewsContainer", Choices);
+			return dialog;
+		}
+
+		// What the command center does with a dialog's outcome (CommandCenterController.DisplayDialogOutcome): the outcome
+		// screen shows it, and once the player acknowledges it the dialog goes on.
+		public void ShowDialogOutcomes()
+		{
+			Dialog.OnOutcomeGenerated += _outcome =>
+			{
+				UnityEngine.Events.UnityAction<OutcomeResult> acknowledged = null;
+				acknowledged = _result =>
+				{
+					Outcome.OnOutcomeAcknowledged -= acknowledged;
+					Dialog.Continue();
+				};
+				Outcome.OnOutcomeAcknowledged += acknowledged;
+				Outcome.Init(_outcome, OutcomeContext.EventOutcome);
+			};
+		}
+
+		private static UIGroupManager BuildResources(Transform _parent)
+		{
+			UIGroupManager group = Ui<UIGroupManager>("ResourcesUI", _parent);
+			ResourcesUI resources = group.gameObject.AddComponent<ResourcesUI>();
+			foreach (string resource in new[] { "fuelUI", "scrapUI", "commandosUI" })
+			{
+				ResourceElementUI element = Ui<ResourceElementUI>(resource, group.transform);
+				Set(element, "countText", Ui<TextMeshProUGUI>("Count", element.transform));
+				Set(element, "background", Ui<Image>("Background", element.transform));
+				Set(element, "icon", Ui<Image>("Icon", element.transform));
+				Set(resources, resource, element);
+			}
+			Set(resources, "temporaryUIElementsHolder", Ui<RectTransform>("Feedbacks", group.transform));
+			return group;
+		}
+
+		// The outcome screen: its panel's texts, its summary panels (resources and objects) and its continue button.
+		private static OutcomeResultUI BuildOutcome(Transform _parent, out GenericButton _continue)
+		{
+			OutcomeResultUI outcome = Ui<OutcomeResultUI>("OutcomeResultUI", _parent);
+			// What the screen turns off when hidden is its backdrop: its panel is only faded, so that it is filled while hidden.
+			Set(outcome, "optionalContentHolder", Ui<Image>("Backdrop", outcome.transform).gameObject);
+			RectTransform panel = Ui<RectTransform>("Panel", outcome.transform);
+			foreach (string text in new[] { "outcomePanelTitle", "outcomeHeaderTitle", "outcomeHeaderContentText" })
+			{
+				Set(outcome, text, Ui<TextMeshProUGUI>(text, panel));
+			}
+			Set(outcome, "panelBackgroundImage", Ui<Image>("Background", panel));
+			RectTransform summary = Ui<RectTransform>("Summary", panel);
+			Set(outcome, "outcomeSummaryPanel", summary);
+			Set(outcome, "outcomeSummaryPanelBackground", Ui<Image>("SummaryBackground", panel).gameObject);
+			OutcomeItemUI resourcePrefab = Resources.Load<OutcomeItemUI>("Prefabs/OutcomeResourceItem");
+			OutcomeItemUI objectPrefab = Resources.Load<OutcomeItemUI>("Prefabs/OutcomeObjectItem");
+			foreach (string kind in new[] { "positive", "warning", "negative" })
+			{
+				RectTransform holder = Ui<RectTransform>(kind + "OutcomesHolder", summary);
+				Set(outcome, kind + "OutcomesHolder", holder);
+				OutcomeSummaryPanelUI summaryPanel = Ui<OutcomeSummaryPanelUI>("Panel", holder);
+				Set(summaryPanel, "resourcesItemsHolder", Ui<RectTransform>("Resources", summaryPanel.transform));
+				Set(summaryPanel, "objectsItemsHolder", Ui<RectTransform>("Objects", summaryPanel.transform));
+				Set(summaryPanel, "resourceItemPrefab", resourcePrefab);
+				Set(summaryPanel, "objectItemPrefab", objectPrefab);
+				Set(outcome, kind + "OutcomePanel", summaryPanel);
+			}
+			Set(outcome, "fightModifierListUI", Ui<FightModifierListUI>("FightModifiers", panel));
+			_continue = Ui<GenericButton>("ContinueButton", panel);
+			_continue.gameObject.AddComponent<Image>();
+			_continue.onClick.AddListener(outcome.OnContinueButtonClickedCb);
+			return outcome;
+		}
+
+		// The shop's screen, hidden until a shop is entered: its preview (title, description, the shop kinds' icons), the
+		// buy and sell panels with their item holders, the force-sell panel, and the buttons.
+		private static ShopUI BuildShop(Transform _parent, out ShopPreviewUI _preview)
+		{
+			ShopUI shop = Ui<ShopUI>("ShopUI", _parent);
+			shop.gameObject.AddComponent<UIGroupManager>();
+			Set(shop, "shopItemPrefab", Resources.Load<ShopItemUI>("Prefabs/ShopItem"));
+			Set(shop, "repairHealShopItemPrefab", Resources.Load<ShopItemUI>("Prefabs/ShopItem"));
+			Set(shop, "sellShopItemPrefab", Resources.Load<ShopItemUI>("Prefabs/ShopItem"));
+			RectTransform container = Ui<RectTransform>("ShopContainer", shop.transform);
+			Set(shop, "shopContainer", container);
+
+			_preview = Ui<ShopPreviewUI>("Preview", container);
+			Set(_preview, "shopTitle", Ui<TextMeshProUGUI>("Title", _preview.transform));
+			Set(_preview, "shopDescription", Ui<TextMeshProUGUI>("Description", _preview.transform));
+			foreach (string icon in new[] { "shopArmyIcon", "shopMercenaryIcon", "shopShipyardIcon", "suspiciousWarning" })
+			{
+				Set(_preview, icon, Ui<Image>(icon, _preview.transform).gameObject);
+				Set(shop, icon, Ui<Image>(icon, container).gameObject);
+			}
+			Set(shop, "shopPreview", _preview);
+
+			CanvasGroup buy = Ui<CanvasGroup>("BuyPanel", container);
+			Set(shop, "buyElements", new[] { buy });
+			CanvasGroup sell = Ui<CanvasGroup>("SellPanel", container);
+			Set(shop, "sellElements", new[] { sell });
+			Transform buyable = Ui<RectTransform>("Buyable", buy.transform);
+			Set(shop, "buyableHolder", buyable);
+			foreach (string holder in new[] { "ressourcesItemHolder", "squadronItemHolder", "weaponsItemHolder", "officerItemHolder",
+				"healItemHolder", "auxSystemsItemHolder", "hullItemHolder" })
+			{
+				Set(shop, holder, Ui<RectTransform>(holder, buyable));
+			}
+			RectTransform repair = Ui<RectTransform>("repairItemHolder", buyable);
+			Set(shop, "repairItemHolder", repair);
+			Set(shop, "repairItemHolderList", Ui<RectTransform>("List", repair));
+			Set(shop, "repairItemHolderEmpty", Ui<RectTransform>("Empty", repair).gameObject);
+			Set(shop, "healItemHolderEmpty", Ui<RectTransform>("HealEmpty", buyable).gameObject);
+			Set(shop, "repairCount", Ui<TextMeshProUGUI>("RepairCount", repair));
+			Set(shop, "healCount", Ui<TextMeshProUGUI>("HealCount", buyable));
+			foreach (string holder in new[] { "squadronSellItemHolder", "weaponsSellItemHolder", "officerSellItemHolder", "auxSystemsSellItemHolder" })
+			{
+				RectTransform sellHolder = Ui<RectTransform>(holder, sell.transform);
+				Set(shop, holder, sellHolder);
+				// Each sell list's title, with its overflow warning.
+				Image title = Ui<Image>("Title", sellHolder);
+				Ui<RectTransform>("Warning", title.transform);
+				Set(shop, holder == "auxSystemsSellItemHolder" ? "auxSystemsSellItemHolderBackground" : holder + "TitleBackground", title);
+			}
+
+			Toggle buyToggle = Ui<Toggle>("BuyToggle", container);
+			buyToggle.onValueChanged.AddListener(shop.OpenBuyingPanel);
+			Set(shop, "buyButton", buyToggle);
+			Toggle sellToggle = Ui<Toggle>("SellToggle", container);
+			sellToggle.onValueChanged.AddListener(shop.OpenSellingPanel);
+			Set(shop, "sellButton", sellToggle);
+			CanvasGroup warning = Ui<CanvasGroup>("WarningMessage", container);
+			Set(shop, "warningMessage", warning);
+			Set(shop, "warningMessageText", Ui<TextMeshProUGUI>("Text", warning.transform));
+			Set(shop, "closeShopButton", Ui<GenericButton>("CloseButton", container));
+			// The panel describing the hovered item: the units' info panels (hidden) and the resources' plain one.
+			UIGroupManager info = Ui<UIGroupManager>("ItemInfo", shop.transform);
+			Set(shop, "itemInfo", info);
+			Set(shop, "officerInfoUI", Hidden<OfficerInfoUI>("OfficerInfo", info.transform));
+			Set(shop, "squadronInfoUI", Hidden<SquadronInfoUI>("SquadronInfo", info.transform));
+			Set(shop, "weaponInfoUI", Hidden<WeaponInfoUI>("WeaponInfo", info.transform));
+			Set(shop, "auxiliarySystemInfoUI", Hidden<AuxiliarySystemInfoUI>("AuxiliarySystemInfo", info.transform));
+			RectTransform defaultInfo = Ui<RectTransform>("DefaultInfo", info.transform);
+			Set(shop, "defaultInfoUI", defaultInfo.gameObject);
+			Set(shop, "defaultInfoUITitle", Ui<TextMeshProUGUI>("Title", defaultInfo));
+			Set(shop, "defaultInfoUIDescription", Ui<TextMeshProUGUI>("Description", defaultInfo));
+			RectTransform forceSell = Ui<RectTransform>("ForceSellPanel", container);
+			Set(shop, "forceSellPanel", forceSell.gameObject);
+			Set(shop, "forceSellPanelText", Ui<TextMeshProUGUI>("Text", forceSell));
+			return shop;
+		}
+	}
+}
