@@ -29,6 +29,8 @@ namespace CryingSuns.Tests.Content
 		public DialogChoiceController Dialog;
 		public TextMeshProUGUI DialogText;
 		public RectTransform Choices;
+		public CommandCenterView View;
+		public CommandCenterController Controller;
 
 		public static CommandCenterScene Build()
 		{
@@ -46,6 +48,7 @@ namespace CryingSuns.Tests.Content
 
 			CommandCenterView view = Ui<CommandCenterView>("CommandCenterView", root.transform);
 			view.enabled = false;
+			scene.View = view;
 			Set(view, "resourcesUI", BuildResources(root.transform));
 			// The glass between the command center and space, tinted under the outcome screen; its lights and its officers
 			// (the 3D part, asleep here: no officer is shown).
@@ -58,6 +61,7 @@ namespace CryingSuns.Tests.Content
 			AllCharactersController officers = space.AddComponent<AllCharactersController>();
 			CommandCenterController controller = Ui<CommandCenterController>("CommandCenterController", root.transform);
 			controller.enabled = false;
+			scene.Controller = controller;
 			Set(controller, "commandCenterView", view);
 			Set(controller, "allCharacterController", officers);
 			scene.Outcome = BuildOutcome(root.transform, out scene.OutcomeContinue);

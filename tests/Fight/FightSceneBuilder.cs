@@ -3,6 +3,8 @@ using CryingSuns.Fight;
 using CryingSuns.Fight.AI;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Rendering;
+using CryingSuns.Tests.Content;
+using CryingSuns.Tools;
 using CryingSuns.Tests.NewGame;
 using CryingSuns.Space;
 using CryingSuns.UI;
@@ -10,6 +12,7 @@ using CryingSuns.UITools;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace CryingSuns.Tests.Fight
 {
@@ -17,12 +20,15 @@ namespace CryingSuns.Tests.Fight
 	// the points of interest, the sun's and planet's holders) and the Fight scene's objects as the scene holds them
 	// (FightController with its FSM over the battlefield UI, the player's controller, the AI, the hex grid, the battleships'
 	// anchors and state panels), then the fight set up from the run's current fight descriptor in the steps of the game's
-	// FightBuilder.SetupNewFight and FightController's states. FightController's FSM is not driven (it rests in Hidden): its
-	// FightSetup state runs FightBuilder.SetupNewFight, and its Fight state (BattlefieldUI.ShowUIElements), like its Victory
-	// state (ShowVictoryDialog), reads the CommandCenter scene's controllers and views (CommandCenterController with its
-	// dialog controller, officers, outcome panel; CommandCenterView; the navigation map), which are not built.
+	// FightBuilder.SetupNewFight and FightController's states. By default FightController's FSM is not driven (it rests in
+	// Hidden). With the command center's scene, it starts in its Fight state, whose entry (BattlefieldUI.ShowUIElements) and
+	// the Victory state after it (ShowVictoryDialog, then the way back to exploration) read the command center's controller
+	// and views. Its FightSetup state (which runs FightBuilder.SetupNewFight and draws the fight's outcome), Showing state
+	// (the cameras' move to the battlefield) and Tutorial state (which needs a TutorialController) are not run.
 	internal sealed class FightScene
 	{
+		public FightController Controller { get; private set; }
+		public CommandCenterScene CommandCenter { get; private set; }
 		public PlayerController Player { get; private set; }
 		public AIController Ai { get; private set; }
 		public BattlefieldUI BattlefieldUI { get; private set; }
@@ -35,14 +41,28 @@ namespace CryingSuns.Tests.Fight
 		// does): the squadrons', projectiles' and feedbacks' views, and its hooks on the fight's end, which stop the AI, then
 		// read the point of interest's event for the end music; on a victory they first hide the command center's views, not
 		// built here.
-		public static FightScene Build(bool _views = true)
+		// _commandCenter: the command center's scene is built too, with the parts the fight's states read, and FightController's
+		// FSM starts in its Fight state (its setup, showing and tutorial states are the steps done here), from which the end of
+		// the fight leads it on.
+		public static FightScene Build(bool _views = true, bool _commandCenter = false)
 		{
 			FightScene scene = new FightScene();
 			BuildStellarSystem();
+			if (_commandCenter)
+			{
+				scene.CommandCenter = BuildCommandCenter();
+			}
 			GameObject root = new GameObject("Fight");
 			root.SetActive(false);
-			root.AddComponent<PlayMakerFSM>().graphName = "FightController";
-			FightController controller = root.AddComponent<FightController>();
+			PlayMakerFSM fsm = root.AddComponent<PlayMakerFSM>();
+			fsm.graphName = "FightController";
+			if (_commandCenter)
+			{
+				fsm.Fsm.StartState = "Fight";
+			}
+			FightController controller = scene.Controller = root.AddComponent<FightController>();
+			FightBuilder builder = root.AddComponent<FightBuilder>();
+			Engine.SetSerialized(controller, "fightBuilder", builder);
 			Engine.SetSerialized(controller, "cameraAngleViewPosition", Child(root, "CameraAngleView"));
 			GameObject light = Child(root, "DirectionalLight").gameObject;
 			FightDirectionalLightSetup lightSetup = light.AddComponent<FightDirectionalLightSetup>();
@@ -72,7 +92,17 @@ namespace CryingSuns.Tests.Fight
 			Engine.SetSerialized(scene.BattlefieldUI, "hcoPlayerAppearingEffectPrefab", appearing);
 			Engine.SetSerialized(scene.BattlefieldUI, "hcoEnemyAppearingEffectPrefab", appearing);
 			Engine.SetSerialized(scene.BattlefieldUI, "enemyUnitInfoPopupUI", Object.Instantiate(Resources.Load<UnitInfoPopupUI>("Prefabs/UnitInfoPopup"), battlefield.transform));
-			Object.Instantiate(Resources.Load<UnitInfoPopupUI>("Prefabs/UnitInfoPopup"), root.transform).name = "PlayerUnitInfoPopup";
+			UnitInfoPopupUI playerPopup = Object.Instantiate(Resources.Load<UnitInfoPopupUI>("Prefabs/UnitInfoPopup"), root.transform);
+			playerPopup.name = "PlayerUnitInfoPopup";
+			Engine.SetSerialized(scene.BattlefieldUI, "playerUnitInfoPopupUI", playerPopup);
+			FightSpeedController speed = Group("FightSpeed", canvas).gameObject.AddComponent<FightSpeedController>();
+			foreach (string image in new[] { "pauseImage", "playImage", "fastForwardImage" })
+			{
+				Engine.SetSerialized(speed, image, Scenes.Ui<Image>(image, speed.transform));
+			}
+			Engine.SetSerialized(scene.BattlefieldUI, "fightSpeedController", speed);
+			Engine.SetSerialized(builder, "battlefieldUI", scene.BattlefieldUI);
+			Engine.SetSerialized(builder, "aiController", scene.Ai);
 			GameObject criticalWarning = Child(battlefield, "VictoryCriticalWarning").gameObject;
 			criticalWarning.AddComponent<CanvasGroup>();
 			Engine.SetSerialized(scene.BattlefieldUI, "victoryCriticalWarning", criticalWarning.AddComponent<UIGroupManager>());
@@ -87,6 +117,8 @@ namespace CryingSuns.Tests.Fight
 			root.SetActive(true);
 			Transform playerAnchor = Child(root, "PlayerAnchor");
 			Transform enemyAnchor = Child(root, "EnemyAnchor");
+			Engine.SetSerialized(builder, "playerVisualAnchor", playerAnchor);
+			Engine.SetSerialized(builder, "enemyVisualAnchor", enemyAnchor);
 
 			// CommandCenterController.SetFightMode, then the FightSetup state (FightController.SetupNewFight).
 			GameState.SetCurrentScene(SceneName.Fight);
@@ -101,13 +133,13 @@ namespace CryingSuns.Tests.Fight
 			Battlefield.Instance.randomizerForAi = descriptor.FightRandomizer.CreateChild(1);
 
 			BattleshipStateForFight playerShip = new BattleshipStateForFight(GameState.PlayerState.Battleship);
-			scene.PlayerViz = Visual(playerAnchor, GameState.PlayerState.Battleship.BattleshipDef.FirstAvailableCosmetic, playerShip);
+			scene.PlayerViz = builder.playerBattleshipTopViz = Visual(playerAnchor, GameState.PlayerState.Battleship.BattleshipDef.FirstAvailableCosmetic, playerShip);
 			Battlefield.Instance.BattleshipCreated(playerShip);
 			playerShip.shouldSetDockReady = descriptor.PlayerIsReady;
 
 			BattleshipState enemyState = BattleshipState.CreateFromDefinition(descriptor.EnemyBattleshipDefinition, Team.enemy, Battlefield.Instance.randomizer);
 			BattleshipStateForFight enemyShip = new BattleshipStateForFight(enemyState);
-			scene.EnemyViz = Visual(enemyAnchor, descriptor.EnemyCosmetics, enemyShip);
+			scene.EnemyViz = builder.enemyBattleshipTopViz = Visual(enemyAnchor, descriptor.EnemyCosmetics, enemyShip);
 			Battlefield.Instance.BattleshipCreated(enemyShip);
 			scene.Ai.SetConfigId(descriptor.FightDefinition.AiConfiguration.Id);
 			enemyShip.shouldSetDockReady = descriptor.EnemyIsReady;
@@ -121,14 +153,23 @@ namespace CryingSuns.Tests.Fight
 			scene.BattlefieldUI.InitAfterFightBuilt();
 			GameState.CurrentRunState.SavePreFightState();
 
-			// The grid shown (FightController.OnHexGridUIShownCb), then the Fight state (FightController.OnFightEntered).
+			// The grid shown (FightController.OnHexGridUIShownCb: the ships' state panels set for the fight), then the Fight state
+			// (FightController.OnFightEntered), which the FSM enters itself when it starts there.
 			scene.Player.Init();
-			StateUI(root, "PlayerBattleshipStateUI", playerShip.BattleshipState);
-			StateUI(root, "EnemyBattleshipStateUI", enemyShip.BattleshipState);
+			BattleshipStateUI playerUI = _commandCenter ? scene.CommandCenter.View.PlayerBattleshipStateUI : StateUI(root, "PlayerBattleshipStateUI", playerShip.BattleshipState);
+			BattleshipStateUI enemyUI = StateUI(root, "EnemyBattleshipStateUI", enemyShip.BattleshipState);
+			Engine.SetSerialized(builder, "playerBattleshipStateUI", playerUI);
+			Engine.SetSerialized(builder, "enemyBattleshipStateUI", enemyUI);
+			Engine.SetSerialized(scene.BattlefieldUI, "enemyStateUI", enemyUI);
+			playerUI.InitForFight(Child(root, "PlayerOfficersGabarit").gameObject.AddComponent<HexGabaritUI>());
+			enemyUI.InitForFight(Child(root, "EnemyOfficersGabarit").gameObject.AddComponent<HexGabaritUI>());
 			playerShip.InitForFight();
 			enemyShip.InitForFight();
-			scene.Player.InitPlayerControllerForFight(null, null, null, null);
-			Battlefield.ChangeState(Battlefield.FightState.InProgress);
+			if (!_commandCenter)
+			{
+				scene.Player.InitPlayerControllerForFight(null, null, null, null);
+				Battlefield.ChangeState(Battlefield.FightState.InProgress);
+			}
 			Battlefield.SetNormalSpeed();
 			return scene;
 		}
@@ -144,6 +185,13 @@ namespace CryingSuns.Tests.Fight
 			camera.AddComponent<Camera>();
 			Engine.SetSerialized(system, "systemCamera", camera.AddComponent<PerspectiveCameraFieldMaintainer>());
 			Engine.SetSerialized(system, "spaceCameraPostProcessingController", camera.AddComponent<PostProcessingController>());
+			// the command center's cameras (its wall, its officers, its pods), whose fields of view open when it is shown again
+			foreach (string wall in new[] { "wallCamera", "charaCamera", "podCamera" })
+			{
+				GameObject wallCamera = Child(root, wall).gameObject;
+				wallCamera.AddComponent<Camera>();
+				Engine.SetSerialized(system, wall, wallCamera.AddComponent<PerspectiveCameraFieldMaintainer>());
+			}
 			Engine.SetSerialized(system, "particleInterstice", Child(root, "ParticleInterstice").gameObject);
 			Engine.SetSerialized(system, "stellarAmbianceConsumers", new List<AbstractStellarAmbianceConsumer>());
 			Transform content = Child(root, "POIContent");
@@ -178,14 +226,24 @@ namespace CryingSuns.Tests.Fight
 			return child.transform;
 		}
 
+		// A UI group (UIGroupManager over its canvas group).
+		private static UIGroupManager Group(string _name, Transform _parent)
+		{
+			return Scenes.Ui<CanvasGroup>(_name, _parent).gameObject.AddComponent<UIGroupManager>();
+		}
+
 		// A ship's state panel (BattleshipStateUI), which steps its ship's state each frame; only the ship it shows and its
-		// recovery counters and its candidate panels are bound (its docks, rooms and life bars are not built).
-		private static void StateUI(GameObject _parent, string _name, BattleshipState _state)
+		// recovery counters and its candidate panels are bound, and its squadrons' dock group, empty (its docks, rooms and life
+		// bars are not built).
+		private static BattleshipStateUI StateUI(GameObject _parent, string _name, BattleshipState _state)
 		{
 			GameObject go = new GameObject(_name);
 			go.SetActive(false);
 			go.transform.SetParent(_parent.transform);
+			go.AddComponent<CanvasGroup>();
+			go.AddComponent<UIGroupManager>();
 			BattleshipStateUI ui = go.AddComponent<BattleshipStateUI>();
+			Engine.SetSerialized(ui, "squadronsDockUIGroup", Child(go, "SquadronDocks").gameObject.AddComponent<DockUIGroup>());
 			Engine.SetSerialized(ui, "battleshipState", _state);
 			Engine.SetSerialized(ui, "weaponCriticalRecoveryText", Child(go, "WeaponRecovery").gameObject.AddComponent<TextMeshProUGUI>());
 			Engine.SetSerialized(ui, "squadronCriticalRecoveryText", Child(go, "SquadronRecovery").gameObject.AddComponent<TextMeshProUGUI>());
@@ -195,6 +253,38 @@ namespace CryingSuns.Tests.Fight
 			}
 			Engine.SetSerialized(ui, "hullCriticalRecoveryTexts", new List<TMP_Text> { Child(go, "HullRecovery").gameObject.AddComponent<TextMeshProUGUI>() });
 			go.SetActive(true);
+			return ui;
+		}
+
+		// The command center's scene (tests/Content) with the parts the fight's states read: the auxiliary systems' list with
+		// its command center and fight places, the player's state panel, the unit info popup, the command center's outer UI,
+		// the star map's button and the overlay that blocks the player while the views change (left asleep: nothing of these
+		// goes through their start), and the cinema mode, off.
+		private static CommandCenterScene BuildCommandCenter()
+		{
+			CommandCenterScene scene = CommandCenterScene.Build();
+			Transform root = scene.Root.transform;
+			UIGroupManager auxiliary = Group("AuxiliarySystems", root);
+			AuxiliarySystemsListUI auxiliaryList = auxiliary.gameObject.AddComponent<AuxiliarySystemsListUI>();
+			Engine.SetSerialized(auxiliaryList, "auxiliarySystemsUI", new AuxiliarySystemUI[0]);
+			Engine.SetSerialized(auxiliaryList, "ccPosition", Scenes.Ui<RectTransform>("AuxiliaryCCPosition", root));
+			Engine.SetSerialized(auxiliaryList, "fightPosition", Scenes.Ui<RectTransform>("AuxiliaryFightPosition", root));
+			Engine.SetSerialized(scene.View, "auxSystemsUI", auxiliary);
+			Engine.SetSerialized(scene.Controller, "auxiliarySystemsListUI", auxiliaryList);
+			BattleshipStateUI stateUI = StateUI(scene.Root, "PlayerBattleshipStateUI", GameState.PlayerState.Battleship);
+			Engine.SetSerialized(scene.View, "playerBattleshipStateUI", stateUI);
+			Engine.SetSerialized(scene.Controller, "battleshipStateUI", stateUI);
+			Engine.SetSerialized(scene.View, "unitInfoPopupUI", Object.Instantiate(Resources.Load<UnitInfoPopupUI>("Prefabs/UnitInfoPopup"), root));
+			Engine.SetSerialized(scene.View, "commandCenterOUT", Group("CommandCenterOut", root));
+			Engine.SetSerialized(scene.View, "shownHiddenElements", new GameObject[0]);
+			Group("StarMapToggle", root).gameObject.AddComponent<ToggleStarMap>().enabled = false;
+			GameObject overlay = Scenes.Ui<RectTransform>("BlockingOverlay", root).gameObject;
+			overlay.SetActive(false);
+			Engine.SetSerialized(scene.Controller, "blockingOverlay", overlay);
+			CinemaMode cinema = Scenes.Ui<CinemaMode>("CinemaMode", root);
+			cinema.enabled = false;
+			Engine.SetSerialized(scene.Controller, "cinemaModeController", cinema);
+			return scene;
 		}
 
 		// FightBuilder.BuildBattleShipVisual: the cosmetic's ship prefab under the side's anchor.

@@ -5,7 +5,9 @@ using CryingSuns.Fight;
 using CryingSuns.Navigation;
 using CryingSuns.Outcomes;
 using CryingSuns.PlayerStatus;
+using CryingSuns.Space;
 using CryingSuns.Tools;
+using CryingSuns.UITools;
 using CryingSuns.Tests.NewGame;
 using UnityEngine;
 using Xunit;
@@ -28,12 +30,13 @@ namespace CryingSuns.Tests.Fight
 		// A new run started from the main menu; the player goes from threatened point of interest to threatened point of interest
 		// of the sector's calm systems (where a won fight draws its reward) until one holds an ambush; its dialog played as the dialog controller plays it,
 		// whose fight is an outcome applied to the run, and the fight the command center makes of it
-		// (CommandCenterController.OnFightGeneratedCb), built in the Fight scene without the battlefield UI's hooks on the
-		// fight's end, which hide the command center's views (not built).
-		private static FightScene StartAmbushFight()
+		// (CommandCenterController.OnFightGeneratedCb), built in the Fight scene; _commandCenter: with the command center's
+		// scene and the battlefield UI's hooks on the fight's end, FightController's FSM starting in its Fight state; else
+		// without them (the hooks hide the command center's views).
+		private static FightScene StartAmbushFight(bool _commandCenter, out PlayMakerFSM _root)
 		{
 			Engine.Reset();
-			Scenes.StartNewRun();
+			_root = Scenes.StartNewRun();
 			PlayerState player = GameState.PlayerState;
 			POI poi = null;
 			foreach (POI threatened in GameState.CurrentRunState.CurrentSectorNavigationModel.Graph
@@ -62,7 +65,7 @@ namespace CryingSuns.Tests.Fight
 				dialog.Update(60f);
 				dialog.AdvanceToNextEntry();
 			}
-			return FightScene.Build(false);
+			return FightScene.Build(_commandCenter, _commandCenter);
 		}
 
 		// The player's first weapon fired at the enemy's hull each time it is ready, until the enemy is destroyed.
@@ -207,7 +210,7 @@ namespace CryingSuns.Tests.Fight
 		[Fact]
 		public void AFightWonAfterAnAmbushDrawsItsRewardForTheRun()
 		{
-			FightScene fight = StartAmbushFight();
+			FightScene fight = StartAmbushFight(false, out _);
 			try
 			{
 				PlayerState player = GameState.PlayerState;
@@ -221,6 +224,33 @@ namespace CryingSuns.Tests.Fight
 				GameState.CurrentRunState.ApplyOutcome(reward);
 				Assert.Equal(OutcomeContext.FightVictory, reward.OutcomeResultContext);
 				Assert.InRange(player.Scrap - scrap, 20, 30);
+			}
+			finally
+			{
+				Scenes.Leave();
+			}
+		}
+
+		[Fact]
+		public void AFightWonFromItsFightStateIsRecordedByTheRunWhichGoesBackToExploration()
+		{
+			FightScene fight = StartAmbushFight(true, out PlayMakerFSM root);
+			try
+			{
+				int savedWins = GameState.CurrentSaveState.fightWonCount;
+				Assert.True(RunUntil(() => fight.Controller.CurrentStateStr == "Fight"));
+				Assert.Equal(Battlefield.FightState.InProgress, Battlefield.Instance.CurrentFightState);
+				DestroyEnemy(fight);
+
+				// the battlefield's victory leads the fight's FSM to its Victory state: the run and the save count the fight won,
+				// the enemy's wreck is left in the system, and the game goes back to exploration
+				Assert.True(RunUntil(() => root.ActiveStateName == "Exploration"));
+				Assert.Equal("Victory", fight.Controller.CurrentStateStr);
+				Assert.Equal(1, GameState.CurrentRunState.fightWonCount);
+				Assert.Equal(savedWins + 1, GameState.CurrentSaveState.fightWonCount);
+				Assert.Null(GameState.PlayerState.CurrentFightDescriptor);
+				Assert.Same(fight.EnemyViz, StellarSystemController.Instance.BattleshipVisual);
+				Assert.Equal(SceneName.Exploration, GameState.MainScene);
 			}
 			finally
 			{
