@@ -1,10 +1,12 @@
 using CryingSuns.Battleships;
+using CryingSuns.Expedition;
 using CryingSuns.Fight;
 using CryingSuns.Fight.AI;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Rendering;
 using CryingSuns.Tests.Content;
 using CryingSuns.Tools;
+using CryingSuns.Tutorial;
 using CryingSuns.Tests.NewGame;
 using CryingSuns.Space;
 using CryingSuns.UI;
@@ -19,15 +21,16 @@ namespace CryingSuns.Tests.Fight
 	// The CommandCenter scene's stellar system view (the part FightController's Awake reads: the system camera, the anchors of
 	// the points of interest, the sun's and planet's holders) and the Fight scene's objects as the scene holds them
 	// (FightController with its FSM over the battlefield UI, the player's controller, the AI, the hex grid, the battleships'
-	// anchors and state panels), then the fight set up from the run's current fight descriptor in the steps of the game's
-	// FightBuilder.SetupNewFight and FightController's states. By default FightController's FSM is not driven (it rests in
-	// Hidden). With the command center's scene, it starts in its Fight state, whose entry (BattlefieldUI.ShowUIElements) and
-	// the Victory state after it (ShowVictoryDialog, then the way back to exploration) read the command center's controller
-	// and views. Its FightSetup state (which runs FightBuilder.SetupNewFight and draws the fight's outcome), Showing state
-	// (the cameras' move to the battlefield) and Tutorial state (which needs a TutorialController) are not run.
+	// anchors). With the command center's scene, the fight then runs through FightController's FSM from its first state: the
+	// command center's call shows it, its FightSetup state runs FightController.SetupNewFight (FightBuilder.SetupNewFight, the
+	// reward's draw), its Showing state moves the cameras and fills the state panels, its Tutorial state passes the fight's
+	// tutorials, and its Fight state starts the fight. Without it, the FSM is not driven (it rests in Hidden) and the fight is
+	// set up here in the steps of FightBuilder.SetupNewFight and of those states.
 	internal sealed class FightScene
 	{
 		public FightController Controller { get; private set; }
+		public FightBuilder Builder { get; private set; }
+		public FightSpeedController Speed { get; private set; }
 		public CommandCenterScene CommandCenter { get; private set; }
 		public PlayerController Player { get; private set; }
 		public AIController Ai { get; private set; }
@@ -41,9 +44,8 @@ namespace CryingSuns.Tests.Fight
 		// does): the squadrons', projectiles' and feedbacks' views, and its hooks on the fight's end, which stop the AI, then
 		// read the point of interest's event for the end music; on a victory they first hide the command center's views, not
 		// built here.
-		// _commandCenter: the command center's scene is built too, with the parts the fight's states read, and FightController's
-		// FSM starts in its Fight state (its setup, showing and tutorial states are the steps done here), from which the end of
-		// the fight leads it on.
+		// _commandCenter: the command center's scene is built too, with the parts the fight's states read, and the fight runs
+		// through FightController's FSM from its first state (the fight is then set up when the FSM runs, not on return).
 		public static FightScene Build(bool _views = true, bool _commandCenter = false)
 		{
 			FightScene scene = new FightScene();
@@ -56,12 +58,8 @@ namespace CryingSuns.Tests.Fight
 			root.SetActive(false);
 			PlayMakerFSM fsm = root.AddComponent<PlayMakerFSM>();
 			fsm.graphName = "FightController";
-			if (_commandCenter)
-			{
-				fsm.Fsm.StartState = "Fight";
-			}
 			FightController controller = scene.Controller = root.AddComponent<FightController>();
-			FightBuilder builder = root.AddComponent<FightBuilder>();
+			FightBuilder builder = scene.Builder = root.AddComponent<FightBuilder>();
 			Engine.SetSerialized(controller, "fightBuilder", builder);
 			Engine.SetSerialized(controller, "cameraAngleViewPosition", Child(root, "CameraAngleView"));
 			GameObject light = Child(root, "DirectionalLight").gameObject;
@@ -95,7 +93,7 @@ namespace CryingSuns.Tests.Fight
 			UnitInfoPopupUI playerPopup = Object.Instantiate(Resources.Load<UnitInfoPopupUI>("Prefabs/UnitInfoPopup"), root.transform);
 			playerPopup.name = "PlayerUnitInfoPopup";
 			Engine.SetSerialized(scene.BattlefieldUI, "playerUnitInfoPopupUI", playerPopup);
-			FightSpeedController speed = Group("FightSpeed", canvas).gameObject.AddComponent<FightSpeedController>();
+			FightSpeedController speed = scene.Speed = Group("FightSpeed", canvas).gameObject.AddComponent<FightSpeedController>();
 			foreach (string image in new[] { "pauseImage", "playImage", "fastForwardImage" })
 			{
 				Engine.SetSerialized(speed, image, Scenes.Ui<Image>(image, speed.transform));
@@ -119,6 +117,18 @@ namespace CryingSuns.Tests.Fight
 			Transform enemyAnchor = Child(root, "EnemyAnchor");
 			Engine.SetSerialized(builder, "playerVisualAnchor", playerAnchor);
 			Engine.SetSerialized(builder, "enemyVisualAnchor", enemyAnchor);
+			if (_commandCenter)
+			{
+				// the fight's state panels and views that FightBuilder.SetupNewFight and the Showing state read, then the command
+				// center's call (CommandCenterController.SetFightMode, ShowFight): the fight's FSM goes from its hidden state
+				// through its setup, showing and tutorial states to the fight
+				BuildFightPanels(root, builder, scene);
+				// the player's controller set on the player's ship, as the command center's view does on its start (left unstarted)
+				scene.Player.Init();
+				GameState.SetCurrentScene(SceneName.Fight);
+				scene.Controller.StartShowing();
+				return scene;
+			}
 
 			// CommandCenterController.SetFightMode, then the FightSetup state (FightController.SetupNewFight).
 			GameState.SetCurrentScene(SceneName.Fight);
@@ -174,6 +184,59 @@ namespace CryingSuns.Tests.Fight
 			return scene;
 		}
 
+		// The Fight scene's parts that FightBuilder.SetupNewFight and the Showing state read: the ships' critical effects' UIs,
+		// the enemy's auxiliary systems' list, the environment's, the boss's power's and the reinforcements' views, the enemy's
+		// full state panel and the officers' gabarits.
+		private static void BuildFightPanels(GameObject _root, FightBuilder _builder, FightScene _scene)
+		{
+			Engine.SetSerialized(_builder, "criticalUIManager", Criticals(_root, "PlayerCriticals"));
+			Engine.SetSerialized(_builder, "enemyCriticalUIManager", Criticals(_root, "EnemyCriticals"));
+			Child(_root, "Raycaster").gameObject.AddComponent<Raycaster>();
+			AuxiliarySystemsListUI auxiliary = Child(_root, "EnemyAuxiliarySystems").gameObject.AddComponent<AuxiliarySystemsListUI>();
+			// its slots: as many as a battleship holds by default (BattleshipDefinition's maxAuxiliarySystemCount)
+			AuxiliarySystemUI[] slots = new AuxiliarySystemUI[2];
+			for (int i = 0; i < slots.Length; i++)
+			{
+				slots[i] = Scenes.Ui<Image>("Slot" + i, auxiliary.transform).gameObject.AddComponent<AuxiliarySystemUI>();
+				Engine.SetSerialized(slots[i], "icon", Scenes.Ui<Image>("Icon", slots[i].transform));
+				Engine.SetSerialized(slots[i], "number", Scenes.Ui<RectTransform>("Number", slots[i].transform).gameObject);
+			}
+			Engine.SetSerialized(auxiliary, "auxiliarySystemsUI", slots);
+			Engine.SetSerialized(_builder, "enemyAuxiliarySystemsListUI", auxiliary);
+			Engine.SetSerialized(_builder, "environmentViz", Child(_root, "Environment").gameObject.AddComponent<EnvironmentViz>());
+			GameObject boss = Child(_root, "BossSuperPower").gameObject;
+			boss.SetActive(false);
+			BossSuperPowerViz bossViz = boss.AddComponent<BossSuperPowerViz>();
+			Engine.SetSerialized(bossViz, "content", Child(boss, "Content").gameObject);
+			boss.SetActive(true);
+			Engine.SetSerialized(_builder, "bossSuperPowerViz", bossViz);
+			GameObject reinforcements = Child(_root, "Reinforcements").gameObject;
+			reinforcements.SetActive(false);
+			SquadronReinforcementViz reinforcementsViz = reinforcements.AddComponent<SquadronReinforcementViz>();
+			Engine.SetSerialized(reinforcementsViz, "allContent", Group("Content", reinforcements.transform));
+			reinforcements.SetActive(true);
+			Engine.SetSerialized(_builder, "squadronReinforcementViz", reinforcementsViz);
+			Engine.SetSerialized(_builder, "officerPlayerGabaritUI", Child(_root, "PlayerOfficersGabarit").gameObject.AddComponent<HexGabaritUI>());
+			Engine.SetSerialized(_builder, "officerEnemyGabaritUI", Child(_root, "EnemyOfficersGabarit").gameObject.AddComponent<HexGabaritUI>());
+			// the enemy's panel, until the fight's ship is shown in it, holds a bare state, as Unity fills the panel's serialized
+			// state with an empty one (the panel steps it each frame and unbinds it on its Init)
+			BattleshipState empty = BattleshipState.CreateSavedPlayerBattleship(GameState.PlayerState.Battleship.BattleshipDef);
+			BattleshipStateUI enemyUI = StateUI(_root, "EnemyBattleshipStateUI", empty);
+			Engine.SetSerialized(_builder, "enemyBattleshipStateUI", enemyUI);
+			Engine.SetSerialized(_scene.BattlefieldUI, "enemyStateUI", enemyUI);
+		}
+
+		// A ship's critical effects' UI, with the holders of its rooms' effects.
+		private static CriticalUIManager Criticals(GameObject _root, string _name)
+		{
+			CriticalUIManager criticals = Scenes.Ui<CriticalUIManager>(_name, _root.transform);
+			foreach (string holder in new[] { "squadronCriticalHolder", "weaponCriticalHolder", "lifeCriticalHolder" })
+			{
+				Engine.SetSerialized(criticals, holder, Scenes.Ui<RectTransform>(holder, criticals.transform));
+			}
+			return criticals;
+		}
+
 		// The stellar system view of the CommandCenter scene: its system camera, the anchors its points of interest are laid on
 		// around the sun, and the holders of the sun, the planet and the point of interest's objects.
 		private static void BuildStellarSystem()
@@ -182,6 +245,7 @@ namespace CryingSuns.Tests.Fight
 			root.SetActive(false);
 			StellarSystemController system = root.AddComponent<StellarSystemController>();
 			GameObject camera = Child(root, "SystemCamera").gameObject;
+			camera.tag = "MainCamera";
 			camera.AddComponent<Camera>();
 			Engine.SetSerialized(system, "systemCamera", camera.AddComponent<PerspectiveCameraFieldMaintainer>());
 			Engine.SetSerialized(system, "spaceCameraPostProcessingController", camera.AddComponent<PostProcessingController>());
@@ -232,28 +296,85 @@ namespace CryingSuns.Tests.Fight
 			return Scenes.Ui<CanvasGroup>(_name, _parent).gameObject.AddComponent<UIGroupManager>();
 		}
 
-		// A ship's state panel (BattleshipStateUI), which steps its ship's state each frame; only the ship it shows and its
-		// recovery counters and its candidate panels are bound, and its squadrons' dock group, empty (its docks, rooms and life
-		// bars are not built).
+		// A ship's state panel (BattleshipStateUI), which steps its ship's state each frame: its bars and places, its recovery
+		// counters, its weapons' and squadrons' dock groups (their docks from the game's dock prefab), its three rooms (their
+		// headers and heat gauges, their critical effects' and support docks' holders), its hull's life bar (from the game's
+		// prefab) and its candidate panels.
 		private static BattleshipStateUI StateUI(GameObject _parent, string _name, BattleshipState _state)
 		{
 			GameObject go = new GameObject(_name);
 			go.SetActive(false);
 			go.transform.SetParent(_parent.transform);
+			go.AddComponent<RectTransform>();
 			go.AddComponent<CanvasGroup>();
 			go.AddComponent<UIGroupManager>();
 			BattleshipStateUI ui = go.AddComponent<BattleshipStateUI>();
-			Engine.SetSerialized(ui, "squadronsDockUIGroup", Child(go, "SquadronDocks").gameObject.AddComponent<DockUIGroup>());
+			foreach (string place in new[] { "leftBarTransform", "docksHolderTransform", "transformForCommandCenter", "transformForFight", "lifeContainer",
+				"weaponCriticalRecoveryHolder", "squadronCriticalRecoveryHolder", "unitInfoPopupFightPosition", "unitInfoPopupCommandCenterPosition" })
+			{
+				Engine.SetSerialized(ui, place, Scenes.Ui<RectTransform>(place, go.transform));
+			}
 			Engine.SetSerialized(ui, "battleshipState", _state);
-			Engine.SetSerialized(ui, "weaponCriticalRecoveryText", Child(go, "WeaponRecovery").gameObject.AddComponent<TextMeshProUGUI>());
-			Engine.SetSerialized(ui, "squadronCriticalRecoveryText", Child(go, "SquadronRecovery").gameObject.AddComponent<TextMeshProUGUI>());
+			Engine.SetSerialized(ui, "weaponCriticalRecoveryText", Scenes.Ui<TextMeshProUGUI>("WeaponRecovery", go.transform));
+			Engine.SetSerialized(ui, "squadronCriticalRecoveryText", Scenes.Ui<TextMeshProUGUI>("SquadronRecovery", go.transform));
+			Engine.SetSerialized(ui, "hullCriticalRecoveryHolders", new List<RectTransform> { Scenes.Ui<RectTransform>("HullRecoveryHolder", go.transform) });
+			Engine.SetSerialized(ui, "hullCriticalRecoveryTexts", new List<TMP_Text> { Scenes.Ui<TextMeshProUGUI>("HullRecovery", go.transform) });
 			foreach (string panel in new[] { "officerCandidatesPanelUI", "weaponCandidatesPanelUI", "squadronCandidatesPanelUI" })
 			{
-				Engine.SetSerialized(ui, panel, Child(go, panel).gameObject.AddComponent<DeployableCandidatesPanelUI>());
+				DeployableCandidatesPanelUI candidates = Scenes.Ui<DeployableCandidatesPanelUI>(panel, go.transform);
+				GridLayoutGroup holder = Scenes.Ui<GridLayoutGroup>("Holder", candidates.transform);
+				Scenes.Ui<TextMeshProUGUI>("Title", holder.transform);
+				Engine.SetSerialized(candidates, "candidateUIHolderTransform", holder.transform);
+				Engine.SetSerialized(candidates, "holderLayout", holder);
+				Engine.SetSerialized(ui, panel, candidates);
 			}
-			Engine.SetSerialized(ui, "hullCriticalRecoveryTexts", new List<TMP_Text> { Child(go, "HullRecovery").gameObject.AddComponent<TextMeshProUGUI>() });
+			foreach (string group in new[] { "weaponDockUIGroup", "squadronsDockUIGroup" })
+			{
+				DockUIGroup docks = Scenes.Ui<DockUIGroup>(group, go.transform);
+				Engine.SetSerialized(docks, "dockUIPrefab", Resources.Load<DockUI>("Prefabs/DockUI"));
+				Engine.SetSerialized(docks, "docksTopHolder", Scenes.Ui<RectTransform>("Top", docks.transform));
+				Engine.SetSerialized(docks, "docksParent", Scenes.Ui<GridLayoutGroup>("Docks", docks.transform).transform);
+				// the docks' shortcut keys, one for each dock a battleship can hold
+				GridLayoutGroup shortcuts = Scenes.Ui<GridLayoutGroup>("Shortcuts", docks.transform);
+				for (int i = 0; i < 6; i++)
+				{
+					Scenes.Ui<TextMeshProUGUI>("Shortcut" + i, shortcuts.transform);
+				}
+				Engine.SetSerialized(docks, "docksShortcuts", shortcuts);
+				Engine.SetSerialized(ui, group, docks);
+			}
+			Engine.SetSerialized(ui, "hullRoom", Room(go.transform, BattleshipRoom.Hull));
+			Engine.SetSerialized(ui, "squadronsRoom", Room(go.transform, BattleshipRoom.Squadrons));
+			Engine.SetSerialized(ui, "weaponsRoom", Room(go.transform, BattleshipRoom.Weapons));
+			Engine.SetSerialized(ui, "lifePrefab", Resources.Load<BattleshipLifeUI>("Prefabs/BattleshipLifeUI"));
 			go.SetActive(true);
 			return ui;
+		}
+
+		// A room of a state panel: its header with its heat gauge, and the holders of its critical effects and support docks.
+		private static RoomUI Room(Transform _panel, BattleshipRoom _room)
+		{
+			RoomUI room = Scenes.Ui<RoomUI>(_room + "Room", _panel);
+			RoomHeaderUI header = Scenes.Ui<Image>("Header", room.transform).gameObject.AddComponent<RoomHeaderUI>();
+			Engine.SetSerialized(header, "room", _room);
+			Engine.SetSerialized(header, "warningSign", Group("Warning", header.transform));
+			foreach (string image in new[] { "upDownSign", "lineImage", "supportBack" })
+			{
+				Engine.SetSerialized(header, image, Scenes.Ui<Image>(image, header.transform));
+			}
+			RoomHeatUI heat = Scenes.Ui<RoomHeatUI>("Heat", header.transform);
+			GaugeFiller gauge = Scenes.Ui<GaugeFiller>("Gauge", heat.transform);
+			Engine.SetSerialized(gauge, "gaugeImage", Scenes.Ui<Image>("Fill", gauge.transform));
+			Engine.SetSerialized(heat, "heatGauge", gauge);
+			Image target = Scenes.Ui<Image>("Target", heat.transform);
+			Scenes.Ui<Image>("Ping", target.transform);
+			Engine.SetSerialized(heat, "target", target);
+			Engine.SetSerialized(heat, "background", Scenes.Ui<Image>("Background", heat.transform));
+			Engine.SetSerialized(header, "roomHeatUI", heat);
+			Engine.SetSerialized(room, "headerUI", header);
+			room.criticalHolder = Scenes.Ui<RectTransform>("Criticals", room.transform);
+			room.supportDockUIHolder = Scenes.Ui<RectTransform>("SupportDocks", room.transform);
+			return room;
 		}
 
 		// The command center's scene (tests/Content) with the parts the fight's states read: the auxiliary systems' list with
@@ -274,17 +395,42 @@ namespace CryingSuns.Tests.Fight
 			BattleshipStateUI stateUI = StateUI(scene.Root, "PlayerBattleshipStateUI", GameState.PlayerState.Battleship);
 			Engine.SetSerialized(scene.View, "playerBattleshipStateUI", stateUI);
 			Engine.SetSerialized(scene.Controller, "battleshipStateUI", stateUI);
-			Engine.SetSerialized(scene.View, "unitInfoPopupUI", Object.Instantiate(Resources.Load<UnitInfoPopupUI>("Prefabs/UnitInfoPopup"), root));
+			UnitInfoPopupUI popup = Object.Instantiate(Resources.Load<UnitInfoPopupUI>("Prefabs/UnitInfoPopup"), root);
+			Engine.SetSerialized(scene.View, "unitInfoPopupUI", popup);
+			Engine.SetSerialized(stateUI, "unitInfoPopup", popup);
 			Engine.SetSerialized(scene.View, "commandCenterOUT", Group("CommandCenterOut", root));
 			Engine.SetSerialized(scene.View, "shownHiddenElements", new GameObject[0]);
 			Group("StarMapToggle", root).gameObject.AddComponent<ToggleStarMap>().enabled = false;
 			GameObject overlay = Scenes.Ui<RectTransform>("BlockingOverlay", root).gameObject;
 			overlay.SetActive(false);
 			Engine.SetSerialized(scene.Controller, "blockingOverlay", overlay);
+			// the tutorial panel, with its window and texts; it holds no item for the fight's tutorials, which are then passed
+			BuildTutorial(root);
 			CinemaMode cinema = Scenes.Ui<CinemaMode>("CinemaMode", root);
 			cinema.enabled = false;
 			Engine.SetSerialized(scene.Controller, "cinemaModeController", cinema);
+			// the player's ship shown in its panel, as the command center's controller does when it starts
+			stateUI.Init(GameState.PlayerState.Battleship);
 			return scene;
+		}
+
+		// The tutorial panel (TutorialController) over its dialog window and texts.
+		private static void BuildTutorial(Transform _parent)
+		{
+			RectTransform panel = Scenes.Ui<RectTransform>("Tutorial", _parent);
+			panel.gameObject.SetActive(false);
+			panel.gameObject.AddComponent<Image>();
+			panel.gameObject.AddComponent<UIGroupManager>();
+			TutorialController tutorial = panel.gameObject.AddComponent<TutorialController>();
+			Engine.SetSerialized(tutorial, "dialogWindow", Group("DialogWindow", panel));
+			Engine.SetSerialized(tutorial, "tutorialText", Scenes.Ui<TextMeshProUGUI>("Text", panel));
+			Engine.SetSerialized(tutorial, "stepsText", Scenes.Ui<TextMeshProUGUI>("Steps", panel));
+			Engine.SetSerialized(tutorial, "clickIndicator", Scenes.Ui<RectTransform>("ClickIndicator", panel).gameObject);
+			Image image = Scenes.Ui<Image>("Image", panel);
+			Engine.SetSerialized(tutorial, "tutorialImageContainer", image.gameObject);
+			Engine.SetSerialized(tutorial, "tutorialImage", image);
+			Engine.SetSerialized(tutorial, "tutorialItems", new List<TutorialItem>());
+			panel.gameObject.SetActive(true);
 		}
 
 		// FightBuilder.BuildBattleShipVisual: the cosmetic's ship prefab under the side's anchor.

@@ -31,8 +31,8 @@ namespace CryingSuns.Tests.Fight
 		// of the sector's calm systems (where a won fight draws its reward) until one holds an ambush; its dialog played as the dialog controller plays it,
 		// whose fight is an outcome applied to the run, and the fight the command center makes of it
 		// (CommandCenterController.OnFightGeneratedCb), built in the Fight scene; _commandCenter: with the command center's
-		// scene and the battlefield UI's hooks on the fight's end, FightController's FSM starting in its Fight state; else
-		// without them (the hooks hide the command center's views).
+		// scene and the battlefield UI's hooks on the fight's end, the fight run by FightController's FSM from its first state;
+		// else without them (the hooks hide the command center's views).
 		private static FightScene StartAmbushFight(bool _commandCenter, out PlayMakerFSM _root)
 		{
 			Engine.Reset();
@@ -232,7 +232,7 @@ namespace CryingSuns.Tests.Fight
 		}
 
 		[Fact]
-		public void AFightWonFromItsFightStateIsRecordedByTheRunWhichGoesBackToExploration()
+		public void AFightRunByItsControllerFromItsSetupIsWonRewardedRecordedAndGoesBackToExploration()
 		{
 			FightScene fight = StartAmbushFight(true, out PlayMakerFSM root);
 			try
@@ -240,16 +240,26 @@ namespace CryingSuns.Tests.Fight
 				int savedWins = GameState.CurrentSaveState.fightWonCount;
 				Assert.True(RunUntil(() => fight.Controller.CurrentStateStr == "Fight"));
 				Assert.Equal(Battlefield.FightState.InProgress, Battlefield.Instance.CurrentFightState);
+				BattleshipTopViz enemyViz = fight.Builder.enemyBattleshipTopViz;
+				// the fight is shown paused; the player starts it
+				Assert.True(Battlefield.IsPaused);
+				fight.Speed.BUTTON_play();
+				int scrap = GameState.PlayerState.Scrap;
 				DestroyEnemy(fight);
 
-				// the battlefield's victory leads the fight's FSM to its Victory state: the run and the save count the fight won,
-				// the enemy's wreck is left in the system, and the game goes back to exploration
-				Assert.True(RunUntil(() => root.ActiveStateName == "Exploration"));
+				// the battlefield's victory leads the fight's FSM to its Victory state, which shows the reward drawn at the fight's
+				// setup; once acknowledged, the run has it, the run and the save count the fight won, the enemy's wreck is left in
+				// the system, and the game goes back to exploration
+				Assert.True(RunUntil(() => fight.CommandCenter.Outcome.State == UIGroupManagerState.shown));
 				Assert.Equal("Victory", fight.Controller.CurrentStateStr);
+				Assert.NotEmpty(fight.CommandCenter.Outcome.GetComponentsInChildren<OutcomeItemUI>());
+				Scenes.Events.Click(fight.CommandCenter.OutcomeContinue.gameObject);
+				Assert.True(RunUntil(() => root.ActiveStateName == "Exploration"));
+				Assert.InRange(GameState.PlayerState.Scrap - scrap, 20, 30);
 				Assert.Equal(1, GameState.CurrentRunState.fightWonCount);
 				Assert.Equal(savedWins + 1, GameState.CurrentSaveState.fightWonCount);
 				Assert.Null(GameState.PlayerState.CurrentFightDescriptor);
-				Assert.Same(fight.EnemyViz, StellarSystemController.Instance.BattleshipVisual);
+				Assert.Same(enemyViz, StellarSystemController.Instance.BattleshipVisual);
 				Assert.Equal(SceneName.Exploration, GameState.MainScene);
 			}
 			finally
