@@ -30,10 +30,9 @@ namespace CryingSuns.Tests.Fight
 		// A new run started from the main menu; the player goes from threatened point of interest to threatened point of interest
 		// of the sector's calm systems (where a won fight draws its reward) until one holds an ambush; its dialog played as the dialog controller plays it,
 		// whose fight is an outcome applied to the run, and the fight the command center makes of it
-		// (CommandCenterController.OnFightGeneratedCb), built in the Fight scene; _commandCenter: with the command center's
-		// scene and the battlefield UI's hooks on the fight's end, the fight run by FightController's FSM from its first state;
-		// else without them (the hooks hide the command center's views).
-		private static FightScene StartAmbushFight(bool _commandCenter, out PlayMakerFSM _root)
+		// (CommandCenterController.OnFightGeneratedCb), built in the Fight scene with the command center's scene, and run by
+		// FightController's FSM from its first state.
+		private static FightScene StartAmbushFight(out PlayMakerFSM _root)
 		{
 			Engine.Reset();
 			_root = Scenes.StartNewRun();
@@ -65,7 +64,7 @@ namespace CryingSuns.Tests.Fight
 				dialog.Update(60f);
 				dialog.AdvanceToNextEntry();
 			}
-			return FightScene.Build(_commandCenter, _commandCenter);
+			return FightScene.Build(true, true);
 		}
 
 		// The player's first weapon fired at the enemy's hull each time it is ready, until the enemy is destroyed.
@@ -184,16 +183,9 @@ namespace CryingSuns.Tests.Fight
 			{
 				bool? perfect = null;
 				Battlefield.Instance.OnPlayerVictory += _perfect => perfect = _perfect;
-				DeployableWeapon weapon = fight.PlayerShip.DeployableWeapons[0];
 				BattleshipLife enemyLife = fight.EnemyShip.BattleshipState.BattleshipLife;
 				BattleshipLife playerLife = fight.PlayerShip.BattleshipState.BattleshipLife;
-				while (enemyLife.IsAlive())
-				{
-					Assert.True(RunUntil(() => fight.Player.CanFireWeapon(weapon) == ApplicabilityResult.Applicable));
-					float life = enemyLife.GetTotalHullLife();
-					Assert.True(fight.Player.TryFireWeaponAt(weapon, fight.EnemyShip.BattleshipParts[0].MainCell));
-					Assert.True(RunUntil(() => enemyLife.GetTotalHullLife() < life));
-				}
+				DestroyEnemy(fight);
 
 				Assert.True(RunUntil(() => perfect != null));
 				Assert.True(perfect);
@@ -208,33 +200,9 @@ namespace CryingSuns.Tests.Fight
 		}
 
 		[Fact]
-		public void AFightWonAfterAnAmbushDrawsItsRewardForTheRun()
-		{
-			FightScene fight = StartAmbushFight(false, out _);
-			try
-			{
-				PlayerState player = GameState.PlayerState;
-				OutcomeResult reward = player.CurrentFightDescriptor.GetFightOutcomeResult();
-				bool won = false;
-				Battlefield.Instance.OnPlayerVictory += _perfect => won = true;
-				DestroyEnemy(fight);
-				Assert.True(RunUntil(() => won));
-
-				int scrap = player.Scrap;
-				GameState.CurrentRunState.ApplyOutcome(reward);
-				Assert.Equal(OutcomeContext.FightVictory, reward.OutcomeResultContext);
-				Assert.InRange(player.Scrap - scrap, 20, 30);
-			}
-			finally
-			{
-				Scenes.Leave();
-			}
-		}
-
-		[Fact]
 		public void AFightRunByItsControllerFromItsSetupIsWonRewardedRecordedAndGoesBackToExploration()
 		{
-			FightScene fight = StartAmbushFight(true, out PlayMakerFSM root);
+			FightScene fight = StartAmbushFight(out PlayMakerFSM root);
 			try
 			{
 				int savedWins = GameState.CurrentSaveState.fightWonCount;
