@@ -299,7 +299,7 @@ namespace CryingSuns.Tests.Fight
 		// A ship's state panel (BattleshipStateUI), which steps its ship's state each frame: its bars and places, its recovery
 		// counters, its weapons' and squadrons' dock groups (their docks from the game's dock prefab), its three rooms (their
 		// headers and heat gauges, their critical effects' and support docks' holders), its hull's life bar (from the game's
-		// prefab) and its candidate panels.
+		// prefab), its candidate panels and its tutorial button.
 		private static BattleshipStateUI StateUI(GameObject _parent, string _name, BattleshipState _state)
 		{
 			GameObject go = new GameObject(_name);
@@ -347,6 +347,7 @@ namespace CryingSuns.Tests.Fight
 			Engine.SetSerialized(ui, "squadronsRoom", Room(go.transform, BattleshipRoom.Squadrons));
 			Engine.SetSerialized(ui, "weaponsRoom", Room(go.transform, BattleshipRoom.Weapons));
 			Engine.SetSerialized(ui, "lifePrefab", Resources.Load<BattleshipLifeUI>("Prefabs/BattleshipLifeUI"));
+			Scenes.Ui<TutorialShowButton>("TutorialButton", go.transform);
 			go.SetActive(true);
 			return ui;
 		}
