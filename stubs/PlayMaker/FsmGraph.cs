@@ -77,7 +77,7 @@ namespace HutongGames.PlayMaker
 			foreach (JObject actionJson in _json)
 			{
 				string typeName = (string)actionJson["type"];
-				Type type = FindType(typeName);
+				Type type = Resources.FindType(typeName);
 				if (type == null || !typeof(FsmStateAction).IsAssignableFrom(type))
 				{
 					Debug.LogError("FSM graph: unknown action type '" + typeName + "'");
@@ -130,20 +130,6 @@ namespace HutongGames.PlayMaker
 			}
 
 			return _token.ToObject(_type);
-		}
-
-		private static Type FindType(string _name)
-		{
-			if (string.IsNullOrEmpty(_name))
-				return null;
-
-			foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
-			{
-				Type type = assembly.GetType(_name);
-				if (type != null)
-					return type;
-			}
-			return null;
 		}
 	}
 }

@@ -121,7 +121,8 @@ namespace UnityEngine
 			return null;
 		}
 
-		private static Object CreateFrom(Type _type, JsonElement _json)
+		// An asset of the type, its serialized fields filled by name from the JSON (Animator's state behaviours are made so too).
+		internal static Object CreateFrom(Type _type, JsonElement _json)
 		{
 			Object target;
 			if (typeof(ScriptableObject).IsAssignableFrom(_type))
@@ -235,7 +236,8 @@ namespace UnityEngine
 			return _type == typeof(GameObject) ? found.gameObject : (object)found.GetComponent(_type);
 		}
 
-		private static Type FindType(string _name)
+		// By full name, else by class name (PlayMaker's graphs and Animator's controllers name their classes so too).
+		internal static Type FindType(string _name)
 		{
 			if (string.IsNullOrEmpty(_name))
 			{
