@@ -5,6 +5,7 @@ using CryingSuns.Fight.AI;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Rendering;
 using CryingSuns.Tests.Content;
+using CryingSuns.Tests.Internationalization;
 using CryingSuns.Tools;
 using CryingSuns.Tutorial;
 using CryingSuns.Tests.NewGame;
@@ -406,7 +407,7 @@ namespace CryingSuns.Tests.Fight
 			overlay.SetActive(false);
 			Engine.SetSerialized(scene.Controller, "blockingOverlay", overlay);
 			// the tutorial panel, with its window and texts; it holds no item for the fight's tutorials, which are then passed
-			BuildTutorial(root);
+			TutorialTests.BuildTutorialPanel(root);
 			CinemaMode cinema = Scenes.Ui<CinemaMode>("CinemaMode", root);
 			cinema.enabled = false;
 			Engine.SetSerialized(scene.Controller, "cinemaModeController", cinema);
@@ -416,24 +417,6 @@ namespace CryingSuns.Tests.Fight
 		}
 
 		// The tutorial panel (TutorialController) over its dialog window and texts.
-		private static void BuildTutorial(Transform _parent)
-		{
-			RectTransform panel = Scenes.Ui<RectTransform>("Tutorial", _parent);
-			panel.gameObject.SetActive(false);
-			panel.gameObject.AddComponent<Image>();
-			panel.gameObject.AddComponent<UIGroupManager>();
-			TutorialController tutorial = panel.gameObject.AddComponent<TutorialController>();
-			Engine.SetSerialized(tutorial, "dialogWindow", Group("DialogWindow", panel));
-			Engine.SetSerialized(tutorial, "tutorialText", Scenes.Ui<TextMeshProUGUI>("Text", panel));
-			Engine.SetSerialized(tutorial, "stepsText", Scenes.Ui<TextMeshProUGUI>("Steps", panel));
-			Engine.SetSerialized(tutorial, "clickIndicator", Scenes.Ui<RectTransform>("ClickIndicator", panel).gameObject);
-			Image image = Scenes.Ui<Image>("Image", panel);
-			Engine.SetSerialized(tutorial, "tutorialImageContainer", image.gameObject);
-			Engine.SetSerialized(tutorial, "tutorialImage", image);
-			Engine.SetSerialized(tutorial, "tutorialItems", new List<TutorialItem>());
-			panel.gameObject.SetActive(true);
-		}
-
 		// FightBuilder.BuildBattleShipVisual: the cosmetic's ship prefab under the side's anchor.
 		private static BattleshipTopViz Visual(Transform _anchor, BattleshipCosmeticsDefinition _cosmetic, BattleshipStateForFight _ship)
 		{

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using CryingSuns.Host;
+using CryingSuns.Tests.NewGame;
 using CryingSuns.Tools.Internationalization;
 using CryingSuns.Tutorial;
 using CryingSuns.UITools;
@@ -14,34 +15,26 @@ namespace CryingSuns.Tests.Internationalization
 	[Collection("Engine")]
 	public class TutorialTests
 	{
-		private static T NewUI<T>(string _name, Transform _parent) where T : Component
-		{
-			RectTransform rect = new GameObject(_name).AddComponent<RectTransform>();
-			rect.SetParent(_parent, false);
-			rect.sizeDelta = new Vector2(100f, 100f);
-			return typeof(T) == typeof(RectTransform) ? rect as T : rect.gameObject.AddComponent<T>();
-		}
-
 		// The tutorial panel as the game's scenes hold it: a clickable group over a dialog window, its texts, and one
 		// item (a mask and an anchor) for each tutorial it shows.
-		private static TutorialController BuildTutorialPanel(Transform _canvas, params TutorialKey[] _keys)
+		internal static TutorialController BuildTutorialPanel(Transform _canvas, params TutorialKey[] _keys)
 		{
-			RectTransform panel = NewUI<RectTransform>("Tutorial", _canvas);
+			RectTransform panel = Scenes.Ui<RectTransform>("Tutorial", _canvas);
 			panel.gameObject.SetActive(false);
 			panel.gameObject.AddComponent<Image>();
 			panel.gameObject.AddComponent<UIGroupManager>();
 			TutorialController tutorial = panel.gameObject.AddComponent<TutorialController>();
-			Engine.SetSerialized(tutorial, "dialogWindow", NewUI<UIGroupManager>("DialogWindow", panel));
-			Engine.SetSerialized(tutorial, "tutorialText", NewUI<TextMeshProUGUI>("Text", panel));
-			Engine.SetSerialized(tutorial, "stepsText", NewUI<TextMeshProUGUI>("Steps", panel));
-			Engine.SetSerialized(tutorial, "clickIndicator", NewUI<RectTransform>("ClickIndicator", panel).gameObject);
-			Image image = NewUI<Image>("Image", panel);
+			Engine.SetSerialized(tutorial, "dialogWindow", Scenes.Ui<UIGroupManager>("DialogWindow", panel));
+			Engine.SetSerialized(tutorial, "tutorialText", Scenes.Ui<TextMeshProUGUI>("Text", panel));
+			Engine.SetSerialized(tutorial, "stepsText", Scenes.Ui<TextMeshProUGUI>("Steps", panel));
+			Engine.SetSerialized(tutorial, "clickIndicator", Scenes.Ui<RectTransform>("ClickIndicator", panel).gameObject);
+			Image image = Scenes.Ui<Image>("Image", panel);
 			Engine.SetSerialized(tutorial, "tutorialImageContainer", image.gameObject);
 			Engine.SetSerialized(tutorial, "tutorialImage", image);
 			List<TutorialItem> items = new List<TutorialItem>();
 			foreach (TutorialKey key in _keys)
 			{
-				items.Add(new TutorialItem { tutorialKey = key, mask = NewUI<UIGroupManager>("Mask-" + key, _canvas), anchor = NewUI<RectTransform>("Anchor-" + key, _canvas), images = new Sprite[0] });
+				items.Add(new TutorialItem { tutorialKey = key, mask = Scenes.Ui<UIGroupManager>("Mask-" + key, _canvas), anchor = Scenes.Ui<RectTransform>("Anchor-" + key, _canvas), images = new Sprite[0] });
 			}
 			Engine.SetSerialized(tutorial, "tutorialItems", items);
 			panel.gameObject.SetActive(true);
@@ -58,7 +51,7 @@ namespace CryingSuns.Tests.Internationalization
 			Engine.SetSerialized(GameConfig.Configuration, "normalStoryConfiguration", ScriptableObject.CreateInstance<StoryConfiguration>());
 			GameState.NewSaveState();
 			EventSystem events = new GameObject("EventSystem").AddComponent<EventSystem>();
-			Transform canvas = NewUI<Canvas>("Canvas", null).transform;
+			Transform canvas = Scenes.Ui<Canvas>("Canvas", null).transform;
 			canvas.gameObject.AddComponent<GraphicRaycaster>();
 			TutorialController tutorial = BuildTutorialPanel(canvas, TutorialKey.navigation_all, TutorialKey.pause);
 			TMP_Text text = tutorial.transform.Find("Text").GetComponent<TMP_Text>();
