@@ -43,33 +43,33 @@ namespace CryingSuns.Tests.Content
 			Ui<EventSystem>("EventSystem", root.transform);
 
 			MouseFeedback mouse = Ui<MouseFeedback>("MouseFeedback", root.transform);
-			Set(mouse, "additionalText", Ui<TextMeshProUGUI>("Text", mouse.transform));
-			Set(mouse, "costContainer", Ui<RectTransform>("Cost", mouse.transform).gameObject);
+			Engine.SetSerialized(mouse, "additionalText", Ui<TextMeshProUGUI>("Text", mouse.transform));
+			Engine.SetSerialized(mouse, "costContainer", Ui<RectTransform>("Cost", mouse.transform).gameObject);
 
 			CommandCenterView view = Ui<CommandCenterView>("CommandCenterView", root.transform);
 			view.enabled = false;
 			scene.View = view;
-			Set(view, "resourcesUI", BuildResources(root.transform));
+			Engine.SetSerialized(view, "resourcesUI", BuildResources(root.transform));
 			// The glass between the command center and space, tinted under the outcome screen; its lights and its officers
 			// (the 3D part, asleep here: no officer is shown).
-			Set(view, "glassImage", Ui<RawImage>("Glass", root.transform));
-			Set(view, "reflexionImage", Ui<RawImage>("Reflexion", root.transform));
+			Engine.SetSerialized(view, "glassImage", Ui<RawImage>("Glass", root.transform));
+			Engine.SetSerialized(view, "reflexionImage", Ui<RawImage>("Reflexion", root.transform));
 			GameObject space = new GameObject("CommandCenter3D");
 			space.SetActive(false);
 			space.transform.SetParent(root.transform);
-			Set(view, "lightsController", space.AddComponent<CommandCenterLightsController>());
+			Engine.SetSerialized(view, "lightsController", space.AddComponent<CommandCenterLightsController>());
 			AllCharactersController officers = space.AddComponent<AllCharactersController>();
 			CommandCenterController controller = Ui<CommandCenterController>("CommandCenterController", root.transform);
 			controller.enabled = false;
 			scene.Controller = controller;
-			Set(controller, "commandCenterView", view);
-			Set(controller, "allCharacterController", officers);
+			Engine.SetSerialized(controller, "commandCenterView", view);
+			Engine.SetSerialized(controller, "allCharacterController", officers);
 			scene.Outcome = BuildOutcome(root.transform, out scene.OutcomeContinue);
-			Set(controller, "outcomeResultUI", scene.Outcome);
+			Engine.SetSerialized(controller, "outcomeResultUI", scene.Outcome);
 			scene.Shop = BuildShop(root.transform, out scene.ShopPreview);
 			scene.Dialog = scene.BuildDialog(root.transform);
-			Set(view, "dialogController", scene.Dialog);
-			Set(controller, "dialogController", scene.Dialog);
+			Engine.SetSerialized(view, "dialogController", scene.Dialog);
+			Engine.SetSerialized(controller, "dialogController", scene.Dialog);
 
 			root.SetActive(true);
 			return scene;
@@ -89,14 +89,14 @@ namespace CryingSuns.Tests.Content
 		{
 			RectTransform holder = Ui<RectTransform>("Dialogs", _parent);
 			DialogView narrator = Ui<DialogView>("Narrator", holder);
-			Set(narrator, "key", DialogController.DEFAULT_SPEAKER_KEY);
+			Engine.SetSerialized(narrator, "key", DialogController.DEFAULT_SPEAKER_KEY);
 			DialogText = Ui<TextMeshProUGUI>("Text", narrator.transform);
 			Choices = Ui<RectTransform>("Choices", holder);
 			Choices.gameObject.AddComponent<VerticalLayoutGroup>();
 			DialogChoiceController dialog = holder.gameObject.AddComponent<DialogChoiceController>();
-			Set(dialog, "views", new List<DialogView>());
-			Set(dialog, "defaultView", narrator);
-			Set(dialog, "choiceViewsContainer", Choices);
+			Engine.SetSerialized(dialog, "views", new List<DialogView>());
+			Engine.SetSerialized(dialog, "defaultView", narrator);
+			Engine.SetSerialized(dialog, "choiceViewsContainer", Choices);
 			return dialog;
 		}
 
@@ -124,12 +124,12 @@ namespace CryingSuns.Tests.Content
 			foreach (string resource in new[] { "fuelUI", "scrapUI", "commandosUI" })
 			{
 				ResourceElementUI element = Ui<ResourceElementUI>(resource, group.transform);
-				Set(element, "countText", Ui<TextMeshProUGUI>("Count", element.transform));
-				Set(element, "background", Ui<Image>("Background", element.transform));
-				Set(element, "icon", Ui<Image>("Icon", element.transform));
-				Set(resources, resource, element);
+				Engine.SetSerialized(element, "countText", Ui<TextMeshProUGUI>("Count", element.transform));
+				Engine.SetSerialized(element, "background", Ui<Image>("Background", element.transform));
+				Engine.SetSerialized(element, "icon", Ui<Image>("Icon", element.transform));
+				Engine.SetSerialized(resources, resource, element);
 			}
-			Set(resources, "temporaryUIElementsHolder", Ui<RectTransform>("Feedbacks", group.transform));
+			Engine.SetSerialized(resources, "temporaryUIElementsHolder", Ui<RectTransform>("Feedbacks", group.transform));
 			return group;
 		}
 
@@ -138,30 +138,30 @@ namespace CryingSuns.Tests.Content
 		{
 			OutcomeResultUI outcome = Ui<OutcomeResultUI>("OutcomeResultUI", _parent);
 			// What the screen turns off when hidden is its backdrop: its panel is only faded, so that it is filled while hidden.
-			Set(outcome, "optionalContentHolder", Ui<Image>("Backdrop", outcome.transform).gameObject);
+			Engine.SetSerialized(outcome, "optionalContentHolder", Ui<Image>("Backdrop", outcome.transform).gameObject);
 			RectTransform panel = Ui<RectTransform>("Panel", outcome.transform);
 			foreach (string text in new[] { "outcomePanelTitle", "outcomeHeaderTitle", "outcomeHeaderContentText" })
 			{
-				Set(outcome, text, Ui<TextMeshProUGUI>(text, panel));
+				Engine.SetSerialized(outcome, text, Ui<TextMeshProUGUI>(text, panel));
 			}
-			Set(outcome, "panelBackgroundImage", Ui<Image>("Background", panel));
+			Engine.SetSerialized(outcome, "panelBackgroundImage", Ui<Image>("Background", panel));
 			RectTransform summary = Ui<RectTransform>("Summary", panel);
-			Set(outcome, "outcomeSummaryPanel", summary);
-			Set(outcome, "outcomeSummaryPanelBackground", Ui<Image>("SummaryBackground", panel).gameObject);
+			Engine.SetSerialized(outcome, "outcomeSummaryPanel", summary);
+			Engine.SetSerialized(outcome, "outcomeSummaryPanelBackground", Ui<Image>("SummaryBackground", panel).gameObject);
 			OutcomeItemUI resourcePrefab = Resources.Load<OutcomeItemUI>("Prefabs/OutcomeResourceItem");
 			OutcomeItemUI objectPrefab = Resources.Load<OutcomeItemUI>("Prefabs/OutcomeObjectItem");
 			foreach (string kind in new[] { "positive", "warning", "negative" })
 			{
 				RectTransform holder = Ui<RectTransform>(kind + "OutcomesHolder", summary);
-				Set(outcome, kind + "OutcomesHolder", holder);
+				Engine.SetSerialized(outcome, kind + "OutcomesHolder", holder);
 				OutcomeSummaryPanelUI summaryPanel = Ui<OutcomeSummaryPanelUI>("Panel", holder);
-				Set(summaryPanel, "resourcesItemsHolder", Ui<RectTransform>("Resources", summaryPanel.transform));
-				Set(summaryPanel, "objectsItemsHolder", Ui<RectTransform>("Objects", summaryPanel.transform));
-				Set(summaryPanel, "resourceItemPrefab", resourcePrefab);
-				Set(summaryPanel, "objectItemPrefab", objectPrefab);
-				Set(outcome, kind + "OutcomePanel", summaryPanel);
+				Engine.SetSerialized(summaryPanel, "resourcesItemsHolder", Ui<RectTransform>("Resources", summaryPanel.transform));
+				Engine.SetSerialized(summaryPanel, "objectsItemsHolder", Ui<RectTransform>("Objects", summaryPanel.transform));
+				Engine.SetSerialized(summaryPanel, "resourceItemPrefab", resourcePrefab);
+				Engine.SetSerialized(summaryPanel, "objectItemPrefab", objectPrefab);
+				Engine.SetSerialized(outcome, kind + "OutcomePanel", summaryPanel);
 			}
-			Set(outcome, "fightModifierListUI", Ui<FightModifierListUI>("FightModifiers", panel));
+			Engine.SetSerialized(outcome, "fightModifierListUI", Ui<FightModifierListUI>("FightModifiers", panel));
 			_continue = Ui<GenericButton>("ContinueButton", panel);
 			_continue.gameObject.AddComponent<Image>();
 			_continue.onClick.AddListener(outcome.OnContinueButtonClickedCb);
@@ -174,74 +174,74 @@ namespace CryingSuns.Tests.Content
 		{
 			ShopUI shop = Ui<ShopUI>("ShopUI", _parent);
 			shop.gameObject.AddComponent<UIGroupManager>();
-			Set(shop, "shopItemPrefab", Resources.Load<ShopItemUI>("Prefabs/ShopItem"));
-			Set(shop, "repairHealShopItemPrefab", Resources.Load<ShopItemUI>("Prefabs/ShopItem"));
-			Set(shop, "sellShopItemPrefab", Resources.Load<ShopItemUI>("Prefabs/ShopItem"));
+			Engine.SetSerialized(shop, "shopItemPrefab", Resources.Load<ShopItemUI>("Prefabs/ShopItem"));
+			Engine.SetSerialized(shop, "repairHealShopItemPrefab", Resources.Load<ShopItemUI>("Prefabs/ShopItem"));
+			Engine.SetSerialized(shop, "sellShopItemPrefab", Resources.Load<ShopItemUI>("Prefabs/ShopItem"));
 			RectTransform container = Ui<RectTransform>("ShopContainer", shop.transform);
-			Set(shop, "shopContainer", container);
+			Engine.SetSerialized(shop, "shopContainer", container);
 
 			_preview = Ui<ShopPreviewUI>("Preview", container);
-			Set(_preview, "shopTitle", Ui<TextMeshProUGUI>("Title", _preview.transform));
-			Set(_preview, "shopDescription", Ui<TextMeshProUGUI>("Description", _preview.transform));
+			Engine.SetSerialized(_preview, "shopTitle", Ui<TextMeshProUGUI>("Title", _preview.transform));
+			Engine.SetSerialized(_preview, "shopDescription", Ui<TextMeshProUGUI>("Description", _preview.transform));
 			foreach (string icon in new[] { "shopArmyIcon", "shopMercenaryIcon", "shopShipyardIcon", "suspiciousWarning" })
 			{
-				Set(_preview, icon, Ui<Image>(icon, _preview.transform).gameObject);
-				Set(shop, icon, Ui<Image>(icon, container).gameObject);
+				Engine.SetSerialized(_preview, icon, Ui<Image>(icon, _preview.transform).gameObject);
+				Engine.SetSerialized(shop, icon, Ui<Image>(icon, container).gameObject);
 			}
-			Set(shop, "shopPreview", _preview);
+			Engine.SetSerialized(shop, "shopPreview", _preview);
 
 			CanvasGroup buy = Ui<CanvasGroup>("BuyPanel", container);
-			Set(shop, "buyElements", new[] { buy });
+			Engine.SetSerialized(shop, "buyElements", new[] { buy });
 			CanvasGroup sell = Ui<CanvasGroup>("SellPanel", container);
-			Set(shop, "sellElements", new[] { sell });
+			Engine.SetSerialized(shop, "sellElements", new[] { sell });
 			Transform buyable = Ui<RectTransform>("Buyable", buy.transform);
-			Set(shop, "buyableHolder", buyable);
+			Engine.SetSerialized(shop, "buyableHolder", buyable);
 			foreach (string holder in new[] { "ressourcesItemHolder", "squadronItemHolder", "weaponsItemHolder", "officerItemHolder",
 				"healItemHolder", "auxSystemsItemHolder", "hullItemHolder" })
 			{
-				Set(shop, holder, Ui<RectTransform>(holder, buyable));
+				Engine.SetSerialized(shop, holder, Ui<RectTransform>(holder, buyable));
 			}
 			RectTransform repair = Ui<RectTransform>("repairItemHolder", buyable);
-			Set(shop, "repairItemHolder", repair);
-			Set(shop, "repairItemHolderList", Ui<RectTransform>("List", repair));
-			Set(shop, "repairItemHolderEmpty", Ui<RectTransform>("Empty", repair).gameObject);
-			Set(shop, "healItemHolderEmpty", Ui<RectTransform>("HealEmpty", buyable).gameObject);
-			Set(shop, "repairCount", Ui<TextMeshProUGUI>("RepairCount", repair));
-			Set(shop, "healCount", Ui<TextMeshProUGUI>("HealCount", buyable));
+			Engine.SetSerialized(shop, "repairItemHolder", repair);
+			Engine.SetSerialized(shop, "repairItemHolderList", Ui<RectTransform>("List", repair));
+			Engine.SetSerialized(shop, "repairItemHolderEmpty", Ui<RectTransform>("Empty", repair).gameObject);
+			Engine.SetSerialized(shop, "healItemHolderEmpty", Ui<RectTransform>("HealEmpty", buyable).gameObject);
+			Engine.SetSerialized(shop, "repairCount", Ui<TextMeshProUGUI>("RepairCount", repair));
+			Engine.SetSerialized(shop, "healCount", Ui<TextMeshProUGUI>("HealCount", buyable));
 			foreach (string holder in new[] { "squadronSellItemHolder", "weaponsSellItemHolder", "officerSellItemHolder", "auxSystemsSellItemHolder" })
 			{
 				RectTransform sellHolder = Ui<RectTransform>(holder, sell.transform);
-				Set(shop, holder, sellHolder);
+				Engine.SetSerialized(shop, holder, sellHolder);
 				// Each sell list's title, with its overflow warning.
 				Image title = Ui<Image>("Title", sellHolder);
 				Ui<RectTransform>("Warning", title.transform);
-				Set(shop, holder == "auxSystemsSellItemHolder" ? "auxSystemsSellItemHolderBackground" : holder + "TitleBackground", title);
+				Engine.SetSerialized(shop, holder == "auxSystemsSellItemHolder" ? "auxSystemsSellItemHolderBackground" : holder + "TitleBackground", title);
 			}
 
 			Toggle buyToggle = Ui<Toggle>("BuyToggle", container);
 			buyToggle.onValueChanged.AddListener(shop.OpenBuyingPanel);
-			Set(shop, "buyButton", buyToggle);
+			Engine.SetSerialized(shop, "buyButton", buyToggle);
 			Toggle sellToggle = Ui<Toggle>("SellToggle", container);
 			sellToggle.onValueChanged.AddListener(shop.OpenSellingPanel);
-			Set(shop, "sellButton", sellToggle);
+			Engine.SetSerialized(shop, "sellButton", sellToggle);
 			CanvasGroup warning = Ui<CanvasGroup>("WarningMessage", container);
-			Set(shop, "warningMessage", warning);
-			Set(shop, "warningMessageText", Ui<TextMeshProUGUI>("Text", warning.transform));
-			Set(shop, "closeShopButton", Ui<GenericButton>("CloseButton", container));
+			Engine.SetSerialized(shop, "warningMessage", warning);
+			Engine.SetSerialized(shop, "warningMessageText", Ui<TextMeshProUGUI>("Text", warning.transform));
+			Engine.SetSerialized(shop, "closeShopButton", Ui<GenericButton>("CloseButton", container));
 			// The panel describing the hovered item: the units' info panels (hidden) and the resources' plain one.
 			UIGroupManager info = Ui<UIGroupManager>("ItemInfo", shop.transform);
-			Set(shop, "itemInfo", info);
-			Set(shop, "officerInfoUI", Hidden<OfficerInfoUI>("OfficerInfo", info.transform));
-			Set(shop, "squadronInfoUI", Hidden<SquadronInfoUI>("SquadronInfo", info.transform));
-			Set(shop, "weaponInfoUI", Hidden<WeaponInfoUI>("WeaponInfo", info.transform));
-			Set(shop, "auxiliarySystemInfoUI", Hidden<AuxiliarySystemInfoUI>("AuxiliarySystemInfo", info.transform));
+			Engine.SetSerialized(shop, "itemInfo", info);
+			Engine.SetSerialized(shop, "officerInfoUI", Hidden<OfficerInfoUI>("OfficerInfo", info.transform));
+			Engine.SetSerialized(shop, "squadronInfoUI", Hidden<SquadronInfoUI>("SquadronInfo", info.transform));
+			Engine.SetSerialized(shop, "weaponInfoUI", Hidden<WeaponInfoUI>("WeaponInfo", info.transform));
+			Engine.SetSerialized(shop, "auxiliarySystemInfoUI", Hidden<AuxiliarySystemInfoUI>("AuxiliarySystemInfo", info.transform));
 			RectTransform defaultInfo = Ui<RectTransform>("DefaultInfo", info.transform);
-			Set(shop, "defaultInfoUI", defaultInfo.gameObject);
-			Set(shop, "defaultInfoUITitle", Ui<TextMeshProUGUI>("Title", defaultInfo));
-			Set(shop, "defaultInfoUIDescription", Ui<TextMeshProUGUI>("Description", defaultInfo));
+			Engine.SetSerialized(shop, "defaultInfoUI", defaultInfo.gameObject);
+			Engine.SetSerialized(shop, "defaultInfoUITitle", Ui<TextMeshProUGUI>("Title", defaultInfo));
+			Engine.SetSerialized(shop, "defaultInfoUIDescription", Ui<TextMeshProUGUI>("Description", defaultInfo));
 			RectTransform forceSell = Ui<RectTransform>("ForceSellPanel", container);
-			Set(shop, "forceSellPanel", forceSell.gameObject);
-			Set(shop, "forceSellPanelText", Ui<TextMeshProUGUI>("Text", forceSell));
+			Engine.SetSerialized(shop, "forceSellPanel", forceSell.gameObject);
+			Engine.SetSerialized(shop, "forceSellPanelText", Ui<TextMeshProUGUI>("Text", forceSell));
 			return shop;
 		}
 	}

@@ -151,30 +151,30 @@ namespace CryingSuns.Tests.NewGame
 			menu.AddComponent<PlayMakerFSM>();
 			MainMenuControllerBehaviour controller = menu.AddComponent<MainMenuControllerBehaviour>();
 
-			Set(controller, "blackScreen", Ui<UIGroupManager>("BlackScreen", menu.transform));
+			Engine.SetSerialized(controller, "blackScreen", Ui<UIGroupManager>("BlackScreen", menu.transform));
 			UIGroupManager uiControl = Ui<UIGroupManager>("UIControl", menu.transform);
-			Set(controller, "uIControl", uiControl);
+			Engine.SetSerialized(controller, "uIControl", uiControl);
 			Button("NewGameButton", uiControl.transform).onClick.AddListener(controller.StartGameButtonClick);
 			GenericButton continueButton = Button("ContinueButton", uiControl.transform);
 			continueButton.onClick.AddListener(controller.ContinueGameButtonClick);
-			Set(controller, "continueGameButton", continueButton);
-			Set(controller, "continueText", Ui<TextMeshProUGUI>("Label", continueButton.transform));
+			Engine.SetSerialized(controller, "continueGameButton", continueButton);
+			Engine.SetSerialized(controller, "continueText", Ui<TextMeshProUGUI>("Label", continueButton.transform));
 			GenericButton chapterButton = Button("ChapterButton", uiControl.transform);
 			chapterButton.onClick.AddListener(controller.OnChapterButtonClicked);
 			Ui<Tooltip>("Tooltip", chapterButton.transform);
-			Set(controller, "chapterButton", chapterButton);
+			Engine.SetSerialized(controller, "chapterButton", chapterButton);
 			GenericButton introButton = Button("IntroButton", uiControl.transform);
 			introButton.onClick.AddListener(controller.CinematicButtonClick);
-			Set(controller, "introButton", introButton);
-			Set(controller, "versionID", Ui<TextMeshProUGUI>("Version", uiControl.transform));
-			Set(controller, "title", Ui<RectTransform>("Title", menu.transform).gameObject);
-			Set(controller, "clickBlocker", Ui<Image>("ClickBlocker", menu.transform));
-			Set(controller, "achievementAllEasyNormal", Ui<RectTransform>("AchievementAllEasyNormal", menu.transform).gameObject);
-			Set(controller, "achievementAllHard", Ui<RectTransform>("AchievementAllHard", menu.transform).gameObject);
-			Set(controller, "musicEvent", Ui<WwiseEventBehaviour>("MenuMusic", menu.transform));
-			Set(controller, "menuRunStateUI", BuildRunStateUI(uiControl.transform));
-			Set(controller, "ChapterTimeline", BuildChapterTimeline(uiControl.transform));
-			Set(controller, "chapterPanel", BuildChapterPanel(menu.transform));
+			Engine.SetSerialized(controller, "introButton", introButton);
+			Engine.SetSerialized(controller, "versionID", Ui<TextMeshProUGUI>("Version", uiControl.transform));
+			Engine.SetSerialized(controller, "title", Ui<RectTransform>("Title", menu.transform).gameObject);
+			Engine.SetSerialized(controller, "clickBlocker", Ui<Image>("ClickBlocker", menu.transform));
+			Engine.SetSerialized(controller, "achievementAllEasyNormal", Ui<RectTransform>("AchievementAllEasyNormal", menu.transform).gameObject);
+			Engine.SetSerialized(controller, "achievementAllHard", Ui<RectTransform>("AchievementAllHard", menu.transform).gameObject);
+			Engine.SetSerialized(controller, "musicEvent", Ui<WwiseEventBehaviour>("MenuMusic", menu.transform));
+			Engine.SetSerialized(controller, "menuRunStateUI", BuildRunStateUI(uiControl.transform));
+			Engine.SetSerialized(controller, "ChapterTimeline", BuildChapterTimeline(uiControl.transform));
+			Engine.SetSerialized(controller, "chapterPanel", BuildChapterPanel(menu.transform));
 			BuildUnlockablePopup(menu.transform);
 
 			menu.SetActive(true);
@@ -183,10 +183,10 @@ namespace CryingSuns.Tests.NewGame
 		private static MenuRunStateUI BuildRunStateUI(Transform _parent)
 		{
 			MenuRunStateUI runState = Ui<MenuRunStateUI>("RunState", _parent);
-			Set(runState, "runStateUIContainer", Ui<CanvasGroup>("Container", runState.transform));
+			Engine.SetSerialized(runState, "runStateUIContainer", Ui<CanvasGroup>("Container", runState.transform));
 			foreach (string text in new[] { "chapterText", "factionText", "sectorText", "systemNameText", "difficultyText" })
 			{
-				Set(runState, text, Ui<TextMeshProUGUI>(text, runState.transform));
+				Engine.SetSerialized(runState, text, Ui<TextMeshProUGUI>(text, runState.transform));
 			}
 			return runState;
 		}
@@ -194,10 +194,10 @@ namespace CryingSuns.Tests.NewGame
 		private static ChapterTimeline BuildChapterTimeline(Transform _parent)
 		{
 			ChapterTimeline timeline = Ui<ChapterTimeline>("ChapterTimeline", _parent);
-			Set(timeline, "chapterTimelineContainer", Ui<CanvasGroup>("Container", timeline.transform));
-			Set(timeline, "chapterUIs", new ChapterUI[0]);
-			Set(timeline, "fillers", new[] { Ui<RectTransform>("FillerStart", timeline.transform).gameObject, Ui<RectTransform>("FillerEnd", timeline.transform).gameObject });
-			Set(timeline, "lines", new[] { Ui<RectTransform>("LineBefore", timeline.transform).gameObject, Ui<RectTransform>("LineAfter", timeline.transform).gameObject });
+			Engine.SetSerialized(timeline, "chapterTimelineContainer", Ui<CanvasGroup>("Container", timeline.transform));
+			Engine.SetSerialized(timeline, "chapterUIs", new ChapterUI[0]);
+			Engine.SetSerialized(timeline, "fillers", new[] { Ui<RectTransform>("FillerStart", timeline.transform).gameObject, Ui<RectTransform>("FillerEnd", timeline.transform).gameObject });
+			Engine.SetSerialized(timeline, "lines", new[] { Ui<RectTransform>("LineBefore", timeline.transform).gameObject, Ui<RectTransform>("LineAfter", timeline.transform).gameObject });
 			return timeline;
 		}
 
@@ -205,42 +205,42 @@ namespace CryingSuns.Tests.NewGame
 		{
 			ChapterSelectionUI panel = Ui<ChapterSelectionUI>("ChapterPanel", _parent);
 			CanvasGroup container = Ui<CanvasGroup>("Container", panel.transform);
-			Set(panel, "chapterUIContainer", container);
+			Engine.SetSerialized(panel, "chapterUIContainer", container);
 			DialogBackgroundBlurManager overlay = Ui<DialogBackgroundBlurManager>("Overlay", container.transform);
 			overlay.gameObject.AddComponent<Image>();
-			Set(panel, "overlay", overlay);
-			Set(panel, "battleshipBadgeUIPrefab", Resources.Load<BattleshipBadgeUI>("Prefabs/BattleshipBadge"));
-			Set(panel, "chapterVignetteUIPrefab", Resources.Load<ChapterVignetteUI>("Prefabs/ChapterVignette"));
-			Set(panel, "badgeContainer", Ui<RectTransform>("Badges", container.transform));
-			Set(panel, "vignetteContainer", Ui<RectTransform>("Vignettes", container.transform));
+			Engine.SetSerialized(panel, "overlay", overlay);
+			Engine.SetSerialized(panel, "battleshipBadgeUIPrefab", Resources.Load<BattleshipBadgeUI>("Prefabs/BattleshipBadge"));
+			Engine.SetSerialized(panel, "chapterVignetteUIPrefab", Resources.Load<ChapterVignetteUI>("Prefabs/ChapterVignette"));
+			Engine.SetSerialized(panel, "badgeContainer", Ui<RectTransform>("Badges", container.transform));
+			Engine.SetSerialized(panel, "vignetteContainer", Ui<RectTransform>("Vignettes", container.transform));
 			CanvasGroup status = Ui<CanvasGroup>("BadgeStatus", container.transform);
-			Set(panel, "badgeStatus", Ui<TextMeshProUGUI>("Text", status.transform));
+			Engine.SetSerialized(panel, "badgeStatus", Ui<TextMeshProUGUI>("Text", status.transform));
 			Button left = Ui<Button>("Left", container.transform);
 			left.onClick.AddListener(panel.SelectPreviousChapter);
-			Set(panel, "leftButton", left);
+			Engine.SetSerialized(panel, "leftButton", left);
 			Button right = Ui<Button>("Right", container.transform);
 			right.onClick.AddListener(panel.SelectNextChapter);
-			Set(panel, "rightButton", right);
+			Engine.SetSerialized(panel, "rightButton", right);
 			GenericButton reset = Button("Reset", container.transform);
 			reset.onClick.AddListener(panel.OnResetChapterClickedCb);
-			Set(panel, "resetButton", reset);
+			Engine.SetSerialized(panel, "resetButton", reset);
 			RectTransform positions = Ui<RectTransform>("Positions", container.transform);
-			Set(panel, "positionContainer", positions);
-			Set(panel, "positionPrefab", Ui<Image>("Position", positions));
+			Engine.SetSerialized(panel, "positionContainer", positions);
+			Engine.SetSerialized(panel, "positionPrefab", Ui<Image>("Position", positions));
 			return panel;
 		}
 
 		private static void BuildUnlockablePopup(Transform _parent)
 		{
 			UnlockablePopup popup = Ui<UnlockablePopup>("UnlockablePopup", _parent);
-			Set(popup, "popupCanvas", Ui<CanvasGroup>("Popup", popup.transform));
-			Set(popup, "unlockWindow", Ui<RectTransform>("Window", popup.transform));
-			Set(popup, "unlockWindowText", Ui<TextMeshProUGUI>("WindowText", popup.transform));
-			Set(popup, "messageUnlockWindowText", Ui<TextMeshProUGUI>("MessageText", popup.transform));
-			Set(popup, "battleshipImageContainer", Ui<Image>("Battleship", popup.transform));
-			Set(popup, "officerImageContainer", Ui<RectTransform>("Officer", popup.transform));
-			Set(popup, "chapterImageContainer", Ui<RectTransform>("Chapter", popup.transform));
-			Set(popup, "skinImageContainer", Ui<Image>("Skin", popup.transform));
+			Engine.SetSerialized(popup, "popupCanvas", Ui<CanvasGroup>("Popup", popup.transform));
+			Engine.SetSerialized(popup, "unlockWindow", Ui<RectTransform>("Window", popup.transform));
+			Engine.SetSerialized(popup, "unlockWindowText", Ui<TextMeshProUGUI>("WindowText", popup.transform));
+			Engine.SetSerialized(popup, "messageUnlockWindowText", Ui<TextMeshProUGUI>("MessageText", popup.transform));
+			Engine.SetSerialized(popup, "battleshipImageContainer", Ui<Image>("Battleship", popup.transform));
+			Engine.SetSerialized(popup, "officerImageContainer", Ui<RectTransform>("Officer", popup.transform));
+			Engine.SetSerialized(popup, "chapterImageContainer", Ui<RectTransform>("Chapter", popup.transform));
+			Engine.SetSerialized(popup, "skinImageContainer", Ui<Image>("Skin", popup.transform));
 		}
 
 		public static RunCustomizationController Customization => UnityEngine.Object.FindObjectOfType<RunCustomizationController>();
@@ -254,22 +254,22 @@ namespace CryingSuns.Tests.NewGame
 			Canvas canvas = root.GetComponent<Canvas>();
 			root.AddComponent<PlayMakerFSM>();
 			RunCustomizationController controller = root.AddComponent<RunCustomizationController>();
-			Set(controller, "canvases", new[] { canvas });
-			Set(controller, "stellarAmbianceManager", Ui<StellarAmbianceManager>("Ambiance", root.transform));
-			Set(controller, "difficultyController", BuildDifficulty(root.transform));
+			Engine.SetSerialized(controller, "canvases", new[] { canvas });
+			Engine.SetSerialized(controller, "stellarAmbianceManager", Ui<StellarAmbianceManager>("Ambiance", root.transform));
+			Engine.SetSerialized(controller, "difficultyController", BuildDifficulty(root.transform));
 
 			UIGroupManager startPanel = Ui<UIGroupManager>("StartPanel", root.transform);
-			Set(controller, "startPanel", startPanel);
+			Engine.SetSerialized(controller, "startPanel", startPanel);
 			GenericButton start = Button("StartButton", startPanel.transform);
 			start.onClick.AddListener(controller.ButtonClickLaunchRun);
-			Set(controller, "startGameButton", start);
-			Set(controller, "globalWarningMessage", Translated("GlobalWarning", root.transform, "cs.ui.custo.officers.remaining"));
-			Set(controller, "neoNInfo", Ui<TextMeshProUGUI>("Fuel", startPanel.transform));
-			Set(controller, "commandoInfo", Ui<TextMeshProUGUI>("Commandos", startPanel.transform));
-			Set(controller, "scrapInfo", Ui<TextMeshProUGUI>("Scrap", startPanel.transform));
+			Engine.SetSerialized(controller, "startGameButton", start);
+			Engine.SetSerialized(controller, "globalWarningMessage", Translated("GlobalWarning", root.transform, "cs.ui.custo.officers.remaining"));
+			Engine.SetSerialized(controller, "neoNInfo", Ui<TextMeshProUGUI>("Fuel", startPanel.transform));
+			Engine.SetSerialized(controller, "commandoInfo", Ui<TextMeshProUGUI>("Commandos", startPanel.transform));
+			Engine.SetSerialized(controller, "scrapInfo", Ui<TextMeshProUGUI>("Scrap", startPanel.transform));
 
 			UnitInfoPopupUI popup = UnityEngine.Object.Instantiate(Resources.Load<UnitInfoPopupUI>("Prefabs/UnitInfoPopup"), root.transform);
-			Set(controller, "unitInfoPopupUI", popup);
+			Engine.SetSerialized(controller, "unitInfoPopupUI", popup);
 			BuildShipPage(controller, root.transform, popup);
 			BuildOfficersPage(controller, root.transform);
 
@@ -286,54 +286,54 @@ namespace CryingSuns.Tests.NewGame
 			normal.onValueChanged.AddListener(_on => difficulty.OnNormalToggleChanged());
 			Toggle hard = Toggle("Hard", difficulty.transform, group);
 			hard.onValueChanged.AddListener(_on => difficulty.OnHardToggleChanged());
-			Set(difficulty, "easyToggle", easy);
-			Set(difficulty, "normalToggle", normal);
-			Set(difficulty, "hardToggle", hard);
+			Engine.SetSerialized(difficulty, "easyToggle", easy);
+			Engine.SetSerialized(difficulty, "normalToggle", normal);
+			Engine.SetSerialized(difficulty, "hardToggle", hard);
 			return difficulty;
 		}
 
 		private static void BuildShipPage(RunCustomizationController _controller, Transform _parent, UnitInfoPopupUI _popup)
 		{
 			UIGroupManager window = Ui<UIGroupManager>("ShipWindow", _parent);
-			Set(_controller, "shipSelectionWindow", window);
+			Engine.SetSerialized(_controller, "shipSelectionWindow", window);
 			RectTransform title = Ui<RectTransform>("ShipTitle", _parent);
-			Set(_controller, "shipSelectionTitleContainer", title);
-			Set(_controller, "shipSelectionTitleText", Ui<TextMeshProUGUI>("Text", title));
+			Engine.SetSerialized(_controller, "shipSelectionTitleContainer", title);
+			Engine.SetSerialized(_controller, "shipSelectionTitleText", Ui<TextMeshProUGUI>("Text", title));
 
 			ScrollRect scroll = Ui<ScrollRect>("Battleships", window.transform);
-			Set(_controller, "battleshipSrollView", scroll);
+			Engine.SetSerialized(_controller, "battleshipSrollView", scroll);
 			List<BattleshipButtonUI> buttons = new List<BattleshipButtonUI>();
 			BattleshipButtonUI prefab = Resources.Load<BattleshipButtonUI>("Prefabs/BattleshipButton");
 			foreach (string id in GameConfig.Configuration.StartingBattleshipIds)
 			{
 				BattleshipButtonUI button = UnityEngine.Object.Instantiate(prefab, scroll.transform);
 				button.name = id;
-				Set(button, "startingBattleshipId", id);
+				Engine.SetSerialized(button, "startingBattleshipId", id);
 				buttons.Add(button);
 			}
-			Set(_controller, "battleshipsList", buttons);
+			Engine.SetSerialized(_controller, "battleshipsList", buttons);
 			RectTransform preview = Ui<RectTransform>("Preview", _parent);
 			preview.gameObject.AddComponent<CanvasGroup>();
-			Set(_controller, "battleshipPreview", preview);
-			Set(_controller, "battleshipPreviewHolder", Ui<RectTransform>("Holder", preview));
+			Engine.SetSerialized(_controller, "battleshipPreview", preview);
+			Engine.SetSerialized(_controller, "battleshipPreviewHolder", Ui<RectTransform>("Holder", preview));
 
-			Set(_controller, "squadronsCountText", Ui<TextMeshProUGUI>("SquadronsCount", window.transform));
-			Set(_controller, "weaponsCountText", Ui<TextMeshProUGUI>("WeaponsCount", window.transform));
-			Set(_controller, "officersCountText", Ui<TextMeshProUGUI>("OfficersCount", window.transform));
-			Set(_controller, "squadronsHolder", Ui<RectTransform>("Squadrons", window.transform));
-			Set(_controller, "weaponsHolder", Ui<RectTransform>("Weapons", window.transform));
-			Set(_controller, "officerHolder", Ui<RectTransform>("Officers", window.transform));
-			Set(_controller, "startingUnitLineSquadronPrefab", Resources.Load<StartingUnitLineSquadron>("Prefabs/StartingUnitLineSquadron"));
-			Set(_controller, "startingUnitLineWeaponPrefab", Resources.Load<StartingUnitLineWeapon>("Prefabs/StartingUnitLineWeapon"));
-			Set(_controller, "startingUnitLIneOfficerPrefab", Resources.Load<StartingUnitLineOfficer>("Prefabs/StartingUnitLineOfficer"));
-			Set(_controller, "unselectedMessage", Ui<RectTransform>("Unselected", window.transform).gameObject);
-			Set(_controller, "changeOfficerButton", Button("ChangeOfficers", window.transform).gameObject);
+			Engine.SetSerialized(_controller, "squadronsCountText", Ui<TextMeshProUGUI>("SquadronsCount", window.transform));
+			Engine.SetSerialized(_controller, "weaponsCountText", Ui<TextMeshProUGUI>("WeaponsCount", window.transform));
+			Engine.SetSerialized(_controller, "officersCountText", Ui<TextMeshProUGUI>("OfficersCount", window.transform));
+			Engine.SetSerialized(_controller, "squadronsHolder", Ui<RectTransform>("Squadrons", window.transform));
+			Engine.SetSerialized(_controller, "weaponsHolder", Ui<RectTransform>("Weapons", window.transform));
+			Engine.SetSerialized(_controller, "officerHolder", Ui<RectTransform>("Officers", window.transform));
+			Engine.SetSerialized(_controller, "startingUnitLineSquadronPrefab", Resources.Load<StartingUnitLineSquadron>("Prefabs/StartingUnitLineSquadron"));
+			Engine.SetSerialized(_controller, "startingUnitLineWeaponPrefab", Resources.Load<StartingUnitLineWeapon>("Prefabs/StartingUnitLineWeapon"));
+			Engine.SetSerialized(_controller, "startingUnitLIneOfficerPrefab", Resources.Load<StartingUnitLineOfficer>("Prefabs/StartingUnitLineOfficer"));
+			Engine.SetSerialized(_controller, "unselectedMessage", Ui<RectTransform>("Unselected", window.transform).gameObject);
+			Engine.SetSerialized(_controller, "changeOfficerButton", Button("ChangeOfficers", window.transform).gameObject);
 			_controller.transform.Find("ShipWindow/ChangeOfficers").GetComponent<GenericButton>().onClick.AddListener(_controller.ShowOfficerSelectionWindow);
 			RectTransform choose = Ui<RectTransform>("ChooseOfficers", window.transform);
-			Set(_controller, "chooseOfficerButtonContainer", choose.gameObject);
+			Engine.SetSerialized(_controller, "chooseOfficerButtonContainer", choose.gameObject);
 			GenericButton chooseButton = Button("Button", choose);
 			chooseButton.onClick.AddListener(_controller.ShowOfficerSelectionWindow);
-			Set(_controller, "chooseOfficerButton", chooseButton);
+			Engine.SetSerialized(_controller, "chooseOfficerButton", chooseButton);
 
 			AuxiliarySystemsListUI auxiliary = Ui<AuxiliarySystemsListUI>("AuxiliarySystems", window.transform);
 			AuxiliarySystemUI[] slots = new AuxiliarySystemUI[2];
@@ -341,33 +341,33 @@ namespace CryingSuns.Tests.NewGame
 			{
 				slots[i] = Ui<AuxiliarySystemUI>("Slot" + (i + 1), auxiliary.transform);
 				slots[i].gameObject.AddComponent<Image>();
-				Set(slots[i], "icon", Ui<Image>("Icon", slots[i].transform));
-				Set(slots[i], "number", Ui<RectTransform>("Number", slots[i].transform).gameObject);
+				Engine.SetSerialized(slots[i], "icon", Ui<Image>("Icon", slots[i].transform));
+				Engine.SetSerialized(slots[i], "number", Ui<RectTransform>("Number", slots[i].transform).gameObject);
 			}
-			Set(auxiliary, "auxiliarySystemsUI", slots);
-			Set(auxiliary, "popupUI", _popup);
-			Set(_controller, "auxiliarySystemsListUI", auxiliary);
+			Engine.SetSerialized(auxiliary, "auxiliarySystemsUI", slots);
+			Engine.SetSerialized(auxiliary, "popupUI", _popup);
+			Engine.SetSerialized(_controller, "auxiliarySystemsListUI", auxiliary);
 			UpgradeListUI upgrades = Ui<UpgradeListUI>("Upgrades", window.transform);
-			Set(upgrades, "upgradeItemPrefab", Resources.Load<InitialUpgradeItemUI>("Prefabs/InitialUpgradeItem"));
+			Engine.SetSerialized(upgrades, "upgradeItemPrefab", Resources.Load<InitialUpgradeItemUI>("Prefabs/InitialUpgradeItem"));
 			foreach (string holder in new[] { "upgradeSquadronsItemHolder", "upgradeWeaponsItemHolder", "upgradeHullItemHolder", "upgradeSubSystemsItemHolder" })
 			{
-				Set(upgrades, holder, Ui<RectTransform>(holder, upgrades.transform));
+				Engine.SetSerialized(upgrades, holder, Ui<RectTransform>(holder, upgrades.transform));
 			}
-			Set(upgrades, "upgradeDescriptionField", Ui<TextMeshProUGUI>("Description", upgrades.transform));
-			Set(upgrades, "upgradeDescriptionLevelField", Ui<TextMeshProUGUI>("DescriptionLevel", upgrades.transform));
-			Set(upgrades, "descriptionGroup", Ui<UIGroupManager>("DescriptionGroup", upgrades.transform));
-			Set(_controller, "upgradeListUI", upgrades);
+			Engine.SetSerialized(upgrades, "upgradeDescriptionField", Ui<TextMeshProUGUI>("Description", upgrades.transform));
+			Engine.SetSerialized(upgrades, "upgradeDescriptionLevelField", Ui<TextMeshProUGUI>("DescriptionLevel", upgrades.transform));
+			Engine.SetSerialized(upgrades, "descriptionGroup", Ui<UIGroupManager>("DescriptionGroup", upgrades.transform));
+			Engine.SetSerialized(_controller, "upgradeListUI", upgrades);
 		}
 
 		private static void BuildOfficersPage(RunCustomizationController _controller, Transform _parent)
 		{
 			UIGroupManager window = Ui<UIGroupManager>("OfficerWindow", _parent);
-			Set(_controller, "officerSelectionWindow", window);
+			Engine.SetSerialized(_controller, "officerSelectionWindow", window);
 			RectTransform title = Ui<RectTransform>("OfficerTitle", _parent);
-			Set(_controller, "officerSelectionTitleContainer", title);
-			Set(_controller, "officerSelectionTitleText", Ui<TextMeshProUGUI>("Text", title));
+			Engine.SetSerialized(_controller, "officerSelectionTitleContainer", title);
+			Engine.SetSerialized(_controller, "officerSelectionTitleText", Ui<TextMeshProUGUI>("Text", title));
 			OfficerSelectionButton prefab = Resources.Load<OfficerSelectionButton>("Prefabs/OfficerSelectionButton");
-			Set(_controller, "officerSelectedPrefab", prefab);
+			Engine.SetSerialized(_controller, "officerSelectedPrefab", prefab);
 			RectTransform roster = Ui<RectTransform>("Roster", window.transform);
 			for (int i = 0; i < GameConfig.Configuration.OfficerConfiguration.OfficerRosterCount; i++)
 			{
@@ -375,16 +375,16 @@ namespace CryingSuns.Tests.NewGame
 				button.name = "Officer" + (i + 1);
 				button.onClick.AddListener(button.OnClick);
 			}
-			Set(_controller, "officerButtonContainer", roster);
-			Set(_controller, "specialOfficerButtonContainer", Ui<RectTransform>("SpecialOfficer", window.transform));
-			Set(_controller, "warningOfficerSelection", Translated("Warning", window.transform, "cs.ui.custo.officers.remaining"));
-			Set(_controller, "unlockableOfficers", new List<OfficerLockableUI>());
-			Set(_controller, "unlockableOfficerPrefab", Resources.Load<OfficerLockableUI>("Prefabs/OfficerLockable"));
-			Set(_controller, "unlockableOfficersContainer", Ui<RectTransform>("Unlockables", window.transform));
-			Set(_controller, "unlockableOfficersMessage", Ui<TextMeshProUGUI>("UnlockablesMessage", window.transform));
+			Engine.SetSerialized(_controller, "officerButtonContainer", roster);
+			Engine.SetSerialized(_controller, "specialOfficerButtonContainer", Ui<RectTransform>("SpecialOfficer", window.transform));
+			Engine.SetSerialized(_controller, "warningOfficerSelection", Translated("Warning", window.transform, "cs.ui.custo.officers.remaining"));
+			Engine.SetSerialized(_controller, "unlockableOfficers", new List<OfficerLockableUI>());
+			Engine.SetSerialized(_controller, "unlockableOfficerPrefab", Resources.Load<OfficerLockableUI>("Prefabs/OfficerLockable"));
+			Engine.SetSerialized(_controller, "unlockableOfficersContainer", Ui<RectTransform>("Unlockables", window.transform));
+			Engine.SetSerialized(_controller, "unlockableOfficersMessage", Ui<TextMeshProUGUI>("UnlockablesMessage", window.transform));
 			foreach (string state in new[] { "specialOfficerClick", "specialOfficerNone", "specialOfficerNoneUnlock", "specialOfficerNoneUnlockMask" })
 			{
-				Set(_controller, state, Ui<RectTransform>(state, window.transform).gameObject);
+				Engine.SetSerialized(_controller, state, Ui<RectTransform>(state, window.transform).gameObject);
 			}
 			Button("BackToShip", window.transform).onClick.AddListener(_controller.ShowShipSelectionWindow);
 		}
@@ -397,16 +397,16 @@ namespace CryingSuns.Tests.NewGame
 			GameObject root = SceneRoot("Defeat");
 			DefeatController controller = root.AddComponent<DefeatController>();
 			UIGroupManager panel = Ui<UIGroupManager>("DefeatPanel", root.transform);
-			Set(controller, "defeatPanel", panel);
-			Set(controller, "defeatFeedbackText", Ui<TextMeshProUGUI>("Text", panel.transform));
+			Engine.SetSerialized(controller, "defeatPanel", panel);
+			Engine.SetSerialized(controller, "defeatFeedbackText", Ui<TextMeshProUGUI>("Text", panel.transform));
 			RectTransform buttons = Ui<RectTransform>("Buttons", panel.transform);
-			Set(controller, "buttonPanel", buttons);
+			Engine.SetSerialized(controller, "buttonPanel", buttons);
 			GenericButton restart = Button("RestartButton", buttons);
 			restart.onClick.AddListener(controller.RestartButtonClick);
-			Set(controller, "restartAfterDefeatButton", restart.gameObject);
+			Engine.SetSerialized(controller, "restartAfterDefeatButton", restart.gameObject);
 			Button("MainMenuButton", buttons).onClick.AddListener(controller.MainMenuClicked);
-			Set(controller, "demoSpecificContent", Ui<RectTransform>("Demo", panel.transform));
-			Set(controller, "betaSpecificContent", Ui<RectTransform>("Beta", panel.transform));
+			Engine.SetSerialized(controller, "demoSpecificContent", Ui<RectTransform>("Demo", panel.transform));
+			Engine.SetSerialized(controller, "betaSpecificContent", Ui<RectTransform>("Beta", panel.transform));
 			root.SetActive(true);
 		}
 
@@ -415,8 +415,8 @@ namespace CryingSuns.Tests.NewGame
 			UITranslate translate = Ui<UITranslate>(_name, _parent);
 			translate.gameObject.AddComponent<CanvasGroup>();
 			translate.gameObject.AddComponent<TextMeshProUGUI>();
-			Set(translate, "translationKey", _key);
-			Set(translate, "handlePlural", true);
+			Engine.SetSerialized(translate, "translationKey", _key);
+			Engine.SetSerialized(translate, "handlePlural", true);
 			return translate;
 		}
 
@@ -441,11 +441,6 @@ namespace CryingSuns.Tests.NewGame
 			child.AddComponent<RectTransform>();
 			child.transform.SetParent(_parent, false);
 			return child.GetComponent<T>() ?? child.AddComponent<T>();
-		}
-
-		internal static void Set(object _target, string _field, object _value)
-		{
-			Engine.SetSerialized(_target, _field, _value);
 		}
 	}
 }
