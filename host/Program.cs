@@ -1,6 +1,6 @@
 // The start: does Unity's part for the game. It builds the persistent root scene in code from the game's own classes
 // (RootScene with its FSM and music manager, ConfigurationHolder with the game's Configuration, LoadingController, the game
-// and options menus, the data disclaimer, the GOG Galaxy connector), runs the [RuntimeInitializeOnLoadMethod] hooks, then
+// and options menus, the data disclaimer, the GOG Galaxy connector, the confirm panel), runs the [RuntimeInitializeOnLoadMethod] hooks, then
 // steps frames until the game shows its first screen, the main menu, and quits.
 using System;
 using CryingSuns;
@@ -47,7 +47,7 @@ namespace CryingSuns.Host
 		}
 
 		// The root scene as its Unity scene holds it: the game's root with its FSM, configuration, loading screen, menus, data
-		// disclaimer and GOG Galaxy connector; the start disclaimer's scene is built when the root FSM loads it. The tests
+		// disclaimer and GOG Galaxy connector, and the confirm panel's canvas; the start disclaimer's scene is built when the root FSM loads it. The tests
 		// start the game through it too.
 		public static PlayMakerFSM BuildRootScene()
 		{
@@ -66,9 +66,30 @@ namespace CryingSuns.Host
 			Engine.SetSerialized(rootScene, "gameOptionsMenu", BuildGameOptionsMenu(root.transform));
 			Engine.SetSerialized(rootScene, "dataDisclaimer", BuildDataDisclaimer(root.transform));
 			NewObject("GOGGalaxyConnector", root.transform).AddComponent<GOGGalaxyConnector>();
+			BuildConfirmPanel();
 
 			root.SetActive(true);
 			return fsm;
+		}
+
+		// The confirm panel under its own canvas, hidden until asked: its title, message and icon, and its two buttons that answer it.
+		private static void BuildConfirmPanel()
+		{
+			GameObject canvas = NewObject("ConfirmCanvas", null);
+			canvas.SetActive(false);
+			canvas.AddComponent<Canvas>();
+			canvas.AddComponent<GraphicRaycaster>();
+			ConfirmPanel panel = NewObject("ConfirmPanel", canvas.transform).AddComponent<ConfirmPanel>();
+			Part<TextMeshProUGUI>(panel, "titleText");
+			Part<TextMeshProUGUI>(panel, "panelText");
+			Part<Image>(panel, "confirmImage");
+			Button confirm = NewObject("confirmButton", panel.transform).AddComponent<Button>();
+			confirm.onClick.AddListener(() => panel.ButtonCallbackAnswered(true));
+			Engine.SetSerialized(panel, "confirmButtonText", NewObject("confirmButtonText", confirm.transform).AddComponent<TextMeshProUGUI>());
+			Button dismiss = Part<Button>(panel, "dismissButton");
+			dismiss.onClick.AddListener(() => panel.ButtonCallbackAnswered(false));
+			Engine.SetSerialized(panel, "dismissButtonText", NewObject("dismissButtonText", dismiss.transform).AddComponent<TextMeshProUGUI>());
+			canvas.SetActive(true);
 		}
 
 		private static LoadingController BuildLoadingController(Transform _parent)
@@ -89,13 +110,13 @@ namespace CryingSuns.Host
 			return controller;
 		}
 
-		// The in-game menu: its panel, the menu button that opens it, the run's summary, the texts it fills.
+		// The in-game menu: its panel with its restart button, the menu button that opens it, the run's summary, the texts it fills.
 		private static GameMenu BuildGameMenu(Transform _parent)
 		{
 			GameMenu menu = NewObject("GameMenu", _parent).AddComponent<GameMenu>();
 			Part<UIGroupManager>(menu, "panelMenu").gameObject.SetActive(false);
 			Part<UIGroupManager>(menu, "buttonsPanel");
-			Part<GenericButton>(menu, "restartButton");
+			Part<GenericButton>(menu, "restartButton").onClick.AddListener(menu.Restart);
 			Part<TextMeshProUGUI>(menu, "difficultyText");
 			Part<TextMeshProUGUI>(menu, "versionID");
 			MenuButtonController menuButton = Part<MenuButtonController>(menu, "menuButton");

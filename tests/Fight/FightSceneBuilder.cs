@@ -248,6 +248,8 @@ namespace CryingSuns.Tests.Fight
 			GameObject camera = Child(root, "SystemCamera").gameObject;
 			camera.tag = "MainCamera";
 			camera.AddComponent<Camera>();
+			// its fade to black, which a lost fight goes through (CommandCenterView.FadingImageEffect finds it)
+			camera.AddComponent<FadingImageEffects>();
 			Engine.SetSerialized(system, "systemCamera", camera.AddComponent<PerspectiveCameraFieldMaintainer>());
 			Engine.SetSerialized(system, "spaceCameraPostProcessingController", camera.AddComponent<PostProcessingController>());
 			// the command center's cameras (its wall, its officers, its pods), whose fields of view open when it is shown again

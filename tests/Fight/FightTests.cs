@@ -237,6 +237,29 @@ namespace CryingSuns.Tests.Fight
 		}
 
 		[Fact]
+		public void AFightLostLoadsTheDefeatSceneWhichEndsTheRun()
+		{
+			FightScene fight = StartAmbushFight(out PlayMakerFSM root);
+			try
+			{
+				Assert.True(RunUntil(() => fight.Controller.CurrentStateStr == "Fight"));
+				fight.Speed.BUTTON_fastForward();
+
+				// left undefended, the battleship is destroyed: the fight's FSM hands its defeat on to the root's, whose Defeat scene
+				// ends the run
+				Assert.True(Scenes.RunUntil(() => Scenes.Defeat != null, 8000));
+				Assert.Equal("Defeat", fight.Controller.CurrentStateStr);
+				Assert.Equal("Defeat", root.ActiveStateName);
+				Assert.True(Scenes.RunUntil(() => !GameState.HasCurrentRunState));
+				Assert.False(GameState.RunStateFileExists);
+			}
+			finally
+			{
+				Scenes.Leave();
+			}
+		}
+
+		[Fact]
 		public void ASurrenderDrawsItsOwnRewardAndTheExitSystemsFightTheSectorsReward()
 		{
 			Scenes.StartNewRun();

@@ -55,5 +55,27 @@ namespace CryingSuns.Tests.NewGame
 			Assert.Equal(2, GameState.PlayerState.Battleship.Officers.Count);
 			Assert.Equal(Difficulty.Hard, GameState.CurrentRunState.RunDifficulty);
 		}
+
+		[Fact]
+		public void ANewGameOverASavedRunAsksFirstCancelKeepsTheRunAndConfirmStartsANewOne()
+		{
+			Scenes.StartNewRun();
+			PlayMakerFSM root = Scenes.Restart();
+			RunState saved = GameState.CurrentRunState;
+			Scenes.ShowMenu();
+			GameObject newGame = Scenes.Find<GenericButton>(Scenes.Menu, "NewGameButton").gameObject;
+
+			Scenes.Events.Click(newGame);
+			Assert.True(Scenes.Answer(false));
+			Engine.Run(60);
+			Assert.Equal("Menu", root.ActiveStateName);
+			Assert.Same(saved, GameState.CurrentRunState);
+			Assert.True(GameState.RunStateFileExists);
+
+			Scenes.Events.Click(newGame);
+			Assert.True(Scenes.Answer(true));
+			Assert.True(Scenes.RunUntil(() => root.ActiveStateName == "RunCustomization" && Scenes.Customization != null));
+			Assert.NotSame(saved, GameState.CurrentRunState);
+		}
 	}
 }

@@ -115,6 +115,13 @@ namespace CryingSuns.Tests.NewGame
 			RunUntil(() => Find<UIGroupManager>(Menu, "UIControl").State == UIGroupManagerState.shown);
 		}
 
+		// The root scene's confirm panel, once shown, answered as the player does: its confirm or its dismiss button clicked.
+		public static bool Answer(bool _confirm)
+		{
+			ConfirmPanel panel = Find<ConfirmPanel>(Array.Find(UnityEngine.Object.FindObjectsOfType<Canvas>(), _canvas => _canvas.name == "ConfirmCanvas"), "ConfirmPanel");
+			return RunUntil(() => panel.State == UIGroupManagerState.shown) && Events.Click(Find<Button>(panel, _confirm ? "confirmButton" : "dismissButton").gameObject);
+		}
+
 		public static MainMenuControllerBehaviour Menu => UnityEngine.Object.FindObjectOfType<MainMenuControllerBehaviour>();
 
 		// The scene's object of that name under the scene's root (active or not).

@@ -1,5 +1,8 @@
+using CryingSuns.Customization;
 using CryingSuns.PlayerStatus;
+using CryingSuns.Tests.Content;
 using CryingSuns.Tests.NewGame;
+using CryingSuns.UI;
 using CryingSuns.UITools;
 using Galaxy.Api;
 using TMPro;
@@ -105,7 +108,56 @@ namespace CryingSuns.Tests.Start
 		}
 
 		[Fact]
-		public void VolumesAndResolutionSetInTheOptionsAreKeptWhenTheGameQuitsAndAppliedWhenItStartsAgain()
+		public void TheGameMenusRestartAsksThenEndsTheRunAndStartsANewOne()
+		{
+			try
+			{
+				PlayMakerFSM root = Scenes.StartNewRun();
+				CommandCenterScene.Build();
+				RunState run = GameState.CurrentRunState;
+				Engine.SceneBuilders[SceneName.ReloadingScreen.ToString()] = _scene => new GameObject("ReloadingScreen").AddComponent<ReloadingScreenController>();
+				Input.TapKey(KeyCode.Escape);
+				Engine.Run(40);
+				Scenes.Events.Click(Root<GenericButton>("restartButton").gameObject);
+
+				Assert.True(Scenes.Answer(true));
+				Assert.True(Scenes.RunUntil(() => root.ActiveStateName == "RunCustomization" && Scenes.Customization != null));
+				Assert.NotSame(run, GameState.CurrentRunState);
+				Assert.Equal(1f, Time.timeScale);
+			}
+			finally
+			{
+				Engine.SceneBuilders.Remove(SceneName.ReloadingScreen.ToString());
+				Scenes.Leave();
+			}
+		}
+
+		[Fact]
+		public void AWonFirstChapterUnlocksTheScrapperInTheRunCustomization()
+		{
+			try
+			{
+				Scenes.StartNewRun();
+				RootScene.EndCurrentChapter(true);
+				Engine.Run(60);
+
+				PlayMakerFSM root = Scenes.Restart();
+				Scenes.ShowMenu();
+				Scenes.Events.Click(Scenes.Find<GenericButton>(Scenes.Menu, "NewGameButton").gameObject);
+				Assert.True(Scenes.Answer(true));
+				Assert.True(Scenes.RunUntil(() => root.ActiveStateName == "RunCustomization" && Scenes.Customization != null));
+				Engine.Run(120);
+				Scenes.Events.Click(Scenes.Find<BattleshipButtonUI>(Scenes.Customization, "player-scrapper").gameObject);
+				Assert.Equal("player-scrapper", GameState.PlayerState.Battleship.BattleShipId);
+			}
+			finally
+			{
+				Scenes.Leave();
+			}
+		}
+
+		[Fact]
+		public void VolumesResolutionAndFrameLimitSetInTheOptionsAreKeptWhenTheGameQuitsAndAppliedWhenItStartsAgain()
 		{
 			Engine.Reset();
 			PlayerPrefsTools.DeleteUXRelatedPrefs();
@@ -119,6 +171,7 @@ namespace CryingSuns.Tests.Start
 				Root<Toggle>("soundToggle").isOn = false;
 				TMP_Dropdown resolutions = Root<TMP_Dropdown>("resolutionDropdown");
 				resolutions.value = resolutions.options.FindIndex(_option => _option.text == "1600 x 900");
+				Root<TMP_Dropdown>("fpsLimiterDropdown").value = System.Array.IndexOf(PlayerPrefsTools.fpsLimiterAcceptableValues, 30);
 				Engine.Run(40);
 				Input.TapKey(KeyCode.Escape);
 				Engine.Run(2);
@@ -129,12 +182,14 @@ namespace CryingSuns.Tests.Start
 				AkSoundEngine.SetRTPCValue("Music_Volume", 1f);
 				AkSoundEngine.SetRTPCValue("SFX_Volume", 1f);
 				Screen.SetResolution(3840, 2160, true);
+				Application.targetFrameRate = -1;
 				Scenes.Restart();
 
 				Assert.Equal(0.25f, AkSoundEngine.RTPCValues["Music_Volume"]);
 				Assert.Equal(0f, AkSoundEngine.RTPCValues["SFX_Volume"]);
 				Assert.Equal(1600, Screen.width);
 				Assert.Equal(900, Screen.height);
+				Assert.Equal(30, Application.targetFrameRate);
 			}
 			finally
 			{

@@ -155,6 +155,7 @@ namespace CryingSuns
             RefreshOptOutButton();
             GameOptions.UpdateSoundEngine();
             FixResolutionIfNeeded();
+            FixFrameLimiterIfNeeded();
         }
 
         /// <summary>

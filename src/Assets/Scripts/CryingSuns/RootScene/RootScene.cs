@@ -122,11 +122,16 @@ namespace CryingSuns
             EndRunAndRestart(_gameOverType, false);
         }
 
-        /// <summary> The chapter is won: the next one is saved, and the end of chapter screen shown if asked </summary>
+        /// <summary> The chapter is won: its battleship (or skin) is unlocked, the next one is saved, and the end of chapter screen shown if asked </summary>
         public static void EndCurrentChapter(bool _showEndChapter)
         {
             int endedChapter = GameState.CurrentChapterNumber;
             GameState.CurrentSaveState.AchievementsModel.AchieveChapterBadge(endedChapter, GameState.PlayerState.Battleship.BattleShipId, GameState.CurrentRunState.RunDifficulty);
+            string unlockKey = GameState.CurrentRunState.VictoryUnlockKey;
+            if (unlockKey != null && !GameState.CurrentSaveState.UnlocksModel.IsUnlocked(unlockKey))
+            {
+                GameState.CurrentSaveState.UnlocksModel.AddUnlocked(unlockKey, System.DateTime.UtcNow);
+            }
 
             GameState.NextChapter();
             GameState.ImmediateSave();
