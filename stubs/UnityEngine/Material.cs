@@ -15,6 +15,11 @@ namespace UnityEngine
 			name = string.Empty;
 		}
 
+		// A material asset read by Resources.
+		private Material() : this((Shader)null)
+		{
+		}
+
 		public Material(Material source)
 		{
 			shader = source.shader;

@@ -231,8 +231,13 @@ namespace CryingSuns.Tests.Content
 			// The panel describing the hovered item: the units' info panels (hidden) and the resources' plain one.
 			UIGroupManager info = Ui<UIGroupManager>("ItemInfo", shop.transform);
 			Engine.SetSerialized(shop, "itemInfo", info);
-			Engine.SetSerialized(shop, "officerInfoUI", Hidden<OfficerInfoUI>("OfficerInfo", info.transform));
-			Engine.SetSerialized(shop, "squadronInfoUI", Hidden<SquadronInfoUI>("SquadronInfo", info.transform));
+			// The officers' panel as the unit popup holds it, the squadrons' one with its parts.
+			OfficerInfoUI officerInfo = Object.Instantiate(Resources.Load<UnitInfoPopupUI>("Prefabs/UnitInfoPopup").GetComponentInChildren<OfficerInfoUI>(true), info.transform);
+			officerInfo.gameObject.SetActive(false);
+			Engine.SetSerialized(shop, "officerInfoUI", officerInfo);
+			SquadronInfoUI squadronInfo = Object.Instantiate(Resources.Load<SquadronInfoUI>("Prefabs/SquadronInfo"), info.transform);
+			squadronInfo.gameObject.SetActive(false);
+			Engine.SetSerialized(shop, "squadronInfoUI", squadronInfo);
 			Engine.SetSerialized(shop, "weaponInfoUI", Hidden<WeaponInfoUI>("WeaponInfo", info.transform));
 			Engine.SetSerialized(shop, "auxiliarySystemInfoUI", Hidden<AuxiliarySystemInfoUI>("AuxiliarySystemInfo", info.transform));
 			RectTransform defaultInfo = Ui<RectTransform>("DefaultInfo", info.transform);

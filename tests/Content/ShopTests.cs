@@ -3,6 +3,7 @@ using System.Linq;
 using CryingSuns.Fight;
 using CryingSuns.Navigation;
 using CryingSuns.PlayerStatus;
+using CryingSuns.Exploration;
 using CryingSuns.UI;
 using CryingSuns.Tests.NewGame;
 using TMPro;
@@ -15,15 +16,27 @@ namespace CryingSuns.Tests.Content
 	[Collection("Engine")]
 	public class ShopTests : IDisposable
 	{
-		public void Dispose() => Scenes.Leave();
+		private CommandCenterScene scene;
 
-		private static Shop VisitAShop(NavigationAlertLevel _alert = NavigationAlertLevel.Neutral)
+		// The command center's scene goes with the run.
+		public void Dispose()
 		{
+			if (scene != null)
+			{
+				UnityEngine.Object.DestroyImmediate(scene.Root);
+			}
+			Scenes.Leave();
+		}
+
+		// The player goes to the sector's first shop that holds an item of that type.
+		private static Shop VisitAShop(NavigationAlertLevel _alert = NavigationAlertLevel.Neutral, ShopItemType _holding = ShopItemType.Fuel)
+		{
+			Func<POI, bool> holds = _poi => _poi.hasShop && _poi.Shop.ShopItems.Any(_item => _item.type == _holding);
 			NavigationSystem system = GameState.CurrentRunState.CurrentSectorNavigationModel.Graph
-				.First(_system => _system.PointsOfInterest.Any(_poi => _poi.hasShop));
+				.First(_system => _system.PointsOfInterest.Any(holds));
 			system.ForceAlertLevel(_alert);
 			GameState.PlayerState.ChangeCurrentSystem(system);
-			POI poi = system.PointsOfInterest.First(_poi => _poi.hasShop);
+			POI poi = system.PointsOfInterest.First(holds);
 			GameState.PlayerState.ChangeCurrentPOI(poi);
 			return poi.Shop;
 		}
@@ -66,6 +79,38 @@ namespace CryingSuns.Tests.Content
 
 			Assert.Equal(Mathf.FloorToInt(prices.FuelCost * prices.ExpensiveShopBuyFactor), shop.ShopItems.First(_item => _item.type == ShopItemType.Fuel).Price);
 			Assert.Equal(Mathf.FloorToInt(prices.GetResalableItemPrice(officer) * prices.ExpensiveShopResaleFactor), officer.ResalePrice);
+		}
+
+		[Fact]
+		public void AShopsScreenSellsASquadronDrawnThroughItsFilterAndAnotherHealsAWoundedOfficerAtTheirPrices()
+		{
+			Scenes.StartNewRun();
+			PlayerState player = GameState.PlayerState;
+			ShopConfiguration prices = GameConfig.Configuration.ShopConfiguration;
+			Shop depot = VisitAShop(_holding: ShopItemType.Squadron);
+			scene = CommandCenterScene.Build();
+			scene.Shop.Init(depot, null);
+			ShopItemUI squadron = scene.Shop.GetComponentsInChildren<ShopItemUI>().First(_item => _item.ShopItem.type == ShopItemType.Squadron);
+			SquadronDefinition drawn = (SquadronDefinition)squadron.ShopItem.Definition;
+			Assert.Contains(drawn, GameConfig.GetDatabase<SquadronDatabase>(DatabaseType.Squadrons));
+			player.SetScrap(prices.GetSquadronPrice(drawn));
+			int squadrons = player.Battleship.Squadrons.Count;
+
+			Scenes.Events.Click(squadron.gameObject);
+			Assert.Equal(0, player.Scrap);
+			Assert.Equal(squadrons + 1, player.Battleship.Squadrons.Count);
+			Assert.Equal(drawn.Id, player.Battleship.Squadrons.Last().GetDefinition().Id);
+
+			// An officer hurt in a fight is healed at the shop that offers it, one button for each hurt officer.
+			OfficerState hurt = player.Battleship.Officers[0];
+			hurt.Hurt();
+			scene.Shop.Init(VisitAShop(_holding: ShopItemType.OfficerHeal), null);
+			ShopItemUI heal = Scenes.Find<RectTransform>(scene.Shop, "healItemHolder").GetComponentsInChildren<ShopItemUI>().Single();
+			player.SetScrap(prices.OfficerHealCost + 1);
+
+			Scenes.Events.Click(heal.gameObject);
+			Assert.False(hurt.Damaged);
+			Assert.Equal(1, player.Scrap);
 		}
 
 		// One upgrade of the upgrade screen, as its prefab holds it.
