@@ -84,7 +84,8 @@ namespace CryingSuns.Tests.Content
 			return hidden.AddComponent<T>();
 		}
 
-		// The dialog's controller with the narrator's view (the speaker the events' dialogs name) and the choices' holder.
+		// The dialog's controller with the narrator's view (the speaker the events' dialogs name), the choices' holder and the
+		// custom triggers' controller.
 		private DialogChoiceController BuildDialog(Transform _parent)
 		{
 			RectTransform holder = Ui<RectTransform>("Dialogs", _parent);
@@ -97,6 +98,7 @@ namespace CryingSuns.Tests.Content
 			Engine.SetSerialized(dialog, "views", new List<DialogView>());
 			Engine.SetSerialized(dialog, "defaultView", narrator);
 			Engine.SetSerialized(dialog, "choiceViewsContainer", Choices);
+			Engine.SetSerialized(dialog, "customTriggerController", holder.gameObject.AddComponent<CustomTriggerController>());
 			return dialog;
 		}
 
