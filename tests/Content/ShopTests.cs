@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
+using CryingSuns.Exploration;
 using CryingSuns.Fight;
 using CryingSuns.Navigation;
 using CryingSuns.PlayerStatus;
-using CryingSuns.Exploration;
 using CryingSuns.UI;
 using CryingSuns.Tests.NewGame;
 using TMPro;

@@ -92,6 +92,7 @@ namespace CryingSuns.Tests.Content
 			// places its event on the first one visited in its sector, once its premise is ended.
 			GameState.SetCurrentScene(SceneName.Exploration);
 			Assert.NotEqual("distress-call_event", VisitAPoint().EventId);
+			// SystemViewFsmListener: the sector's exit leads to the next sector.
 			GameState.CurrentRunState.NextSector();
 			Assert.Equal("distress-call_event", VisitAPoint().EventId);
 
