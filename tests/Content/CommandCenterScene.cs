@@ -84,7 +84,8 @@ namespace CryingSuns.Tests.Content
 			return hidden.AddComponent<T>();
 		}
 
-		// The dialog's controller with the narrator's view (the speaker the events' dialogs name) and the choices' holder.
+		// The dialog's controller with the narrator's view (the speaker the events' dialogs name), the choices' holder and the
+		// custom triggers' controller.
 		private DialogChoiceController BuildDialog(Transform _parent)
 		{
 			RectTransform holder = Ui<RectTransform>("Dialogs", _parent);
@@ -97,6 +98,7 @@ namespace CryingSuns.Tests.Content
 			Engine.SetSerialized(dialog, "views", new List<DialogView>());
 			Engine.SetSerialized(dialog, "defaultView", narrator);
 			Engine.SetSerialized(dialog, "choiceViewsContainer", Choices);
+			Engine.SetSerialized(dialog, "customTriggerController", holder.gameObject.AddComponent<CustomTriggerController>());
 			return dialog;
 		}
 
@@ -231,8 +233,13 @@ namespace CryingSuns.Tests.Content
 			// The panel describing the hovered item: the units' info panels (hidden) and the resources' plain one.
 			UIGroupManager info = Ui<UIGroupManager>("ItemInfo", shop.transform);
 			Engine.SetSerialized(shop, "itemInfo", info);
-			Engine.SetSerialized(shop, "officerInfoUI", Hidden<OfficerInfoUI>("OfficerInfo", info.transform));
-			Engine.SetSerialized(shop, "squadronInfoUI", Hidden<SquadronInfoUI>("SquadronInfo", info.transform));
+			// The officers' panel as the unit popup holds it, the squadrons' one with its parts.
+			OfficerInfoUI officerInfo = Object.Instantiate(Resources.Load<UnitInfoPopupUI>("Prefabs/UnitInfoPopup").GetComponentInChildren<OfficerInfoUI>(true), info.transform);
+			officerInfo.gameObject.SetActive(false);
+			Engine.SetSerialized(shop, "officerInfoUI", officerInfo);
+			SquadronInfoUI squadronInfo = Object.Instantiate(Resources.Load<SquadronInfoUI>("Prefabs/SquadronInfo"), info.transform);
+			squadronInfo.gameObject.SetActive(false);
+			Engine.SetSerialized(shop, "squadronInfoUI", squadronInfo);
 			Engine.SetSerialized(shop, "weaponInfoUI", Hidden<WeaponInfoUI>("WeaponInfo", info.transform));
 			Engine.SetSerialized(shop, "auxiliarySystemInfoUI", Hidden<AuxiliarySystemInfoUI>("AuxiliarySystemInfo", info.transform));
 			RectTransform defaultInfo = Ui<RectTransform>("DefaultInfo", info.transform);
