@@ -1,5 +1,11 @@
 using System.Collections.Generic;
+using CryingSuns.Battleships;
 using CryingSuns.Dialogs;
+using CryingSuns.Navigation;
+using CryingSuns.Rendering;
+using CryingSuns.Tests.Fight;
+using CryingSuns.Tests.Internationalization;
+using CryingSuns.Tools;
 using CryingSuns.Exploration;
 using CryingSuns.Fight;
 using CryingSuns.Space;
@@ -34,6 +40,12 @@ namespace CryingSuns.Tests.Content
 
 		public static CommandCenterScene Build()
 		{
+			return Build(false);
+		}
+
+		// _whole: the scene as Unity loads it, every controller awake (see BuildHub); otherwise the content screens' parts only.
+		private static CommandCenterScene Build(bool _whole)
+		{
 			CommandCenterScene scene = new CommandCenterScene();
 			GameObject root = scene.Root = new GameObject("CommandCenter");
 			root.SetActive(false);
@@ -47,7 +59,7 @@ namespace CryingSuns.Tests.Content
 			Engine.SetSerialized(mouse, "costContainer", Ui<RectTransform>("Cost", mouse.transform).gameObject);
 
 			CommandCenterView view = Ui<CommandCenterView>("CommandCenterView", root.transform);
-			view.enabled = false;
+			view.enabled = _whole;
 			scene.View = view;
 			Engine.SetSerialized(view, "resourcesUI", BuildResources(root.transform));
 			// The glass between the command center and space, tinted under the outcome screen; its lights and its officers
@@ -55,12 +67,12 @@ namespace CryingSuns.Tests.Content
 			Engine.SetSerialized(view, "glassImage", Ui<RawImage>("Glass", root.transform));
 			Engine.SetSerialized(view, "reflexionImage", Ui<RawImage>("Reflexion", root.transform));
 			GameObject space = new GameObject("CommandCenter3D");
-			space.SetActive(false);
+			space.SetActive(_whole);
 			space.transform.SetParent(root.transform);
 			Engine.SetSerialized(view, "lightsController", space.AddComponent<CommandCenterLightsController>());
 			AllCharactersController officers = space.AddComponent<AllCharactersController>();
 			CommandCenterController controller = Ui<CommandCenterController>("CommandCenterController", root.transform);
-			controller.enabled = false;
+			controller.enabled = _whole;
 			scene.Controller = controller;
 			Engine.SetSerialized(controller, "commandCenterView", view);
 			Engine.SetSerialized(controller, "allCharacterController", officers);
@@ -70,9 +82,413 @@ namespace CryingSuns.Tests.Content
 			scene.Dialog = scene.BuildDialog(root.transform);
 			Engine.SetSerialized(view, "dialogController", scene.Dialog);
 			Engine.SetSerialized(controller, "dialogController", scene.Dialog);
+			if (_whole)
+			{
+				scene.BuildHub(space);
+			}
 
 			root.SetActive(true);
 			return scene;
+		}
+
+		// The scene as a run has it (Unity's part), built when the root FSM loads it once Register() was called: Current.
+		public static CommandCenterScene Current { get; private set; }
+		public StellarSystemController Stellar;
+		public StellarAmbianceManager Ambiance;
+		public CommandCenterLightsController Lights;
+		public AllCharactersController Officers;
+		public NavigationControllerBehaviour StarMap;
+		public SystemViewController SystemView;
+		public ToggleStarMap StarMapToggle;
+		public UpgradeUI Upgrade;
+		public ResourcesUI ResourceCounters;
+		public BattleshipStateUI StateUI;
+
+		public static void Register()
+		{
+			Engine.SceneBuilders[SceneName.CommandCenter.ToString()] = _scene => Current = Build(true);
+		}
+
+		public static void Leave()
+		{
+			Engine.SceneBuilders.Remove(SceneName.CommandCenter.ToString());
+			Current = null;
+		}
+
+		// The hub's parts that the command center's controller and view start: the stellar system with its ambiance (the
+		// lights of space and of the command center), the officers, the star map with its FSM, the system view with its FSM,
+		// the star map's button, the upgrade panel, the ship's state panel and auxiliary systems, the popups, the anomaly
+		// indicator, the cinema mode, the tutorial panel and the fight's player controller.
+		private void BuildHub(GameObject _space)
+		{
+			Transform root = Root.transform;
+			ResourceCounters = View.ResourcesUI;
+			Engine.SetSerialized(View, "ressourceUI", ResourceCounters);
+			Engine.SetSerialized(View, "resourceUICCAnchor", Ui<RectTransform>("ResourcesCCAnchor", root));
+			Engine.SetSerialized(View, "resourceUIFightAnchor", Ui<RectTransform>("ResourcesFightAnchor", root));
+			Engine.SetSerialized(View, "fadingImageEffects", new FadingImageEffects[0]);
+			Engine.SetSerialized(View, "lightsHolders", new[] { Child(_space, "Lights") });
+			Engine.SetSerialized(View, "allCharacterController", Officers = _space.GetComponent<AllCharactersController>());
+			Engine.SetSerialized(View, "brokenCC", Child(_space, "BrokenCC", false).gameObject);
+			Engine.SetSerialized(View, "anomalyIndicatorUIGroup", BuildAnomalyIndicator(root));
+			Engine.SetSerialized(View, "commandCenterOUT", Group("CommandCenterOut", root));
+			Engine.SetSerialized(View, "shownHiddenElements", new GameObject[0]);
+			RectTransform glowing = Ui<RectTransform>("GlowingMessage", root);
+			glowing.gameObject.AddComponent<Image>();
+			glowing.gameObject.AddComponent<UIGraphicColorBlink>();
+			Engine.SetSerialized(View, "glowingMessage", glowing);
+			Engine.SetSerialized(Controller, "holoMaterialSwitchers", new MaterialSwitcher[0]);
+			GameObject cameras = Child(_space, "Cameras").gameObject;
+			Engine.SetSerialized(Controller, "cameras", cameras);
+			Engine.SetSerialized(Controller, "blockingOverlay", Hidden<RectTransform>("BlockingOverlay", root).gameObject);
+			CinemaMode cinema = Ui<CinemaMode>("CinemaMode", root);
+			Engine.SetSerialized(cinema, "cinemaAnimator", cinema.gameObject.AddComponent<Animator>());
+			Engine.SetSerialized(Controller, "cinemaModeController", cinema);
+			TutorialTests.BuildTutorialPanel(root);
+
+			UIGroupManager auxiliary = Group("AuxiliarySystems", root);
+			AuxiliarySystemsListUI auxiliaryList = auxiliary.gameObject.AddComponent<AuxiliarySystemsListUI>();
+			Engine.SetSerialized(auxiliaryList, "ccPosition", Ui<RectTransform>("AuxiliaryCCPosition", root));
+			Engine.SetSerialized(auxiliaryList, "fightPosition", Ui<RectTransform>("AuxiliaryFightPosition", root));
+			Engine.SetSerialized(View, "auxSystemsUI", auxiliary);
+			Engine.SetSerialized(Controller, "auxiliarySystemsListUI", auxiliaryList);
+			// (its state, until the controller shows the player's ship in it, an empty one as Unity fills the serialized field)
+			StateUI = FightScene.StateUI(Root, "PlayerBattleshipStateUI", BattleshipState.CreateSavedPlayerBattleship(GameState.PlayerState.Battleship.BattleshipDef));
+			Engine.SetSerialized(View, "playerBattleshipStateUI", StateUI);
+			Engine.SetSerialized(Controller, "battleshipStateUI", StateUI);
+			UnitInfoPopupUI popup = Object.Instantiate(Resources.Load<UnitInfoPopupUI>("Prefabs/UnitInfoPopup"), root);
+			Engine.SetSerialized(View, "unitInfoPopupUI", popup);
+			Engine.SetSerialized(View, "unitInfoPopupUIMovable", popup);
+			Engine.SetSerialized(StateUI, "unitInfoPopup", popup);
+			AuxiliarySlots(auxiliaryList, popup);
+			GameObject player = new GameObject("PlayerController");
+			player.transform.SetParent(root);
+			player.AddComponent<PlayMakerFSM>().graphName = "PlayerController";
+			Engine.SetSerialized(player.AddComponent<PlayerController>(), "PlayerBattleshipStateUi", StateUI);
+
+			StarMapToggle = BuildStarMapToggle(root);
+			Engine.SetSerialized(View, "toggleStarMap", StarMapToggle);
+			Upgrade = BuildUpgrade(root);
+			Engine.SetSerialized(View, "upgradeUI", Upgrade);
+			BuildOfficers(_space);
+			Lights = BuildLights(_space);
+			StarMap = BuildStarMap(root);
+			SystemView = BuildSystemView(root);
+			Stellar = BuildStellarSystem(Ambiance, Lights);
+			Stellar.transform.SetParent(root);
+			Stellar.gameObject.SetActive(true);
+			Engine.SetSerialized(Controller, "stellarSystemController", Stellar);
+			Engine.SetSerialized(Lights, "spaceReferenceCamera", Stellar.SystemCamera);
+		}
+
+		private static Transform Child(GameObject _parent, string _name, bool _active = true)
+		{
+			GameObject child = new GameObject(_name);
+			child.SetActive(_active);
+			child.transform.SetParent(_parent.transform);
+			return child.transform;
+		}
+
+		// A UI group (UIGroupManager over its canvas group).
+		public static UIGroupManager Group(string _name, Transform _parent)
+		{
+			return Ui<CanvasGroup>(_name, _parent).gameObject.AddComponent<UIGroupManager>();
+		}
+
+		private static UIGroupManager BuildAnomalyIndicator(Transform _parent)
+		{
+			UIGroupManager group = Group("AnomalyIndicator", _parent);
+			AnomalyIndicator indicator = Ui<AnomalyIndicator>("Indicator", group.transform);
+			foreach (string image in new[] { "anomalyIndicator1", "anomalyIndicator2", "anomalyMainImage1", "anomalyMainImage2", "background" })
+			{
+				Engine.SetSerialized(indicator, image, Ui<Image>(image, indicator.transform));
+			}
+			Engine.SetSerialized(indicator, "everything", Ui<CanvasGroup>("Everything", indicator.transform));
+			Engine.SetSerialized(indicator, "endPosition", Ui<RectTransform>("EndPosition", indicator.transform));
+			Engine.SetSerialized(indicator, "signalAnomalyContainer", Ui<RectTransform>("Signal", indicator.transform).gameObject);
+			Engine.SetSerialized(indicator, "signalAnomalyText", Ui<TextMeshProUGUI>("SignalText", indicator.transform));
+			Engine.SetSerialized(indicator, "encounteredAnomalyContainer", Ui<RectTransform>("Encountered", indicator.transform).gameObject);
+			Engine.SetSerialized(indicator, "encounteredAnomalyText", Ui<TextMeshProUGUI>("EncounteredText", indicator.transform));
+			return group;
+		}
+
+		// The star map's button of the top bar (its clicks toggle the star map and the system view, as the scene's listener does).
+		private static ToggleStarMap BuildStarMapToggle(Transform _parent)
+		{
+			UIGroupManager group = Group("StarMapToggle", _parent);
+			Button button = group.gameObject.AddComponent<Button>();
+			ToggleStarMap toggle = group.gameObject.AddComponent<ToggleStarMap>();
+			button.onClick.AddListener(toggle.OnStarmapButtonClick);
+			Engine.SetSerialized(toggle, "border", Ui<Image>("Border", group.transform));
+			Engine.SetSerialized(toggle, "StarMapIcon", Ui<Image>("StarMapIcon", group.transform).gameObject);
+			Engine.SetSerialized(toggle, "CloseIcon", Ui<Image>("CloseIcon", group.transform).gameObject);
+			Engine.SetSerialized(toggle, "buttonText", Ui<TextMeshProUGUI>("Text", group.transform));
+			Image glow = Ui<Image>("Glow", group.transform);
+			Engine.SetSerialized(toggle, "colorBlink", glow.gameObject.AddComponent<UIGraphicColorBlink>());
+			return toggle;
+		}
+
+		// The battleship's upgrade panel: its upgrades' holders (one title each, the sub-systems' two), its info panel.
+		private static UpgradeUI BuildUpgrade(Transform _parent)
+		{
+			UIGroupManager group = Group("UpgradeUI", _parent);
+			UpgradeUI upgrade = group.gameObject.AddComponent<UpgradeUI>();
+			Engine.SetSerialized(upgrade, "UpgradeItemPrefab", Resources.Load<UpgradeItemUI>("Prefabs/UpgradeItem"));
+			Engine.SetSerialized(upgrade, "upgradeItemHolder", Ui<RectTransform>("Upgrades", group.transform));
+			foreach (string holder in new[] { "squadronItemHolder", "weaponsItemHolder", "hullItemHolder", "subsystemsItemHolder" })
+			{
+				RectTransform items = Ui<RectTransform>(holder, group.transform);
+				Ui<TextMeshProUGUI>("Title", items);
+				Engine.SetSerialized(upgrade, holder, items);
+			}
+			Ui<TextMeshProUGUI>("Subtitle", upgrade.transform.Find("subsystemsItemHolder"));
+			UIGroupManager info = Group("UpgradeInfo", group.transform);
+			Engine.SetSerialized(upgrade, "upgradeInfo", info);
+			foreach (string text in new[] { "upgradeInfoText", "upgradeInfoCurrentLevelTitleText", "upgradeInfoCurrentLevelText", "upgradeInfoNextLevelTitleText",
+				"upgradeInfoNextLevelText", "upgradeInfoNextLevelPriceText", "notEnoughScrap" })
+			{
+				Engine.SetSerialized(upgrade, text, Ui<TextMeshProUGUI>(text, info.transform));
+			}
+			Engine.SetSerialized(upgrade, "upgradeInfoNextLevel", Ui<CanvasGroup>("NextLevel", info.transform));
+			Engine.SetSerialized(upgrade, "upgradeInfoNextLevelBorder", Ui<Image>("NextLevelBorder", info.transform).gameObject);
+			Engine.SetSerialized(upgrade, "upgradeInfoNextLevelTitleBackground", Ui<Image>("NextLevelTitle", info.transform).gameObject.AddComponent<Colorifier>());
+			return upgrade;
+		}
+
+		// The officers of the command center (one place for each), their dialog bubbles' holder.
+		private void BuildOfficers(GameObject _space)
+		{
+			Engine.SetSerialized(Officers, "officerVizPrefab", Resources.Load<CommandCenterOfficerVizPrefab>("Prefabs/CommandCenterOfficerViz"));
+			Transform[] slots = new Transform[GameConfig.Configuration.OfficerConfiguration.OfficerRosterCount];
+			for (int i = 0; i < slots.Length; i++)
+			{
+				slots[i] = Child(Officers.gameObject, "Slot" + i);
+			}
+			Engine.SetSerialized(Officers, "officerSlots", slots);
+			Engine.SetSerialized(Officers, "bubbleHolder", Ui<RectTransform>("Bubbles", Root.transform));
+			Engine.SetSerialized(Officers, "dialogController", Dialog);
+		}
+
+		// The lights of space (StellarAmbianceManager: back light, sun light and flare, the sun's and planet's views) and of
+		// the command center (CommandCenterLightsController), which the system's ambiance sets.
+		private CommandCenterLightsController BuildLights(GameObject _space)
+		{
+			GameObject space = Child(_space, "SpaceLights").gameObject;
+			Ambiance = space.AddComponent<StellarAmbianceManager>();
+			Engine.SetSerialized(Ambiance, "backLight", Child(space, "BackLight").gameObject.AddComponent<Light>());
+			Engine.SetSerialized(Ambiance, "sunLight", Child(space, "SunLight").gameObject.AddComponent<Light>());
+			Engine.SetSerialized(Ambiance, "sunFlare", Child(space, "SunFlare").gameObject.AddComponent<LensFlare>());
+			foreach (string stellar in new[] { "sun", "planet" })
+			{
+				Transform viz = Child(space, stellar);
+				Child(viz.gameObject, "Renderer").gameObject.AddComponent<MeshRenderer>();
+				Engine.SetSerialized(Ambiance, stellar, viz.gameObject.AddComponent<StellarObjectViz>());
+			}
+			CommandCenterLightsController lights = _space.GetComponent<CommandCenterLightsController>();
+			Engine.SetSerialized(lights, "ambianceManager", Ambiance);
+			Engine.SetSerialized(lights, "allCharactersController", Officers);
+			Transform inside = Child(_space, "Lights");
+			foreach (string light in new[] { "sunRimLight", "sunDiffuseLight", "interiorLight", "interiorLightForWall", "rightPodScreenLight", "wallInDiffuseLight", "centralPodLight" })
+			{
+				Engine.SetSerialized(lights, light, Child(inside.gameObject, light).gameObject.AddComponent<FakeLight>());
+			}
+			Engine.SetSerialized(lights, "otherPodLights", new FakeLight[0]);
+			Camera characters = Child(_space, "CharactersCamera").gameObject.AddComponent<Camera>();
+			characters.tag = "CharactersCamera";
+			Engine.SetSerialized(lights, "charactersReferenceCamera", characters);
+			Engine.SetSerialized(lights, "charactersRimGenerator", characters.gameObject.AddComponent<RimGenerator>());
+			Engine.SetSerialized(lights, "uiImage", Ui<RawImage>("LightsUI", Root.transform));
+			Engine.SetSerialized(lights, "glassBottomBorders", new SpriteRenderer[0]);
+			Engine.SetSerialized(lights, "systemFailure", Hidden<CanvasGroup>("SystemFailure", Root.transform));
+			return lights;
+		}
+
+		// The star map with its FSM: the graph's view (its systems', links' and systems' UI prefabs from the game's data), the
+		// player's marker, the alert's counter, the hovered system's panel, its texts and the refuel panel.
+		private static NavigationControllerBehaviour BuildStarMap(Transform _parent)
+		{
+			RectTransform map = Ui<RectTransform>("StarMap", _parent);
+			map.gameObject.AddComponent<PlayMakerFSM>().graphName = "NavigationControllerBehaviour";
+			NavigationControllerBehaviour starMap = map.gameObject.AddComponent<NavigationControllerBehaviour>();
+			NavigationSystemHoverController hover = Group("HoverPanel", map).gameObject.AddComponent<NavigationSystemHoverController>();
+			Engine.SetSerialized(hover, "poiDescriptions", new PoiDescriptionHover[0]);
+			Engine.SetSerialized(starMap, "hoverPanel", hover);
+			Engine.SetSerialized(starMap, "starParticles", Child(map.gameObject, "StarParticles").gameObject.AddComponent<ParticleSystem>());
+			Engine.SetSerialized(starMap, "bgNebulae", Child(map.gameObject, "Nebulae").gameObject.AddComponent<SpriteRenderer>());
+			Engine.SetSerialized(starMap, "holobase", Ui<Image>("Holobase", map));
+			Engine.SetSerialized(starMap, "graphCaptions", Ui<RectTransform>("Captions", map).gameObject);
+			Engine.SetSerialized(starMap, "pictoExplanations", Ui<RectTransform>("Pictos", map));
+			Engine.SetSerialized(starMap, "graphCanvas", Ui<CanvasGroup>("GraphCanvas", map));
+			Engine.SetSerialized(starMap, "sectorName", Ui<TextMeshProUGUI>("SectorName", map));
+			Engine.SetSerialized(starMap, "systemName", Ui<TextMeshProUGUI>("SystemName", map));
+			Engine.SetSerialized(starMap, "refuelPanel", Hidden<CanvasGroup>("RefuelPanel", map));
+
+			Transform stars = Child(map.gameObject, "GraphStars");
+			Engine.SetSerialized(starMap, "graphStars", stars);
+			stars.gameObject.AddComponent<GraphRotation>();
+			NavigationGraphViz graph = Child(stars.gameObject, "Graph").gameObject.AddComponent<NavigationGraphViz>();
+			Engine.SetSerialized(graph, "size", new Vector2(16f, 9f));
+			Engine.SetSerialized(graph, "systemVizPrefab", Resources.Load<NavigationSystemViz>("Prefabs/NavigationSystemViz"));
+			Engine.SetSerialized(graph, "linkVizPrefab", Resources.Load<NavigationSystemLinkViz>("Prefabs/NavigationSystemLinkViz"));
+			Engine.SetSerialized(graph, "systemUIPrefab", Resources.Load<NavigationSystemUI>("Prefabs/NavigationSystemUI"));
+			Engine.SetSerialized(graph, "systemUIParentTransform", Ui<RectTransform>("SystemsUI", map));
+			Engine.SetSerialized(starMap, "graphViz", graph);
+			NavigationPlayerControllerViz marker = Child(stars.gameObject, "Player").gameObject.AddComponent<NavigationPlayerControllerViz>();
+			Engine.SetSerialized(marker, "circleSprite", Child(marker.gameObject, "Circle").gameObject.AddComponent<SpriteRenderer>());
+			Transform arrow = Child(marker.gameObject, "ArrowHolder");
+			Engine.SetSerialized(marker, "arrowHolder", arrow);
+			Engine.SetSerialized(marker, "arrowSprite", Child(arrow.gameObject, "Arrow"));
+			Engine.SetSerialized(starMap, "playerViz", marker);
+			NavigationHostileCounter counter = Ui<NavigationHostileCounter>("HostileCounter", map);
+			Engine.SetSerialized(counter, "globalTurnCounter", Ui<TextMeshProUGUI>("Turns", counter.transform));
+			Engine.SetSerialized(counter, "turnCounterFeedback", Ui<CanvasGroup>("Feedback", counter.transform));
+			foreach (string holder in new[] { "incomingHolder", "incomingHolderDescription", "thereHolder", "thereHolderDescription", "delayedHolder" })
+			{
+				Engine.SetSerialized(counter, holder, Group(holder, counter.transform));
+			}
+			Engine.SetSerialized(counter, "delayedIcon", Ui<Image>("DelayedIcon", counter.transform).gameObject);
+			Engine.SetSerialized(counter, "delayedAmountText", Ui<TextMeshProUGUI>("DelayedAmount", counter.transform));
+			Engine.SetSerialized(starMap, "navigationHostileCounter", counter);
+			return starMap;
+		}
+
+		// The system view with its FSM: its panels (the point of interest's name and actions, the refuel panel, the navigation
+		// between the system's points of interest with its map, the drop panel, the upgrade button), over the shop's screen.
+		private SystemViewController BuildSystemView(Transform _parent)
+		{
+			UIGroupManager all = Group("SystemView", _parent);
+			SystemViewController system = all.gameObject.AddComponent<SystemViewController>();
+			Engine.SetSerialized(system, "allUIGroup", all);
+			Engine.SetSerialized(system, "shopUI", Shop);
+			foreach (string group in new[] { "poiActionbuttons", "poiNavigationPanel", "upgradeButton" })
+			{
+				Engine.SetSerialized(system, group, Group(group, all.transform));
+			}
+			Engine.SetSerialized(system, "poiNavigationButtonsHolder", Group("PoiNavigationButtons", all.transform).transform);
+			Engine.SetSerialized(system, "sectorName", Ui<TextMeshProUGUI>("SectorName", all.transform));
+			Engine.SetSerialized(system, "systemName", Ui<TextMeshProUGUI>("SystemName", all.transform));
+			ShopPreviewUI shop = Ui<ShopPreviewUI>("ShopPanel", all.transform);
+			Engine.SetSerialized(shop, "shopTitle", Ui<TextMeshProUGUI>("Title", shop.transform));
+			Engine.SetSerialized(shop, "shopDescription", Ui<TextMeshProUGUI>("Description", shop.transform));
+			foreach (string icon in new[] { "shopArmyIcon", "shopMercenaryIcon", "shopShipyardIcon", "suspiciousWarning" })
+			{
+				Engine.SetSerialized(shop, icon, Ui<Image>(icon, shop.transform).gameObject);
+			}
+			Engine.SetSerialized(system, "shopPanel", shop);
+			RectTransform expedition = Ui<RectTransform>("ExpeditionPanel", all.transform);
+			Engine.SetSerialized(system, "expeditionPanel", expedition);
+			ExpeditionInfo expeditionInfo = Ui<ExpeditionInfo>("ExpeditionInfo", expedition);
+			Engine.SetSerialized(expeditionInfo, "anomalyTypeText", Ui<TextMeshProUGUI>("AnomalyType", expeditionInfo.transform));
+			Engine.SetSerialized(system, "expeditionInfo", expeditionInfo);
+
+			UIGroupManager poiGroup = Group("PoiInfo", all.transform);
+			SystemPOIVis poi = poiGroup.gameObject.AddComponent<SystemPOIVis>();
+			Engine.SetSerialized(poi, "uiGroupManager", poiGroup);
+			foreach (string text in new[] { "poiNameText", "poiImperialNameText", "poiTypeText" })
+			{
+				Engine.SetSerialized(poi, text, Ui<TextMeshProUGUI>(text, poi.transform));
+			}
+			Engine.SetSerialized(poi, "anomalyPresence", Ui<Image>("Anomaly", poi.transform));
+			Engine.SetSerialized(poi, "stationPresence", Ui<Image>("Station", poi.transform));
+			Engine.SetSerialized(poi, "suspiciousPanel", Group("Suspicious", poi.transform));
+			Engine.SetSerialized(poi, "hostilePanel", Group("Hostile", poi.transform));
+			Engine.SetSerialized(system, "systemPOIViz", poi);
+
+			UIGroupManager refuelGroup = Group("RefuelPanel", all.transform);
+			RefuellingPanel refuel = refuelGroup.gameObject.AddComponent<RefuellingPanel>();
+			Engine.SetSerialized(refuel, "uIGroupManager", refuelGroup);
+			Engine.SetSerialized(refuel, "rechargeFuelInfo", Ui<TextMeshProUGUI>("Info", refuel.transform));
+			GenericButton recharge = Ui<GenericButton>("RechargeButton", refuel.transform);
+			recharge.gameObject.AddComponent<Image>();
+			Engine.SetSerialized(refuel, "rechargeFuelButton", recharge);
+			foreach (string gauge in new[] { "normalScavengeGauge", "upgradeScavengeGauge" })
+			{
+				NeonUnit unit = Ui<NeonUnit>(gauge, refuel.transform);
+				Engine.SetSerialized(unit, "counter", Ui<TextMeshProUGUI>("Counter", unit.transform));
+				Engine.SetSerialized(unit, "gauge", Ui<Image>("Gauge", unit.transform));
+				Engine.SetSerialized(unit, "gaugeStep", new Image[0]);
+				Engine.SetSerialized(refuel, gauge, unit);
+			}
+			Engine.SetSerialized(refuel, "alreadyDepletedOverlay", Ui<Image>("Depleted", refuel.transform));
+			Engine.SetSerialized(system, "RefuelPanel", refuel);
+
+			UIGroupManager dropGroup = Group("ItemSelectionPanel", all.transform);
+			ItemSelectionPanel drop = dropGroup.gameObject.AddComponent<ItemSelectionPanel>();
+			Engine.SetSerialized(drop, "uiGroupPanel", dropGroup);
+			Engine.SetSerialized(drop, "titleText", Ui<TextMeshProUGUI>("Title", drop.transform));
+			Engine.SetSerialized(drop, "infoText", Ui<TextMeshProUGUI>("Info", drop.transform));
+			Engine.SetSerialized(drop, "warningMessage", Ui<TextMeshProUGUI>("Warning", drop.transform));
+			Engine.SetSerialized(drop, "selectables", Ui<RectTransform>("Selectables", drop.transform));
+			Engine.SetSerialized(drop, "infoPopup", View.UnitInfoPopupUI);
+			Engine.SetSerialized(system, "itemSelectionPanel", drop);
+
+			SystemViz map = Child(all.gameObject, "SystemMap").gameObject.AddComponent<SystemViz>();
+			Engine.SetSerialized(map, "poiVizPrefab", Resources.Load<PlanetViz>("Prefabs/PlanetViz"));
+			Engine.SetSerialized(map, "poiButtonPrefab", Resources.Load<SystemPOIButton>("Prefabs/SystemPOIButton"));
+			Engine.SetSerialized(map, "elipsisVizPrefab", Resources.Load<LineRenderer>("Prefabs/SystemEllipsis"));
+			Engine.SetSerialized(map, "planets", Child(map.gameObject, "Planets"));
+			Engine.SetSerialized(map, "poiButtonContainer", Ui<RectTransform>("PoiButtons", all.transform));
+			Engine.SetSerialized(map, "selectedIndicator", Child(map.gameObject, "Selected").gameObject);
+			Engine.SetSerialized(map, "halo", Ui<Image>("Halo", all.transform));
+			Engine.SetSerialized(map, "particles", Child(map.gameObject, "Particles").gameObject);
+			RectTransform anomaly = Ui<RectTransform>("AnomalyInfo", all.transform);
+			anomaly.gameObject.AddComponent<CanvasGroup>();
+			Engine.SetSerialized(map, "anomalyInfo", anomaly);
+			Engine.SetSerialized(map, "sunPoiViz", Object.Instantiate(Resources.Load<PlanetViz>("Prefabs/PlanetViz"), map.transform).gameObject);
+			Engine.SetSerialized(system, "systemNavigationViz", map);
+
+			GameObject fsm = Child(all.gameObject, "SystemViewFsm").gameObject;
+			fsm.AddComponent<PlayMakerFSM>().graphName = "SystemViewFsmListener";
+			SystemViewFsmListener listener = fsm.AddComponent<SystemViewFsmListener>();
+			Engine.SetSerialized(listener, "explorationControllerUI", system);
+			Engine.SetSerialized(drop, "explorationController", listener);
+			return system;
+		}
+
+		// The stellar system view of the CommandCenter scene: its system camera, the anchors its points of interest are laid on
+		// around the sun, the holders of the sun, the planet and the point of interest's objects, and what its ambiance lights.
+		public static StellarSystemController BuildStellarSystem(params AbstractStellarAmbianceConsumer[] _consumers)
+		{
+			GameObject root = new GameObject("StellarSystem");
+			root.SetActive(false);
+			StellarSystemController system = root.AddComponent<StellarSystemController>();
+			GameObject camera = Child(root, "SystemCamera").gameObject;
+			camera.tag = "MainCamera";
+			camera.AddComponent<Camera>();
+			Engine.SetSerialized(system, "systemCamera", camera.AddComponent<PerspectiveCameraFieldMaintainer>());
+			Engine.SetSerialized(system, "spaceCameraPostProcessingController", camera.AddComponent<PostProcessingController>());
+			// the command center's cameras (its wall, its officers, its pods), whose fields of view open when it is shown again
+			foreach (string wall in new[] { "wallCamera", "charaCamera", "podCamera" })
+			{
+				GameObject wallCamera = Child(root, wall).gameObject;
+				wallCamera.AddComponent<Camera>();
+				Engine.SetSerialized(system, wall, wallCamera.AddComponent<PerspectiveCameraFieldMaintainer>());
+			}
+			Engine.SetSerialized(system, "particleInterstice", Child(root, "ParticleInterstice").gameObject);
+			Engine.SetSerialized(system, "stellarAmbianceConsumers", new List<AbstractStellarAmbianceConsumer>(_consumers));
+			Transform content = Child(root, "POIContent");
+			Engine.SetSerialized(system, "poiContentHolderTransform", content);
+			foreach (string holder in new[] { "poiMiddleGroundHolder", "poiMiddleGroundHolder2", "poiMiddlegroundMainAnchorTransform", "poiMiddlegroundSecondaryAnchorTransform",
+				"planetMainAnchorTransform", "planetSecondaryAnchorTransform" })
+			{
+				Engine.SetSerialized(system, holder, Child(content.gameObject, holder));
+			}
+			system.poiBattleshipHolder = Child(content.gameObject, "poiBattleshipHolder");
+			Transform planet = Child(content.gameObject, "PlanetHolder");
+			Engine.SetSerialized(system, "planetHolderTransform", planet);
+			Engine.SetSerialized(system, "planetTransform", Child(planet.gameObject, "Planet"));
+			Engine.SetSerialized(system, "planetReplacementPrefabHolder", Child(planet.gameObject, "PlanetReplacement"));
+			Engine.SetSerialized(system, "sunHolder", Child(root, "Sun"));
+			Engine.SetSerialized(system, "sunReplacementPrefabHolder", Child(root, "SunReplacement"));
+			Engine.SetSerialized(system, "sunCameraAnchorTransform", Child(root, "SunCameraAnchor"));
+			// the anchors' layout: a grid of angles around the sun, at distances between the two bounds
+			Engine.SetSerialized(system, "anchorAngleDistance", 10f);
+			Engine.SetSerialized(system, "maxAngle", 90f);
+			Engine.SetSerialized(system, "verticalIndexDispersion", 1);
+			Engine.SetSerialized(system, "horizontalMinIndexDistance", 1);
+			Engine.SetSerialized(system, "minPoiSunDistance", 1000f);
+			Engine.SetSerialized(system, "maxPoiSunDistance", 2000f);
+			return system;
 		}
 
 		private static T Hidden<T>(string _name, Transform _parent) where T : Component

@@ -50,7 +50,7 @@ namespace CryingSuns.Tests.Fight
 		public static FightScene Build(bool _views = true, bool _commandCenter = false)
 		{
 			FightScene scene = new FightScene();
-			BuildStellarSystem();
+			CommandCenterScene.BuildStellarSystem().gameObject.SetActive(true);
 			if (_commandCenter)
 			{
 				scene.CommandCenter = BuildCommandCenter();
@@ -238,52 +238,6 @@ namespace CryingSuns.Tests.Fight
 			return criticals;
 		}
 
-		// The stellar system view of the CommandCenter scene: its system camera, the anchors its points of interest are laid on
-		// around the sun, and the holders of the sun, the planet and the point of interest's objects.
-		private static void BuildStellarSystem()
-		{
-			GameObject root = new GameObject("StellarSystem");
-			root.SetActive(false);
-			StellarSystemController system = root.AddComponent<StellarSystemController>();
-			GameObject camera = Child(root, "SystemCamera").gameObject;
-			camera.tag = "MainCamera";
-			camera.AddComponent<Camera>();
-			Engine.SetSerialized(system, "systemCamera", camera.AddComponent<PerspectiveCameraFieldMaintainer>());
-			Engine.SetSerialized(system, "spaceCameraPostProcessingController", camera.AddComponent<PostProcessingController>());
-			// the command center's cameras (its wall, its officers, its pods), whose fields of view open when it is shown again
-			foreach (string wall in new[] { "wallCamera", "charaCamera", "podCamera" })
-			{
-				GameObject wallCamera = Child(root, wall).gameObject;
-				wallCamera.AddComponent<Camera>();
-				Engine.SetSerialized(system, wall, wallCamera.AddComponent<PerspectiveCameraFieldMaintainer>());
-			}
-			Engine.SetSerialized(system, "particleInterstice", Child(root, "ParticleInterstice").gameObject);
-			Engine.SetSerialized(system, "stellarAmbianceConsumers", new List<AbstractStellarAmbianceConsumer>());
-			Transform content = Child(root, "POIContent");
-			Engine.SetSerialized(system, "poiContentHolderTransform", content);
-			foreach (string holder in new[] { "poiMiddleGroundHolder", "poiMiddleGroundHolder2", "poiMiddlegroundMainAnchorTransform", "poiMiddlegroundSecondaryAnchorTransform",
-				"planetMainAnchorTransform", "planetSecondaryAnchorTransform" })
-			{
-				Engine.SetSerialized(system, holder, Child(content.gameObject, holder));
-			}
-			system.poiBattleshipHolder = Child(content.gameObject, "poiBattleshipHolder");
-			Transform planet = Child(content.gameObject, "PlanetHolder");
-			Engine.SetSerialized(system, "planetHolderTransform", planet);
-			Engine.SetSerialized(system, "planetTransform", Child(planet.gameObject, "Planet"));
-			Engine.SetSerialized(system, "planetReplacementPrefabHolder", Child(planet.gameObject, "PlanetReplacement"));
-			Engine.SetSerialized(system, "sunHolder", Child(root, "Sun"));
-			Engine.SetSerialized(system, "sunReplacementPrefabHolder", Child(root, "SunReplacement"));
-			Engine.SetSerialized(system, "sunCameraAnchorTransform", Child(root, "SunCameraAnchor"));
-			// the anchors' layout: a grid of angles around the sun, at distances between the two bounds
-			Engine.SetSerialized(system, "anchorAngleDistance", 10f);
-			Engine.SetSerialized(system, "maxAngle", 90f);
-			Engine.SetSerialized(system, "verticalIndexDispersion", 1);
-			Engine.SetSerialized(system, "horizontalMinIndexDistance", 1);
-			Engine.SetSerialized(system, "minPoiSunDistance", 1000f);
-			Engine.SetSerialized(system, "maxPoiSunDistance", 2000f);
-			root.SetActive(true);
-		}
-
 		private static Transform Child(GameObject _parent, string _name)
 		{
 			GameObject child = new GameObject(_name);
@@ -301,7 +255,7 @@ namespace CryingSuns.Tests.Fight
 		// counters, its weapons' and squadrons' dock groups (their docks from the game's dock prefab), its three rooms (their
 		// headers and heat gauges, their critical effects' and support docks' holders), its hull's life bar (from the game's
 		// prefab), its candidate panels and its tutorial button.
-		private static BattleshipStateUI StateUI(GameObject _parent, string _name, BattleshipState _state)
+		internal static BattleshipStateUI StateUI(GameObject _parent, string _name, BattleshipState _state)
 		{
 			GameObject go = new GameObject(_name);
 			go.SetActive(false);

@@ -336,16 +336,7 @@ namespace CryingSuns.Tests.NewGame
 			Engine.SetSerialized(_controller, "chooseOfficerButton", chooseButton);
 
 			AuxiliarySystemsListUI auxiliary = Ui<AuxiliarySystemsListUI>("AuxiliarySystems", window.transform);
-			AuxiliarySystemUI[] slots = new AuxiliarySystemUI[2];
-			for (int i = 0; i < slots.Length; i++)
-			{
-				slots[i] = Ui<AuxiliarySystemUI>("Slot" + (i + 1), auxiliary.transform);
-				slots[i].gameObject.AddComponent<Image>();
-				Engine.SetSerialized(slots[i], "icon", Ui<Image>("Icon", slots[i].transform));
-				Engine.SetSerialized(slots[i], "number", Ui<RectTransform>("Number", slots[i].transform).gameObject);
-			}
-			Engine.SetSerialized(auxiliary, "auxiliarySystemsUI", slots);
-			Engine.SetSerialized(auxiliary, "popupUI", _popup);
+			AuxiliarySlots(auxiliary, _popup);
 			Engine.SetSerialized(_controller, "auxiliarySystemsListUI", auxiliary);
 			UpgradeListUI upgrades = Ui<UpgradeListUI>("Upgrades", window.transform);
 			Engine.SetSerialized(upgrades, "upgradeItemPrefab", Resources.Load<InitialUpgradeItemUI>("Prefabs/InitialUpgradeItem"));
@@ -357,6 +348,21 @@ namespace CryingSuns.Tests.NewGame
 			Engine.SetSerialized(upgrades, "upgradeDescriptionLevelField", Ui<TextMeshProUGUI>("DescriptionLevel", upgrades.transform));
 			Engine.SetSerialized(upgrades, "descriptionGroup", Ui<UIGroupManager>("DescriptionGroup", upgrades.transform));
 			Engine.SetSerialized(_controller, "upgradeListUI", upgrades);
+		}
+
+		// An auxiliary systems' list's slots, as many as a battleship holds by default (BattleshipDefinition's maxAuxiliarySystemCount).
+		internal static void AuxiliarySlots(AuxiliarySystemsListUI _list, UnitInfoPopupUI _popup)
+		{
+			AuxiliarySystemUI[] slots = new AuxiliarySystemUI[2];
+			for (int i = 0; i < slots.Length; i++)
+			{
+				slots[i] = Ui<AuxiliarySystemUI>("Slot" + (i + 1), _list.transform);
+				slots[i].gameObject.AddComponent<Image>();
+				Engine.SetSerialized(slots[i], "icon", Ui<Image>("Icon", slots[i].transform));
+				Engine.SetSerialized(slots[i], "number", Ui<RectTransform>("Number", slots[i].transform).gameObject);
+			}
+			Engine.SetSerialized(_list, "auxiliarySystemsUI", slots);
+			Engine.SetSerialized(_list, "popupUI", _popup);
 		}
 
 		private static void BuildOfficersPage(RunCustomizationController _controller, Transform _parent)
