@@ -1,5 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using CryingSuns.Navigation;
+using CryingSuns.PlayerStatus;
+using CryingSuns.Rendering;
+using CryingSuns.Space;
+using CryingSuns.Tools.Internationalization;
+using CryingSuns.UI;
+using CryingSuns.UITools;
+using TMPro;
 using CryingSuns.Tests.Content;
 using CryingSuns.Tests.NewGame;
 using UnityEngine;
@@ -38,16 +47,81 @@ namespace CryingSuns.Tests.CommandCenter
 			CommandCenterScene.Register();
 			Scenes.StartNewRun();
 			bool started = Scenes.RunUntil(() => GameState.MainScene == SceneName.Navigation && CommandCenterScene.Current.StarMap.CurrentStateStr == "Idle");
-			Assert.True(errors.Count == 0, string.Join("\n", errors));
+			AssertNoError();
 			Assert.True(started);
 			return CommandCenterScene.Current;
+		}
+
+		private void AssertNoError()
+		{
+			Assert.True(errors.Count == 0, string.Join("\n", errors));
+		}
+
+		private static string Text(Component _root, string _name)
+		{
+			return Scenes.Find<Transform>(_root, _name).GetComponentInChildren<TMP_Text>(true).text;
 		}
 
 		[Fact]
 		public void TheCommandCenterStartsOnTheStarMapWithTheSectorsTextsAndTheRunsResources()
 		{
 			CommandCenterScene scene = Start();
-			Assert.Empty(errors);
+			PlayerState player = GameState.PlayerState;
+
+			LoadingController loading = UnityEngine.Object.FindObjectOfType<LoadingController>();
+			Assert.Equal(i18n.t("cs.chapter.one"), Text(loading, "chapterText"));
+			Assert.Equal(i18n.t("cs.chapter.one.name").ToUpper(), Text(loading, "chapterTitle"));
+			Assert.Equal(i18n.t("cs.exploration.nextSectorOverlay.label", "SECTOR_INDEX", "1", "SECTOR_MAX", GameConfig.Configuration.MaxSectorNumberForAllPlayMode.ToString()),
+				Text(loading, "nextSectorText"));
+			Assert.True(Scenes.RunUntil(() => scene.ResourceCounters.GetComponent<UIGroupManager>().State == UIGroupManagerState.shown));
+			Assert.Equal(player.Fuel.ToString(), Text(scene.ResourceCounters, "fuelUI"));
+			Assert.Equal(player.Scrap.ToString(), Text(scene.ResourceCounters, "scrapUI"));
+			Assert.Equal(player.Commandos.ToString(), Text(scene.ResourceCounters, "commandosUI"));
+			Assert.Equal(i18n.t("cs.navigation.systemHover.title", "NAME", player.CurrentSystem.VisibleName), Text(scene.StarMap, "SystemName"));
+			Assert.Equal(GameState.CurrentRunState.CurrentSectorNavigationModel.Graph.SystemCount, scene.StarMap.GetComponentsInChildren<NavigationSystemViz>(true).Length);
+			AssertNoError();
+		}
+
+		// The star map's systems linked to the current one (those the premises' tutorial does not hide): clicking one leads the
+		// ship there, to its exploration.
+		private void TravelToALinkedSystem(CommandCenterScene _scene)
+		{
+			NavigationSystem destination = GameState.PlayerState.CurrentSystem.ConnectedSystems.First(_system => !_system.HiddenForTuto);
+			NavigationSystemViz system = _scene.StarMap.GetComponentsInChildren<NavigationSystemViz>(true).First(_viz => _viz.SystemModel == destination);
+			Assert.True(Scenes.Events.Click(system.gameObject));
+			bool reached = Scenes.RunUntil(() => GameState.PlayerState.CurrentSystem == destination && GameState.MainScene == SceneName.Exploration
+				&& new[] { "AwaitingAction", "EventInProgress" }.Contains(_scene.SystemView.explorationControllerBehaviour.CurrentStateStr), 3000);
+			AssertNoError();
+			Assert.True(reached);
+		}
+
+		[Fact]
+		public void ALinkedSystemClickedOnTheStarMapIsReachedAndExplored()
+		{
+			CommandCenterScene scene = Start();
+
+			TravelToALinkedSystem(scene);
+			Assert.Equal(UIGroupManagerState.shown, scene.SystemView.GetComponent<UIGroupManager>().State);
+			Assert.Equal(GameState.PlayerState.CurrentPOI.name, Text(scene.SystemView, "poiNameText"));
+			Assert.Equal(UIGroupManagerState.hidden, Scenes.Find<CanvasGroup>(scene.StarMap, "GraphCanvas").alpha == 0 ? UIGroupManagerState.hidden : UIGroupManagerState.shown);
+			AssertNoError();
+		}
+
+		[Fact]
+		public void TheSystemsAmbianceLightsSpaceAndTheCommandCenterAndTintsTheSkybox()
+		{
+			CommandCenterScene scene = Start();
+			SystemAmbianceDefinition ambiance = GameState.PlayerState.CurrentSystem.systemAmbiance;
+			SunAmbianceDefinition sun = (SunAmbianceDefinition)GameState.PlayerState.CurrentSystem.Sun.StellarObjectAmbianceDefinition;
+
+			Assert.Equal(ambiance.SkyboxTint.ToString(), RenderSettings.skybox.GetColor("_Tint").ToString());
+			Light sunLight = scene.Ambiance.transform.Find("SunLight").GetComponent<Light>();
+			Assert.Equal(ambiance.SunLightIntensity, sunLight.intensity);
+			Assert.Equal(sun.SunRimColor.ToString(), sunLight.color.ToString());
+			Assert.Equal(ambiance.StellarObjectBackLightColor.ToString(), scene.Ambiance.transform.Find("BackLight").GetComponent<Light>().color.ToString());
+			Assert.Equal(sun.SunRimColor.ToString(), Scenes.Find<FakeLight>(scene.Lights, "sunRimLight").color.ToString());
+			Assert.Equal(sun.SunHaloColor.ToString(), Scenes.Find<FakeLight>(scene.Lights, "sunDiffuseLight").color.ToString());
+			AssertNoError();
 		}
 	}
 }

@@ -126,7 +126,9 @@ namespace CryingSuns.Tests.Content
 			Engine.SetSerialized(View, "ressourceUI", ResourceCounters);
 			Engine.SetSerialized(View, "resourceUICCAnchor", Ui<RectTransform>("ResourcesCCAnchor", root));
 			Engine.SetSerialized(View, "resourceUIFightAnchor", Ui<RectTransform>("ResourcesFightAnchor", root));
-			Engine.SetSerialized(View, "fadingImageEffects", new FadingImageEffects[0]);
+			FadingImageEffects fading = Child(_space, "FadingCamera").gameObject.AddComponent<FadingImageEffects>();
+			Engine.SetSerialized(fading, "fadingShader", Shader.Find("FadingImageEffects"));
+			Engine.SetSerialized(View, "fadingImageEffects", new[] { fading });
 			Engine.SetSerialized(View, "lightsHolders", new[] { Child(_space, "Lights") });
 			Engine.SetSerialized(View, "allCharacterController", Officers = _space.GetComponent<AllCharactersController>());
 			Engine.SetSerialized(View, "brokenCC", Child(_space, "BrokenCC", false).gameObject);
@@ -140,6 +142,7 @@ namespace CryingSuns.Tests.Content
 			Engine.SetSerialized(Controller, "holoMaterialSwitchers", new MaterialSwitcher[0]);
 			GameObject cameras = Child(_space, "Cameras").gameObject;
 			Engine.SetSerialized(Controller, "cameras", cameras);
+			Root.GetComponent<Canvas>().worldCamera = Child(cameras, "UICamera").gameObject.AddComponent<Camera>();
 			Engine.SetSerialized(Controller, "blockingOverlay", Hidden<RectTransform>("BlockingOverlay", root).gameObject);
 			CinemaMode cinema = Ui<CinemaMode>("CinemaMode", root);
 			Engine.SetSerialized(cinema, "cinemaAnimator", cinema.gameObject.AddComponent<Animator>());
@@ -178,6 +181,9 @@ namespace CryingSuns.Tests.Content
 			Stellar.transform.SetParent(root);
 			Stellar.gameObject.SetActive(true);
 			Engine.SetSerialized(Controller, "stellarSystemController", Stellar);
+			CanvasGroup reticle = Hidden<CanvasGroup>("IntersticeReticle", root);
+			reticle.gameObject.AddComponent<Animator>();
+			Engine.SetSerialized(Stellar, "intersticeReticle", reticle);
 			Engine.SetSerialized(Lights, "spaceReferenceCamera", Stellar.SystemCamera);
 		}
 
@@ -312,6 +318,27 @@ namespace CryingSuns.Tests.Content
 			NavigationControllerBehaviour starMap = map.gameObject.AddComponent<NavigationControllerBehaviour>();
 			NavigationSystemHoverController hover = Group("HoverPanel", map).gameObject.AddComponent<NavigationSystemHoverController>();
 			Engine.SetSerialized(hover, "poiDescriptions", new PoiDescriptionHover[0]);
+			foreach (string text in new[] { "systemName", "alertLevelText", "alertLevelDescriptionText", "questInfoText" })
+			{
+				Engine.SetSerialized(hover, text, Ui<TextMeshProUGUI>(text, hover.transform));
+			}
+			foreach (string image in new[] { "alertLevelBackground", "alertLevelIcon", "windowBackground", "windowBorder" })
+			{
+				Engine.SetSerialized(hover, image, Ui<Image>(image, hover.transform));
+			}
+			foreach (string part in new[] { "systemDataHolder", "leftPostiion", "rightPosition", "tooFar", "neonCost", "yourehere", "alertLevelHolder", "alertLevelWarning", "questInfo" })
+			{
+				RectTransform holder = Ui<RectTransform>(part, hover.transform);
+				Engine.SetSerialized(hover, part, part.EndsWith("Position") || part.EndsWith("Postiion") || part == "systemDataHolder" ? holder : (object)holder.gameObject);
+			}
+			SystemSpecialsOnHoverPanel specials = Ui<SystemSpecialsOnHoverPanel>("Specials", hover.transform);
+			Engine.SetSerialized(specials, "shipCounter", Ui<TextMeshProUGUI>("ShipCounter", specials.transform));
+			foreach (string special in new[] { "danger", "anomaly", "trader" })
+			{
+				Engine.SetSerialized(specials, special, Ui<RectTransform>(special, specials.transform).gameObject);
+			}
+			Engine.SetSerialized(specials, "localizedText", Translated("Ships", specials.transform, "cs.navigation.systemHover.ships"));
+			Engine.SetSerialized(hover, "specials", specials);
 			Engine.SetSerialized(starMap, "hoverPanel", hover);
 			Engine.SetSerialized(starMap, "starParticles", Child(map.gameObject, "StarParticles").gameObject.AddComponent<ParticleSystem>());
 			Engine.SetSerialized(starMap, "bgNebulae", Child(map.gameObject, "Nebulae").gameObject.AddComponent<SpriteRenderer>());
@@ -360,10 +387,14 @@ namespace CryingSuns.Tests.Content
 			SystemViewController system = all.gameObject.AddComponent<SystemViewController>();
 			Engine.SetSerialized(system, "allUIGroup", all);
 			Engine.SetSerialized(system, "shopUI", Shop);
-			foreach (string group in new[] { "poiActionbuttons", "poiNavigationPanel", "upgradeButton" })
+			foreach (string group in new[] { "poiActionbuttons", "poiNavigationPanel" })
 			{
 				Engine.SetSerialized(system, group, Group(group, all.transform));
 			}
+			UIGroupManager upgrade = Group("upgradeButton", all.transform);
+			upgrade.gameObject.AddComponent<Image>();
+			upgrade.gameObject.AddComponent<GenericButton>().onClick.AddListener(system.OnUpgradeButtonClick);
+			Engine.SetSerialized(system, "upgradeButton", upgrade);
 			Engine.SetSerialized(system, "poiNavigationButtonsHolder", Group("PoiNavigationButtons", all.transform).transform);
 			Engine.SetSerialized(system, "sectorName", Ui<TextMeshProUGUI>("SectorName", all.transform));
 			Engine.SetSerialized(system, "systemName", Ui<TextMeshProUGUI>("SystemName", all.transform));
@@ -406,7 +437,7 @@ namespace CryingSuns.Tests.Content
 				NeonUnit unit = Ui<NeonUnit>(gauge, refuel.transform);
 				Engine.SetSerialized(unit, "counter", Ui<TextMeshProUGUI>("Counter", unit.transform));
 				Engine.SetSerialized(unit, "gauge", Ui<Image>("Gauge", unit.transform));
-				Engine.SetSerialized(unit, "gaugeStep", new Image[0]);
+				Engine.SetSerialized(unit, "gaugeStep", new[] { Ui<Image>("Step0", unit.transform), Ui<Image>("Step1", unit.transform), Ui<Image>("Step2", unit.transform), Ui<Image>("Step3", unit.transform) });
 				Engine.SetSerialized(refuel, gauge, unit);
 			}
 			Engine.SetSerialized(refuel, "alreadyDepletedOverlay", Ui<Image>("Depleted", refuel.transform));
@@ -457,6 +488,9 @@ namespace CryingSuns.Tests.Content
 			camera.AddComponent<Camera>();
 			Engine.SetSerialized(system, "systemCamera", camera.AddComponent<PerspectiveCameraFieldMaintainer>());
 			Engine.SetSerialized(system, "spaceCameraPostProcessingController", camera.AddComponent<PostProcessingController>());
+			SceneSwirl swirl = camera.AddComponent<SceneSwirl>();
+			Engine.SetSerialized(swirl, "swirlShader", Shader.Find("SceneSwirl"));
+			Engine.SetSerialized(system, "sceneSwirl", swirl);
 			// the command center's cameras (its wall, its officers, its pods), whose fields of view open when it is shown again
 			foreach (string wall in new[] { "wallCamera", "charaCamera", "podCamera" })
 			{
@@ -464,7 +498,8 @@ namespace CryingSuns.Tests.Content
 				wallCamera.AddComponent<Camera>();
 				Engine.SetSerialized(system, wall, wallCamera.AddComponent<PerspectiveCameraFieldMaintainer>());
 			}
-			Engine.SetSerialized(system, "particleInterstice", Child(root, "ParticleInterstice").gameObject);
+			Engine.SetSerialized(system, "wallCameraPostProcessingController", system.transform.Find("wallCamera").gameObject.AddComponent<PostProcessingController>());
+			Engine.SetSerialized(system, "particleInterstice", Child(root, "ParticleInterstice").gameObject.AddComponent<ParticleSystem>().gameObject);
 			Engine.SetSerialized(system, "stellarAmbianceConsumers", new List<AbstractStellarAmbianceConsumer>(_consumers));
 			Transform content = Child(root, "POIContent");
 			Engine.SetSerialized(system, "poiContentHolderTransform", content);

@@ -416,7 +416,7 @@ namespace CryingSuns.Tests.NewGame
 			root.SetActive(true);
 		}
 
-		private static UITranslate Translated(string _name, Transform _parent, string _key)
+		internal static UITranslate Translated(string _name, Transform _parent, string _key)
 		{
 			UITranslate translate = Ui<UITranslate>(_name, _parent);
 			translate.gameObject.AddComponent<CanvasGroup>();
