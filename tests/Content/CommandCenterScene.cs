@@ -21,10 +21,10 @@ using static CryingSuns.Tests.NewGame.Scenes;
 
 namespace CryingSuns.Tests.Content
 {
-	// The parts of the command center's scene that its content screens read, as the Unity scene holds them (Unity's part):
-	// its canvas with the event system and the mouse feedback, the command center's controller and view (left unstarted:
-	// nothing of these screens goes through their start), the resources' display, the outcome screen, the shop's screen.
-	// The prefabs they instantiate come from the game's data.
+	// The command center's scene as the Unity scene holds it (Unity's part). Build(): the parts its content screens read (its
+	// canvas with the event system and the mouse feedback, the command center's controller and view left unstarted, the
+	// resources' display, the outcome screen, the shop's screen). Register(): the whole scene, built when the root FSM loads
+	// it (Current), every controller started as Unity starts them (see BuildHub). The prefabs come from the game's data.
 	public class CommandCenterScene
 	{
 		public GameObject Root;
