@@ -42,10 +42,15 @@ namespace CryingSuns.Tests.CommandCenter
 			}
 		}
 
-		private CommandCenterScene Start()
+		// A new run from the main menu; _chapter: of a player who has reached that chapter (past the first one, the run is out of
+		// the story's premises, which keep the star map's button and the upgrades locked).
+		private CommandCenterScene Start(int _chapter = 1)
 		{
+			Scenes.StartAtMenu();
+			GameState.SetChapter(_chapter);
+			GameState.ImmediateSave();
 			CommandCenterScene.Register();
-			Scenes.StartNewRun();
+			Scenes.NewRun(Scenes.Restart());
 			bool started = Scenes.RunUntil(() => GameState.MainScene == SceneName.Navigation && CommandCenterScene.Current.StarMap.CurrentStateStr == "Idle");
 			AssertNoError();
 			Assert.True(started);
@@ -104,6 +109,54 @@ namespace CryingSuns.Tests.CommandCenter
 			Assert.Equal(UIGroupManagerState.shown, scene.SystemView.GetComponent<UIGroupManager>().State);
 			Assert.Equal(GameState.PlayerState.CurrentPOI.name, Text(scene.SystemView, "poiNameText"));
 			Assert.Equal(UIGroupManagerState.hidden, Scenes.Find<CanvasGroup>(scene.StarMap, "GraphCanvas").alpha == 0 ? UIGroupManagerState.hidden : UIGroupManagerState.shown);
+			AssertNoError();
+		}
+
+		// Out of the premises, the star map's button leads to the current system's exploration.
+		private CommandCenterScene ExploreTheCurrentSystem()
+		{
+			CommandCenterScene scene = Start(2);
+			Assert.True(Scenes.Events.Click(scene.StarMapToggle.gameObject));
+			Assert.True(Scenes.RunUntil(() => scene.SystemView.explorationControllerBehaviour.CurrentStateStr == "AwaitingAction"
+				&& scene.SystemView.GetComponent<UIGroupManager>().State == UIGroupManagerState.shown));
+			return scene;
+		}
+
+		[Fact]
+		public void TheStarMapsButtonLeadsToTheCurrentSystemsExplorationAndBack()
+		{
+			CommandCenterScene scene = ExploreTheCurrentSystem();
+			Assert.Equal(SceneName.Exploration, GameState.MainScene);
+			Assert.Equal(GameState.PlayerState.CurrentPOI.name, Text(scene.SystemView, "poiNameText"));
+
+			Assert.True(Scenes.Events.Click(scene.StarMapToggle.gameObject));
+			Assert.True(Scenes.RunUntil(() => scene.StarMap.CurrentStateStr == "Idle"));
+			Assert.Equal(SceneName.Navigation, GameState.MainScene);
+			Assert.Equal(UIGroupManagerState.hidden, scene.SystemView.GetComponent<UIGroupManager>().State);
+			AssertNoError();
+		}
+
+		[Fact]
+		public void TheSystemViewsUpgradeButtonOpensTheBattleshipsUpgradePanel()
+		{
+			CommandCenterScene scene = ExploreTheCurrentSystem();
+
+			Assert.True(Scenes.Events.Click(Scenes.Find<GenericButton>(scene.SystemView, "upgradeButton").gameObject));
+			Assert.True(Scenes.RunUntil(() => scene.Upgrade.GetComponent<UIGroupManager>().State == UIGroupManagerState.shown));
+			Assert.Equal(GameState.PlayerState.Battleship.UpgradeModel.Count(), scene.Upgrade.GetComponentsInChildren<UpgradeItemUI>().Length);
+			AssertNoError();
+		}
+
+		[Fact]
+		public void HoveringAnOfficerOfTheCommandCenterShowsItsPanel()
+		{
+			CommandCenterScene scene = ExploreTheCurrentSystem();
+			OfficerState officer = GameState.PlayerState.Battleship.Officers[0];
+			Assert.Equal(GameState.PlayerState.Battleship.Officers.Count, scene.Officers.Characters.Count);
+
+			Scenes.Events.Hover(scene.Officers.GetOfficerVizFromState(officer).SpeakerVisual.gameObject);
+			Assert.True(Scenes.RunUntil(() => scene.View.UnitInfoPopupUI.GetComponent<UIGroupManager>().State == UIGroupManagerState.shown));
+			Assert.Equal(officer.GetDefinition().I18nName, Text(scene.View.UnitInfoPopupUI, "Name"));
 			AssertNoError();
 		}
 

@@ -238,6 +238,7 @@ namespace CryingSuns.Tests.Content
 		private static UpgradeUI BuildUpgrade(Transform _parent)
 		{
 			UIGroupManager group = Group("UpgradeUI", _parent);
+			group.GetComponent<CanvasGroup>().alpha = 0f;
 			UpgradeUI upgrade = group.gameObject.AddComponent<UpgradeUI>();
 			Engine.SetSerialized(upgrade, "UpgradeItemPrefab", Resources.Load<UpgradeItemUI>("Prefabs/UpgradeItem"));
 			Engine.SetSerialized(upgrade, "upgradeItemHolder", Ui<RectTransform>("Upgrades", group.transform));
@@ -467,6 +468,8 @@ namespace CryingSuns.Tests.Content
 			Engine.SetSerialized(map, "anomalyInfo", anomaly);
 			Engine.SetSerialized(map, "sunPoiViz", Object.Instantiate(Resources.Load<PlanetViz>("Prefabs/PlanetViz"), map.transform).gameObject);
 			Engine.SetSerialized(system, "systemNavigationViz", map);
+			// the debug tool's panel, off outside the debug configuration
+			Engine.SetSerialized(system, "debugEventSelector", Hidden<DebugEventSelector>("DebugEventSelector", all.transform));
 
 			GameObject fsm = Child(all.gameObject, "SystemViewFsm").gameObject;
 			fsm.AddComponent<PlayMakerFSM>().graphName = "SystemViewFsmListener";

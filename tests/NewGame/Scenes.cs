@@ -79,7 +79,12 @@ namespace CryingSuns.Tests.NewGame
 		// roster, the difficulty chosen, Start; returns the root FSM once it stands in CommandCenter and the run is saved.
 		public static PlayMakerFSM StartNewRun(Difficulty _difficulty = Difficulty.Normal)
 		{
-			PlayMakerFSM root = StartAtMenu();
+			return NewRun(StartAtMenu(), _difficulty);
+		}
+
+		// The same from the main menu reached on the save there is (the root FSM standing in Menu).
+		public static PlayMakerFSM NewRun(PlayMakerFSM root, Difficulty _difficulty = Difficulty.Normal)
+		{
 			ShowMenu();
 			Events.Click(Find<GenericButton>(Menu, "NewGameButton").gameObject);
 			RunUntil(() => Customization != null);
