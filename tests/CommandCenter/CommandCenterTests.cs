@@ -8,9 +8,9 @@ using CryingSuns.Space;
 using CryingSuns.Tools.Internationalization;
 using CryingSuns.UI;
 using CryingSuns.UITools;
-using TMPro;
 using CryingSuns.Tests.Content;
 using CryingSuns.Tests.NewGame;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -108,7 +108,7 @@ namespace CryingSuns.Tests.CommandCenter
 			TravelToALinkedSystem(scene);
 			Assert.Equal(UIGroupManagerState.shown, scene.SystemView.GetComponent<UIGroupManager>().State);
 			Assert.Equal(GameState.PlayerState.CurrentPOI.name, Text(scene.SystemView, "poiNameText"));
-			Assert.Equal(UIGroupManagerState.hidden, Scenes.Find<CanvasGroup>(scene.StarMap, "GraphCanvas").alpha == 0 ? UIGroupManagerState.hidden : UIGroupManagerState.shown);
+			Assert.Equal(0f, Scenes.Find<CanvasGroup>(scene.StarMap, "GraphCanvas").alpha);
 			AssertNoError();
 		}
 

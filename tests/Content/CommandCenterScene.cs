@@ -196,7 +196,7 @@ namespace CryingSuns.Tests.Content
 		}
 
 		// A UI group (UIGroupManager over its canvas group).
-		public static UIGroupManager Group(string _name, Transform _parent)
+		internal static UIGroupManager Group(string _name, Transform _parent)
 		{
 			return Ui<CanvasGroup>(_name, _parent).gameObject.AddComponent<UIGroupManager>();
 		}
@@ -327,10 +327,13 @@ namespace CryingSuns.Tests.Content
 			{
 				Engine.SetSerialized(hover, image, Ui<Image>(image, hover.transform));
 			}
-			foreach (string part in new[] { "systemDataHolder", "leftPostiion", "rightPosition", "tooFar", "neonCost", "yourehere", "alertLevelHolder", "alertLevelWarning", "questInfo" })
+			foreach (string place in new[] { "systemDataHolder", "leftPostiion", "rightPosition" })
 			{
-				RectTransform holder = Ui<RectTransform>(part, hover.transform);
-				Engine.SetSerialized(hover, part, part.EndsWith("Position") || part.EndsWith("Postiion") || part == "systemDataHolder" ? holder : (object)holder.gameObject);
+				Engine.SetSerialized(hover, place, Ui<RectTransform>(place, hover.transform));
+			}
+			foreach (string part in new[] { "tooFar", "neonCost", "yourehere", "alertLevelHolder", "alertLevelWarning", "questInfo" })
+			{
+				Engine.SetSerialized(hover, part, Ui<RectTransform>(part, hover.transform).gameObject);
 			}
 			SystemSpecialsOnHoverPanel specials = Ui<SystemSpecialsOnHoverPanel>("Specials", hover.transform);
 			Engine.SetSerialized(specials, "shipCounter", Ui<TextMeshProUGUI>("ShipCounter", specials.transform));
