@@ -15,7 +15,7 @@ namespace UnityEngine
 			name = string.Empty;
 		}
 
-		// A material asset read by Resources.
+		// A material asset of the game's data, made by the Resources stand-in before its values are filled.
 		private Material() : this((Shader)null)
 		{
 		}
