@@ -101,7 +101,7 @@ namespace CryingSuns.Tests.Content
 		}
 
 		// What the command center does with a dialog's outcome (CommandCenterController.DisplayDialogOutcome): the outcome
-		// screen shows it, and once the player acknowledges it the dialog goes on.
+		// screen shows it, and once the player acknowledges it the dialog goes on, unless it brought a fight.
 		public void ShowDialogOutcomes()
 		{
 			Dialog.OnOutcomeGenerated += _outcome =>
@@ -110,10 +110,13 @@ namespace CryingSuns.Tests.Content
 				acknowledged = _result =>
 				{
 					Outcome.OnOutcomeAcknowledged -= acknowledged;
-					Dialog.Continue();
+					if (!_result.HasGeneratedFight)
+					{
+						Dialog.Continue();
+					}
 				};
 				Outcome.OnOutcomeAcknowledged += acknowledged;
-				Outcome.Init(_outcome, OutcomeContext.EventOutcome);
+				Outcome.Init(_outcome, _outcome.HasGeneratedFight ? OutcomeContext.PrepareToFight : OutcomeContext.EventOutcome);
 			};
 		}
 
@@ -161,7 +164,11 @@ namespace CryingSuns.Tests.Content
 				Engine.SetSerialized(summaryPanel, "objectItemPrefab", objectPrefab);
 				Engine.SetSerialized(outcome, kind + "OutcomePanel", summaryPanel);
 			}
-			Engine.SetSerialized(outcome, "fightModifierListUI", Ui<FightModifierListUI>("FightModifiers", panel));
+			// the fight's modifiers, listed before a fight
+			FightModifierListUI modifiers = Ui<FightModifierListUI>("FightModifiers", panel);
+			Engine.SetSerialized(modifiers, "itemHolder", Ui<RectTransform>("Items", modifiers.transform));
+			Engine.SetSerialized(modifiers, "fightModifierItemUIPrefab", Resources.Load<FightModifierItemUI>("Prefabs/FightModifierItem"));
+			Engine.SetSerialized(outcome, "fightModifierListUI", modifiers);
 			_continue = Ui<GenericButton>("ContinueButton", panel);
 			_continue.gameObject.AddComponent<Image>();
 			_continue.onClick.AddListener(outcome.OnContinueButtonClickedCb);

@@ -45,8 +45,8 @@ namespace CryingSuns.Tests.Fight
 		// does): the squadrons', projectiles' and feedbacks' views, and its hooks on the fight's end, which stop the AI, then
 		// read the point of interest's event for the end music; on a victory they first hide the command center's views, not
 		// built here.
-		// _commandCenter: the command center's scene is built too, with the parts the fight's states read, and the fight runs
-		// through FightController's FSM from its first state (the fight is then set up when the FSM runs, not on return).
+		// _commandCenter: the command center's scene is built too, with the parts the fight's states read, and each fight runs
+		// through FightController's FSM from its first state once shown (Show: the fight is set up when the FSM runs).
 		public static FightScene Build(bool _views = true, bool _commandCenter = false)
 		{
 			FightScene scene = new FightScene();
@@ -120,14 +120,11 @@ namespace CryingSuns.Tests.Fight
 			Engine.SetSerialized(builder, "enemyVisualAnchor", enemyAnchor);
 			if (_commandCenter)
 			{
-				// the fight's state panels and views that FightBuilder.SetupNewFight and the Showing state read, then the command
-				// center's call (CommandCenterController.SetFightMode, ShowFight): the fight's FSM goes from its hidden state
-				// through its setup, showing and tutorial states to the fight
+				// the fight's state panels and views that FightBuilder.SetupNewFight and the Showing state read; the fight starts
+				// on the command center's call (Show)
 				BuildFightPanels(root, builder, scene);
 				// the player's controller set on the player's ship, as the command center's view does on its start (left unstarted)
 				scene.Player.Init();
-				GameState.SetCurrentScene(SceneName.Fight);
-				scene.Controller.StartShowing();
 				return scene;
 			}
 
@@ -190,8 +187,12 @@ namespace CryingSuns.Tests.Fight
 		// full state panel and the officers' gabarits.
 		private static void BuildFightPanels(GameObject _root, FightBuilder _builder, FightScene _scene)
 		{
-			Engine.SetSerialized(_builder, "criticalUIManager", Criticals(_root, "PlayerCriticals"));
-			Engine.SetSerialized(_builder, "enemyCriticalUIManager", Criticals(_root, "EnemyCriticals"));
+			CriticalUIManager playerCriticals = Criticals(_root, "PlayerCriticals");
+			CriticalUIManager enemyCriticals = Criticals(_root, "EnemyCriticals");
+			Engine.SetSerialized(_builder, "criticalUIManager", playerCriticals);
+			Engine.SetSerialized(_builder, "enemyCriticalUIManager", enemyCriticals);
+			// shown with the fight only, hidden until then as the controller hides them on its start
+			Engine.SetSerialized(_scene.Controller, "fightOnlyItems", new List<GameObject> { playerCriticals.gameObject, enemyCriticals.gameObject });
 			Child(_root, "Raycaster").gameObject.AddComponent<Raycaster>();
 			AuxiliarySystemsListUI auxiliary = Child(_root, "EnemyAuxiliarySystems").gameObject.AddComponent<AuxiliarySystemsListUI>();
 			// its slots: as many as a battleship holds by default (BattleshipDefinition's maxAuxiliarySystemCount)
@@ -231,11 +232,28 @@ namespace CryingSuns.Tests.Fight
 		private static CriticalUIManager Criticals(GameObject _root, string _name)
 		{
 			CriticalUIManager criticals = Scenes.Ui<CriticalUIManager>(_name, _root.transform);
+			criticals.gameObject.SetActive(false);
 			foreach (string holder in new[] { "squadronCriticalHolder", "weaponCriticalHolder", "lifeCriticalHolder" })
 			{
 				Engine.SetSerialized(criticals, holder, Scenes.Ui<RectTransform>(holder, criticals.transform));
 			}
 			return criticals;
+		}
+
+		// The command center's call on a fight (CommandCenterController.SetFightMode, ShowFight): the fight's FSM goes from its
+		// hidden state through its setup, showing and tutorial states to the fight.
+		public FightScene Show()
+		{
+			GameState.SetCurrentScene(SceneName.Fight);
+			Controller.StartShowing();
+			return this;
+		}
+
+		// The command center's call once a won fight is acknowledged (CommandCenterController.SetSystemViewMode, HideFight, which
+		// hides it only once the system view is there): the fight's FSM hides the fight and rests in its hidden state.
+		public void Hide()
+		{
+			Controller.StartHidding();
 		}
 
 		// The stellar system view of the CommandCenter scene: its system camera, the anchors its points of interest are laid on

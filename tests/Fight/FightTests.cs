@@ -64,11 +64,11 @@ namespace CryingSuns.Tests.Fight
 				dialog.Update(60f);
 				dialog.AdvanceToNextEntry();
 			}
-			return FightScene.Build(true, true);
+			return FightScene.Build(true, true).Show();
 		}
 
 		// The player's first weapon fired at the enemy's hull each time it is ready, until the enemy is destroyed.
-		private static void DestroyEnemy(FightScene _fight)
+		internal static void DestroyEnemy(FightScene _fight)
 		{
 			DeployableWeapon weapon = _fight.PlayerShip.DeployableWeapons[0];
 			BattleshipLife enemyLife = _fight.EnemyShip.BattleshipState.BattleshipLife;

@@ -42,6 +42,8 @@ namespace CryingSuns.Tests.NewGame
 			{
 				GameState.EndRun(RunState.GameOverType.restart);
 			}
+			// the program quits: no scene is shown
+			GameState.SetCurrentScene(SceneName.none, false);
 			foreach (SceneName scene in new[] { SceneName.Menu, SceneName.RunCustomization, SceneName.Defeat })
 			{
 				Engine.SceneBuilders.Remove(scene.ToString());
