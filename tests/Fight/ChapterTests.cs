@@ -33,6 +33,8 @@ namespace CryingSuns.Tests.Fight
 			Scenes.Events.Click(commandCenter.OutcomeContinue.gameObject);
 			Assert.True(Scenes.RunUntil(() => _fight.Controller.CurrentStateStr == "Fight", 3000));
 			FightDefinition definition = GameState.PlayerState.CurrentFightDescriptor.FightDefinition;
+			// the enemy may surrender, but a guardian
+			Assert.NotEqual(definition.HasTag("boss"), commandCenter.Dialog.CurrentDialog.CanSurrender);
 			// each ship's part has its view on the battlefield
 			Assert.Equal(_fight.PlayerShip.BattleshipParts.Count + _fight.EnemyShip.BattleshipParts.Count,
 				_fight.BattlefieldUI.GetComponentsInChildren<HcoBattleshipPartViz>().Length);
@@ -57,12 +59,13 @@ namespace CryingSuns.Tests.Fight
 		}
 
 		[Fact]
-		public void AHardRunGoesThroughEverySectorOfTheChapterWinningAFightAndTheExitsGuardianForItsReward()
+		public void AHardRunGoesThroughEverySectorOfTheChapterWinningItsAmbushesAndEachExitsGuardianForItsReward()
 		{
 			Scenes.StartNewRun(Difficulty.Hard);
 			try
 			{
 				RunState run = GameState.CurrentRunState;
+				Assert.Equal(Difficulty.Hard, run.RunDifficulty);
 				PlayerState player = GameState.PlayerState;
 				FightScene fight = FightScene.Build(true, true);
 				fight.CommandCenter.ShowDialogOutcomes();
@@ -81,7 +84,6 @@ namespace CryingSuns.Tests.Fight
 					// unlocked (POI.AddEventFromType), which does not ship
 					foreach (POI ambush in graph.Where(_system => _system.Type == SystemType.Normal && _system.AlertLevel <= NavigationAlertLevel.Neutral)
 						.SelectMany(_system => _system.PointsOfInterest).Where(_poi => _poi.HasPotentialThreat())
-						.Take(sector < 3 ? 30 : 0)
 						.Where(_poi =>
 						{
 							player.ChangeCurrentSystem(_poi.ParentSystem);
@@ -103,6 +105,8 @@ namespace CryingSuns.Tests.Fight
 					Assert.Equal(sector.ToString(), guardian.GetTagValue("sector"));
 					if (sector == GameConfig.Configuration.MaxSectorNumberForAllPlayMode)
 					{
+						// the run's last guardian ends the chapter: its reward, drawn with the fight, is not given
+						// (FightController.ShowVictoryDialog)
 						Assert.True(GameState.IsEndOfChapter);
 						Assert.Equal(scrap, player.Scrap);
 						break;
@@ -117,6 +121,37 @@ namespace CryingSuns.Tests.Fight
 				Assert.Equal(new[] { "tier-0-1", "tier-0-2" }, fights.Take(2));
 				Assert.StartsWith("sector-2-", fights[2]);
 				Assert.Equal(6, run.fightWonCount);
+			}
+			finally
+			{
+				Scenes.Leave();
+			}
+		}
+
+		// Once a new player's first two fights are won, a fight is drawn through its sector's difficulty filter: the sector's
+		// first part, its second once enough points of interest were visited (RunState.IsInSectorFirstPart), each one
+		// drawing a fight of its own.
+		[Fact]
+		public void PastTheFirstTwoFightsEachSectorAndPartDrawsOneOfItsOwnFights()
+		{
+			Scenes.StartNewRun();
+			try
+			{
+				RunState run = GameState.CurrentRunState;
+				PlayerState player = GameState.PlayerState;
+				GameState.CurrentSaveState.fightWonCount = 2;
+				for (int sector = 1; sector <= GameConfig.Configuration.MaxSectorNumberForAllPlayMode; sector++)
+				{
+					run.NextSector(sector);
+					run.ResetPlayerPosition();
+					foreach (int part in new[] { 0, 1 })
+					{
+						player.totalSectorDifferentPoiVisited = part * 100;
+						FightDefinition fight = new FightDescriptor(player.CurrentPOI.Randomizer.CreateChild(part)).FightDefinition;
+						Assert.Equal(sector.ToString(), fight.GetTagValue("sector"));
+						Assert.Equal(part.ToString(), fight.GetTagValue("part"));
+					}
+				}
 			}
 			finally
 			{
