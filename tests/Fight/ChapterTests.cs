@@ -6,6 +6,7 @@ using CryingSuns.PlayerStatus;
 using CryingSuns.Tests.Content;
 using CryingSuns.Tests.NewGame;
 using CryingSuns.UITools;
+using UnityEngine;
 using Xunit;
 
 namespace CryingSuns.Tests.Fight
@@ -111,8 +112,10 @@ namespace CryingSuns.Tests.Fight
 						Assert.Equal(scrap, player.Scrap);
 						break;
 					}
-					Assert.InRange(player.Scrap - scrap, 20 + 20 * sector, 25 + 25 * sector);
-					Assert.Equal(fuel + 2, player.Fuel);
+					// the sector's reward, its resources adjusted to the run's difficulty
+					float factor = run.ResourceAdjustedFactor;
+					Assert.InRange(player.Scrap - scrap, Mathf.RoundToInt((20 + 20 * sector) * factor), Mathf.RoundToInt((25 + 25 * sector) * factor));
+					Assert.Equal(fuel + Mathf.RoundToInt(2 * factor), player.Fuel);
 					Assert.Equal(weapons + 1, player.Battleship.Weapons.Count);
 					// the exit's event done, the player jumps to the next sector (SystemViewFsmListener)
 					run.NextSector();
