@@ -249,8 +249,9 @@ namespace CryingSuns.Tests.Fight
 			return this;
 		}
 
-		// The command center's call once a won fight is acknowledged (CommandCenterController.SetSystemViewMode, HideFight, which
-		// hides it only once the system view is there): the fight's FSM hides the fight and rests in its hidden state.
+		// The command center's call once a won fight is acknowledged (CommandCenterController.SetSystemViewMode, HideFight), made
+		// here as HideFight hides the fight only when it finds the system view (SystemViewController), not built here: the
+		// fight's FSM hides the fight and rests in its hidden state, ready for the next one.
 		public void Hide()
 		{
 			Controller.StartHidding();
