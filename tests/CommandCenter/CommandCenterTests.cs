@@ -43,7 +43,8 @@ namespace CryingSuns.Tests.CommandCenter
 		}
 
 		// A new run from the main menu; _chapter: of a player who has reached that chapter (past the first one, the run is out of
-		// the story's premises, which keep the star map's button and the upgrades locked).
+		// the story's premises, whose first run keeps the star map's button locked until its first expedition). A first run
+		// begins with the premise's story dialog, which the player clicks through.
 		private CommandCenterScene Start(int _chapter = 1)
 		{
 			Scenes.StartAtMenu();
@@ -51,7 +52,8 @@ namespace CryingSuns.Tests.CommandCenter
 			GameState.ImmediateSave();
 			CommandCenterScene.Register();
 			Scenes.NewRun(Scenes.Restart());
-			bool started = Scenes.RunUntil(() => GameState.MainScene == SceneName.Navigation && CommandCenterScene.Current.StarMap.CurrentStateStr == "Idle");
+			bool started = Scenes.RunUntil(() => GameState.MainScene == SceneName.Navigation && CommandCenterScene.Current.StarMap.CurrentStateStr == "Idle")
+				&& CommandCenterScene.Current.ClickDialogThrough(() => !GameState.CurrentSaveState.StoryProgression.IsInStoryPremises);
 			AssertNoError();
 			Assert.True(started);
 			return CommandCenterScene.Current;

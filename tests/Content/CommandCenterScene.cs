@@ -33,6 +33,7 @@ namespace CryingSuns.Tests.Content
 		public OutcomeResultUI Outcome;
 		public GenericButton OutcomeContinue;
 		public DialogChoiceController Dialog;
+		public DialogClickListener DialogClick;
 		public TextMeshProUGUI DialogText;
 		public RectTransform Choices;
 		public CommandCenterView View;
@@ -541,11 +542,13 @@ namespace CryingSuns.Tests.Content
 			return hidden.AddComponent<T>();
 		}
 
-		// The dialog's controller with the narrator's view (the speaker the events' dialogs name), the choices' holder and the
-		// custom triggers' controller.
+		// The dialog's controller with the narrator's view (the speaker the events' dialogs name), the choices' holder, the
+		// custom triggers' controller, and the full-screen overlay whose clicks go on with the dialog (ClickDialog).
 		private DialogChoiceController BuildDialog(Transform _parent)
 		{
 			RectTransform holder = Ui<RectTransform>("Dialogs", _parent);
+			DialogClick = Ui<DialogClickListener>("DialogClickOverlay", holder);
+			Engine.SetSerialized(DialogClick, "fullScreenOverlay", DialogClick.gameObject.AddComponent<Image>());
 			DialogView narrator = Ui<DialogView>("Narrator", holder);
 			Engine.SetSerialized(narrator, "key", DialogController.DEFAULT_SPEAKER_KEY);
 			DialogText = Ui<TextMeshProUGUI>("Text", narrator.transform);
@@ -556,7 +559,21 @@ namespace CryingSuns.Tests.Content
 			Engine.SetSerialized(dialog, "defaultView", narrator);
 			Engine.SetSerialized(dialog, "choiceViewsContainer", Choices);
 			Engine.SetSerialized(dialog, "customTriggerController", holder.gameObject.AddComponent<CustomTriggerController>());
+			Engine.SetSerialized(DialogClick, "dialogController", dialog);
 			return dialog;
+		}
+
+		// The player clicks the dialog through, each entry once it waits for them, until it is complete (or _until holds).
+		public bool ClickDialogThrough(System.Func<bool> _until = null)
+		{
+			return RunUntil(() =>
+			{
+				if (Dialog.WaitingForUser)
+				{
+					EventSystem.current.Click(DialogClick.gameObject);
+				}
+				return _until != null ? _until() : Dialog.DialogIsComplete;
+			}, 3000);
 		}
 
 		// What the command center does with a dialog's outcome (CommandCenterController.DisplayDialogOutcome): the outcome
