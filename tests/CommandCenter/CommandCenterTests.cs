@@ -89,13 +89,10 @@ namespace CryingSuns.Tests.CommandCenter
 			AssertNoError();
 		}
 
-		// The star map's systems linked to the current one (those the premises' tutorial does not hide): clicking one leads the
-		// ship there, to its exploration.
+		// A system linked to the current one, clicked on the star map: the ship goes there, to its exploration.
 		private void TravelToALinkedSystem(CommandCenterScene _scene)
 		{
-			NavigationSystem destination = GameState.PlayerState.CurrentSystem.ConnectedSystems.First(_system => !_system.HiddenForTuto);
-			NavigationSystemViz system = _scene.StarMap.GetComponentsInChildren<NavigationSystemViz>(true).First(_viz => _viz.SystemModel == destination);
-			Assert.True(Scenes.Events.Click(system.gameObject));
+			NavigationSystem destination = _scene.ClickALinkedSystem();
 			bool reached = Scenes.RunUntil(() => GameState.PlayerState.CurrentSystem == destination && GameState.MainScene == SceneName.Exploration
 				&& new[] { "AwaitingAction", "EventInProgress" }.Contains(_scene.SystemView.explorationControllerBehaviour.CurrentStateStr), 3000);
 			AssertNoError();

@@ -563,6 +563,16 @@ namespace CryingSuns.Tests.Content
 			return dialog;
 		}
 
+		// The player clicks on the star map the first system linked to the current one (of those the premises' tutorial does
+		// not hide); returns it.
+		public NavigationSystem ClickALinkedSystem()
+		{
+			NavigationSystem destination = GameState.PlayerState.CurrentSystem.ConnectedSystems.Find(_system => !_system.HiddenForTuto);
+			NavigationSystemViz system = System.Array.Find(StarMap.GetComponentsInChildren<NavigationSystemViz>(true), _viz => _viz.SystemModel == destination);
+			EventSystem.current.Click(system.gameObject);
+			return destination;
+		}
+
 		// The player clicks the dialog through, each entry once it waits for them, until it is complete (or _until holds).
 		public bool ClickDialogThrough(System.Func<bool> _until = null)
 		{
