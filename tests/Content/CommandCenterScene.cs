@@ -71,7 +71,7 @@ namespace CryingSuns.Tests.Content
 			space.SetActive(_whole);
 			space.transform.SetParent(root.transform);
 			Engine.SetSerialized(view, "lightsController", space.AddComponent<CommandCenterLightsController>());
-			AllCharactersController officers = space.AddComponent<AllCharactersController>();
+			AllCharactersController officers = Child(space, "Characters").gameObject.AddComponent<AllCharactersController>();
 			CommandCenterController controller = Ui<CommandCenterController>("CommandCenterController", root.transform);
 			controller.enabled = _whole;
 			scene.Controller = controller;
@@ -131,7 +131,7 @@ namespace CryingSuns.Tests.Content
 			Engine.SetSerialized(fading, "fadingShader", Shader.Find("FadingImageEffects"));
 			Engine.SetSerialized(View, "fadingImageEffects", new[] { fading });
 			Engine.SetSerialized(View, "lightsHolders", new[] { Child(_space, "Lights") });
-			Engine.SetSerialized(View, "allCharacterController", Officers = _space.GetComponent<AllCharactersController>());
+			Engine.SetSerialized(View, "allCharacterController", Officers = _space.GetComponentInChildren<AllCharactersController>(true));
 			Engine.SetSerialized(View, "brokenCC", Child(_space, "BrokenCC", false).gameObject);
 			Engine.SetSerialized(View, "anomalyIndicatorUIGroup", BuildAnomalyIndicator(root));
 			Engine.SetSerialized(View, "commandCenterOUT", Group("CommandCenterOut", root));
@@ -543,7 +543,7 @@ namespace CryingSuns.Tests.Content
 		}
 
 		// The dialog's controller with the narrator's view (the speaker the events' dialogs name), the choices' holder, the
-		// custom triggers' controller, and the full-screen overlay whose clicks go on with the dialog (ClickDialog).
+		// custom triggers' controller, and the full-screen overlay whose clicks go on with the dialog (ClickDialogThrough).
 		private DialogChoiceController BuildDialog(Transform _parent)
 		{
 			RectTransform holder = Ui<RectTransform>("Dialogs", _parent);
@@ -573,8 +573,8 @@ namespace CryingSuns.Tests.Content
 			return destination;
 		}
 
-		// The player clicks the dialog through, each entry once it waits for them, until it is complete (or _until holds).
-		public bool ClickDialogThrough(System.Func<bool> _until = null)
+		// The player clicks the dialog through, each entry once it waits for them, until _until holds.
+		public bool ClickDialogThrough(System.Func<bool> _until)
 		{
 			return RunUntil(() =>
 			{
@@ -582,7 +582,7 @@ namespace CryingSuns.Tests.Content
 				{
 					EventSystem.current.Click(DialogClick.gameObject);
 				}
-				return _until != null ? _until() : Dialog.DialogIsComplete;
+				return _until();
 			}, 3000);
 		}
 

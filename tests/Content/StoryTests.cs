@@ -34,7 +34,7 @@ namespace CryingSuns.Tests.Content
 			scene.ClickALinkedSystem();
 			Assert.True(scene.ClickDialogThrough(() => story.EndedEventIds.Contains("distress-call_event") && scene.Dialog.DialogIsComplete));
 			Assert.Equal("distress-call_event", GameState.PlayerState.CurrentPOI.EventId);
-			Assert.True(Scenes.Find<Transform>(scene.Root.transform, "BrokenCC").gameObject.activeSelf);
+			Assert.True(Scenes.Find<Transform>(scene.Root.transform, "BrokenCC").gameObject.activeInHierarchy);
 			Assert.False(scene.Officers.gameObject.activeSelf);
 			Assert.True(achievements.IsAchievementUnlocked(GameState.PlayerState.Battleship.BattleshipDef.AchievementRunId));
 			Assert.True(achievements.IsAchievementUnlocked("achievement_hard_run"));
