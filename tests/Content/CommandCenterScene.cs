@@ -33,6 +33,7 @@ namespace CryingSuns.Tests.Content
 		public OutcomeResultUI Outcome;
 		public GenericButton OutcomeContinue;
 		public DialogChoiceController Dialog;
+		public DialogClickListener DialogClick;
 		public TextMeshProUGUI DialogText;
 		public RectTransform Choices;
 		public CommandCenterView View;
@@ -70,7 +71,7 @@ namespace CryingSuns.Tests.Content
 			space.SetActive(_whole);
 			space.transform.SetParent(root.transform);
 			Engine.SetSerialized(view, "lightsController", space.AddComponent<CommandCenterLightsController>());
-			AllCharactersController officers = space.AddComponent<AllCharactersController>();
+			AllCharactersController officers = Child(space, "Characters").gameObject.AddComponent<AllCharactersController>();
 			CommandCenterController controller = Ui<CommandCenterController>("CommandCenterController", root.transform);
 			controller.enabled = _whole;
 			scene.Controller = controller;
@@ -130,7 +131,7 @@ namespace CryingSuns.Tests.Content
 			Engine.SetSerialized(fading, "fadingShader", Shader.Find("FadingImageEffects"));
 			Engine.SetSerialized(View, "fadingImageEffects", new[] { fading });
 			Engine.SetSerialized(View, "lightsHolders", new[] { Child(_space, "Lights") });
-			Engine.SetSerialized(View, "allCharacterController", Officers = _space.GetComponent<AllCharactersController>());
+			Engine.SetSerialized(View, "allCharacterController", Officers = _space.GetComponentInChildren<AllCharactersController>(true));
 			Engine.SetSerialized(View, "brokenCC", Child(_space, "BrokenCC", false).gameObject);
 			Engine.SetSerialized(View, "anomalyIndicatorUIGroup", BuildAnomalyIndicator(root));
 			Engine.SetSerialized(View, "commandCenterOUT", Group("CommandCenterOut", root));
@@ -541,11 +542,13 @@ namespace CryingSuns.Tests.Content
 			return hidden.AddComponent<T>();
 		}
 
-		// The dialog's controller with the narrator's view (the speaker the events' dialogs name), the choices' holder and the
-		// custom triggers' controller.
+		// The dialog's controller with the narrator's view (the speaker the events' dialogs name), the choices' holder, the
+		// custom triggers' controller, and the full-screen overlay whose clicks go on with the dialog (ClickDialogThrough).
 		private DialogChoiceController BuildDialog(Transform _parent)
 		{
 			RectTransform holder = Ui<RectTransform>("Dialogs", _parent);
+			DialogClick = Ui<DialogClickListener>("DialogClickOverlay", holder);
+			Engine.SetSerialized(DialogClick, "fullScreenOverlay", DialogClick.gameObject.AddComponent<Image>());
 			DialogView narrator = Ui<DialogView>("Narrator", holder);
 			Engine.SetSerialized(narrator, "key", DialogController.DEFAULT_SPEAKER_KEY);
 			DialogText = Ui<TextMeshProUGUI>("Text", narrator.transform);
@@ -556,7 +559,31 @@ namespace CryingSuns.Tests.Content
 			Engine.SetSerialized(dialog, "defaultView", narrator);
 			Engine.SetSerialized(dialog, "choiceViewsContainer", Choices);
 			Engine.SetSerialized(dialog, "customTriggerController", holder.gameObject.AddComponent<CustomTriggerController>());
+			Engine.SetSerialized(DialogClick, "dialogController", dialog);
 			return dialog;
+		}
+
+		// The player clicks on the star map the first system linked to the current one (of those the premises' tutorial does
+		// not hide); returns it.
+		public NavigationSystem ClickALinkedSystem()
+		{
+			NavigationSystem destination = GameState.PlayerState.CurrentSystem.ConnectedSystems.Find(_system => !_system.HiddenForTuto);
+			NavigationSystemViz system = System.Array.Find(StarMap.GetComponentsInChildren<NavigationSystemViz>(true), _viz => _viz.SystemModel == destination);
+			EventSystem.current.Click(system.gameObject);
+			return destination;
+		}
+
+		// The player clicks the dialog through, each entry once it waits for them, until _until holds.
+		public bool ClickDialogThrough(System.Func<bool> _until)
+		{
+			return RunUntil(() =>
+			{
+				if (Dialog.WaitingForUser)
+				{
+					EventSystem.current.Click(DialogClick.gameObject);
+				}
+				return _until();
+			}, 3000);
 		}
 
 		// What the command center does with a dialog's outcome (CommandCenterController.DisplayDialogOutcome): the outcome
