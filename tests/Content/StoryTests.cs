@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Tests.NewGame;
 using UnityEngine;
@@ -19,6 +20,10 @@ namespace CryingSuns.Tests.Content
 		[Fact]
 		public void TheStorysEventIsMetInItsSectorAndItsEndingBreaksTheCommandCenterAndGivesTheRunsTheHardRunsAndTheEndingsAchievements()
 		{
+			// No failed assert nor error on the way (the first achievement given checks that their retrieval was heard).
+			List<string> errors = new List<string>();
+			Application.LogCallback onLog = (_message, _stackTrace, _type) => { if (_type != LogType.Log && _type != LogType.Warning) errors.Add(_message); };
+			Application.logMessageReceived += onLog;
 			CommandCenterScene.Register();
 			Scenes.StartNewRun(Difficulty.Hard);
 			CommandCenterScene scene = CommandCenterScene.Current;
@@ -39,6 +44,8 @@ namespace CryingSuns.Tests.Content
 			Assert.True(achievements.IsAchievementUnlocked(GameState.PlayerState.Battleship.BattleshipDef.AchievementRunId));
 			Assert.True(achievements.IsAchievementUnlocked("achievement_hard_run"));
 			Assert.True(achievements.IsAchievementUnlocked("achievement_story_ending_earth"));
+			Application.logMessageReceived -= onLog;
+			Assert.True(errors.Count == 0, string.Join("\n", errors));
 		}
 	}
 }

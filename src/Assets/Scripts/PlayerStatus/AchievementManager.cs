@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using CryingSuns.PlatformConnectors;
 using Galaxy.Api;
+using UnityEngine;
 using UnityEngine.Assertions;
 
 namespace CryingSuns.Achievements
@@ -27,6 +28,13 @@ namespace CryingSuns.Achievements
                 }
                 return handler;
             }
+        }
+
+        // Made once the root scene stands, so that the handler hears the achievements' retrieval that follows the sign-in
+        [RuntimeInitializeOnLoadMethod]
+        private static void CreateHandler()
+        {
+            _ = Handler;
         }
 
         public static void UnlockAchievement(string _achievementId)
