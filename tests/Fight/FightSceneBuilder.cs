@@ -240,7 +240,7 @@ namespace CryingSuns.Tests.Fight
 
 		// The stellar system view of the CommandCenter scene: its system camera, the anchors its points of interest are laid on
 		// around the sun, and the holders of the sun, the planet and the point of interest's objects.
-		private static void BuildStellarSystem()
+		internal static void BuildStellarSystem()
 		{
 			GameObject root = new GameObject("StellarSystem");
 			root.SetActive(false);
@@ -383,7 +383,7 @@ namespace CryingSuns.Tests.Fight
 		// its command center and fight places, the player's state panel, the unit info popup, the command center's outer UI,
 		// the star map's button and the overlay that blocks the player while the views change (left asleep: nothing of these
 		// goes through their start), and the cinema mode, off.
-		private static CommandCenterScene BuildCommandCenter()
+		internal static CommandCenterScene BuildCommandCenter()
 		{
 			CommandCenterScene scene = CommandCenterScene.Build();
 			Transform root = scene.Root.transform;

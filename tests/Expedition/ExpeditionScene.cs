@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using CryingSuns.Exploration;
+using CryingSuns.Expedition;
+using CryingSuns.Tests.Content;
+using CryingSuns.UITools;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using static CryingSuns.Tests.NewGame.Scenes;
+
+namespace CryingSuns.Tests.Expedition
+{
+	// The Expedition scene as its Unity scene holds it (Unity's part), built when the system view's FSM loads it once Register()
+	// was called: the scene's controller with its FSM listener and view (the officer choice screen, the map, the path, the
+	// ground, the transmission module, the team's vitals, the railroad of situations and the collected rewards). The command
+	// center's scene gets the system view that launches it (its controller with its FSM).
+	public static class ExpeditionScene
+	{
+		public static void Register()
+		{
+			Engine.SceneBuilders[SceneName.Expedition.ToString()] = Build;
+		}
+
+		public static void Leave()
+		{
+			Engine.SceneBuilders.Remove(SceneName.Expedition.ToString());
+		}
+
+		public static ExpeditionSceneController Controller => UnityEngine.Object.FindObjectOfType<ExpeditionSceneController>();
+
+		// The system view of the command center's scene: its controller under the object holding its FSM.
+		public static SystemViewController BuildSystemView(CommandCenterScene _commandCenter)
+		{
+			GameObject root = new GameObject("SystemView");
+			root.SetActive(false);
+			root.AddComponent<RectTransform>();
+			root.transform.SetParent(_commandCenter.Root.transform, false);
+			root.AddComponent<PlayMakerFSM>().graphName = "SystemViewFsmListener";
+			SystemViewController system = Ui<SystemViewController>("SystemViewController", root.transform);
+			GameObject debug = Ui<RectTransform>("DebugEventSelector", root.transform).gameObject;
+			debug.SetActive(false);
+			Engine.SetSerialized(system, "debugEventSelector", debug.AddComponent<DebugEventSelector>());
+			Engine.SetSerialized(system, "itemSelectionPanel", Ui<UIGroupManager>("ItemSelectionPanel", system.transform).gameObject.AddComponent<ItemSelectionPanel>());
+			Engine.SetSerialized(system, "systemPOIViz", Ui<UIGroupManager>("SystemPOIViz", system.transform).gameObject.AddComponent<SystemPOIVis>());
+			Wire(system, 1);
+			// the anomaly's indicator of the command center, shown over the system view
+			Engine.SetSerialized(_commandCenter.View, "anomalyIndicatorUIGroup", Ui<UIGroupManager>("AnomalyIndicator", _commandCenter.Root.transform));
+			Engine.SetSerialized(_commandCenter.View, "systemViewController", system);
+			root.SetActive(true);
+			return system;
+		}
+
+		private static void Build(Scene _scene)
+		{
+			GameObject root = new GameObject("Expedition");
+			root.SetActive(false);
+			root.AddComponent<RectTransform>();
+			root.AddComponent<PlayMakerFSM>();
+			ExpeditionSceneFsmListener listener = root.AddComponent<ExpeditionSceneFsmListener>();
+			ExpeditionSceneController controller = Ui<ExpeditionSceneController>("ExpeditionSceneController", root.transform);
+			Engine.SetSerialized(listener, "expeditionSceneController", controller);
+			Wire(controller, 3, "situationViz");
+			root.SetActive(true);
+		}
+
+		// Each serialized reference of the component not set yet gets an object of its own under it holding what the field
+		// names, as the scene's objects wired in the editor; _depth levels of these objects are wired so.
+		private static void Wire(Component _component, int _depth, params string[] _unset)
+		{
+			for (Type type = _component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+			{
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if ((!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) || field.GetValue(_component) as UnityEngine.Object != null
+						|| field.Name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase) || Array.IndexOf(_unset, field.Name) >= 0)
+					{
+						continue;
+					}
+					if (field.FieldType == typeof(GameObject))
+					{
+						field.SetValue(_component, Ui<RectTransform>(field.Name, _component.transform).gameObject);
+					}
+					else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
+					{
+						GameObject holder = Ui<RectTransform>(field.Name, _component.transform).gameObject;
+						Component child = holder.GetComponent(field.FieldType) ?? holder.AddComponent(field.FieldType);
+						field.SetValue(_component, child);
+						if (_depth > 1 && child is MonoBehaviour)
+						{
+							Wire(child, _depth - 1);
+						}
+					}
+				}
+			}
+		}
+	}
+}
