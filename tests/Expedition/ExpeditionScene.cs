@@ -4,9 +4,13 @@ using System.Reflection;
 using CryingSuns.Exploration;
 using CryingSuns.Expedition;
 using CryingSuns.Tests.Content;
+using CryingSuns.Tools;
 using CryingSuns.UITools;
+using LineWorks;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using static CryingSuns.Tests.NewGame.Scenes;
 
 namespace CryingSuns.Tests.Expedition
@@ -43,7 +47,8 @@ namespace CryingSuns.Tests.Expedition
 			Engine.SetSerialized(system, "debugEventSelector", debug.AddComponent<DebugEventSelector>());
 			Engine.SetSerialized(system, "itemSelectionPanel", Ui<UIGroupManager>("ItemSelectionPanel", system.transform).gameObject.AddComponent<ItemSelectionPanel>());
 			Engine.SetSerialized(system, "systemPOIViz", Ui<UIGroupManager>("SystemPOIViz", system.transform).gameObject.AddComponent<SystemPOIVis>());
-			Wire(system, 1);
+			Engine.SetSerialized(system, "shopUI", _commandCenter.Shop);
+			Wire(system, 2);
 			// the anomaly's indicator of the command center, shown over the system view
 			Engine.SetSerialized(_commandCenter.View, "anomalyIndicatorUIGroup", Ui<UIGroupManager>("AnomalyIndicator", _commandCenter.Root.transform));
 			Engine.SetSerialized(_commandCenter.View, "systemViewController", system);
@@ -60,8 +65,39 @@ namespace CryingSuns.Tests.Expedition
 			ExpeditionSceneFsmListener listener = root.AddComponent<ExpeditionSceneFsmListener>();
 			ExpeditionSceneController controller = Ui<ExpeditionSceneController>("ExpeditionSceneController", root.transform);
 			Engine.SetSerialized(listener, "expeditionSceneController", controller);
-			Wire(controller, 3, "situationViz");
+			Wire(controller, 5, "situationViz");
+			ExpeditionSceneView view = Find<ExpeditionSceneView>(controller, "expeditionSceneView");
+			// the landing point on the map, shown by its animator
+			GameObject landing = Ui<RectTransform>("LandingPoint", view.transform).gameObject;
+			landing.AddComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("Animators/LandingPoint");
+			view.landingPoint = landing.AddComponent<AnimatedDisplayable>();
+			// what the scene's objects hold beside the component their field names
+			foreach (string group in new[] { "selectedCommandoIndicatorUI", "selectedOfficerIndicatorUI", "heroIndicatorViz", "hoveredOfficerIndicatorUI", "speedUpHolder", "expeditionCollectedReward" })
+			{
+				Add<UIGroupManager>(controller, group);
+			}
+			foreach (string group in new[] { "expeditionCentralPOI", "gaugeFiller", "otherSkills" })
+			{
+				Add<CanvasGroup>(controller, group);
+			}
+			Add<Image>(controller, "destItemToFollow");
+			Ui<ParticleSystem>("Particles", Find<ExpeditionCentralPOI>(controller, "expeditionCentralPOI").transform);
+			// the path's canvas draws the path, its first graphic
+			ExpeditionPathViz path = Find<ExpeditionPathViz>(controller, "expeditionPathViz");
+			path.GetComponentInChildren<LW_Canvas>(true).graphic.Add(ScriptableObject.CreateInstance<LW_Path2D>());
 			root.SetActive(true);
+		}
+
+		// Adds the component to each object of that name in the scene.
+		private static void Add<T>(Component _root, string _name) where T : Component
+		{
+			foreach (Transform named in Array.FindAll(_root.GetComponentsInChildren<Transform>(true), _found => _found.name == _name))
+			{
+				if (named.GetComponent<T>() == null)
+				{
+					named.gameObject.AddComponent<T>();
+				}
+			}
 		}
 
 		// Each serialized reference of the component not set yet gets an object of its own under it holding what the field
@@ -77,14 +113,23 @@ namespace CryingSuns.Tests.Expedition
 					{
 						continue;
 					}
-					if (field.FieldType == typeof(GameObject))
+					if (field.GetValue(_component) == null && (field.FieldType.IsArray || field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>)))
+					{
+						field.SetValue(_component, field.FieldType.IsArray ? Array.CreateInstance(field.FieldType.GetElementType(), 0) : Activator.CreateInstance(field.FieldType));
+					}
+					else if (field.FieldType == typeof(GameObject))
 					{
 						field.SetValue(_component, Ui<RectTransform>(field.Name, _component.transform).gameObject);
 					}
-					else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
+					else if (typeof(Component).IsAssignableFrom(field.FieldType))
 					{
+						Type kind = field.FieldType == typeof(TMP_Text) ? typeof(TextMeshProUGUI) : field.FieldType;
+						if (kind.IsAbstract)
+						{
+							continue;
+						}
 						GameObject holder = Ui<RectTransform>(field.Name, _component.transform).gameObject;
-						Component child = holder.GetComponent(field.FieldType) ?? holder.AddComponent(field.FieldType);
+						Component child = holder.GetComponent(kind) ?? holder.AddComponent(kind);
 						field.SetValue(_component, child);
 						if (_depth > 1 && child is MonoBehaviour)
 						{
