@@ -5,6 +5,8 @@ using CryingSuns.Expedition;
 using CryingSuns.Navigation;
 using CryingSuns.Tests.Content;
 using CryingSuns.Tests.NewGame;
+using CryingSuns.UI;
+using DG.Tweening;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
@@ -46,7 +48,15 @@ namespace CryingSuns.Tests.Expedition
 			system.StartOfficerSelectionClickCb();
 			Assert.True(RunUntil(() => ExpeditionScene.Controller != null));
 			Engine.Run(60);
-			output.WriteLine("fsm " + fsm.ActiveStateName + " exp " + ExpeditionScene.Controller.GetComponentInParent<PlayMakerFSM>().ActiveStateName);
+			PlayMakerFSM exp = ExpeditionScene.Controller.GetComponentInParent<PlayMakerFSM>();
+			output.WriteLine("fsm " + fsm.ActiveStateName + " exp " + exp.ActiveStateName);
+			ExpeditionOfficerChoiceScreen choice = Find<ExpeditionOfficerChoiceScreen>(ExpeditionScene.Controller, "officerChoicePanel");
+			Scenes.Events.Click(Find<GenericButton>(choice, "scanButton").gameObject);
+			Assert.True(RunUntil(() => Find<GenericButton>(choice, "launchExpeditionButton").gameObject.activeSelf, 3000));
+			Find<ExpeditionSceneView>(ExpeditionScene.Controller, "expeditionSceneView").OnOfficerChosenCb(player.Battleship.Officers.Last());
+			Assert.True(RunUntil(() => cc.Dialog.WaitingForUser));
+			cc.Dialog.Continue();
+			for (int i = 0; i < 20; i++) { Engine.Run(60); output.WriteLine("exp " + exp.ActiveStateName); }
 		}
 	}
 }

@@ -5,6 +5,7 @@ using CryingSuns.Exploration;
 using CryingSuns.Expedition;
 using CryingSuns.Tests.Content;
 using CryingSuns.Tools;
+using CryingSuns.UI;
 using CryingSuns.UITools;
 using LineWorks;
 using TMPro;
@@ -52,6 +53,8 @@ namespace CryingSuns.Tests.Expedition
 			// the anomaly's indicator of the command center, shown over the system view
 			Engine.SetSerialized(_commandCenter.View, "anomalyIndicatorUIGroup", Ui<UIGroupManager>("AnomalyIndicator", _commandCenter.Root.transform));
 			Engine.SetSerialized(_commandCenter.View, "systemViewController", system);
+			// the command center's officers, whom the view's dialogs and the expedition's officer pick read
+			Engine.SetSerialized(_commandCenter.View, "allCharacterController", _commandCenter.Root.GetComponentInChildren<AllCharactersController>(true));
 			root.SetActive(true);
 			return system;
 		}
@@ -66,6 +69,8 @@ namespace CryingSuns.Tests.Expedition
 			ExpeditionSceneController controller = Ui<ExpeditionSceneController>("ExpeditionSceneController", root.transform);
 			Engine.SetSerialized(listener, "expeditionSceneController", controller);
 			Wire(controller, 5, "situationViz");
+			// the brief of the first expedition
+			Engine.SetSerialized(controller, "briefDialogId", "expedition-brief_localizer");
 			ExpeditionSceneView view = Find<ExpeditionSceneView>(controller, "expeditionSceneView");
 			// the landing point on the map, shown by its animator
 			GameObject landing = Ui<RectTransform>("LandingPoint", view.transform).gameObject;
@@ -81,6 +86,32 @@ namespace CryingSuns.Tests.Expedition
 				Add<CanvasGroup>(controller, group);
 			}
 			Add<Image>(controller, "destItemToFollow");
+			// the choice screen's buttons: scan the planet, launch the expedition, quit
+			ExpeditionOfficerChoiceScreen choice = Find<ExpeditionOfficerChoiceScreen>(controller, "officerChoicePanel");
+			foreach (string button in new[] { "scanButton", "launchExpeditionButton", "quitButton" })
+			{
+				Add<GenericButton>(choice, button);
+				Add<Image>(choice, button);
+			}
+			// the scan's durations, twice the later expeditions' (ExpeditionOfficerChoiceScreen.Init)
+			Engine.SetSerialized(choice, "scanningDuration", 2.2f);
+			Engine.SetSerialized(choice, "mapAppearingDuration", 1.8f);
+			Find<GenericButton>(choice, "scanButton").onClick.AddListener(choice.OnScanButtonClicked);
+			Find<GenericButton>(choice, "launchExpeditionButton").onClick.AddListener(choice.StartExpeditionButtonClick);
+			Find<GenericButton>(choice, "quitButton").onClick.AddListener(choice.AbortExpedition);
+			// the scan's lists of modifiers, two artefacts and two predicaments, each line faded in, and the texts shown if none
+			ExpeditionModifierListViz modifiers = Find<ExpeditionModifierListViz>(choice, "expeditionModifierListViz");
+			foreach (string list in new[] { "artefactModifierTexts", "predicamentModifierTexts" })
+			{
+				List<TMP_Text> texts = new List<TMP_Text>();
+				for (int i = 0; i < 2; i++)
+				{
+					texts.Add(Ui<TextMeshProUGUI>("Text", Ui<CanvasGroup>(list + i, modifiers.transform).transform));
+				}
+				Engine.SetSerialized(modifiers, list, texts);
+			}
+			Add<CanvasGroup>(modifiers, "noArtefactText");
+			Add<CanvasGroup>(modifiers, "noPredicamentText");
 			Ui<ParticleSystem>("Particles", Find<ExpeditionCentralPOI>(controller, "expeditionCentralPOI").transform);
 			// the path's canvas draws the path, its first graphic
 			ExpeditionPathViz path = Find<ExpeditionPathViz>(controller, "expeditionPathViz");
@@ -131,6 +162,11 @@ namespace CryingSuns.Tests.Expedition
 						GameObject holder = Ui<RectTransform>(field.Name, _component.transform).gameObject;
 						Component child = holder.GetComponent(kind) ?? holder.AddComponent(kind);
 						field.SetValue(_component, child);
+						if (child is Renderer renderer)
+						{
+							// missing art: a blank material
+							renderer.sharedMaterial = new Material(Shader.Find("Blank"));
+						}
 						if (_depth > 1 && child is MonoBehaviour)
 						{
 							Wire(child, _depth - 1);
