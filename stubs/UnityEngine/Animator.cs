@@ -1,5 +1,6 @@
 // Stand-in for Unity's Animator, written from this project's calls.
 using System;
+using System.Reflection;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -291,7 +292,15 @@ namespace UnityEngine
 			}
 			StateRun state = _layer.current;
 			float length = state.clip.length;
+			float from = _layer.normalizedTime * length;
 			_layer.normalizedTime += length > 0f ? _deltaTime * speed / length : (speed != 0f && _deltaTime > 0f ? 1f : 0f);
+			foreach (AnimatorControllerEvent clipEvent in state.data.events ?? new AnimatorControllerEvent[0])
+			{
+				if (clipEvent.time > from && clipEvent.time <= _layer.normalizedTime * length && IsAlive(this))
+				{
+					CallEvent(clipEvent.function);
+				}
+			}
 			Tell(state, Info(state, _layer.normalizedTime), (b, i) => b.OnStateUpdate(this, i, _index));
 			if (_layer.current != state || !_layer.entered || _layer.leaving != null)
 			{
@@ -393,6 +402,25 @@ namespace UnityEngine
 			}
 			layer.current = state;
 			layer.normalizedTime = float.IsNegativeInfinity(_normalizedTime) ? 0f : _normalizedTime;
+		}
+
+		// An animation event: the method of that name, without parameters, on each behaviour of the Animator's object.
+		private void CallEvent(string _function)
+		{
+			bool received = false;
+			foreach (MonoBehaviour behaviour in GetComponents<MonoBehaviour>())
+			{
+				MethodInfo method = behaviour.GetType().GetMethod(_function, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+				if (method != null)
+				{
+					received = true;
+					method.Invoke(behaviour, null);
+				}
+			}
+			if (!received)
+			{
+				Debug.LogError("AnimationEvent '" + _function + "' on animator " + name + " has no receiver!");
+			}
 		}
 
 		private static StateRun Find(LayerRun _layer, Predicate<StateRun> _match) => Array.Find(_layer.states, _match);

@@ -35,6 +35,15 @@ namespace UnityEngine
 		public AnimatorControllerTransition[] transitions = new AnimatorControllerTransition[0];
 		// The StateMachineBehaviours on it: {"$type": "<class>", "<serialized field>": value...}; each Animator gets its own.
 		public JsonElement[] behaviours = new JsonElement[0];
+		// The clip's animation events: at "time" seconds, the method "function" of the Animator's object is called.
+		public AnimatorControllerEvent[] events = new AnimatorControllerEvent[0];
+	}
+
+	[Serializable]
+	internal class AnimatorControllerEvent
+	{
+		public float time;
+		public string function;
 	}
 
 	// To "to": on a trigger, on a bool parameter equal to "value", or, with neither, once the clip has played past its end.

@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using CryingSuns.Exploration;
 using CryingSuns.Expedition;
 using CryingSuns.Tests.Content;
+using CryingSuns.Rendering;
+using CryingSuns.Space;
 using CryingSuns.Tools;
 using CryingSuns.UI;
 using CryingSuns.UITools;
@@ -54,9 +57,38 @@ namespace CryingSuns.Tests.Expedition
 			Engine.SetSerialized(_commandCenter.View, "anomalyIndicatorUIGroup", Ui<UIGroupManager>("AnomalyIndicator", _commandCenter.Root.transform));
 			Engine.SetSerialized(_commandCenter.View, "systemViewController", system);
 			// the command center's officers, whom the view's dialogs and the expedition's officer pick read
-			Engine.SetSerialized(_commandCenter.View, "allCharacterController", _commandCenter.Root.GetComponentInChildren<AllCharactersController>(true));
+			AllCharactersController officers = _commandCenter.Root.GetComponentInChildren<AllCharactersController>(true);
+			Engine.SetSerialized(_commandCenter.View, "allCharacterController", officers);
+			// (awake for the expedition's officer to be found; its lights, which the command center's start sets, stay off)
+			officers.GetComponent<CommandCenterLightsController>().enabled = false;
+			officers.gameObject.SetActive(true);
 			root.SetActive(true);
+			BuildShuttle();
 			return system;
+		}
+
+		// The stellar system's shuttle, which its animator flies to the planet (landing at its clip's end), with its trail, its
+		// visual and its landing effect; and the fading effect of the system's camera.
+		private static void BuildShuttle()
+		{
+			StellarSystemController stellar = UnityEngine.Object.FindObjectOfType<StellarSystemController>();
+			GameObject shuttle = new GameObject("Shuttle");
+			shuttle.SetActive(false);
+			shuttle.transform.SetParent(stellar.transform);
+			Animator animator = shuttle.AddComponent<Animator>();
+			animator.runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("Animators/Shuttle");
+			Shuttle component = shuttle.AddComponent<Shuttle>();
+			Engine.SetSerialized(component, "animator", animator);
+			Engine.SetSerialized(component, "trail", shuttle.AddComponent<TrailRenderer>());
+			GameObject visual = new GameObject("Visual");
+			visual.transform.SetParent(shuttle.transform);
+			Engine.SetSerialized(component, "shuttleVisual", visual.AddComponent<MeshRenderer>());
+			GameObject landing = new GameObject("LandingEffect");
+			landing.SetActive(false);
+			landing.transform.SetParent(shuttle.transform);
+			Engine.SetSerialized(component, "landingEffect", landing);
+			Engine.SetSerialized(stellar, "shuttle", component);
+			Camera.main.gameObject.AddComponent<FadingImageEffects>();
 		}
 
 		private static void Build(Scene _scene)
@@ -113,6 +145,10 @@ namespace CryingSuns.Tests.Expedition
 			Add<CanvasGroup>(modifiers, "noArtefactText");
 			Add<CanvasGroup>(modifiers, "noPredicamentText");
 			Ui<ParticleSystem>("Particles", Find<ExpeditionCentralPOI>(controller, "expeditionCentralPOI").transform);
+			// the ground's displacement map, from which the path is drawn: a blank placeholder
+			Texture2D displacement = new Texture2D(8, 8, TextureFormat.RGBA32, true);
+			displacement.SetPixels32(Enumerable.Repeat(new Color32(128, 128, 128, 255), 64).ToArray());
+			Find<ExpeditionGround>(controller, "expeditionGround").GroundRenderer.sharedMaterial.SetTexture("_DispTex", displacement);
 			// the path's canvas draws the path, its first graphic
 			ExpeditionPathViz path = Find<ExpeditionPathViz>(controller, "expeditionPathViz");
 			path.GetComponentInChildren<LW_Canvas>(true).graphic.Add(ScriptableObject.CreateInstance<LW_Path2D>());
@@ -130,6 +166,8 @@ namespace CryingSuns.Tests.Expedition
 				}
 			}
 		}
+
+		private static readonly Type[] Shared = { typeof(ExpeditionGround), typeof(ExpeditionPathViz), typeof(TeamVitalsController), typeof(TransmissionModuleUI), typeof(ExpeditionSceneView) };
 
 		// Each serialized reference of the component not set yet gets an object of its own under it holding what the field
 		// names, as the scene's objects wired in the editor; _depth levels of these objects are wired so.
@@ -157,6 +195,13 @@ namespace CryingSuns.Tests.Expedition
 						Type kind = field.FieldType == typeof(TMP_Text) ? typeof(TextMeshProUGUI) : field.FieldType;
 						if (kind.IsAbstract)
 						{
+							continue;
+						}
+						// the scene's parts that several hold (the ground, the path, the team's vitals...) are one object
+						Component shared = Array.Find(_component.transform.root.GetComponentsInChildren<MonoBehaviour>(true), _found => _found.GetType() == kind);
+						if (shared != null && Array.IndexOf(Shared, kind) >= 0)
+						{
+							field.SetValue(_component, shared);
 							continue;
 						}
 						GameObject holder = Ui<RectTransform>(field.Name, _component.transform).gameObject;
