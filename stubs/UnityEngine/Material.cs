@@ -15,6 +15,11 @@ namespace UnityEngine
 			name = string.Empty;
 		}
 
+		// A material asset of the game's data, made by the Resources stand-in before its values are filled.
+		private Material() : this((Shader)null)
+		{
+		}
+
 		public Material(Material source)
 		{
 			shader = source.shader;

@@ -145,6 +145,10 @@ namespace CryingSuns.Tests.Expedition
 			Add<CanvasGroup>(modifiers, "noArtefactText");
 			Add<CanvasGroup>(modifiers, "noPredicamentText");
 			Ui<ParticleSystem>("Particles", Find<ExpeditionCentralPOI>(controller, "expeditionCentralPOI").transform);
+			// the team's vitals: the officer's and each commando's, from the game's prefab
+			TeamVitalsController vitals = Find<TeamVitalsController>(controller, "teamVitalsController");
+			Engine.SetSerialized(vitals, "commandoVitalPrefab", Resources.Load<CommandoVitalViz>("Prefabs/CommandoVital"));
+			Engine.SetSerialized(vitals, "heroVitalPrefab", Resources.Load<CommandoVitalViz>("Prefabs/CommandoVital"));
 			// the ground's displacement map, from which the path is drawn: a blank placeholder
 			Texture2D displacement = new Texture2D(8, 8, TextureFormat.RGBA32, true);
 			displacement.SetPixels32(Enumerable.Repeat(new Color32(128, 128, 128, 255), 64).ToArray());
