@@ -7,6 +7,7 @@ using CryingSuns.Tests.Content;
 using CryingSuns.Tests.NewGame;
 using CryingSuns.UI;
 using DG.Tweening;
+using CryingSuns.Tutorial;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
@@ -30,6 +31,7 @@ namespace CryingSuns.Tests.Expedition
 		public void Explore()
 		{
 			Scenes.StartNewRun();
+			UnityEngine.Assertions.Assert.raiseExceptions = true;
 			var player = GameState.PlayerState;
 			output.WriteLine("system " + player.CurrentSystem?.Type + " poiinit " + player.CurrentPOIInitialized + " mainscene " + GameState.MainScene);
 			foreach (POI poi in player.CurrentSystem.PointsOfInterest) output.WriteLine(poi.Category + " exp " + poi.HasExpedition);
@@ -53,6 +55,9 @@ namespace CryingSuns.Tests.Expedition
 			ExpeditionOfficerChoiceScreen choice = Find<ExpeditionOfficerChoiceScreen>(ExpeditionScene.Controller, "officerChoicePanel");
 			Scenes.Events.Click(Find<GenericButton>(choice, "scanButton").gameObject);
 			Assert.True(RunUntil(() => Find<GenericButton>(choice, "launchExpeditionButton").gameObject.activeSelf, 3000));
+			TutorialController tutorial = cc.Root.GetComponentInChildren<TutorialController>();
+			for (int i = 0; i < 100 && (tutorial.TutorialIsVisible || i < 10); i++) { Engine.Run(30); if (tutorial.TutorialIsVisible) Scenes.Events.Click(tutorial.gameObject); }
+			output.WriteLine("tuto visible " + tutorial.TutorialIsVisible);
 			Find<ExpeditionSceneView>(ExpeditionScene.Controller, "expeditionSceneView").OnOfficerChosenCb(player.Battleship.Officers.Last());
 			Assert.True(RunUntil(() => cc.Dialog.WaitingForUser));
 			cc.Dialog.Continue();

@@ -8,6 +8,7 @@ using CryingSuns.Tests.Content;
 using CryingSuns.Rendering;
 using CryingSuns.Space;
 using CryingSuns.Tools;
+using CryingSuns.Tutorial;
 using CryingSuns.UI;
 using CryingSuns.UITools;
 using LineWorks;
@@ -56,6 +57,17 @@ namespace CryingSuns.Tests.Expedition
 			// the anomaly's indicator of the command center, shown over the system view
 			Engine.SetSerialized(_commandCenter.View, "anomalyIndicatorUIGroup", Ui<UIGroupManager>("AnomalyIndicator", _commandCenter.Root.transform));
 			Engine.SetSerialized(_commandCenter.View, "systemViewController", system);
+			// the tutorials of the first expedition, on the command center's tutorial panel
+			List<TutorialItem> tutorials = (List<TutorialItem>)typeof(TutorialController).GetField("tutorialItems", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_commandCenter.Root.GetComponentInChildren<TutorialController>(true));
+			foreach (TutorialKey key in new[] { TutorialKey.xpcommando, TutorialKey.xpartefact, TutorialKey.xpthreat, TutorialKey.xpretreat, TutorialKey.xpofficer_survival, TutorialKey.xpresource, TutorialKey.xpcommando_survival })
+			{
+				tutorials.Add(new TutorialItem { tutorialKey = key, mask = Ui<UIGroupManager>("Mask-" + key, _commandCenter.Root.transform), anchor = Ui<RectTransform>("Anchor-" + key, _commandCenter.Root.transform), images = new Sprite[0] });
+			}
+			// the command center's UI camera, which places the expedition's situations on screen
+			GameObject uiCamera = new GameObject("UICamera");
+			uiCamera.transform.SetParent(_commandCenter.Root.transform);
+			uiCamera.tag = "UICam";
+			uiCamera.AddComponent<Camera>();
 			// the command center's officers, whom the view's dialogs and the expedition's officer pick read
 			AllCharactersController officers = _commandCenter.Root.GetComponentInChildren<AllCharactersController>(true);
 			Engine.SetSerialized(_commandCenter.View, "allCharacterController", officers);
@@ -100,7 +112,7 @@ namespace CryingSuns.Tests.Expedition
 			ExpeditionSceneFsmListener listener = root.AddComponent<ExpeditionSceneFsmListener>();
 			ExpeditionSceneController controller = Ui<ExpeditionSceneController>("ExpeditionSceneController", root.transform);
 			Engine.SetSerialized(listener, "expeditionSceneController", controller);
-			Wire(controller, 5, "situationViz");
+			Wire(controller, 5);
 			// the brief of the first expedition
 			Engine.SetSerialized(controller, "briefDialogId", "expedition-brief_localizer");
 			ExpeditionSceneView view = Find<ExpeditionSceneView>(controller, "expeditionSceneView");
@@ -147,8 +159,19 @@ namespace CryingSuns.Tests.Expedition
 			Ui<ParticleSystem>("Particles", Find<ExpeditionCentralPOI>(controller, "expeditionCentralPOI").transform);
 			// the team's vitals: the officer's and each commando's, from the game's prefab
 			TeamVitalsController vitals = Find<TeamVitalsController>(controller, "teamVitalsController");
+			Engine.SetSerialized(vitals, "oneDamageDuration", 0.5f);
 			Engine.SetSerialized(vitals, "commandoVitalPrefab", Resources.Load<CommandoVitalViz>("Prefabs/CommandoVital"));
 			Engine.SetSerialized(vitals, "heroVitalPrefab", Resources.Load<CommandoVitalViz>("Prefabs/CommandoVital"));
+			// the prefabs the scene's views make their items from: the situation's view, the path's dashes, the railroad's situations
+			view.expeditionSituationVizPrefab = Resources.Load<ExpeditionSituationViz>("Prefabs/ExpeditionSituationViz");
+			Engine.SetSerialized(view.expeditionPathViz, "dashPrefab", Resources.Load<RectTransform>("Prefabs/ExpeditionPathDash"));
+			Engine.SetSerialized(Find<ExpeditionSituationRailroad>(controller, "expeditionSituationRailroad"), "expeditionSituationRailroadItem",
+				Resources.Load<ExpeditionSituationRailroadItem>("Prefabs/ExpeditionSituationRailroadItem"));
+			// the mini scene of an artefact's situation, played by its animator
+			GameObject saynete = Ui<RectTransform>("Saynete", view.sayneteHolder.transform).gameObject;
+			saynete.AddComponent<Animator>();
+			Engine.SetSerialized(saynete.AddComponent<SayneteViz>(), "eligibleSayneteTypes", new[] { SayneteType.ArtefactCryopod });
+			BuildTransmission(view.TransmissionModuleUI);
 			// the ground's displacement map, from which the path is drawn: a blank placeholder
 			Texture2D displacement = new Texture2D(8, 8, TextureFormat.RGBA32, true);
 			displacement.SetPixels32(Enumerable.Repeat(new Color32(128, 128, 128, 255), 64).ToArray());
@@ -157,6 +180,27 @@ namespace CryingSuns.Tests.Expedition
 			ExpeditionPathViz path = Find<ExpeditionPathViz>(controller, "expeditionPathViz");
 			path.GetComponentInChildren<LW_Canvas>(true).graphic.Add(ScriptableObject.CreateInstance<LW_Path2D>());
 			root.SetActive(true);
+		}
+
+		// The transmission module: the officer's vital (the game's prefab), its buttons (continue, retreat, the retreat's two
+		// choices and cancel).
+		private static void BuildTransmission(TransmissionModuleUI _transmission)
+		{
+			Engine.SetSerialized(_transmission, "heroVitalPrefab", Resources.Load<CommandoVitalViz>("Prefabs/CommandoVital"));
+			Transform zone = Find<UIGroupManager>(_transmission, "buttonZone").transform;
+			Button("ContinueButton", zone).onClick.AddListener(_transmission.ContinueButtonClick);
+			Button("Button", Find<UIGroupManager>(_transmission, "retreatButton").transform).onClick.AddListener(_transmission.RetreatButtonClick);
+			Transform choices = Find<RectTransform>(_transmission, "retreatChoiceButtonsHolder");
+			Button("WithoutScrap", choices).onClick.AddListener(_transmission.OnRetreatWithoutScrapClicked);
+			Button("WithoutInjured", choices).onClick.AddListener(_transmission.OnRetreatWithoutInjuredClicked);
+			Button("Cancel", choices).onClick.AddListener(_transmission.OnRetreatCanceled);
+		}
+
+		private static GenericButton Button(string _name, Transform _parent)
+		{
+			GenericButton button = Ui<GenericButton>(_name, _parent);
+			button.gameObject.AddComponent<Image>();
+			return button;
 		}
 
 		// Adds the component to each object of that name in the scene.
@@ -175,14 +219,17 @@ namespace CryingSuns.Tests.Expedition
 
 		// Each serialized reference of the component not set yet gets an object of its own under it holding what the field
 		// names, as the scene's objects wired in the editor; _depth levels of these objects are wired so.
-		private static void Wire(Component _component, int _depth, params string[] _unset)
+		// The fields the scene leaves empty: the situation's view, made from its prefab when first needed; the railroad's item, a prefab.
+		private static readonly string[] Unset = { "situationViz", "expeditionSituationRailroadItem" };
+
+		private static void Wire(Component _component, int _depth)
 		{
 			for (Type type = _component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
 			{
 				foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					if ((!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) || field.GetValue(_component) as UnityEngine.Object != null
-						|| field.Name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase) || Array.IndexOf(_unset, field.Name) >= 0)
+						|| field.Name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase) || Array.IndexOf(Unset, field.Name) >= 0)
 					{
 						continue;
 					}
