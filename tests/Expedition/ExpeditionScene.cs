@@ -45,8 +45,14 @@ namespace CryingSuns.Tests.Expedition
 			root.SetActive(false);
 			root.AddComponent<RectTransform>();
 			root.transform.SetParent(_commandCenter.Root.transform, false);
-			root.AddComponent<PlayMakerFSM>().graphName = "SystemViewFsmListener";
+			root.AddComponent<PlayMakerFSM>();
 			SystemViewController system = Ui<SystemViewController>("SystemViewController", root.transform);
+			// (its listener, which the officers' views read, runs none of its states here: the system view's start is the command
+			// center's, issue 28)
+			SystemViewFsmListener listener = root.AddComponent<SystemViewFsmListener>();
+			Engine.SetSerialized(listener, "registerOnAwake", false);
+			Engine.SetSerialized(listener, "explorationControllerUI", system);
+			system.explorationControllerBehaviour = listener;
 			GameObject debug = Ui<RectTransform>("DebugEventSelector", root.transform).gameObject;
 			debug.SetActive(false);
 			Engine.SetSerialized(system, "debugEventSelector", debug.AddComponent<DebugEventSelector>());
@@ -54,9 +60,14 @@ namespace CryingSuns.Tests.Expedition
 			Engine.SetSerialized(system, "systemPOIViz", Ui<UIGroupManager>("SystemPOIViz", system.transform).gameObject.AddComponent<SystemPOIVis>());
 			Engine.SetSerialized(system, "shopUI", _commandCenter.Shop);
 			Wire(system, 2);
+			Add<UIGroupManager>(system, "poiNavigationButtonsHolder");
+			// the command center's upgrade panel, hidden with the system view
+			Engine.SetSerialized(_commandCenter.View, "upgradeUI", Ui<UIGroupManager>("UpgradeUI", _commandCenter.Root.transform).gameObject.AddComponent<PlayerStatus.UpgradeUI>());
 			// the anomaly's indicator of the command center, shown over the system view
 			Engine.SetSerialized(_commandCenter.View, "anomalyIndicatorUIGroup", Ui<UIGroupManager>("AnomalyIndicator", _commandCenter.Root.transform));
 			Engine.SetSerialized(_commandCenter.View, "systemViewController", system);
+			// the expedition panel's button, which launches the point of interest's expedition
+			Button("LaunchExpedition", Find<Transform>(system, "expeditionPanel")).onClick.AddListener(system.StartOfficerSelectionClickCb);
 			// the tutorials of the first expedition, on the command center's tutorial panel
 			List<TutorialItem> tutorials = (List<TutorialItem>)typeof(TutorialController).GetField("tutorialItems", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_commandCenter.Root.GetComponentInChildren<TutorialController>(true));
 			foreach (TutorialKey key in new[] { TutorialKey.xpcommando, TutorialKey.xpartefact, TutorialKey.xpthreat, TutorialKey.xpretreat, TutorialKey.xpofficer_survival, TutorialKey.xpresource, TutorialKey.xpcommando_survival })

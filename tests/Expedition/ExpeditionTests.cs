@@ -1,0 +1,178 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CryingSuns.Exploration;
+using CryingSuns.Expedition;
+using CryingSuns.Navigation;
+using CryingSuns.Outcomes;
+using CryingSuns.PlayerStatus;
+using CryingSuns.Tests.Content;
+using CryingSuns.Tests.Fight;
+using CryingSuns.Tests.NewGame;
+using CryingSuns.Tutorial;
+using CryingSuns.UI;
+using CryingSuns.UITools;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using static CryingSuns.Tests.NewGame.Scenes;
+
+namespace CryingSuns.Tests.Expedition
+{
+	[Collection("Engine")]
+	public class ExpeditionTests : IDisposable
+	{
+		private CommandCenterScene commandCenter;
+		private PlayMakerFSM systemView;
+
+		public void Dispose()
+		{
+			ExpeditionScene.Leave();
+			Scenes.Leave();
+		}
+
+		[Fact]
+		public void AnExpeditionLaunchedFromAPlanetRunsItsSceneToItsEndAndItsResultIsGivenToTheRun()
+		{
+			StartNewRun();
+			PlayerState player = GameState.PlayerState;
+			ExpeditionProgress progress = Launch();
+			Assert.Equal(ExpeditionProgressStatus.Victory, PlayUntilEnd(false));
+			// The artefact's treasure, drawn from the expedition's treasures (@expedition-treasure), is in the result.
+			OutcomeResult result = progress.OutcomeToApply;
+			Assert.Contains(result.OutcomeItems, _item => _item.type == OutcomeItemType.Fuel || _item.type == OutcomeItemType.Scrap);
+			int scrap = player.Scrap, fuel = player.Fuel, commandos = player.Commandos;
+			Acknowledge();
+			Assert.Equal(scrap + result.ScrapAmount, player.Scrap);
+			Assert.Equal(fuel + result.FuelAmount, player.Fuel);
+			Assert.Equal(commandos + result.CommandosAmount, player.Commandos);
+			Assert.True(GameState.CurrentSaveState.hasDoneFirstExpedition);
+			Assert.True(player.CurrentPOI.ExpeditionIsDone);
+		}
+
+		[Fact]
+		public void ASecondExpeditionRetreatsAtItsSafeStopLeavingItsLoot()
+		{
+			StartNewRun();
+			Launch();
+			PlayUntilEnd(false);
+			Acknowledge();
+
+			ExpeditionProgress progress = Launch();
+			Assert.Equal(ExpeditionProgressStatus.RetreatWithoutScrap, PlayUntilEnd(true));
+			Assert.True(progress.LastSituationComputed.isSafeStop);
+			Assert.False(progress.LastSituationComputed.IsFinalSituation);
+			Assert.Equal(0, progress.OutcomeToApply.ScrapAmount);
+			Acknowledge();
+		}
+
+		// The ship at a planet of the sector with an expedition (as the star map's jump and the system map's move lead it there),
+		// the command center's scene with its system view waiting for the player's action (its start is issue 28's), and the
+		// expedition panel's button clicked: the system view's FSM loads the Expedition scene, whose FSM shows the officer
+		// choice; the player scans the planet and sends the last officer, who leads the first expedition.
+		private ExpeditionProgress Launch()
+		{
+			PlayerState player = GameState.PlayerState;
+			POI poi = GameState.CurrentRunState.CurrentSectorNavigationModel.Graph.SelectMany(_system => _system.PointsOfInterest)
+				.First(_poi => _poi.HasExpedition && !_poi.ExpeditionIsDone);
+			player.ChangeCurrentSystem(poi.ParentSystem);
+			player.ChangeCurrentPOI(poi);
+			if (commandCenter == null)
+			{
+				ExpeditionScene.Register();
+				FightScene.BuildStellarSystem();
+				commandCenter = FightScene.BuildCommandCenter();
+				systemView = ExpeditionScene.BuildSystemView(commandCenter).GetComponentInParent<PlayMakerFSM>();
+				Engine.Run(2);
+				foreach (string step in new[] { "DisplaySystemView", "POITransitionDone", "WaitForPOISelection" })
+				{
+					systemView.SendEvent(step);
+				}
+			}
+			Assert.Equal("AwaitingAction", systemView.ActiveStateName);
+
+			Scenes.Events.Click(Find<GenericButton>(systemView, "LaunchExpedition").gameObject);
+			Assert.True(RunUntil(() => SceneManager.GetSceneByName("Expedition").isLoaded && ExpeditionScene.Controller != null));
+			Assert.Equal("Expedition", systemView.ActiveStateName);
+			PlayMakerFSM expedition = ExpeditionScene.Controller.GetComponentInParent<PlayMakerFSM>();
+			Assert.True(RunUntil(() => expedition.ActiveStateName == "OfficerSelection"));
+
+			ExpeditionOfficerChoiceScreen choice = Find<ExpeditionOfficerChoiceScreen>(expedition, "officerChoicePanel");
+			Scenes.Events.Click(Find<GenericButton>(choice, "scanButton").gameObject);
+			Assert.True(RunUntil(() => Find<GenericButton>(choice, "launchExpeditionButton").gameObject.activeSelf, 3000));
+			// (the officer's pick in the command center, whose officers' views are issue 28's, then the launch)
+			Find<ExpeditionSceneView>(expedition, "expeditionSceneView").OnOfficerChosenCb(player.Battleship.Officers.Last());
+			if (!GameState.CurrentSaveState.hasDoneFirstExpedition)
+			{
+				// the brief of the first expedition, told in the command center's dialog
+				Assert.True(RunUntil(() => commandCenter.Dialog.WaitingForUser));
+				commandCenter.Dialog.Continue();
+			}
+			Assert.True(RunUntil(() => expedition.ActiveStateName == "MovingTeam", 3000));
+			return ExpeditionScene.Controller.ExpeditionProgress;
+		}
+
+		// The expedition played as the player plays it until its end screen: the tutorials clicked away, each artefact's
+		// situation closed with its button, and at each safe stop the transmission answered: go on, or retreat leaving the loot.
+		private ExpeditionProgressStatus PlayUntilEnd(bool _retreat)
+		{
+			PlayMakerFSM expedition = ExpeditionScene.Controller.GetComponentInParent<PlayMakerFSM>();
+			TransmissionModuleUI transmission = ExpeditionScene.Controller.TransmissionModuleUI;
+			TutorialController tutorial = commandCenter.Root.GetComponentInChildren<TutorialController>(true);
+			HashSet<ExpeditionSituationViz> situations = new HashSet<ExpeditionSituationViz>();
+			for (int i = 0; i < 20000 && expedition.ActiveStateName != "ExpeditionEnd"; i++)
+			{
+				Engine.Step();
+				if (tutorial.TutorialIsVisible)
+				{
+					Scenes.Events.Click(tutorial.gameObject);
+				}
+				foreach (ExpeditionSituationViz situation in UnityEngine.Object.FindObjectsOfType<ExpeditionSituationViz>())
+				{
+					Button button = situation.GetComponentInChildren<Button>();
+					// (the prefab's button closes its situation)
+					if (situations.Add(situation))
+					{
+						button.onClick.AddListener(situation.FinishSituation);
+					}
+					if (button.interactable)
+					{
+						button.interactable = false;
+						button.onClick.Invoke();
+					}
+				}
+				if (Find<UIGroupManager>(transmission, "buttonZone").State == UIGroupManagerState.shown)
+				{
+					if (_retreat && Find<GenericButton>(transmission, "WithoutScrap").gameObject.activeInHierarchy)
+					{
+						Scenes.Events.Click(Find<GenericButton>(transmission, "WithoutScrap").gameObject);
+					}
+					else if (_retreat && Find<UIGroupManager>(transmission, "retreatButton").State == UIGroupManagerState.shown)
+					{
+						Scenes.Events.Click(Find<GenericButton>(Find<UIGroupManager>(transmission, "retreatButton"), "Button").gameObject);
+					}
+					else if (!_retreat)
+					{
+						Scenes.Events.Click(Find<GenericButton>(transmission, "ContinueButton").gameObject);
+					}
+				}
+			}
+			Assert.Equal("ExpeditionEnd", expedition.ActiveStateName);
+			Assert.True(RunUntil(() => commandCenter.Outcome.State == UIGroupManagerState.shown));
+			return ExpeditionScene.Controller.ExpeditionProgress.ProgressStatus;
+		}
+
+		// The end screen's result acknowledged: the Expedition scene is unloaded and the system view shown again.
+		private void Acknowledge()
+		{
+			Scenes.Events.Click(commandCenter.OutcomeContinue.gameObject);
+			Assert.True(RunUntil(() => !SceneManager.GetSceneByName("Expedition").isLoaded));
+			Assert.Equal("TransitingBetweenPOI", systemView.ActiveStateName);
+			Assert.Equal(SceneName.Exploration, GameState.MainScene);
+			Assert.True(RunUntil(() => commandCenter.Outcome.State == UIGroupManagerState.hidden));
+			systemView.SendEvent("POITransitionDone");
+			systemView.SendEvent("WaitForPOISelection");
+		}
+	}
+}
