@@ -193,18 +193,25 @@ namespace CryingSuns.Tests.Expedition
 			root.SetActive(true);
 		}
 
-		// The transmission module: the officer's vital (the game's prefab), its buttons (continue, retreat, the retreat's two
-		// choices and cancel).
+		// The transmission module: the officer's vital (the game's prefab) and its buttons' zone: continue, the retreat's button in
+		// its holder, the retreat's two choices and cancel in theirs.
 		private static void BuildTransmission(TransmissionModuleUI _transmission)
 		{
 			Engine.SetSerialized(_transmission, "heroVitalPrefab", Resources.Load<CommandoVitalViz>("Prefabs/CommandoVital"));
 			Transform zone = Find<UIGroupManager>(_transmission, "buttonZone").transform;
 			Button("ContinueButton", zone).onClick.AddListener(_transmission.ContinueButtonClick);
-			Button("Button", Find<UIGroupManager>(_transmission, "retreatButton").transform).onClick.AddListener(_transmission.RetreatButtonClick);
+			Transform retreat = Find<RectTransform>(_transmission, "retreatButtonsHolder");
+			retreat.SetParent(zone, false);
+			Transform retreatButton = Find<UIGroupManager>(_transmission, "retreatButton").transform;
+			retreatButton.SetParent(retreat, false);
+			Button("Button", retreatButton).onClick.AddListener(_transmission.RetreatButtonClick);
 			Transform choices = Find<RectTransform>(_transmission, "retreatChoiceButtonsHolder");
+			choices.SetParent(zone, false);
 			Button("WithoutScrap", choices).onClick.AddListener(_transmission.OnRetreatWithoutScrapClicked);
 			Button("WithoutInjured", choices).onClick.AddListener(_transmission.OnRetreatWithoutInjuredClicked);
 			Button("Cancel", choices).onClick.AddListener(_transmission.OnRetreatCanceled);
+			// (the commandos saved, a line of the retreat's details, hidden when none is)
+			Find<TextMeshProUGUI>(_transmission, "leaveTheCommandosDetailsSavedText").transform.SetParent(Ui<RectTransform>("SavedLine", choices), false);
 		}
 
 		private static GenericButton Button(string _name, Transform _parent)

@@ -144,17 +144,18 @@ namespace CryingSuns.Tests.Expedition
 				}
 				if (Find<UIGroupManager>(transmission, "buttonZone").State == UIGroupManagerState.shown)
 				{
-					if (_retreat && Find<GenericButton>(transmission, "WithoutScrap").gameObject.activeInHierarchy)
-					{
-						Scenes.Events.Click(Find<GenericButton>(transmission, "WithoutScrap").gameObject);
-					}
-					else if (_retreat && Find<UIGroupManager>(transmission, "retreatButton").State == UIGroupManagerState.shown)
-					{
-						Scenes.Events.Click(Find<GenericButton>(Find<UIGroupManager>(transmission, "retreatButton"), "Button").gameObject);
-					}
-					else if (!_retreat)
+					GenericButton retreat = Find<GenericButton>(transmission, "Button"), withoutScrap = Find<GenericButton>(transmission, "WithoutScrap");
+					if (!_retreat)
 					{
 						Scenes.Events.Click(Find<GenericButton>(transmission, "ContinueButton").gameObject);
+					}
+					else if (withoutScrap.gameObject.activeInHierarchy)
+					{
+						Scenes.Events.Click(withoutScrap.gameObject);
+					}
+					else if (retreat.gameObject.activeInHierarchy && Find<UIGroupManager>(transmission, "retreatButton").State == UIGroupManagerState.shown)
+					{
+						Scenes.Events.Click(retreat.gameObject);
 					}
 				}
 			}
