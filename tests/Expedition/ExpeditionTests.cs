@@ -23,6 +23,8 @@ namespace CryingSuns.Tests.Expedition
 	[Collection("Engine")]
 	public class ExpeditionTests : IDisposable
 	{
+		// A run whose expeditions the tests follow: its second one reaches its safe stop with its officer standing.
+		private const int SEED = 4;
 		private CommandCenterScene commandCenter;
 		private PlayMakerFSM systemView;
 
@@ -35,7 +37,7 @@ namespace CryingSuns.Tests.Expedition
 		[Fact]
 		public void AnExpeditionLaunchedFromAPlanetRunsItsSceneToItsEndAndItsResultIsGivenToTheRun()
 		{
-			StartNewRun();
+			StartNewRun(Difficulty.Normal, SEED);
 			PlayerState player = GameState.PlayerState;
 			ExpeditionProgress progress = Launch();
 			Assert.Equal(ExpeditionProgressStatus.Victory, PlayUntilEnd(false));
@@ -54,7 +56,7 @@ namespace CryingSuns.Tests.Expedition
 		[Fact]
 		public void ASecondExpeditionRetreatsAtItsSafeStopLeavingItsLoot()
 		{
-			StartNewRun();
+			StartNewRun(Difficulty.Normal, SEED);
 			Launch();
 			PlayUntilEnd(false);
 			Acknowledge();
@@ -71,11 +73,10 @@ namespace CryingSuns.Tests.Expedition
 		// the command center's scene with its system view waiting for the player's action (its start is issue 28's), and the
 		// expedition panel's button clicked: the system view's FSM loads the Expedition scene, whose FSM shows the officer
 		// choice; the player scans the planet and sends the last officer, who leads the first expedition.
-		private ExpeditionProgress Launch()
+		private ExpeditionProgress Launch(POI _poi = null, OfficerState _officer = null)
 		{
 			PlayerState player = GameState.PlayerState;
-			POI poi = GameState.CurrentRunState.CurrentSectorNavigationModel.Graph.SelectMany(_system => _system.PointsOfInterest)
-				.First(_poi => _poi.HasExpedition && !_poi.ExpeditionIsDone);
+			POI poi = _poi ?? Expeditions().First();
 			player.ChangeCurrentSystem(poi.ParentSystem);
 			player.ChangeCurrentPOI(poi);
 			if (commandCenter == null)
@@ -102,7 +103,7 @@ namespace CryingSuns.Tests.Expedition
 			Scenes.Events.Click(Find<GenericButton>(choice, "scanButton").gameObject);
 			Assert.True(RunUntil(() => Find<GenericButton>(choice, "launchExpeditionButton").gameObject.activeSelf, 3000));
 			// (the officer's pick in the command center, whose officers' views are issue 28's, then the launch)
-			Find<ExpeditionSceneView>(expedition, "expeditionSceneView").OnOfficerChosenCb(player.Battleship.Officers.Last());
+			Find<ExpeditionSceneView>(expedition, "expeditionSceneView").OnOfficerChosenCb(_officer ?? player.Battleship.Officers.Last());
 			if (!GameState.CurrentSaveState.hasDoneFirstExpedition)
 			{
 				// the brief of the first expedition, told in the command center's dialog
@@ -111,6 +112,12 @@ namespace CryingSuns.Tests.Expedition
 			}
 			Assert.True(RunUntil(() => expedition.ActiveStateName == "MovingTeam", 3000));
 			return ExpeditionScene.Controller.ExpeditionProgress;
+		}
+
+		private static IEnumerable<POI> Expeditions()
+		{
+			return GameState.CurrentRunState.CurrentSectorNavigationModel.Graph.SelectMany(_system => _system.PointsOfInterest)
+				.Where(_poi => _poi.HasExpedition && !_poi.ExpeditionIsDone);
 		}
 
 		// The expedition played as the player plays it until its end screen: the tutorials clicked away, each artefact's

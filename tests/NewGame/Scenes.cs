@@ -77,9 +77,11 @@ namespace CryingSuns.Tests.NewGame
 
 		// A new run as a player starts it, from no save: New game, the first starting battleship, the first two officers of the
 		// roster, the difficulty chosen, Start; returns the root FSM once it stands in CommandCenter and the run is saved.
-		public static PlayMakerFSM StartNewRun(Difficulty _difficulty = Difficulty.Normal)
+		// _seed: the run's seed, as the root scene's seed setting chooses it for testing (random by default).
+		public static PlayMakerFSM StartNewRun(Difficulty _difficulty = Difficulty.Normal, int _seed = RunSeedConfig.SPECIFIC_SEED_PROD_VALUE)
 		{
 			PlayMakerFSM root = StartAtMenu();
+			root.GetComponent<RunSeedConfig>().specificSeed = _seed;
 			ShowMenu();
 			Events.Click(Find<GenericButton>(Menu, "NewGameButton").gameObject);
 			RunUntil(() => Customization != null);
