@@ -23,8 +23,9 @@ namespace CryingSuns.Tests.Expedition
 	[Collection("Engine")]
 	public class ExpeditionTests : IDisposable
 	{
-		// A run whose expeditions the tests follow: its second one reaches its safe stop with its officer standing.
-		private const int SEED = 4;
+		// A run whose expeditions the tests follow: its first one brings its artefact back, its second one reaches its safe stop
+		// with its officer standing.
+		private const int SEED = 3;
 		private CommandCenterScene commandCenter;
 		private PlayMakerFSM systemView;
 
@@ -41,9 +42,13 @@ namespace CryingSuns.Tests.Expedition
 			PlayerState player = GameState.PlayerState;
 			ExpeditionProgress progress = Launch();
 			Assert.Equal(ExpeditionProgressStatus.Victory, PlayUntilEnd(false));
-			// The artefact's treasure, drawn from the expedition's treasures (@expedition-treasure), is in the result.
+			// The artefact's treasure, drawn from the expedition's treasures (@expedition-treasure: fuel or scrap), is in the result.
 			OutcomeResult result = progress.OutcomeToApply;
-			Assert.Contains(result.OutcomeItems, _item => _item.type == OutcomeItemType.Fuel || _item.type == OutcomeItemType.Scrap);
+			ExpeditionSituation artefact = progress.ExpeditionModel.ExpeditionsSituations.First(_situation => _situation.type == ExpeditionSituationType.Artefact);
+			Assert.True(artefact.HasOutcome);
+			OutcomeItem treasure = artefact.MainOutcome;
+			Assert.Contains(treasure.type, new[] { OutcomeItemType.Fuel, OutcomeItemType.Scrap });
+			Assert.Contains(result.OutcomeItems, _item => _item.type == treasure.type);
 			int scrap = player.Scrap, fuel = player.Fuel, commandos = player.Commandos;
 			Acknowledge();
 			Assert.Equal(scrap + result.ScrapAmount, player.Scrap);
@@ -70,13 +75,14 @@ namespace CryingSuns.Tests.Expedition
 		}
 
 		// The ship at a planet of the sector with an expedition (as the star map's jump and the system map's move lead it there),
-		// the command center's scene with its system view waiting for the player's action (its start is issue 28's), and the
-		// expedition panel's button clicked: the system view's FSM loads the Expedition scene, whose FSM shows the officer
-		// choice; the player scans the planet and sends the last officer, who leads the first expedition.
-		private ExpeditionProgress Launch(POI _poi = null, OfficerState _officer = null)
+		// the command center's scene with its system view waiting for the player's action, and the expedition panel's button
+		// clicked: the system view's FSM loads the Expedition scene, whose FSM shows the officer choice; the player scans the
+		// planet and sends the last officer, who leads the first expedition.
+		private ExpeditionProgress Launch()
 		{
 			PlayerState player = GameState.PlayerState;
-			POI poi = _poi ?? Expeditions().First();
+			POI poi = GameState.CurrentRunState.CurrentSectorNavigationModel.Graph.SelectMany(_system => _system.PointsOfInterest)
+				.First(_poi => _poi.HasExpedition && !_poi.ExpeditionIsDone);
 			player.ChangeCurrentSystem(poi.ParentSystem);
 			player.ChangeCurrentPOI(poi);
 			if (commandCenter == null)
@@ -86,6 +92,8 @@ namespace CryingSuns.Tests.Expedition
 				commandCenter = FightScene.BuildCommandCenter();
 				systemView = ExpeditionScene.BuildSystemView(commandCenter).GetComponentInParent<PlayMakerFSM>();
 				Engine.Run(2);
+				// (the system view's way from its start to the player's action, which its listener runs once the command center
+				// starts: issue 28)
 				foreach (string step in new[] { "DisplaySystemView", "POITransitionDone", "WaitForPOISelection" })
 				{
 					systemView.SendEvent(step);
@@ -103,7 +111,7 @@ namespace CryingSuns.Tests.Expedition
 			Scenes.Events.Click(Find<GenericButton>(choice, "scanButton").gameObject);
 			Assert.True(RunUntil(() => Find<GenericButton>(choice, "launchExpeditionButton").gameObject.activeSelf, 3000));
 			// (the officer's pick in the command center, whose officers' views are issue 28's, then the launch)
-			Find<ExpeditionSceneView>(expedition, "expeditionSceneView").OnOfficerChosenCb(_officer ?? player.Battleship.Officers.Last());
+			Find<ExpeditionSceneView>(expedition, "expeditionSceneView").OnOfficerChosenCb(player.Battleship.Officers.Last());
 			if (!GameState.CurrentSaveState.hasDoneFirstExpedition)
 			{
 				// the brief of the first expedition, told in the command center's dialog
@@ -114,12 +122,6 @@ namespace CryingSuns.Tests.Expedition
 			return ExpeditionScene.Controller.ExpeditionProgress;
 		}
 
-		private static IEnumerable<POI> Expeditions()
-		{
-			return GameState.CurrentRunState.CurrentSectorNavigationModel.Graph.SelectMany(_system => _system.PointsOfInterest)
-				.Where(_poi => _poi.HasExpedition && !_poi.ExpeditionIsDone);
-		}
-
 		// The expedition played as the player plays it until its end screen: the tutorials clicked away, each artefact's
 		// situation closed with its button, and at each safe stop the transmission answered: go on, or retreat leaving the loot.
 		private ExpeditionProgressStatus PlayUntilEnd(bool _retreat)
@@ -127,7 +129,8 @@ namespace CryingSuns.Tests.Expedition
 			PlayMakerFSM expedition = ExpeditionScene.Controller.GetComponentInParent<PlayMakerFSM>();
 			TransmissionModuleUI transmission = ExpeditionScene.Controller.TransmissionModuleUI;
 			TutorialController tutorial = commandCenter.Root.GetComponentInChildren<TutorialController>(true);
-			HashSet<ExpeditionSituationViz> situations = new HashSet<ExpeditionSituationViz>();
+			HashSet<ExpeditionSituationViz> views = new HashSet<ExpeditionSituationViz>();
+			ExpeditionSituation closed = null;
 			for (int i = 0; i < 20000 && expedition.ActiveStateName != "ExpeditionEnd"; i++)
 			{
 				Engine.Step();
@@ -135,18 +138,19 @@ namespace CryingSuns.Tests.Expedition
 				{
 					Scenes.Events.Click(tutorial.gameObject);
 				}
-				foreach (ExpeditionSituationViz situation in UnityEngine.Object.FindObjectsOfType<ExpeditionSituationViz>())
+				foreach (ExpeditionSituationViz view in UnityEngine.Object.FindObjectsOfType<ExpeditionSituationViz>())
 				{
-					Button button = situation.GetComponentInChildren<Button>();
-					// (the prefab's button closes its situation)
-					if (situations.Add(situation))
+					Button button = view.GetComponentInChildren<Button>();
+					if (views.Add(view))
 					{
-						button.onClick.AddListener(situation.FinishSituation);
+						// (the prefab's button closes its situation)
+						button.onClick.AddListener(view.FinishSituation);
 					}
-					if (button.interactable)
+					ExpeditionSituation situation = ExpeditionScene.Controller.ExpeditionProgress.LastSituationComputed;
+					if (button.interactable && situation != closed)
 					{
-						button.interactable = false;
-						button.onClick.Invoke();
+						closed = situation;
+						Scenes.Events.Click(button.gameObject);
 					}
 				}
 				if (Find<UIGroupManager>(transmission, "buttonZone").State == UIGroupManagerState.shown)
