@@ -26,6 +26,8 @@ namespace CryingSuns.Tests.Expedition
 		// A run whose expeditions the tests follow: its first one brings its artefact back, its second one reaches its safe stop
 		// with its officer standing.
 		private const int SEED = 3;
+		// A run whose second expedition is lost: its officer falls.
+		private const int LOST_SEED = 6;
 		private CommandCenterScene commandCenter;
 		private PlayMakerFSM systemView;
 
@@ -72,6 +74,25 @@ namespace CryingSuns.Tests.Expedition
 			Assert.False(progress.LastSituationComputed.IsFinalSituation);
 			Assert.Equal(0, progress.OutcomeToApply.ScrapAmount);
 			Acknowledge();
+		}
+
+		[Fact]
+		public void ALostExpeditionBringsBackOnlyItsLossesAndItsFallenOfficer()
+		{
+			StartNewRun(Difficulty.Normal, LOST_SEED);
+			PlayerState player = GameState.PlayerState;
+			Launch();
+			PlayUntilEnd(false);
+			Acknowledge();
+
+			ExpeditionProgress progress = Launch();
+			Assert.Equal(ExpeditionProgressStatus.Defeat, PlayUntilEnd(false));
+			Assert.All(progress.OutcomeToApply.OutcomeItems, _item => Assert.Equal(OutcomeItemType.Commando, _item.type));
+			Assert.Contains(progress.OutcomeAlreadyApplied.OutcomeItems, _item => _item.type == OutcomeItemType.HurtOfficer || _item.type == OutcomeItemType.KillOfficer);
+			int scrap = player.Scrap, fuel = player.Fuel;
+			Acknowledge();
+			Assert.Equal(scrap, player.Scrap);
+			Assert.Equal(fuel, player.Fuel);
 		}
 
 		// The ship at a planet of the sector with an expedition (as the star map's jump and the system map's move lead it there),
