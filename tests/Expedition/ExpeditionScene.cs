@@ -82,9 +82,10 @@ namespace CryingSuns.Tests.Expedition
 			// the command center's officers, whom the view's dialogs and the expedition's officer pick read
 			AllCharactersController officers = _commandCenter.Root.GetComponentInChildren<AllCharactersController>(true);
 			Engine.SetSerialized(_commandCenter.View, "allCharacterController", officers);
-			// (awake for the expedition's officer to be found; its lights, which the command center's start sets, stay off)
-			officers.GetComponent<CommandCenterLightsController>().enabled = false;
-			officers.gameObject.SetActive(true);
+			// (its 3D part awake for the expedition's officer to be found; its lights, which the command center's start sets, stay off)
+			CommandCenterLightsController lights = _commandCenter.Root.GetComponentInChildren<CommandCenterLightsController>(true);
+			lights.enabled = false;
+			lights.gameObject.SetActive(true);
 			root.SetActive(true);
 			BuildShuttle();
 			return system;
