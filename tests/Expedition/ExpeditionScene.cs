@@ -21,9 +21,11 @@ using static CryingSuns.Tests.NewGame.Scenes;
 namespace CryingSuns.Tests.Expedition
 {
 	// The Expedition scene as its Unity scene holds it (Unity's part), built when the system view's FSM loads it once Register()
-	// was called: the scene's controller with its FSM listener and view (the officer choice screen, the map, the path, the
-	// ground, the transmission module, the team's vitals, the railroad of situations and the collected rewards). The command
-	// center's scene gets the system view that launches it (its controller with its FSM).
+	// was called: the scene's controller with its FSM listener and view (the officer choice screen, the map, the path and the
+	// ground, the landing point, the transmission module, the team's vitals, the railroad of situations, the collected rewards,
+	// the artefact's mini scene), each serialized reference an object of its own (Wire) or the game's prefab. BuildSystemView
+	// gives the command center's scene what the expedition reads of it: the system view with its FSM, the stellar system's
+	// shuttle, the camera's fading effect, the UI camera, the upgrade panel, the anomaly indicator and the expedition's tutorials.
 	public static class ExpeditionScene
 	{
 		public static void Register()
@@ -234,13 +236,15 @@ namespace CryingSuns.Tests.Expedition
 			}
 		}
 
+		// The scene's parts that several of its objects hold: one object each.
 		private static readonly Type[] Shared = { typeof(ExpeditionGround), typeof(ExpeditionPathViz), typeof(TeamVitalsController), typeof(TransmissionModuleUI), typeof(ExpeditionSceneView) };
 
-		// Each serialized reference of the component not set yet gets an object of its own under it holding what the field
-		// names, as the scene's objects wired in the editor; _depth levels of these objects are wired so.
 		// The fields the scene leaves empty: the situation's view, made from its prefab when first needed; the railroad's item, a prefab.
 		private static readonly string[] Unset = { "situationViz", "expeditionSituationRailroadItem" };
 
+		// Each serialized reference of the component not set yet gets an object of its own under it holding what the field
+		// names (a list or an array, empty), as the scene's objects wired in the editor; _depth levels of these objects are
+		// wired so. A renderer gets a blank material (missing art).
 		private static void Wire(Component _component, int _depth)
 		{
 			for (Type type = _component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
@@ -267,7 +271,6 @@ namespace CryingSuns.Tests.Expedition
 						{
 							continue;
 						}
-						// the scene's parts that several hold (the ground, the path, the team's vitals...) are one object
 						Component shared = Array.Find(_component.transform.root.GetComponentsInChildren<MonoBehaviour>(true), _found => _found.GetType() == kind);
 						if (shared != null && Array.IndexOf(Shared, kind) >= 0)
 						{
@@ -279,7 +282,6 @@ namespace CryingSuns.Tests.Expedition
 						field.SetValue(_component, child);
 						if (child is Renderer renderer)
 						{
-							// missing art: a blank material
 							renderer.sharedMaterial = new Material(Shader.Find("Blank"));
 						}
 						if (_depth > 1 && child is MonoBehaviour)
