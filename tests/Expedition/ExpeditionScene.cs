@@ -1,12 +1,12 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using CryingSuns.Exploration;
+using System;
 using CryingSuns.Expedition;
-using CryingSuns.Tests.Content;
+using CryingSuns.Exploration;
 using CryingSuns.Rendering;
 using CryingSuns.Space;
+using CryingSuns.Tests.Content;
 using CryingSuns.Tools;
 using CryingSuns.Tutorial;
 using CryingSuns.UI;
