@@ -79,9 +79,12 @@ namespace CryingSuns.Tests.NewGame
 
 		// A new run as a player starts it, from no save: New game, the first starting battleship, the first two officers of the
 		// roster, the difficulty chosen, Start; returns the root FSM once it stands in CommandCenter and the run is saved.
-		public static PlayMakerFSM StartNewRun(Difficulty _difficulty = Difficulty.Normal)
+		// _seed: the run's seed, as the root scene's seed setting chooses it for testing (random by default).
+		public static PlayMakerFSM StartNewRun(Difficulty _difficulty = Difficulty.Normal, int _seed = RunSeedConfig.SPECIFIC_SEED_PROD_VALUE)
 		{
-			return NewRun(StartAtMenu(), _difficulty);
+			PlayMakerFSM root = StartAtMenu();
+			root.GetComponent<RunSeedConfig>().specificSeed = _seed;
+			return NewRun(root, _difficulty);
 		}
 
 		// The same from the main menu reached on the save there is (the root FSM standing in Menu).
