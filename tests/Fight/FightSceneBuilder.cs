@@ -359,7 +359,7 @@ namespace CryingSuns.Tests.Fight
 		// its command center and fight places, the player's state panel, the unit info popup, the command center's outer UI,
 		// the star map's button and the overlay that blocks the player while the views change (left asleep: nothing of these
 		// goes through their start), and the cinema mode, off.
-		private static CommandCenterScene BuildCommandCenter()
+		internal static CommandCenterScene BuildCommandCenter()
 		{
 			CommandCenterScene scene = CommandCenterScene.Build();
 			Transform root = scene.Root.transform;
