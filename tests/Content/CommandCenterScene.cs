@@ -214,7 +214,9 @@ namespace CryingSuns.Tests.Content
 			Engine.SetSerialized(indicator, "signalAnomalyContainer", Ui<RectTransform>("Signal", indicator.transform).gameObject);
 			Engine.SetSerialized(indicator, "signalAnomalyText", Ui<TextMeshProUGUI>("SignalText", indicator.transform));
 			Engine.SetSerialized(indicator, "encounteredAnomalyContainer", Ui<RectTransform>("Encountered", indicator.transform).gameObject);
-			Engine.SetSerialized(indicator, "encounteredAnomalyText", Ui<TextMeshProUGUI>("EncounteredText", indicator.transform));
+			TextMeshProUGUI encountered = Ui<TextMeshProUGUI>("EncounteredText", indicator.transform);
+			encountered.gameObject.AddComponent<Colorifier>();
+			Engine.SetSerialized(indicator, "encounteredAnomalyText", encountered);
 			return group;
 		}
 
@@ -395,6 +397,10 @@ namespace CryingSuns.Tests.Content
 			{
 				Engine.SetSerialized(system, group, Group(group, all.transform));
 			}
+			// the points' navigation panel's button, which lays out the system's points for the player to pick one
+			GenericButton navigate = Ui<GenericButton>("NavigateButton", all.transform.Find("poiNavigationPanel"));
+			navigate.gameObject.AddComponent<Image>();
+			navigate.onClick.AddListener(system.NavigatePOIClickedCb);
 			UIGroupManager upgrade = Group("upgradeButton", all.transform);
 			upgrade.gameObject.AddComponent<Image>();
 			upgrade.gameObject.AddComponent<GenericButton>().onClick.AddListener(system.OnUpgradeButtonClick);
@@ -455,6 +461,7 @@ namespace CryingSuns.Tests.Content
 			Engine.SetSerialized(drop, "warningMessage", Ui<TextMeshProUGUI>("Warning", drop.transform));
 			Engine.SetSerialized(drop, "selectables", Ui<RectTransform>("Selectables", drop.transform));
 			Engine.SetSerialized(drop, "infoPopup", View.UnitInfoPopupUI);
+			Engine.SetSerialized(drop, "listButtonPrefab", Resources.Load<ListItemButtonUI>("Prefabs/ListItemButton"));
 			Engine.SetSerialized(system, "itemSelectionPanel", drop);
 
 			SystemViz map = Child(all.gameObject, "SystemMap").gameObject.AddComponent<SystemViz>();
@@ -522,6 +529,13 @@ namespace CryingSuns.Tests.Content
 			Engine.SetSerialized(system, "sunHolder", Child(root, "Sun"));
 			Engine.SetSerialized(system, "sunReplacementPrefabHolder", Child(root, "SunReplacement"));
 			Engine.SetSerialized(system, "sunCameraAnchorTransform", Child(root, "SunCameraAnchor"));
+			// the camera's ways into the sun's and the planet's folders (which a chapter's end flies through), and their particles
+			foreach (string place in new[] { "spaceCameraSunFolderOpeningPosition", "spaceCameraIntoSunFolderPosition", "spaceCameraPlanetFolderOpeningPosition",
+				"spaceCameraIntoPlanetFolderPosition" })
+			{
+				Engine.SetSerialized(system, place, Child(root, place));
+			}
+			Engine.SetSerialized(system, "particleFolder", Child(root, "ParticleFolder", false).gameObject);
 			// the anchors' layout: a grid of angles around the sun, at distances between the two bounds
 			Engine.SetSerialized(system, "anchorAngleDistance", 10f);
 			Engine.SetSerialized(system, "maxAngle", 90f);

@@ -1,10 +1,15 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using CryingSuns.Battleships;
+using CryingSuns.Dialogs;
+using CryingSuns.Exploration;
 using CryingSuns.Fight;
 using CryingSuns.Navigation;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Tests.Content;
 using CryingSuns.Tests.NewGame;
+using CryingSuns.UI;
 using CryingSuns.UITools;
 using UnityEngine;
 using Xunit;
@@ -12,123 +17,217 @@ using Xunit;
 namespace CryingSuns.Tests.Fight
 {
 	[Collection("Engine")]
-	public class ChapterTests
+	public class ChapterTests : IDisposable
 	{
-		// A point of interest's event played on the command center's dialog controller, its fight shown on the outcome screen then
-		// made by the command center once acknowledged (CommandCenterController.OnFightGeneratedCb, ShowFight), run by
-		// FightController's FSM and won; its reward is acknowledged on the outcome screen, the fight hidden, and the event's
-		// dialog ends. Returns the fight's definition.
-		private static FightDefinition PlayEventAndWinItsFight(FightScene _fight, POI _poi)
+		public void Dispose()
 		{
-			CommandCenterScene commandCenter = _fight.CommandCenter;
-			commandCenter.Dialog.OverwriteRandomizer(_poi.Randomizer);
-			commandCenter.Dialog.StartWithEventId(_poi.EventId);
-			Assert.True(Scenes.RunUntil(() =>
-			{
-				if (commandCenter.Dialog.WaitingForUser)
-				{
-					commandCenter.Dialog.Continue();
-				}
-				return commandCenter.Outcome.State == UIGroupManagerState.shown;
-			}));
-			Scenes.Events.Click(commandCenter.OutcomeContinue.gameObject);
-			Assert.True(Scenes.RunUntil(() => _fight.Controller.CurrentStateStr == "Fight", 3000));
-			FightDefinition definition = GameState.PlayerState.CurrentFightDescriptor.FightDefinition;
-			// the enemy may surrender, but a guardian
-			Assert.NotEqual(definition.HasTag("boss"), commandCenter.Dialog.CurrentDialog.CanSurrender);
-			// each ship's part has its view on the battlefield
-			Assert.Equal(_fight.PlayerShip.BattleshipParts.Count + _fight.EnemyShip.BattleshipParts.Count,
-				_fight.BattlefieldUI.GetComponentsInChildren<HcoBattleshipPartViz>().Length);
-			_fight.Speed.BUTTON_fastForward();
-			FightTests.DestroyEnemy(_fight);
-			Assert.True(Scenes.RunUntil(() => _fight.Controller.CurrentStateStr == "Victory", 3000));
-			// the reward, shown but at the run's last system, whose guardian's fight ends the chapter
-			if (!GameState.CurrentRunState.IsLastSystemOfRun)
-			{
-				Assert.True(Scenes.RunUntil(() => commandCenter.Outcome.State == UIGroupManagerState.shown));
-				Scenes.Events.Click(commandCenter.OutcomeContinue.gameObject);
-			}
-			Assert.True(Scenes.RunUntil(() => GameState.MainScene == SceneName.Exploration && commandCenter.Outcome.State == UIGroupManagerState.hidden));
-			Assert.Null(GameState.PlayerState.CurrentFightDescriptor);
-			_fight.Hide();
-			Assert.True(Scenes.RunUntil(() => _fight.Controller.CurrentStateStr == "Hidden"));
-			// the system view shown again resumes the event's dialog, which ends (SystemViewController.StartOrResumeEventDialog)
-			Assert.True(commandCenter.Dialog.WaitingForDeferred);
-			commandCenter.Dialog.Continue(true);
-			Assert.True(Scenes.RunUntil(() => commandCenter.Dialog.DialogIsComplete));
-			return definition;
+			CommandCenterScene.Leave();
+			Scenes.Leave();
 		}
 
+		private FightScene fight;
+		private RunState run;
+		private readonly List<FightDefinition> fights = new List<FightDefinition>();
+		// the fights the player still seeks in each sector's anomalies: two in the first, one in the second; in the last, the
+		// anomalies hold the empire's cryopod for a player with no officer unlocked (POI.AddEventFromType), sought until met
+		private readonly int[] anomalies = { 0, 2, 1, 0 };
+		private int scrap, fuel, weapons;
+		private DialogChoiceView chosen;
+		private FightDescriptor fought;
+
+		// The player, on what the game waits for: acknowledges the outcome shown; fights; clicks the dialog's first choice, or
+		// the dialog on (as its click listener does); drops the first prop of the drop panel; in the system view, goes to the
+		// system's next anomaly if it still seeks one, else opens the star map; on the star map, flies to the next system on the
+		// way to the nearest anomaly it seeks, else to the sector's exit.
+		private void Act()
+		{
+			CommandCenterScene scene = fight.CommandCenter;
+			PlayerState player = GameState.PlayerState;
+			if (scene.Outcome.State == UIGroupManagerState.shown)
+			{
+				Scenes.Events.Click(scene.OutcomeContinue.gameObject);
+			}
+			else if (fight.Controller.CurrentStateStr == "Fight" && Battlefield.HasInstance && Battlefield.Instance.CurrentFightState == Battlefield.FightState.InProgress)
+			{
+				Fight();
+			}
+			else if (scene.Choices.GetComponentsInChildren<DialogChoiceView>().FirstOrDefault() is DialogChoiceView choice)
+			{
+				if (choice != chosen && Scenes.Events.Click(choice.gameObject))
+				{
+					chosen = choice;
+				}
+			}
+			else if (scene.Dialog.WaitingForUser)
+			{
+				scene.Dialog.Continue();
+			}
+			else if (scene.SystemView.ShopOrDropLock && scene.SystemView.GetComponentInChildren<ItemSelectionPanel>(true).GetComponentInChildren<ListItemButtonUI>() is ListItemButtonUI drop)
+			{
+				// a prop too many: the first one dropped
+				Scenes.Events.Click(drop.gameObject);
+			}
+			else if (GameState.MainScene == SceneName.Exploration && scene.SystemView.explorationControllerBehaviour.CurrentStateStr == "AwaitingAction")
+			{
+				POI anomaly = player.CurrentSystem.PointsOfInterest.FirstOrDefault(Sought);
+				if (anomaly != null)
+				{
+					// its button, of the system's points' buttons laid in their order (SystemViz), shown once the player opens the
+					// points' navigation
+					int index = player.CurrentSystem.PointsOfInterest.IndexOf(anomaly);
+					SystemPOIButton[] buttons = Scenes.Find<RectTransform>(scene.SystemView, "PoiButtons").GetComponentsInChildren<SystemPOIButton>(true);
+					if (!Scenes.Events.Click(buttons[index].gameObject))
+					{
+						Scenes.Events.Click(Scenes.Find<GenericButton>(scene.SystemView, "NavigateButton").gameObject);
+					}
+				}
+				else if (player.CurrentSystem.Type != SystemType.Exit)
+				{
+					Scenes.Events.Click(scene.StarMapToggle.gameObject);
+				}
+			}
+			else if (GameState.MainScene == SceneName.Navigation && scene.StarMap.CurrentStateStr == "Idle")
+			{
+				NavigationSystem next = NextSystem();
+				Scenes.Events.Click(scene.StarMap.GetComponentsInChildren<NavigationSystemViz>(true).First(_viz => _viz.SystemModel == next).gameObject);
+			}
+		}
+
+		// The frames as a slow machine runs them, twenty a second, the player acting on each, until _until holds.
+		private bool Play(Func<bool> _until)
+		{
+			for (int i = 0; i < 6000 && !_until(); i++)
+			{
+				Act();
+				Engine.Step(1f / 20f);
+			}
+			return _until();
+		}
+
+		// An anomaly not visited yet of a calm system, where an ambush may wait, while the sector's player seeks one.
+		private bool Sought(POI _poi)
+		{
+			bool seeking = run.SectorNumber == 3 ? GameState.CurrentSaveState.GetUnlockedOfficerCount() == 0 : anomalies[run.SectorNumber] > 0;
+			return seeking && _poi.ParentSystem.Type == SystemType.Normal && _poi.ParentSystem.AlertLevel <= NavigationAlertLevel.Neutral
+				&& _poi.HasPotentialThreat() && !_poi.visited;
+		}
+
+		// The linked system on the shortest way to the nearest system holding an anomaly sought, or to the exit.
+		private NavigationSystem NextSystem()
+		{
+			NavigationSystem current = GameState.PlayerState.CurrentSystem;
+			Dictionary<NavigationSystem, NavigationSystem> from = new Dictionary<NavigationSystem, NavigationSystem> { { current, null } };
+			Queue<NavigationSystem> queue = new Queue<NavigationSystem>(new[] { current });
+			NavigationSystem target = null;
+			while (target == null && queue.Count > 0)
+			{
+				NavigationSystem system = queue.Dequeue();
+				if (system != current && (system.PointsOfInterest.Any(Sought) || system.Type == SystemType.Exit && !run.CurrentSectorNavigationModel.Graph.Any(_system => _system.PointsOfInterest.Any(Sought))))
+				{
+					target = system;
+				}
+				foreach (NavigationSystem linked in system.ConnectedSystems.Where(_linked => !from.ContainsKey(_linked)))
+				{
+					from[linked] = system;
+					queue.Enqueue(linked);
+				}
+			}
+			while (from[target] != current)
+			{
+				target = from[target];
+			}
+			return target;
+		}
+
+		// The fight fast-forwarded, the player's weapons deployed and one fired at the enemy's hull whenever one is ready; on its
+		// start, the fight drawn is kept with the player's resources, and each ship's part has its view on the battlefield.
+		private void Fight()
+		{
+			if (GameState.PlayerState.CurrentFightDescriptor != fought)
+			{
+				fought = GameState.PlayerState.CurrentFightDescriptor;
+				FightDefinition definition = fought.FightDefinition;
+				fights.Add(definition);
+				PlayerState player = GameState.PlayerState;
+				scrap = player.Scrap;
+				fuel = player.Fuel;
+				weapons = player.Battleship.Weapons.Count;
+				if (!definition.HasTag("boss"))
+				{
+					anomalies[run.SectorNumber]--;
+				}
+				// past a new player's first two fights, each is drawn for its sector
+				if (fights.Count > 2)
+				{
+					Assert.Equal(run.SectorNumber.ToString(), definition.GetTagValue("sector"));
+				}
+				Assert.Equal(fight.PlayerShip.BattleshipParts.Count + fight.EnemyShip.BattleshipParts.Count,
+					fight.BattlefieldUI.GetComponentsInChildren<HcoBattleshipPartViz>().Length);
+				fight.Speed.BUTTON_fastForward();
+			}
+			// the weapons deployed when the fight starts them undeployed (the player taken by surprise)
+			foreach (Dock dock in fight.PlayerShip.WeaponDocks.Where(_dock => _dock.State == DockState.undeployed && _dock.CurrentDeployable != null && _dock.CanDeploy()))
+			{
+				fight.Player.DeployOnDock(dock, dock.CurrentDeployable);
+			}
+			DeployableWeapon weapon = fight.PlayerShip.DeployableWeapons.FirstOrDefault(_weapon => fight.Player.CanFireWeapon(_weapon) == ApplicabilityResult.Applicable);
+			if (weapon != null)
+			{
+				Assert.True(fight.Player.TryFireWeaponAt(weapon, fight.EnemyShip.BattleshipParts[0].MainCell));
+			}
+		}
+
+		// A player who has played chapter 1's story in an earlier run (its premise, and its story event whose ending breaks the
+		// command center, which ends a run) starts a Hard run from the main menu over the command center's scene with the fight's,
+		// and plays it through to the chapter's end.
 		[Fact]
 		public void AHardRunGoesThroughEverySectorOfTheChapterWinningItsAmbushesAndEachExitsGuardianForItsReward()
 		{
-			Scenes.StartNewRun(Difficulty.Hard);
-			try
+			Scenes.StartAtMenu();
+			StoryProgression story = GameState.CurrentSaveState.StoryProgression;
+			foreach (string played in new[] { "awakening-orders_event", "distress-call_event" })
 			{
-				RunState run = GameState.CurrentRunState;
-				Assert.Equal(Difficulty.Hard, run.RunDifficulty);
-				PlayerState player = GameState.PlayerState;
-				FightScene fight = FightScene.Build(true, true);
-				fight.CommandCenter.ShowDialogOutcomes();
-				run.OnFightGenerated += _data =>
+				story.EventStarted(played);
+				story.EventEnded(played);
+			}
+			GameState.ImmediateSave();
+			FightScene.Register();
+			Scenes.NewRun(Scenes.Restart(), Difficulty.Hard);
+			fight = FightScene.Current;
+			run = GameState.CurrentRunState;
+			Assert.Equal(Difficulty.Hard, run.RunDifficulty);
+			PlayerState player = GameState.PlayerState;
+			for (int sector = 1; sector <= GameConfig.Configuration.MaxSectorNumberForAllPlayMode; sector++)
+			{
+				Assert.Equal(sector, run.SectorNumber);
+				// the sector's anomalies and its exit's guardian, whose fight's victory hands the sector's reward once acknowledged,
+				// and the exit's event done, the next sector (SystemViewFsmListener)
+				Assert.True(Play(() =>
 				{
-					player.CurrentFightDescriptor = new FightDescriptor(player.CurrentPOI.Randomizer.CreateChild(-1), _data);
-					fight.Show();
-				};
-				List<string> fights = new List<string>();
-				for (int sector = 1; sector <= GameConfig.Configuration.MaxSectorNumberForAllPlayMode; sector++)
+					return fights.Count(_fight => _fight.HasTag("boss")) == sector && fight.Controller.CurrentStateStr == "Hidden"
+						&& (run.SectorNumber > sector || GameState.IsEndOfChapter);
+				}), "sector " + sector + ": " + string.Join(", ", fights.Select(_fight => _fight.Id)));
+				FightDefinition guardian = fights.Last();
+				Assert.Equal(sector.ToString(), guardian.GetTagValue("sector"));
+				if (sector == GameConfig.Configuration.MaxSectorNumberForAllPlayMode)
 				{
-					Assert.Equal(sector, run.SectorNumber);
-					NavigationGraph graph = run.CurrentSectorNavigationModel.Graph;
-					// the player goes from anomaly to anomaly of the calm systems, fighting each ambush: two in the first sector,
-					// one in the second; the last one's anomalies hold the empire's cryopod for a player who has no officer
-					// unlocked (POI.AddEventFromType), which does not ship
-					foreach (POI ambush in graph.Where(_system => _system.Type == SystemType.Normal && _system.AlertLevel <= NavigationAlertLevel.Neutral)
-						.SelectMany(_system => _system.PointsOfInterest).Where(_poi => _poi.HasPotentialThreat())
-						.Where(_poi =>
-						{
-							player.ChangeCurrentSystem(_poi.ParentSystem);
-							player.ChangeCurrentPOI(_poi);
-							return _poi.EventId == "ambush_event";
-						}).Take(3 - sector).ToList())
-					{
-						FightDefinition fought = PlayEventAndWinItsFight(fight, ambush);
-						Assert.False(fought.HasTag("boss"));
-						fights.Add(fought.Id);
-					}
-
-					// the exit's guardian, fought for the sector's reward
-					player.ChangeCurrentSystem(graph.EndSystem);
-					player.ChangeCurrentPOI(graph.EndSystem.Sun);
-					int scrap = player.Scrap, fuel = player.Fuel, weapons = player.Battleship.Weapons.Count;
-					FightDefinition guardian = PlayEventAndWinItsFight(fight, graph.EndSystem.Sun);
-					Assert.True(guardian.HasTag("boss"));
-					Assert.Equal(sector.ToString(), guardian.GetTagValue("sector"));
-					if (sector == GameConfig.Configuration.MaxSectorNumberForAllPlayMode)
-					{
-						// the run's last guardian ends the chapter: its reward, drawn with the fight, is not given
-						// (FightController.ShowVictoryDialog)
-						Assert.True(GameState.IsEndOfChapter);
-						Assert.Equal(scrap, player.Scrap);
-						break;
-					}
-					// the sector's reward, its resources adjusted to the run's difficulty
-					float factor = run.ResourceAdjustedFactor;
-					Assert.InRange(player.Scrap - scrap, Mathf.RoundToInt((20 + 20 * sector) * factor), Mathf.RoundToInt((25 + 25 * sector) * factor));
-					Assert.Equal(fuel + Mathf.RoundToInt(2 * factor), player.Fuel);
-					Assert.Equal(weapons + 1, player.Battleship.Weapons.Count);
-					// the exit's event done, the player jumps to the next sector (SystemViewFsmListener)
-					run.NextSector();
+					// the run's last guardian ends the chapter: its victory hands no reward (FightController.ShowVictoryDialog)
+					Assert.Equal(scrap, player.Scrap);
+					break;
 				}
-				// a new player's first two fights, then the second sector's, drawn from its difficulty's filter
-				Assert.Equal(new[] { "tier-0-1", "tier-0-2" }, fights.Take(2));
-				Assert.StartsWith("sector-2-", fights[2]);
-				Assert.Equal(6, run.fightWonCount);
+				// the sector's reward, its resources adjusted to the run's difficulty
+				float factor = run.ResourceAdjustedFactor;
+				Assert.InRange(player.Scrap - scrap, Mathf.RoundToInt((20 + 20 * sector) * factor), Mathf.RoundToInt((25 + 25 * sector) * factor));
+				Assert.Equal(fuel + Mathf.RoundToInt(2 * factor), player.Fuel);
+				Assert.Equal(weapons + 1, player.Battleship.Weapons.Count);
 			}
-			finally
-			{
-				Scenes.Leave();
-			}
+			// in the last sector, a special officer unlocked: the cryopod's sleeper, or an officer drawn before it meets one, drawn
+			// from the special drop (OutcomeDefinition, RunState.ApplyOutcome)
+			Assert.True(GameState.CurrentSaveState.GetUnlockedOfficerCount() > 0);
+			// a new player's first two fights, then one more at least besides the guardians
+			Assert.Equal(new[] { "tier-0-1", "tier-0-2" }, fights.Take(2).Select(_fight => _fight.Id));
+			Assert.True(fights.Count >= 6);
+			Assert.Equal(fights.Count, run.fightWonCount);
 		}
 
 		// Once a new player's first two fights are won, a fight is drawn through its sector's difficulty filter: the sector's

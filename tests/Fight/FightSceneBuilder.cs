@@ -58,69 +58,11 @@ namespace CryingSuns.Tests.Fight
 			{
 				scene.CommandCenter = BuildCommandCenter();
 			}
-			GameObject root = new GameObject("Fight");
-			root.SetActive(false);
-			PlayMakerFSM fsm = root.AddComponent<PlayMakerFSM>();
-			fsm.graphName = "FightController";
-			FightController controller = scene.Controller = root.AddComponent<FightController>();
-			FightBuilder builder = scene.Builder = root.AddComponent<FightBuilder>();
-			Engine.SetSerialized(controller, "fightBuilder", builder);
-			Engine.SetSerialized(controller, "cameraAngleViewPosition", Child(root, "CameraAngleView"));
-			GameObject light = Child(root, "DirectionalLight").gameObject;
-			FightDirectionalLightSetup lightSetup = light.AddComponent<FightDirectionalLightSetup>();
-			Engine.SetSerialized(lightSetup, "directionalLight", light.AddComponent<FakeLight>());
-			Engine.SetSerialized(controller, "directionalLightSetup", lightSetup);
-
-			GameObject player = new GameObject("PlayerController");
-			player.transform.SetParent(root.transform);
-			player.AddComponent<PlayMakerFSM>().graphName = "PlayerController";
-			scene.Player = player.AddComponent<PlayerController>();
-
-			GameObject ai = new GameObject("AIController");
-			ai.transform.SetParent(root.transform);
-			ai.AddComponent<PlayMakerFSM>().graphName = "AIController";
-			scene.Ai = ai.AddComponent<AIController>();
-
-			GameObject battlefield = new GameObject("Battlefield");
-			battlefield.transform.SetParent(root.transform);
-			scene.BattlefieldUI = battlefield.AddComponent<BattlefieldUI>();
-			Engine.SetSerialized(scene.BattlefieldUI, "aiController", scene.Ai);
-			Engine.SetSerialized(scene.BattlefieldUI, "hcoHolder", Child(battlefield, "Hcos"));
-			RectTransform canvas = Scenes.Ui<RectTransform>("Canvas", battlefield.transform);
-			Engine.SetSerialized(scene.BattlefieldUI, "hcoUIHolder", Scenes.Ui<RectTransform>("HcoUIs", canvas));
-			Engine.SetSerialized(scene.BattlefieldUI, "hcoUIHudHolder", Scenes.Ui<RectTransform>("HcoHuds", canvas));
-			Engine.SetSerialized(scene.BattlefieldUI, "notificationHolder", Scenes.Ui<RectTransform>("Notifications", canvas));
-			Transform appearing = Resources.Load<Transform>("Prefabs/SquadronAppearingEffect");
-			Engine.SetSerialized(scene.BattlefieldUI, "hcoPlayerAppearingEffectPrefab", appearing);
-			Engine.SetSerialized(scene.BattlefieldUI, "hcoEnemyAppearingEffectPrefab", appearing);
-			Engine.SetSerialized(scene.BattlefieldUI, "enemyUnitInfoPopupUI", Object.Instantiate(Resources.Load<UnitInfoPopupUI>("Prefabs/UnitInfoPopup"), battlefield.transform));
-			UnitInfoPopupUI playerPopup = Object.Instantiate(Resources.Load<UnitInfoPopupUI>("Prefabs/UnitInfoPopup"), root.transform);
-			playerPopup.name = "PlayerUnitInfoPopup";
-			Engine.SetSerialized(scene.BattlefieldUI, "playerUnitInfoPopupUI", playerPopup);
-			FightSpeedController speed = scene.Speed = Group("FightSpeed", canvas).gameObject.AddComponent<FightSpeedController>();
-			foreach (string image in new[] { "pauseImage", "playImage", "fastForwardImage" })
-			{
-				Engine.SetSerialized(speed, image, Scenes.Ui<Image>(image, speed.transform));
-			}
-			Engine.SetSerialized(scene.BattlefieldUI, "fightSpeedController", speed);
-			Engine.SetSerialized(builder, "battlefieldUI", scene.BattlefieldUI);
-			Engine.SetSerialized(builder, "aiController", scene.Ai);
-			GameObject criticalWarning = Child(battlefield, "VictoryCriticalWarning").gameObject;
-			criticalWarning.AddComponent<CanvasGroup>();
-			Engine.SetSerialized(scene.BattlefieldUI, "victoryCriticalWarning", criticalWarning.AddComponent<UIGroupManager>());
-			GameObject grid = new GameObject("HexGrid");
-			grid.transform.SetParent(root.transform);
-			HexGridUI gridUI = grid.AddComponent<HexGridUI>();
-			Engine.SetSerialized(gridUI, "nbCellH", FightDefinition.GRID_WIDTH);
-			Engine.SetSerialized(gridUI, "nbCellV", FightDefinition.GRID_HEIGHT);
-			Engine.SetSerialized(gridUI, "halfCellSize", 1f);
-			Engine.SetSerialized(gridUI, "cellPrefab", Resources.Load<GameObject>("Prefabs/HexCellUI"));
-			Engine.SetSerialized(gridUI, "cellUis", new List<HexCellUI>());
-			root.SetActive(true);
-			Transform playerAnchor = Child(root, "PlayerAnchor");
-			Transform enemyAnchor = Child(root, "EnemyAnchor");
-			Engine.SetSerialized(builder, "playerVisualAnchor", playerAnchor);
-			Engine.SetSerialized(builder, "enemyVisualAnchor", enemyAnchor);
+			GameObject root = scene.BuildObjects(null);
+			FightBuilder builder = scene.Builder;
+			HexGridUI gridUI = root.GetComponentInChildren<HexGridUI>();
+			Transform playerAnchor = root.transform.Find("PlayerAnchor");
+			Transform enemyAnchor = root.transform.Find("EnemyAnchor");
 			if (_commandCenter)
 			{
 				// the fight's state panels and views that FightBuilder.SetupNewFight and the Showing state read; the fight starts
@@ -168,7 +110,7 @@ namespace CryingSuns.Tests.Fight
 			// (FightController.OnFightEntered), which the FSM enters itself when it starts there.
 			scene.Player.Init();
 			BattleshipStateUI playerUI = _commandCenter ? scene.CommandCenter.View.PlayerBattleshipStateUI : StateUI(root, "PlayerBattleshipStateUI", playerShip.BattleshipState);
-			BattleshipStateUI enemyUI = StateUI(root, "EnemyBattleshipStateUI", enemyShip.BattleshipState);
+			BattleshipStateUI enemyUI = StateUI(root, "EnemyBattleshipStateUI", enemyShip.BattleshipState, false);
 			Engine.SetSerialized(builder, "playerBattleshipStateUI", playerUI);
 			Engine.SetSerialized(builder, "enemyBattleshipStateUI", enemyUI);
 			Engine.SetSerialized(scene.BattlefieldUI, "enemyStateUI", enemyUI);
@@ -183,6 +125,96 @@ namespace CryingSuns.Tests.Fight
 			}
 			Battlefield.SetNormalSpeed();
 			return scene;
+		}
+
+		// The Fight scene's objects loaded with the whole CommandCenter scene when the root FSM loads it (CommandCenterScene.Register),
+		// where the command center finds them (CommandCenterView.FightController), with the command center's player controller:
+		// Current. The command center's controllers then start, show and hide each fight.
+		public static FightScene Current { get; private set; }
+
+		public static void Register()
+		{
+			CommandCenterScene.Register();
+			string name = SceneName.CommandCenter.ToString();
+			System.Action<UnityEngine.SceneManagement.Scene> commandCenter = Engine.SceneBuilders[name];
+			Engine.SceneBuilders[name] = _scene =>
+			{
+				commandCenter(_scene);
+				FightScene scene = Current = new FightScene { CommandCenter = CommandCenterScene.Current };
+				BuildFightPanels(scene.BuildObjects(scene.CommandCenter.Root.GetComponentInChildren<PlayerController>(true)), scene.Builder, scene);
+			};
+		}
+
+		// The Fight scene's objects: FightController with its FSM over the fight's builder, the light, the AI, the battlefield UI
+		// with its canvas, the fight's speed and the hex grid; the player's controller given, or its own.
+		private GameObject BuildObjects(PlayerController _player)
+		{
+			GameObject root = new GameObject("Fight");
+			root.SetActive(false);
+			PlayMakerFSM fsm = root.AddComponent<PlayMakerFSM>();
+			fsm.graphName = "FightController";
+			FightController controller = Controller = root.AddComponent<FightController>();
+			FightBuilder builder = Builder = root.AddComponent<FightBuilder>();
+			Engine.SetSerialized(controller, "fightBuilder", builder);
+			Engine.SetSerialized(controller, "cameraAngleViewPosition", Child(root, "CameraAngleView"));
+			GameObject light = Child(root, "DirectionalLight").gameObject;
+			FightDirectionalLightSetup lightSetup = light.AddComponent<FightDirectionalLightSetup>();
+			Engine.SetSerialized(lightSetup, "directionalLight", light.AddComponent<FakeLight>());
+			Engine.SetSerialized(controller, "directionalLightSetup", lightSetup);
+
+			if (_player == null)
+			{
+				GameObject player = new GameObject("PlayerController");
+				player.transform.SetParent(root.transform);
+				player.AddComponent<PlayMakerFSM>().graphName = "PlayerController";
+				_player = player.AddComponent<PlayerController>();
+			}
+			Player = _player;
+
+			GameObject ai = new GameObject("AIController");
+			ai.transform.SetParent(root.transform);
+			ai.AddComponent<PlayMakerFSM>().graphName = "AIController";
+			Ai = ai.AddComponent<AIController>();
+
+			GameObject battlefield = new GameObject("Battlefield");
+			battlefield.transform.SetParent(root.transform);
+			BattlefieldUI = battlefield.AddComponent<BattlefieldUI>();
+			Engine.SetSerialized(BattlefieldUI, "aiController", Ai);
+			Engine.SetSerialized(BattlefieldUI, "hcoHolder", Child(battlefield, "Hcos"));
+			RectTransform canvas = Scenes.Ui<RectTransform>("Canvas", battlefield.transform);
+			Engine.SetSerialized(BattlefieldUI, "hcoUIHolder", Scenes.Ui<RectTransform>("HcoUIs", canvas));
+			Engine.SetSerialized(BattlefieldUI, "hcoUIHudHolder", Scenes.Ui<RectTransform>("HcoHuds", canvas));
+			Engine.SetSerialized(BattlefieldUI, "notificationHolder", Scenes.Ui<RectTransform>("Notifications", canvas));
+			Transform appearing = Resources.Load<Transform>("Prefabs/SquadronAppearingEffect");
+			Engine.SetSerialized(BattlefieldUI, "hcoPlayerAppearingEffectPrefab", appearing);
+			Engine.SetSerialized(BattlefieldUI, "hcoEnemyAppearingEffectPrefab", appearing);
+			Engine.SetSerialized(BattlefieldUI, "enemyUnitInfoPopupUI", Object.Instantiate(Resources.Load<UnitInfoPopupUI>("Prefabs/UnitInfoPopup"), battlefield.transform));
+			UnitInfoPopupUI playerPopup = Object.Instantiate(Resources.Load<UnitInfoPopupUI>("Prefabs/UnitInfoPopup"), root.transform);
+			playerPopup.name = "PlayerUnitInfoPopup";
+			Engine.SetSerialized(BattlefieldUI, "playerUnitInfoPopupUI", playerPopup);
+			FightSpeedController speed = Speed = Group("FightSpeed", canvas).gameObject.AddComponent<FightSpeedController>();
+			foreach (string image in new[] { "pauseImage", "playImage", "fastForwardImage" })
+			{
+				Engine.SetSerialized(speed, image, Scenes.Ui<Image>(image, speed.transform));
+			}
+			Engine.SetSerialized(BattlefieldUI, "fightSpeedController", speed);
+			Engine.SetSerialized(builder, "battlefieldUI", BattlefieldUI);
+			Engine.SetSerialized(builder, "aiController", Ai);
+			GameObject criticalWarning = Child(battlefield, "VictoryCriticalWarning").gameObject;
+			criticalWarning.AddComponent<CanvasGroup>();
+			Engine.SetSerialized(BattlefieldUI, "victoryCriticalWarning", criticalWarning.AddComponent<UIGroupManager>());
+			GameObject grid = new GameObject("HexGrid");
+			grid.transform.SetParent(root.transform);
+			HexGridUI gridUI = grid.AddComponent<HexGridUI>();
+			Engine.SetSerialized(gridUI, "nbCellH", FightDefinition.GRID_WIDTH);
+			Engine.SetSerialized(gridUI, "nbCellV", FightDefinition.GRID_HEIGHT);
+			Engine.SetSerialized(gridUI, "halfCellSize", 1f);
+			Engine.SetSerialized(gridUI, "cellPrefab", Resources.Load<GameObject>("Prefabs/HexCellUI"));
+			Engine.SetSerialized(gridUI, "cellUis", new List<HexCellUI>());
+			root.SetActive(true);
+			Engine.SetSerialized(builder, "playerVisualAnchor", Child(root, "PlayerAnchor"));
+			Engine.SetSerialized(builder, "enemyVisualAnchor", Child(root, "EnemyAnchor"));
+			return root;
 		}
 
 		// The Fight scene's parts that FightBuilder.SetupNewFight and the Showing state read: the ships' critical effects' UIs,
@@ -226,7 +258,7 @@ namespace CryingSuns.Tests.Fight
 			// the enemy's panel, until the fight's ship is shown in it, holds a bare state, as Unity fills the panel's serialized
 			// state with an empty one (the panel steps it each frame and unbinds it on its Init)
 			BattleshipState empty = BattleshipState.CreateSavedPlayerBattleship(GameState.PlayerState.Battleship.BattleshipDef);
-			BattleshipStateUI enemyUI = StateUI(_root, "EnemyBattleshipStateUI", empty);
+			BattleshipStateUI enemyUI = StateUI(_root, "EnemyBattleshipStateUI", empty, false);
 			Engine.SetSerialized(_builder, "enemyBattleshipStateUI", enemyUI);
 			Engine.SetSerialized(_scene.BattlefieldUI, "enemyStateUI", enemyUI);
 		}
@@ -252,14 +284,6 @@ namespace CryingSuns.Tests.Fight
 			return this;
 		}
 
-		// The command center's call once a won fight is acknowledged (CommandCenterController.SetSystemViewMode, HideFight), made
-		// here as HideFight hides the fight only when it finds the system view (SystemViewController), not built here: the
-		// fight's FSM hides the fight and rests in its hidden state, ready for the next one.
-		public void Hide()
-		{
-			Controller.StartHidding();
-		}
-
 		private static Transform Child(GameObject _parent, string _name)
 		{
 			GameObject child = new GameObject(_name);
@@ -276,8 +300,8 @@ namespace CryingSuns.Tests.Fight
 		// A ship's state panel (BattleshipStateUI), which steps its ship's state each frame: its bars and places, its recovery
 		// counters, its weapons' and squadrons' dock groups (their docks from the game's dock prefab), its three rooms (their
 		// headers and heat gauges, their critical effects' and support docks' holders), its hull's life bar (from the game's
-		// prefab), its candidate panels and its tutorial button.
-		internal static BattleshipStateUI StateUI(GameObject _parent, string _name, BattleshipState _state)
+		// prefab), its candidate panels and its tutorial button; _shortcuts: its docks' shortcut keys (the player's panel's).
+		internal static BattleshipStateUI StateUI(GameObject _parent, string _name, BattleshipState _state, bool _shortcuts = true)
 		{
 			GameObject go = new GameObject(_name);
 			go.SetActive(false);
@@ -311,13 +335,16 @@ namespace CryingSuns.Tests.Fight
 				Engine.SetSerialized(docks, "dockUIPrefab", Resources.Load<DockUI>("Prefabs/DockUI"));
 				Engine.SetSerialized(docks, "docksTopHolder", Scenes.Ui<RectTransform>("Top", docks.transform));
 				Engine.SetSerialized(docks, "docksParent", Scenes.Ui<GridLayoutGroup>("Docks", docks.transform).transform);
-				// the docks' shortcut keys, one for each dock a battleship can hold
-				GridLayoutGroup shortcuts = Scenes.Ui<GridLayoutGroup>("Shortcuts", docks.transform);
-				for (int i = 0; i < 6; i++)
+				// the docks' shortcut keys, one for each dock a battleship can hold: the player's only (InputManager)
+				if (_shortcuts)
 				{
-					Scenes.Ui<TextMeshProUGUI>("Shortcut" + i, shortcuts.transform);
+					GridLayoutGroup shortcuts = Scenes.Ui<GridLayoutGroup>("Shortcuts", docks.transform);
+					for (int i = 0; i < 6; i++)
+					{
+						Scenes.Ui<TextMeshProUGUI>("Shortcut" + i, shortcuts.transform);
+					}
+					Engine.SetSerialized(docks, "docksShortcuts", shortcuts);
 				}
-				Engine.SetSerialized(docks, "docksShortcuts", shortcuts);
 				Engine.SetSerialized(ui, group, docks);
 			}
 			Engine.SetSerialized(ui, "hullRoom", Room(go.transform, BattleshipRoom.Hull));
