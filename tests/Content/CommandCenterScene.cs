@@ -144,6 +144,8 @@ namespace CryingSuns.Tests.Content
 			GameObject cameras = Child(_space, "Cameras").gameObject;
 			Engine.SetSerialized(Controller, "cameras", cameras);
 			Root.GetComponent<Canvas>().worldCamera = Child(cameras, "UICamera").gameObject.AddComponent<Camera>();
+			// (the UI camera, which places the expedition's situations on screen)
+			Root.GetComponent<Canvas>().worldCamera.tag = "UICam";
 			Engine.SetSerialized(Controller, "blockingOverlay", Hidden<RectTransform>("BlockingOverlay", root).gameObject);
 			CinemaMode cinema = Ui<CinemaMode>("CinemaMode", root);
 			Engine.SetSerialized(cinema, "cinemaAnimator", cinema.gameObject.AddComponent<Animator>());
@@ -180,6 +182,7 @@ namespace CryingSuns.Tests.Content
 			SystemView = BuildSystemView(root);
 			Stellar = BuildStellarSystem(Ambiance, Lights);
 			Stellar.transform.SetParent(root);
+			BuildShuttle(Stellar);
 			Stellar.gameObject.SetActive(true);
 			Engine.SetSerialized(Controller, "stellarSystemController", Stellar);
 			CanvasGroup reticle = Hidden<CanvasGroup>("IntersticeReticle", root);
@@ -215,7 +218,10 @@ namespace CryingSuns.Tests.Content
 			Engine.SetSerialized(indicator, "signalAnomalyContainer", Ui<RectTransform>("Signal", indicator.transform).gameObject);
 			Engine.SetSerialized(indicator, "signalAnomalyText", Ui<TextMeshProUGUI>("SignalText", indicator.transform));
 			Engine.SetSerialized(indicator, "encounteredAnomalyContainer", Ui<RectTransform>("Encountered", indicator.transform).gameObject);
-			Engine.SetSerialized(indicator, "encounteredAnomalyText", Ui<TextMeshProUGUI>("EncounteredText", indicator.transform));
+			TextMeshProUGUI encountered = Ui<TextMeshProUGUI>("EncounteredText", indicator.transform);
+			// (coloured as the anomaly met once its scan ends)
+			encountered.gameObject.AddComponent<Colorifier>();
+			Engine.SetSerialized(indicator, "encounteredAnomalyText", encountered);
 			return group;
 		}
 
@@ -390,12 +396,18 @@ namespace CryingSuns.Tests.Content
 		{
 			UIGroupManager all = Group("SystemView", _parent);
 			SystemViewController system = all.gameObject.AddComponent<SystemViewController>();
+			// (hidden, the view turns off its backdrop only: its controller and its FSM, on its object, run on)
+			Engine.SetSerialized(all, "optionalContentHolder", Ui<Image>("Backdrop", all.transform).gameObject);
 			Engine.SetSerialized(system, "allUIGroup", all);
 			Engine.SetSerialized(system, "shopUI", Shop);
 			foreach (string group in new[] { "poiActionbuttons", "poiNavigationPanel" })
 			{
 				Engine.SetSerialized(system, group, Group(group, all.transform));
 			}
+			// the navigation panel's button, which opens the system's map of points of interest
+			GenericButton navigate = Ui<GenericButton>("NavigateButton", all.transform.Find("poiNavigationPanel"));
+			navigate.gameObject.AddComponent<Image>();
+			navigate.onClick.AddListener(system.NavigatePOIClickedCb);
 			UIGroupManager upgrade = Group("upgradeButton", all.transform);
 			upgrade.gameObject.AddComponent<Image>();
 			upgrade.gameObject.AddComponent<GenericButton>().onClick.AddListener(system.OnUpgradeButtonClick);
@@ -416,6 +428,10 @@ namespace CryingSuns.Tests.Content
 			ExpeditionInfo expeditionInfo = Ui<ExpeditionInfo>("ExpeditionInfo", expedition);
 			Engine.SetSerialized(expeditionInfo, "anomalyTypeText", Ui<TextMeshProUGUI>("AnomalyType", expeditionInfo.transform));
 			Engine.SetSerialized(system, "expeditionInfo", expeditionInfo);
+			// the expedition panel's button, which launches the point of interest's expedition
+			GenericButton launch = Ui<GenericButton>("LaunchExpedition", expedition);
+			launch.gameObject.AddComponent<Image>();
+			launch.onClick.AddListener(system.StartOfficerSelectionClickCb);
 
 			UIGroupManager poiGroup = Group("PoiInfo", all.transform);
 			SystemPOIVis poi = poiGroup.gameObject.AddComponent<SystemPOIVis>();
@@ -475,12 +491,30 @@ namespace CryingSuns.Tests.Content
 			// the debug tool's panel, off outside the debug configuration
 			Engine.SetSerialized(system, "debugEventSelector", Hidden<DebugEventSelector>("DebugEventSelector", all.transform));
 
-			GameObject fsm = Child(all.gameObject, "SystemViewFsm").gameObject;
+			// (its FSM on its object, to which its controller sends its events: SceneHolder.TriggerEvent)
+			GameObject fsm = all.gameObject;
 			fsm.AddComponent<PlayMakerFSM>().graphName = "SystemViewFsmListener";
 			SystemViewFsmListener listener = fsm.AddComponent<SystemViewFsmListener>();
 			Engine.SetSerialized(listener, "explorationControllerUI", system);
 			Engine.SetSerialized(drop, "explorationController", listener);
 			return system;
+		}
+
+		// The stellar system's shuttle, which its animator flies to the planet of an expedition (landing at its clip's end), with
+		// its trail, its visual and its landing effect.
+		private static void BuildShuttle(StellarSystemController _stellar)
+		{
+			GameObject shuttle = new GameObject("Shuttle");
+			shuttle.SetActive(false);
+			shuttle.transform.SetParent(_stellar.transform);
+			Animator animator = shuttle.AddComponent<Animator>();
+			animator.runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("Animators/Shuttle");
+			Shuttle component = shuttle.AddComponent<Shuttle>();
+			Engine.SetSerialized(component, "animator", animator);
+			Engine.SetSerialized(component, "trail", shuttle.AddComponent<TrailRenderer>());
+			Engine.SetSerialized(component, "shuttleVisual", Child(shuttle, "Visual").gameObject.AddComponent<MeshRenderer>());
+			Engine.SetSerialized(component, "landingEffect", Child(shuttle, "LandingEffect", false).gameObject);
+			Engine.SetSerialized(_stellar, "shuttle", component);
 		}
 
 		// The stellar system view of the CommandCenter scene: its system camera, the anchors its points of interest are laid on
@@ -571,6 +605,12 @@ namespace CryingSuns.Tests.Content
 			NavigationSystemViz system = System.Array.Find(StarMap.GetComponentsInChildren<NavigationSystemViz>(true), _viz => _viz.SystemModel == destination);
 			EventSystem.current.Click(system.gameObject);
 			return destination;
+		}
+
+		// The player clicks the system on the star map.
+		public void ClickSystem(NavigationSystem _system)
+		{
+			EventSystem.current.Click(System.Array.Find(StarMap.GetComponentsInChildren<NavigationSystemViz>(true), _viz => _viz.SystemModel == _system).gameObject);
 		}
 
 		// The player clicks the dialog through, each entry once it waits for them, until _until holds.

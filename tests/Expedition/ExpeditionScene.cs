@@ -3,12 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using CryingSuns.Expedition;
-using CryingSuns.Exploration;
-using CryingSuns.Rendering;
-using CryingSuns.Space;
-using CryingSuns.Tests.Content;
 using CryingSuns.Tools;
-using CryingSuns.Tutorial;
 using CryingSuns.UI;
 using CryingSuns.UITools;
 using LineWorks;
@@ -23,9 +18,8 @@ namespace CryingSuns.Tests.Expedition
 	// The Expedition scene as its Unity scene holds it (Unity's part), built when the system view's FSM loads it once Register()
 	// was called: the scene's controller with its FSM listener and view (the officer choice screen, the map, the path and the
 	// ground, the landing point, the transmission module, the team's vitals, the railroad of situations, the collected rewards,
-	// the artefact's mini scene), each serialized reference an object of its own (Wire) or the game's prefab. BuildSystemView
-	// gives the command center's scene what the expedition reads of it: the system view with its FSM, the stellar system's
-	// shuttle, the camera's fading effect, the UI camera, the upgrade panel, the anomaly indicator and the expedition's tutorials.
+	// the artefact's mini scene), each serialized reference an object of its own (Wire) or the game's prefab. The command
+	// center's scene it reads is the whole one (CommandCenterScene.Register).
 	public static class ExpeditionScene
 	{
 		public static void Register()
@@ -39,83 +33,6 @@ namespace CryingSuns.Tests.Expedition
 		}
 
 		public static ExpeditionSceneController Controller => UnityEngine.Object.FindObjectOfType<ExpeditionSceneController>();
-
-		// The system view of the command center's scene: its controller under the object holding its FSM.
-		public static SystemViewController BuildSystemView(CommandCenterScene _commandCenter)
-		{
-			GameObject root = new GameObject("SystemView");
-			root.SetActive(false);
-			root.AddComponent<RectTransform>();
-			root.transform.SetParent(_commandCenter.Root.transform, false);
-			root.AddComponent<PlayMakerFSM>();
-			SystemViewController system = Ui<SystemViewController>("SystemViewController", root.transform);
-			// (its listener, which the officers' views read, runs none of its states here: the system view's start is the command
-			// center's, issue 28)
-			SystemViewFsmListener listener = root.AddComponent<SystemViewFsmListener>();
-			Engine.SetSerialized(listener, "registerOnAwake", false);
-			Engine.SetSerialized(listener, "explorationControllerUI", system);
-			system.explorationControllerBehaviour = listener;
-			GameObject debug = Ui<RectTransform>("DebugEventSelector", root.transform).gameObject;
-			debug.SetActive(false);
-			Engine.SetSerialized(system, "debugEventSelector", debug.AddComponent<DebugEventSelector>());
-			Engine.SetSerialized(system, "itemSelectionPanel", Ui<UIGroupManager>("ItemSelectionPanel", system.transform).gameObject.AddComponent<ItemSelectionPanel>());
-			Engine.SetSerialized(system, "systemPOIViz", Ui<UIGroupManager>("SystemPOIViz", system.transform).gameObject.AddComponent<SystemPOIVis>());
-			Engine.SetSerialized(system, "shopUI", _commandCenter.Shop);
-			Wire(system, 2);
-			Add<UIGroupManager>(system, "poiNavigationButtonsHolder");
-			// the command center's upgrade panel, hidden with the system view
-			Engine.SetSerialized(_commandCenter.View, "upgradeUI", Ui<UIGroupManager>("UpgradeUI", _commandCenter.Root.transform).gameObject.AddComponent<PlayerStatus.UpgradeUI>());
-			// the anomaly's indicator of the command center, shown over the system view
-			Engine.SetSerialized(_commandCenter.View, "anomalyIndicatorUIGroup", Ui<UIGroupManager>("AnomalyIndicator", _commandCenter.Root.transform));
-			Engine.SetSerialized(_commandCenter.View, "systemViewController", system);
-			// the expedition panel's button, which launches the point of interest's expedition
-			Button("LaunchExpedition", Find<Transform>(system, "expeditionPanel")).onClick.AddListener(system.StartOfficerSelectionClickCb);
-			// the tutorials of the first expedition, on the command center's tutorial panel
-			List<TutorialItem> tutorials = (List<TutorialItem>)typeof(TutorialController).GetField("tutorialItems", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_commandCenter.Root.GetComponentInChildren<TutorialController>(true));
-			foreach (TutorialKey key in new[] { TutorialKey.xpcommando, TutorialKey.xpartefact, TutorialKey.xpthreat, TutorialKey.xpretreat, TutorialKey.xpofficer_survival, TutorialKey.xpresource, TutorialKey.xpcommando_survival })
-			{
-				tutorials.Add(new TutorialItem { tutorialKey = key, mask = Ui<UIGroupManager>("Mask-" + key, _commandCenter.Root.transform), anchor = Ui<RectTransform>("Anchor-" + key, _commandCenter.Root.transform), images = new Sprite[0] });
-			}
-			// the command center's UI camera, which places the expedition's situations on screen
-			GameObject uiCamera = new GameObject("UICamera");
-			uiCamera.transform.SetParent(_commandCenter.Root.transform);
-			uiCamera.tag = "UICam";
-			uiCamera.AddComponent<Camera>();
-			// the command center's officers, whom the view's dialogs and the expedition's officer pick read
-			AllCharactersController officers = _commandCenter.Root.GetComponentInChildren<AllCharactersController>(true);
-			Engine.SetSerialized(_commandCenter.View, "allCharacterController", officers);
-			// (its 3D part awake for the expedition's officer to be found; its lights, which the command center's start sets, stay off)
-			CommandCenterLightsController lights = _commandCenter.Root.GetComponentInChildren<CommandCenterLightsController>(true);
-			lights.enabled = false;
-			lights.gameObject.SetActive(true);
-			root.SetActive(true);
-			BuildShuttle();
-			return system;
-		}
-
-		// The stellar system's shuttle, which its animator flies to the planet (landing at its clip's end), with its trail, its
-		// visual and its landing effect; and the fading effect of the system's camera.
-		private static void BuildShuttle()
-		{
-			StellarSystemController stellar = UnityEngine.Object.FindObjectOfType<StellarSystemController>();
-			GameObject shuttle = new GameObject("Shuttle");
-			shuttle.SetActive(false);
-			shuttle.transform.SetParent(stellar.transform);
-			Animator animator = shuttle.AddComponent<Animator>();
-			animator.runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("Animators/Shuttle");
-			Shuttle component = shuttle.AddComponent<Shuttle>();
-			Engine.SetSerialized(component, "animator", animator);
-			Engine.SetSerialized(component, "trail", shuttle.AddComponent<TrailRenderer>());
-			GameObject visual = new GameObject("Visual");
-			visual.transform.SetParent(shuttle.transform);
-			Engine.SetSerialized(component, "shuttleVisual", visual.AddComponent<MeshRenderer>());
-			GameObject landing = new GameObject("LandingEffect");
-			landing.SetActive(false);
-			landing.transform.SetParent(shuttle.transform);
-			Engine.SetSerialized(component, "landingEffect", landing);
-			Engine.SetSerialized(stellar, "shuttle", component);
-			Camera.main.gameObject.AddComponent<FadingImageEffects>();
-		}
 
 		private static void Build(Scene _scene)
 		{

@@ -1,16 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CryingSuns.Dialogs;
 using CryingSuns.Expedition;
+using CryingSuns.Exploration;
 using CryingSuns.Navigation;
 using CryingSuns.Outcomes;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Tests.Content;
-using CryingSuns.Tests.Fight;
 using CryingSuns.Tests.NewGame;
-using CryingSuns.Tutorial;
 using CryingSuns.UI;
 using CryingSuns.UITools;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -22,24 +23,26 @@ namespace CryingSuns.Tests.Expedition
 	[Collection("Engine")]
 	public class ExpeditionTests : IDisposable
 	{
-		// A run whose expeditions the tests follow: its first one brings its artefact back, its second one reaches its safe stop
-		// with its officer standing.
+		// The runs' seeds stay fixed: what the way to the nearest expedition meets (its events: a fight, an officer beyond the
+		// roster, for which the scenes built here have no part) and what the expedition draws (its artefact brought back, its
+		// officer fallen) are the seed's. A run whose way to its nearest expedition meets neither, whose expedition brings its
+		// artefact back and, led by a veteran, reaches its safe stop with its officer standing.
 		private const int SEED = 3;
-		// A run whose second expedition is lost: its officer falls.
+		// A run whose nearest expedition, led by a veteran's officer likeliest to fall, is lost.
 		private const int LOST_SEED = 6;
 		private CommandCenterScene commandCenter;
-		private PlayMakerFSM systemView;
 
 		public void Dispose()
 		{
 			ExpeditionScene.Leave();
+			CommandCenterScene.Leave();
 			Scenes.Leave();
 		}
 
 		[Fact]
 		public void AnExpeditionLaunchedFromAPlanetRunsItsSceneToItsEndAndItsResultIsGivenToTheRun()
 		{
-			StartNewRun(Difficulty.Normal, SEED);
+			StartRun(SEED);
 			PlayerState player = GameState.PlayerState;
 			ExpeditionProgress progress = Launch();
 			Assert.Equal(ExpeditionProgressStatus.Victory, PlayUntilEnd(false));
@@ -62,11 +65,7 @@ namespace CryingSuns.Tests.Expedition
 		[Fact]
 		public void ASecondExpeditionRetreatsAtItsSafeStopLeavingItsLoot()
 		{
-			StartNewRun(Difficulty.Normal, SEED);
-			Launch();
-			PlayUntilEnd(false);
-			Acknowledge();
-
+			StartRun(SEED, true);
 			ExpeditionProgress progress = Launch();
 			Assert.Equal(ExpeditionProgressStatus.RetreatWithoutScrap, PlayUntilEnd(true));
 			Assert.True(progress.LastSituationComputed.isSafeStop);
@@ -78,13 +77,9 @@ namespace CryingSuns.Tests.Expedition
 		[Fact]
 		public void ALostExpeditionBringsBackOnlyItsLossesAndItsFallenOfficer()
 		{
-			StartNewRun(Difficulty.Normal, LOST_SEED);
+			StartRun(LOST_SEED, true);
 			PlayerState player = GameState.PlayerState;
-			Launch();
-			PlayUntilEnd(false);
-			Acknowledge();
-
-			ExpeditionProgress progress = Launch();
+			ExpeditionProgress progress = Launch(true);
 			Assert.Equal(ExpeditionProgressStatus.Defeat, PlayUntilEnd(false));
 			Assert.All(progress.OutcomeToApply.OutcomeItems, _item => Assert.Equal(OutcomeItemType.Commando, _item.type));
 			Assert.Contains(progress.OutcomeAlreadyApplied.OutcomeItems, _item => _item.type == OutcomeItemType.HurtOfficer || _item.type == OutcomeItemType.KillOfficer);
@@ -94,70 +89,141 @@ namespace CryingSuns.Tests.Expedition
 			Assert.Equal(fuel, player.Fuel);
 		}
 
-		// The ship at a planet of the sector with an expedition (as the star map's jump and the system map's move lead it there),
-		// the command center's scene with its system view waiting for the player's action, and the expedition panel's button
-		// clicked: the system view's FSM loads the Expedition scene, whose FSM shows the officer choice; the player scans the
-		// planet and sends the last officer, who leads the first expedition.
-		private ExpeditionProgress Launch()
+		// A new run from the main menu, over the command center's whole scene, of a player who has reached chapter 2 (chapter 1's
+		// story places its ending's event on the first point of interest reached past its first system (StoryConfiguration), so
+		// that a first run meets no expedition before its chapter ends); _veteran: who has led an expedition before.
+		private void StartRun(int _seed, bool _veteran = false)
+		{
+			Scenes.StartAtMenu();
+			GameState.SetChapter(2);
+			GameState.CurrentSaveState.hasDoneFirstExpedition = _veteran;
+			GameState.ImmediateSave();
+			CommandCenterScene.Register();
+			ExpeditionScene.Register();
+			PlayMakerFSM root = Scenes.Restart();
+			root.GetComponent<RunSeedConfig>().specificSeed = _seed;
+			NewRun(root);
+			commandCenter = CommandCenterScene.Current;
+			Assert.True(RunUntil(() => GameState.MainScene == SceneName.Navigation && commandCenter.StarMap.CurrentStateStr == "Idle"));
+		}
+
+		private string SystemViewState => commandCenter.SystemView.explorationControllerBehaviour.CurrentStateStr;
+
+		// The player flies on the star map, from system to linked system (each one's event played on arrival), to the nearest
+		// system with an expedition not done yet, and moves there on the system's map to its planet, whose event is played.
+		private void ReachAPlanetWithAnExpedition()
 		{
 			PlayerState player = GameState.PlayerState;
-			POI poi = GameState.CurrentRunState.CurrentSectorNavigationModel.Graph.SelectMany(_system => _system.PointsOfInterest)
-				.First(_poi => _poi.HasExpedition && !_poi.ExpeditionIsDone);
-			player.ChangeCurrentSystem(poi.ParentSystem);
-			player.ChangeCurrentPOI(poi);
-			if (commandCenter == null)
+			Func<NavigationSystem, POI> planetOf = _system => _system.PointsOfInterest.FirstOrDefault(_poi => _poi.HasExpedition && !_poi.ExpeditionIsDone);
+			Dictionary<NavigationSystem, NavigationSystem> from = new Dictionary<NavigationSystem, NavigationSystem> { { player.CurrentSystem, null } };
+			Queue<NavigationSystem> queue = new Queue<NavigationSystem>(from.Keys);
+			NavigationSystem target = null;
+			while (target == null)
 			{
-				ExpeditionScene.Register();
-				CommandCenterScene.BuildStellarSystem().gameObject.SetActive(true);
-				commandCenter = FightScene.BuildCommandCenter();
-				systemView = ExpeditionScene.BuildSystemView(commandCenter).GetComponentInParent<PlayMakerFSM>();
-				Engine.Run(2);
-				// (the system view's way from its start to the player's action, which its listener runs once the command center
-				// starts: issue 28)
-				foreach (string step in new[] { "DisplaySystemView", "POITransitionDone", "WaitForPOISelection" })
+				NavigationSystem system = queue.Dequeue();
+				target = planetOf(system) != null ? system : null;
+				foreach (NavigationSystem linked in system.ConnectedSystems.Where(_linked => _linked.Type != SystemType.Exit && !from.ContainsKey(_linked)))
 				{
-					systemView.SendEvent(step);
+					from[linked] = system;
+					queue.Enqueue(linked);
 				}
 			}
-			Assert.Equal("AwaitingAction", systemView.ActiveStateName);
+			List<NavigationSystem> path = new List<NavigationSystem>();
+			for (NavigationSystem system = target; from[system] != null; system = from[system])
+			{
+				path.Insert(0, system);
+			}
+			foreach (NavigationSystem system in path)
+			{
+				if (GameState.MainScene == SceneName.Exploration)
+				{
+					Scenes.Events.Click(commandCenter.StarMapToggle.gameObject);
+					Assert.True(RunUntil(() => commandCenter.StarMap.CurrentStateStr == "Idle"));
+				}
+				commandCenter.ClickSystem(system);
+				Assert.True(RunUntil(() => player.CurrentSystem == system && GameState.MainScene == SceneName.Exploration, 3000));
+				PlayEvent();
+			}
+			POI planet = planetOf(target);
+			if (player.CurrentPOI != planet)
+			{
+				Scenes.Events.Click(Find<GenericButton>(commandCenter.SystemView, "NavigateButton").gameObject);
+				SystemPOIButton button = commandCenter.SystemView.GetComponentsInChildren<SystemPOIButton>().First(_button => Find<TMP_Text>(_button, "title").text == planet.name);
+				Assert.True(RunUntil(() => button.GetComponent<UIGroupManager>().State == UIGroupManagerState.shown));
+				Scenes.Events.Click(button.gameObject);
+				Assert.True(RunUntil(() => player.CurrentPOI == planet && SystemViewState != "TransitingBetweenPOI", 3000));
+				PlayEvent();
+			}
+		}
 
-			Scenes.Events.Click(Find<GenericButton>(systemView, "LaunchExpedition").gameObject);
+		// The point of interest's event played as the player plays it until the system view awaits their action: its dialog
+		// clicked on, its first choice that can be picked clicked, its outcome acknowledged.
+		private void PlayEvent()
+		{
+			Assert.True(RunUntil(() =>
+			{
+				DialogChoiceView choice = commandCenter.Choices.GetComponentsInChildren<DialogChoiceView>().FirstOrDefault(_choice => _choice.GetComponent<CanvasGroup>().interactable);
+				if (commandCenter.Dialog.WaitingForUser)
+				{
+					Scenes.Events.Click(commandCenter.DialogClick.gameObject);
+				}
+				else if (choice != null)
+				{
+					Scenes.Events.Click(choice.gameObject);
+				}
+				else if (commandCenter.Outcome.State == UIGroupManagerState.shown)
+				{
+					Scenes.Events.Click(commandCenter.OutcomeContinue.gameObject);
+				}
+				return SystemViewState == "AwaitingAction";
+			}, 3000));
+		}
+
+		// The player reaches a planet with an expedition and clicks the expedition panel's button: the system view's FSM loads
+		// the Expedition scene, whose FSM shows the officer choice; the player scans the planet, clicks the last officer of the
+		// command center and launches the expedition (the first one is briefed in the command center's dialog).
+		private ExpeditionProgress Launch(bool _reckless = false)
+		{
+			ReachAPlanetWithAnExpedition();
+			Assert.True(Scenes.Events.Click(Find<GenericButton>(commandCenter.SystemView, "LaunchExpedition").gameObject));
 			Assert.True(RunUntil(() => SceneManager.GetSceneByName("Expedition").isLoaded && ExpeditionScene.Controller != null));
-			Assert.Equal("Expedition", systemView.ActiveStateName);
+			Assert.Equal("Expedition", SystemViewState);
 			PlayMakerFSM expedition = ExpeditionScene.Controller.GetComponentInParent<PlayMakerFSM>();
 			Assert.True(RunUntil(() => expedition.ActiveStateName == "OfficerSelection"));
 
 			ExpeditionOfficerChoiceScreen choice = Find<ExpeditionOfficerChoiceScreen>(expedition, "officerChoicePanel");
 			Scenes.Events.Click(Find<GenericButton>(choice, "scanButton").gameObject);
-			Assert.True(RunUntil(() => Find<GenericButton>(choice, "launchExpeditionButton").gameObject.activeSelf, 3000));
-			// (the officer's pick in the command center, whose officers' views are issue 28's, then the launch)
-			Find<ExpeditionSceneView>(expedition, "expeditionSceneView").OnOfficerChosenCb(player.Battleship.Officers.Last());
-			if (!GameState.CurrentSaveState.hasDoneFirstExpedition)
+			GenericButton launch = Find<GenericButton>(choice, "launchExpeditionButton");
+			Assert.True(RunUntil(() => launch.gameObject.activeSelf, 3000));
+			// (the officer the choice screen rates best for the expedition's rewards, or, _reckless, likeliest to fall)
+			ExpeditionModel model = GameState.PlayerState.CurrentPOI.Expedition;
+			OfficerState officer = GameState.PlayerState.Battleship.Officers.OrderByDescending(_officer =>
 			{
-				// the brief of the first expedition, told in the command center's dialog
-				Assert.True(RunUntil(() => commandCenter.Dialog.WaitingForUser));
-				commandCenter.Dialog.Continue();
+				model.FindRiskAndRewardFor(model.GetCommandoCountToEmbark(0), _officer, out _, out float survival, out _, out float reward, out _, out _, out _);
+				return _reckless ? -survival : reward;
+			}).First();
+			// (clicked again if it was left selected since the last expedition, which the click deselects)
+			for (int i = 0; i < 2 && !officer.Selected; i++)
+			{
+				Scenes.Events.Click(Find<Transform>(commandCenter.Officers.GetOfficerVizFromState(officer), "Selectable").gameObject);
 			}
-			Assert.True(RunUntil(() => expedition.ActiveStateName == "MovingTeam", 3000));
+			Assert.True(officer.Selected);
+			Scenes.Events.Click(launch.gameObject);
+			Assert.True(commandCenter.ClickDialogThrough(() => expedition.ActiveStateName == "MovingTeam"));
+			Assert.Same(officer, ExpeditionScene.Controller.ExpeditionProgress.LeadingOfficer);
 			return ExpeditionScene.Controller.ExpeditionProgress;
 		}
 
-		// The expedition played as the player plays it until its end screen: the tutorials clicked away, each artefact's
-		// situation closed with its button, and at each safe stop the transmission answered: go on, or retreat leaving the loot.
+		// The expedition played as the player plays it until its end screen: each artefact's situation closed with its button, and at each safe stop the transmission answered: go on, or retreat leaving the loot.
 		private ExpeditionProgressStatus PlayUntilEnd(bool _retreat)
 		{
 			PlayMakerFSM expedition = ExpeditionScene.Controller.GetComponentInParent<PlayMakerFSM>();
 			TransmissionModuleUI transmission = ExpeditionScene.Controller.TransmissionModuleUI;
-			TutorialController tutorial = commandCenter.Root.GetComponentInChildren<TutorialController>(true);
 			HashSet<ExpeditionSituationViz> views = new HashSet<ExpeditionSituationViz>();
 			ExpeditionSituation closed = null;
-			for (int i = 0; i < 20000 && expedition.ActiveStateName != "ExpeditionEnd"; i++)
+			ExpeditionProgress progress = ExpeditionScene.Controller.ExpeditionProgress;
+			for (int i = 0; i < 20000 && expedition.ActiveStateName != "ExpeditionEnd" && expedition.ActiveStateName != "ExitingExpedition"; i++)
 			{
-				Engine.Step();
-				if (tutorial.TutorialIsVisible)
-				{
-					Scenes.Events.Click(tutorial.gameObject);
-				}
 				foreach (ExpeditionSituationViz view in UnityEngine.Object.FindObjectsOfType<ExpeditionSituationViz>())
 				{
 					Button button = view.GetComponentInChildren<Button>();
@@ -166,7 +232,7 @@ namespace CryingSuns.Tests.Expedition
 						// (the prefab's button closes its situation)
 						button.onClick.AddListener(view.FinishSituation);
 					}
-					ExpeditionSituation situation = ExpeditionScene.Controller.ExpeditionProgress.LastSituationComputed;
+					ExpeditionSituation situation = progress.LastSituationComputed;
 					if (button.interactable && situation != closed)
 					{
 						closed = situation;
@@ -189,22 +255,25 @@ namespace CryingSuns.Tests.Expedition
 						Scenes.Events.Click(retreat.gameObject);
 					}
 				}
+				Engine.Step();
 			}
-			Assert.Equal("ExpeditionEnd", expedition.ActiveStateName);
-			Assert.True(RunUntil(() => commandCenter.Outcome.State == UIGroupManagerState.shown));
-			return ExpeditionScene.Controller.ExpeditionProgress.ProgressStatus;
+			// (an empty result is not shown: the expedition ends at once)
+			Assert.True(progress.OutcomeToApply.Empty ? expedition.ActiveStateName == "ExitingExpedition"
+				: expedition.ActiveStateName == "ExpeditionEnd" && RunUntil(() => commandCenter.Outcome.State == UIGroupManagerState.shown));
+			return progress.ProgressStatus;
 		}
 
-		// The end screen's result acknowledged: the Expedition scene is unloaded and the system view shown again.
+		// The end screen's result acknowledged: the Expedition scene is unloaded and the system view shown again, awaiting the
+		// player's action.
 		private void Acknowledge()
 		{
-			Scenes.Events.Click(commandCenter.OutcomeContinue.gameObject);
+			if (commandCenter.Outcome.State == UIGroupManagerState.shown)
+			{
+				Scenes.Events.Click(commandCenter.OutcomeContinue.gameObject);
+			}
 			Assert.True(RunUntil(() => !SceneManager.GetSceneByName("Expedition").isLoaded));
-			Assert.Equal("TransitingBetweenPOI", systemView.ActiveStateName);
 			Assert.Equal(SceneName.Exploration, GameState.MainScene);
-			Assert.True(RunUntil(() => commandCenter.Outcome.State == UIGroupManagerState.hidden));
-			systemView.SendEvent("POITransitionDone");
-			systemView.SendEvent("WaitForPOISelection");
+			Assert.True(RunUntil(() => SystemViewState == "AwaitingAction" && commandCenter.Outcome.State == UIGroupManagerState.hidden));
 		}
 	}
 }

@@ -728,7 +728,7 @@ namespace CryingSuns
             outcomeResultUI.OnOutcomeAcknowledged -= OnDialogOutcomeAcknowledgedCb;
             if (!_outcome.HasGeneratedFight)
             {
-                dialogController.Continue();
+                dialogController.Continue(true);
             }
         }
 
