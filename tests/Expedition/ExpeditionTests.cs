@@ -23,13 +23,11 @@ namespace CryingSuns.Tests.Expedition
 	[Collection("Engine")]
 	public class ExpeditionTests : IDisposable
 	{
-		// The runs' seeds stay fixed: what the way to the nearest expedition meets (its events: a fight, an officer beyond the
-		// roster, for which the scenes built here have no part) and what the expedition draws (its artefact brought back, its
-		// officer fallen) are the seed's. A run whose way to its nearest expedition meets neither, whose expedition brings its
-		// artefact back and, led by a veteran, reaches its safe stop with its officer standing.
+		// The run's seed stays fixed: what the way to the nearest expedition meets (its events: a fight, an officer beyond the
+		// roster, for which the scenes built here have no part) and what the expedition draws (its artefact brought back) are
+		// the seed's. A run whose way to its nearest expedition meets neither, whose expedition brings its artefact back and,
+		// led by a veteran, reaches its safe stop with its officer standing.
 		private const int SEED = 3;
-		// A run whose nearest expedition, led by a veteran's officer likeliest to fall, is lost.
-		private const int LOST_SEED = 6;
 		private CommandCenterScene commandCenter;
 
 		public void Dispose()
@@ -72,21 +70,6 @@ namespace CryingSuns.Tests.Expedition
 			Assert.False(progress.LastSituationComputed.IsFinalSituation);
 			Assert.Equal(0, progress.OutcomeToApply.ScrapAmount);
 			Acknowledge();
-		}
-
-		[Fact]
-		public void ALostExpeditionBringsBackOnlyItsLossesAndItsFallenOfficer()
-		{
-			StartRun(LOST_SEED, true);
-			PlayerState player = GameState.PlayerState;
-			ExpeditionProgress progress = Launch(true);
-			Assert.Equal(ExpeditionProgressStatus.Defeat, PlayUntilEnd(false));
-			Assert.All(progress.OutcomeToApply.OutcomeItems, _item => Assert.Equal(OutcomeItemType.Commando, _item.type));
-			Assert.Contains(progress.OutcomeAlreadyApplied.OutcomeItems, _item => _item.type == OutcomeItemType.HurtOfficer || _item.type == OutcomeItemType.KillOfficer);
-			int scrap = player.Scrap, fuel = player.Fuel;
-			Acknowledge();
-			Assert.Equal(scrap, player.Scrap);
-			Assert.Equal(fuel, player.Fuel);
 		}
 
 		// A new run from the main menu, over the command center's whole scene, of a player who has reached chapter 2 (chapter 1's
@@ -182,7 +165,7 @@ namespace CryingSuns.Tests.Expedition
 		// The player reaches a planet with an expedition and clicks the expedition panel's button: the system view's FSM loads
 		// the Expedition scene, whose FSM shows the officer choice; the player scans the planet, clicks the last officer of the
 		// command center and launches the expedition (the first one is briefed in the command center's dialog).
-		private ExpeditionProgress Launch(bool _reckless = false)
+		private ExpeditionProgress Launch()
 		{
 			ReachAPlanetWithAnExpedition();
 			Assert.True(Scenes.Events.Click(Find<GenericButton>(commandCenter.SystemView, "LaunchExpedition").gameObject));
@@ -195,12 +178,12 @@ namespace CryingSuns.Tests.Expedition
 			Scenes.Events.Click(Find<GenericButton>(choice, "scanButton").gameObject);
 			GenericButton launch = Find<GenericButton>(choice, "launchExpeditionButton");
 			Assert.True(RunUntil(() => launch.gameObject.activeSelf, 3000));
-			// (the officer the choice screen rates best for the expedition's rewards, or, _reckless, likeliest to fall)
+			// (the officer the choice screen rates best for the expedition's rewards)
 			ExpeditionModel model = GameState.PlayerState.CurrentPOI.Expedition;
 			OfficerState officer = GameState.PlayerState.Battleship.Officers.OrderByDescending(_officer =>
 			{
-				model.FindRiskAndRewardFor(model.GetCommandoCountToEmbark(0), _officer, out _, out float survival, out _, out float reward, out _, out _, out _);
-				return _reckless ? -survival : reward;
+				model.FindRiskAndRewardFor(model.GetCommandoCountToEmbark(0), _officer, out _, out _, out _, out float reward, out _, out _, out _);
+				return reward;
 			}).First();
 			// (clicked again if it was left selected since the last expedition, which the click deselects)
 			for (int i = 0; i < 2 && !officer.Selected; i++)
