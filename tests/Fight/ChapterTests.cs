@@ -192,7 +192,10 @@ namespace CryingSuns.Tests.Fight
 			}
 			GameState.ImmediateSave();
 			FightScene.Register();
-			Scenes.NewRun(Scenes.Restart(), Difficulty.Hard);
+			// The run's seed stays fixed: some runs' ways (a fight lost, an anomaly's event) keep this player from the chapter's end.
+			PlayMakerFSM root = Scenes.Restart();
+			root.GetComponent<RunSeedConfig>().specificSeed = 3;
+			Scenes.NewRun(root, Difficulty.Hard);
 			fight = FightScene.Current;
 			run = GameState.CurrentRunState;
 			Assert.Equal(Difficulty.Hard, run.RunDifficulty);
