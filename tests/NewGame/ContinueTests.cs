@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using CryingSuns.Tests.Content;
 using CryingSuns.UI;
 using UnityEngine;
 using Xunit;
@@ -10,7 +11,11 @@ namespace CryingSuns.Tests.NewGame
 	[Collection("Engine")]
 	public class ContinueTests : IDisposable
 	{
-		public void Dispose() => Scenes.Leave();
+		public void Dispose()
+		{
+			CommandCenterScene.Leave();
+			Scenes.Leave();
+		}
 
 		[Fact]
 		public void AfterQuittingContinueRestoresTheSavedRun()
@@ -33,6 +38,22 @@ namespace CryingSuns.Tests.NewGame
 			Assert.Equal("player-empire", restored.PlayerState.Battleship.BattleShipId);
 			Assert.Equal(2, restored.PlayerState.Battleship.Officers.Count);
 			Assert.Equal(systems, restored.CurrentSectorNavigationModel.Graph.Count());
+		}
+
+		// A first run saved during the story's premise, continued after the program restarts: the command center starts the
+		// premise's dialog again and goes on to the star map.
+		[Fact]
+		public void ARunSavedDuringThePremiseAndContinuedInANewProgramStartsTheCommandCenterToTheStarMap()
+		{
+			CommandCenterScene.Register();
+			Scenes.StartNewRun();
+			Assert.True(GameState.CurrentSaveState.StoryProgression.IsInStoryPremises);
+
+			PlayMakerFSM root = Scenes.Restart();
+			Scenes.ShowMenu();
+			Assert.True(Scenes.Events.Click(Scenes.Find<GenericButton>(Scenes.Menu, "ContinueButton").gameObject));
+			Assert.True(Scenes.RunUntil(() => root.ActiveStateName == "Navigation" && GameState.MainScene == SceneName.Navigation));
+			Assert.True(GameState.CurrentSaveState.StoryProgression.IsInStoryPremises);
 		}
 
 		[Fact]

@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using CryingSuns.Customization;
 using CryingSuns.Dialogs;
 using CryingSuns.GameOver;
 using CryingSuns.Host;
 using CryingSuns.MainMenu;
 using CryingSuns.Space;
+using CryingSuns.Tools;
 using CryingSuns.Tools.Audio;
 using CryingSuns.Tools.Internationalization;
 using CryingSuns.UI;
@@ -111,6 +113,14 @@ namespace CryingSuns.Tests.NewGame
 		{
 			Engine.Reset();
 			GameState.CleanSaveState();
+			// the name generator as a new program holds it: no shuffled list of names made yet, every draw's index at 0
+			foreach (FieldInfo field in typeof(NameGenerator).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+			{
+				if (field.Name.StartsWith("shuffled") || field.FieldType == typeof(int))
+				{
+					field.SetValue(null, field.FieldType == typeof(int) ? 0 : null);
+				}
+			}
 			Register();
 			PlayMakerFSM root = Program.BuildRootScene();
 			Engine.Start(typeof(RootScene).Assembly);

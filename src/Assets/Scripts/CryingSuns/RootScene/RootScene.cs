@@ -105,6 +105,7 @@ namespace CryingSuns
 
         public static void ContinueRunAndLoadScenes()
         {
+            GameState.PrepareRun();
             ReloadingScreenController.reloadingStrategy = ReloadingStrategy.ContinueGame;
             TriggerEvent(GAME_START_EVENT);
         }
