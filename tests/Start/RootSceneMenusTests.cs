@@ -22,6 +22,15 @@ namespace CryingSuns.Tests.Start
 			return Scenes.Find<T>(RootScene.Instance, _name);
 		}
 
+		// A new run started from the main menu over the command center's whole scene: true once its loading is over (the sector's
+		// overlay gone, the command center on the star map).
+		private static bool StartNewRunToTheStarMap()
+		{
+			CommandCenterScene.Register();
+			Scenes.StartNewRun();
+			return Scenes.RunUntil(() => Root<UIGroupManager>("nextSectorOverlay").State == UIGroupManagerState.hidden && GameState.MainScene == SceneName.Navigation);
+		}
+
 		[Fact]
 		public void TheMainMenuShowsTheDataDisclaimerOnceThenNeverAgainEvenAfterARestart()
 		{
@@ -53,7 +62,8 @@ namespace CryingSuns.Tests.Start
 		{
 			try
 			{
-				PlayMakerFSM root = Scenes.StartNewRun();
+				Assert.True(StartNewRunToTheStarMap());
+				PlayMakerFSM root = RootScene.Instance.GetComponent<PlayMakerFSM>();
 				Engine.SceneBuilders[SceneName.ReloadingScreen.ToString()] = _scene => new GameObject("ReloadingScreen").AddComponent<ReloadingScreenController>();
 				Input.TapKey(KeyCode.Escape);
 				Engine.Run(40);
@@ -78,6 +88,36 @@ namespace CryingSuns.Tests.Start
 			finally
 			{
 				Engine.SceneBuilders.Remove(SceneName.ReloadingScreen.ToString());
+				CommandCenterScene.Leave();
+				Scenes.Leave();
+			}
+		}
+
+		// Escape then M while the loading screen of a new run is up: the game menu does not answer; once the command center has
+		// started, Escape opens it.
+		[Fact]
+		public void TheGameMenuAnswersOnlyOnceTheLoadingIsOver()
+		{
+			try
+			{
+				CommandCenterScene.Register();
+				Scenes.StartNewRun();
+				// (the loading screen gives way to the sector's overlay, still up)
+				UIGroupManager overlay = Root<UIGroupManager>("nextSectorOverlay");
+				Assert.NotEqual(UIGroupManagerState.hidden, overlay.State);
+				Input.TapKey(KeyCode.Escape);
+				Engine.Run(40);
+				Assert.False(RootScene.MenuIsOpen());
+				Input.TapKey(KeyCode.M);
+				Assert.True(Scenes.RunUntil(() => overlay.State == UIGroupManagerState.hidden && GameState.MainScene == SceneName.Navigation));
+
+				Input.TapKey(KeyCode.Escape);
+				Engine.Run(40);
+				Assert.True(RootScene.MenuIsOpen());
+			}
+			finally
+			{
+				CommandCenterScene.Leave();
 				Scenes.Leave();
 			}
 		}
@@ -112,8 +152,8 @@ namespace CryingSuns.Tests.Start
 		{
 			try
 			{
-				PlayMakerFSM root = Scenes.StartNewRun();
-				CommandCenterScene.Build();
+				Assert.True(StartNewRunToTheStarMap());
+				PlayMakerFSM root = RootScene.Instance.GetComponent<PlayMakerFSM>();
 				RunState run = GameState.CurrentRunState;
 				Engine.SceneBuilders[SceneName.ReloadingScreen.ToString()] = _scene => new GameObject("ReloadingScreen").AddComponent<ReloadingScreenController>();
 				Input.TapKey(KeyCode.Escape);
@@ -128,6 +168,7 @@ namespace CryingSuns.Tests.Start
 			finally
 			{
 				Engine.SceneBuilders.Remove(SceneName.ReloadingScreen.ToString());
+				CommandCenterScene.Leave();
 				Scenes.Leave();
 			}
 		}

@@ -57,10 +57,10 @@ namespace CryingSuns
             }
         }
 
-        /// <summary> The game menu is active while a run's scenes are up, and inactive in the main menu </summary>
+        /// <summary> The game menu is active while a run's scenes are up (once their loading is over, see FinishLoading), and inactive in the main menu </summary>
         private void OnSceneLoaded(Scene _scene, LoadSceneMode _mode)
         {
-            if (_scene.name == SceneName.RunCustomization.ToString() || _scene.name == SceneName.CommandCenter.ToString())
+            if (_scene.name == SceneName.RunCustomization.ToString())
             {
                 ActivateGameMenu(true);
             }
@@ -169,13 +169,18 @@ namespace CryingSuns
 
         public static void ShowLoading(UnityAction _callback = null)
         {
+            ActivateGameMenu(false);
             instance.loadingController.ShowLoading(GameState.CurrentChapterNumber, _callback);
         }
 
-        /// <summary> The scenes of the run are loaded: the loading screen gives way to the sector </summary>
+        /// <summary> The scenes of the run are loaded: the loading screen gives way to the sector, after which the game menu answers </summary>
         public static void FinishLoading(int _sectorNumber, int _chapterNumber, UnityAction _callback = null)
         {
-            instance.loadingController.SceneIsLoaded(_sectorNumber, _chapterNumber, _callback);
+            instance.loadingController.SceneIsLoaded(_sectorNumber, _chapterNumber, () =>
+            {
+                ActivateGameMenu(true);
+                _callback?.Invoke();
+            });
         }
 
         public static void ShowSector(int _sectorNumber, int _chapterNumber, UnityAction _callback = null, UnityAction _afterCallback = null)
