@@ -22,13 +22,14 @@ namespace CryingSuns.Tests.Start
 			return Scenes.Find<T>(RootScene.Instance, _name);
 		}
 
-		// A new run started from the main menu over the command center's whole scene: true once its loading is over (the sector's
-		// overlay gone, the command center on the star map).
-		private static bool StartNewRunToTheStarMap()
+		// A new run started from the main menu over the command center's whole scene, stepped until its loading is over (the sector's
+		// overlay gone, the command center on the star map); returns the root FSM.
+		private static PlayMakerFSM StartNewRunToTheStarMap()
 		{
 			CommandCenterScene.Register();
-			Scenes.StartNewRun();
-			return Scenes.RunUntil(() => Root<UIGroupManager>("nextSectorOverlay").State == UIGroupManagerState.hidden && GameState.MainScene == SceneName.Navigation);
+			PlayMakerFSM root = Scenes.StartNewRun();
+			Assert.True(Scenes.RunUntil(() => Root<UIGroupManager>("nextSectorOverlay").State == UIGroupManagerState.hidden && GameState.MainScene == SceneName.Navigation));
+			return root;
 		}
 
 		[Fact]
@@ -62,8 +63,7 @@ namespace CryingSuns.Tests.Start
 		{
 			try
 			{
-				Assert.True(StartNewRunToTheStarMap());
-				PlayMakerFSM root = RootScene.Instance.GetComponent<PlayMakerFSM>();
+				PlayMakerFSM root = StartNewRunToTheStarMap();
 				Engine.SceneBuilders[SceneName.ReloadingScreen.ToString()] = _scene => new GameObject("ReloadingScreen").AddComponent<ReloadingScreenController>();
 				Input.TapKey(KeyCode.Escape);
 				Engine.Run(40);
@@ -152,8 +152,7 @@ namespace CryingSuns.Tests.Start
 		{
 			try
 			{
-				Assert.True(StartNewRunToTheStarMap());
-				PlayMakerFSM root = RootScene.Instance.GetComponent<PlayMakerFSM>();
+				PlayMakerFSM root = StartNewRunToTheStarMap();
 				RunState run = GameState.CurrentRunState;
 				Engine.SceneBuilders[SceneName.ReloadingScreen.ToString()] = _scene => new GameObject("ReloadingScreen").AddComponent<ReloadingScreenController>();
 				Input.TapKey(KeyCode.Escape);
