@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using CryingSuns.Tests.Content;
@@ -51,9 +52,15 @@ namespace CryingSuns.Tests.NewGame
 
 			PlayMakerFSM root = Scenes.Restart();
 			Scenes.ShowMenu();
+			// no failed assert nor error on the way from the main menu to the star map
+			List<string> errors = new List<string>();
+			Application.LogCallback onLog = (_message, _stackTrace, _type) => { if (_type != LogType.Log && _type != LogType.Warning) errors.Add(_message); };
+			Application.logMessageReceived += onLog;
 			Assert.True(Scenes.Events.Click(Scenes.Find<GenericButton>(Scenes.Menu, "ContinueButton").gameObject));
 			Assert.True(Scenes.RunUntil(() => root.ActiveStateName == "Navigation" && GameState.MainScene == SceneName.Navigation));
+			Application.logMessageReceived -= onLog;
 			Assert.True(GameState.CurrentSaveState.StoryProgression.IsInStoryPremises);
+			Assert.True(errors.Count == 0, string.Join("\n", errors));
 		}
 
 		[Fact]

@@ -798,6 +798,7 @@ namespace CryingSuns
                     break;
                 case SceneName.none:
                 case SceneName.RunCustomization:
+                case SceneName.Menu:
                     if (_callback != null)
                     {
                         _callback();
