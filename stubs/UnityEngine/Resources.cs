@@ -148,8 +148,9 @@ namespace UnityEngine
 
 		// ---- prefabs ----
 
-		// A prefab asset: { "name", "active", "components": [ { "$type", fields... } ], "children": [ the same ] }.
-		// A field holding an object of the prefab names it "#" (the root) or "#Child/Grandchild", as Unity's references inside a prefab.
+		// A prefab asset: { "name", "active", "components": [ { "$type", fields... } ], "children": [ the same, or { "name", "prefab" } ] }.
+		// A field holding an object of the prefab names it "#" (the root) or "#Child/Grandchild", as Unity's references inside a prefab;
+		// a field of any object (Object) gets the object itself.
 		private static List<(object target, FieldInfo field, JsonElement value)> s_prefabReferences;
 
 		private static GameObject CreatePrefab(JsonElement _json)
@@ -193,7 +194,11 @@ namespace UnityEngine
 			{
 				foreach (JsonElement json in children.EnumerateArray())
 				{
-					GameObject child = Engine.CreatePrefab(json.TryGetProperty("name", out JsonElement name) ? name.GetString() : "Child", _object.transform);
+					string name = json.TryGetProperty("name", out JsonElement named) ? named.GetString() : "Child";
+					// A child that names a prefab ("prefab": its path) is a copy of it, as Unity's nested prefabs.
+					GameObject child = json.TryGetProperty("prefab", out JsonElement nested)
+						? Object.Instantiate(Load<GameObject>(nested.GetString()), _object.transform) : Engine.CreatePrefab(name, _object.transform);
+					child.name = name;
 					FillPrefabObject(child, json);
 				}
 			}
@@ -233,7 +238,7 @@ namespace UnityEngine
 				Debug.LogWarning("Resources: prefab " + _root.name + " has no object " + _json.GetString());
 				return null;
 			}
-			return _type == typeof(GameObject) ? found.gameObject : (object)found.GetComponent(_type);
+			return _type == typeof(GameObject) || _type == typeof(Object) ? found.gameObject : (object)found.GetComponent(_type);
 		}
 
 		// By full name, else by class name (PlayMaker's graphs and Animator's controllers name their classes so too).

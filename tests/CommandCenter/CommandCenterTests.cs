@@ -135,14 +135,29 @@ namespace CryingSuns.Tests.CommandCenter
 			AssertNoError();
 		}
 
+		// The panel's upgrades are bought with their buttons at their configured cost: a support dock bought shows in its room of
+		// the ship's state panel.
 		[Fact]
-		public void TheSystemViewsUpgradeButtonOpensTheBattleshipsUpgradePanel()
+		public void TheSystemViewsUpgradeButtonOpensTheBattleshipsUpgradePanelWhoseButtonsBuyUpgrades()
 		{
 			CommandCenterScene scene = ExploreTheCurrentSystem();
+			PlayerState player = GameState.PlayerState;
 
 			Assert.True(Scenes.Events.Click(Scenes.Find<GenericButton>(scene.SystemView, "upgradeButton").gameObject));
 			Assert.True(Scenes.RunUntil(() => scene.Upgrade.GetComponent<UIGroupManager>().State == UIGroupManagerState.shown));
-			Assert.Equal(GameState.PlayerState.Battleship.UpgradeModel.Count(), scene.Upgrade.GetComponentsInChildren<UpgradeItemUI>().Length);
+			Assert.Equal(player.Battleship.UpgradeModel.Count(), scene.Upgrade.GetComponentsInChildren<UpgradeItemUI>().Length);
+
+			UpgradeItem dock = player.Battleship.UpgradeModel.GetUpgradeItem(UpgradeType.SquadronsSupportDock);
+			int price = GameConfig.Configuration.UpgradeConfiguration.GetCosts(UpgradeType.SquadronsSupportDock)[0];
+			GenericButton increase = Scenes.Find<GenericButton>(scene.Upgrade.GetComponentsInChildren<UpgradeItemUI>()
+				.First(_item => Text(_item, "Title") == i18n.t("cs.upgrade.title." + UpgradeType.SquadronsSupportDock)), "IncreaseLevel");
+			player.SetScrap(price - 1);
+			Assert.False(increase.interactable);
+			player.SetScrap(price + 5);
+			Assert.True(Scenes.Events.Click(increase.gameObject));
+			Assert.Equal(1, dock.CurrentLevel);
+			Assert.Equal(5, player.Scrap);
+			Assert.NotNull(Scenes.Find<RoomUI>(scene.StateUI, "SquadronsRoom").GetComponentInChildren<SupportDockUI>());
 			AssertNoError();
 		}
 

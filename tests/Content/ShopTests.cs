@@ -4,11 +4,8 @@ using CryingSuns.Exploration;
 using CryingSuns.Fight;
 using CryingSuns.Navigation;
 using CryingSuns.PlayerStatus;
-using CryingSuns.UI;
 using CryingSuns.Tests.NewGame;
-using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace CryingSuns.Tests.Content
@@ -111,52 +108,6 @@ namespace CryingSuns.Tests.Content
 			Scenes.Events.Click(heal.gameObject);
 			Assert.False(hurt.Damaged);
 			Assert.Equal(1, player.Scrap);
-		}
-
-		// One upgrade of the upgrade screen, as its prefab holds it.
-		private static UpgradeItemUI BuildUpgradeItemUI(out GenericButton _increase)
-		{
-			GameObject level = Engine.CreatePrefab("UpgradeLevel", typeof(UpgradeLevelItemUI));
-			foreach (string indicator in new[] { "activeIndicator", "inactiveIndicator" })
-			{
-				GameObject child = Engine.CreatePrefab(indicator, level.transform, typeof(Image));
-				Engine.SetSerialized(level.GetComponent<UpgradeLevelItemUI>(), indicator, child);
-			}
-
-			GameObject item = new GameObject("UpgradeItem");
-			item.SetActive(false);
-			UpgradeItemUI ui = item.AddComponent<UpgradeItemUI>();
-			Engine.SetSerialized(ui, "upgradeLevelPrefab", level.GetComponent<UpgradeLevelItemUI>());
-			Engine.SetSerialized(ui, "upgradeLevelItemHolder", new GameObject("Levels").transform);
-			Engine.SetSerialized(ui, "background", new GameObject("Background").AddComponent<Image>());
-			Engine.SetSerialized(ui, "pico", new GameObject("Pico").AddComponent<Image>());
-			_increase = new GameObject("Increase").AddComponent<GenericButton>();
-			Engine.SetSerialized(ui, "increaseLevelButton", _increase);
-			Engine.SetSerialized(ui, "upgradeTitle", new GameObject("Title").AddComponent<TextMeshProUGUI>());
-			Engine.SetSerialized(ui, "upgradeCost", new GameObject("Cost").AddComponent<TextMeshProUGUI>());
-			Engine.SetSerialized(ui, "maxReached", new GameObject("MaxReached"));
-			item.SetActive(true);
-			return ui;
-		}
-
-		[Fact]
-		public void UpgradesAreBoughtWithScrapAtTheirConfiguredCost()
-		{
-			Scenes.StartNewRun();
-			PlayerState player = GameState.PlayerState;
-			UpgradeModel upgrades = player.Battleship.UpgradeModel;
-			UpgradeItem hull = upgrades.GetUpgradeItem(UpgradeType.Hull);
-			int price = GameConfig.Configuration.UpgradeConfiguration.GetCosts(UpgradeType.Hull)[0];
-			UpgradeItemUI ui = BuildUpgradeItemUI(out GenericButton increase);
-			player.SetScrap(price - 1);
-			ui.AttachTo(hull, upgrades);
-			Assert.False(increase.interactable);
-
-			player.SetScrap(price + 5);
-			Assert.True(increase.interactable);
-			ui.OnIncreaseButtonClicked();
-			Assert.Equal(1, hull.CurrentLevel);
-			Assert.Equal(5, player.Scrap);
 		}
 	}
 }

@@ -202,7 +202,6 @@ namespace CryingSuns.Tests.Expedition
 		{
 			PlayMakerFSM expedition = ExpeditionScene.Controller.GetComponentInParent<PlayMakerFSM>();
 			TransmissionModuleUI transmission = ExpeditionScene.Controller.TransmissionModuleUI;
-			HashSet<ExpeditionSituationViz> views = new HashSet<ExpeditionSituationViz>();
 			ExpeditionSituation closed = null;
 			ExpeditionProgress progress = ExpeditionScene.Controller.ExpeditionProgress;
 			for (int i = 0; i < 20000 && expedition.ActiveStateName != "ExpeditionEnd" && expedition.ActiveStateName != "ExitingExpedition"; i++)
@@ -210,11 +209,6 @@ namespace CryingSuns.Tests.Expedition
 				foreach (ExpeditionSituationViz view in UnityEngine.Object.FindObjectsOfType<ExpeditionSituationViz>())
 				{
 					Button button = view.GetComponentInChildren<Button>();
-					if (views.Add(view))
-					{
-						// (the prefab's button closes its situation)
-						button.onClick.AddListener(view.FinishSituation);
-					}
 					ExpeditionSituation situation = progress.LastSituationComputed;
 					if (button.interactable && situation != closed)
 					{

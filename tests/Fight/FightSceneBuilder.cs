@@ -356,7 +356,7 @@ namespace CryingSuns.Tests.Fight
 			return ui;
 		}
 
-		// A room of a state panel: its header with its heat gauge, and the holders of its critical effects and support docks.
+		// A room of a state panel: its header with its heat gauge, the holders of its critical effects and support docks, its support docks' prefab.
 		private static RoomUI Room(Transform _panel, BattleshipRoom _room)
 		{
 			RoomUI room = Scenes.Ui<RoomUI>(_room + "Room", _panel);
@@ -379,6 +379,7 @@ namespace CryingSuns.Tests.Fight
 			Engine.SetSerialized(room, "headerUI", header);
 			room.criticalHolder = Scenes.Ui<RectTransform>("Criticals", room.transform);
 			room.supportDockUIHolder = Scenes.Ui<RectTransform>("SupportDocks", room.transform);
+			Engine.SetSerialized(room, "supportDockUIPrefab", Resources.Load<SupportDockUI>("Prefabs/SupportDockUI"));
 			return room;
 		}
 
