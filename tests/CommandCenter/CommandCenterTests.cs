@@ -6,6 +6,7 @@ using CryingSuns.PlayerStatus;
 using CryingSuns.Rendering;
 using CryingSuns.Space;
 using CryingSuns.Tools.Internationalization;
+using CryingSuns.Tutorial;
 using CryingSuns.UI;
 using CryingSuns.UITools;
 using CryingSuns.Tests.Content;
@@ -132,6 +133,9 @@ namespace CryingSuns.Tests.CommandCenter
 			Assert.True(Scenes.RunUntil(() => scene.StarMap.CurrentStateStr == "Idle"));
 			Assert.Equal(SceneName.Navigation, GameState.MainScene);
 			Assert.Equal(UIGroupManagerState.hidden, scene.SystemView.GetComponent<UIGroupManager>().State);
+			// (the star map's tutorial, which the command center starts on the star map shown out of the story's premises)
+			TutorialController tutorial = scene.Root.GetComponentInChildren<TutorialController>();
+			Assert.True(Scenes.RunUntil(() => Text(tutorial, "Text") == i18n.t("cs.tutorial.navigation_all.0")));
 			AssertNoError();
 		}
 

@@ -6,6 +6,7 @@ using CryingSuns.Rendering;
 using CryingSuns.Tests.Fight;
 using CryingSuns.Tests.Internationalization;
 using CryingSuns.Tools;
+using CryingSuns.Tutorial;
 using CryingSuns.Exploration;
 using CryingSuns.Fight;
 using CryingSuns.Space;
@@ -150,7 +151,9 @@ namespace CryingSuns.Tests.Content
 			CinemaMode cinema = Ui<CinemaMode>("CinemaMode", root);
 			Engine.SetSerialized(cinema, "cinemaAnimator", cinema.gameObject.AddComponent<Animator>());
 			Engine.SetSerialized(Controller, "cinemaModeController", cinema);
-			TutorialTests.BuildTutorialPanel(root);
+			// (an item for each tutorial the command center's controller and its system view start)
+			TutorialTests.BuildTutorialPanel(root, TutorialKey.navigation_all, TutorialKey.navigation_legend, TutorialKey.navigation_alert, TutorialKey.seconddock,
+				TutorialKey.refuel, TutorialKey.first_expedition, TutorialKey.starmap);
 
 			UIGroupManager auxiliary = Group("AuxiliarySystems", root);
 			AuxiliarySystemsListUI auxiliaryList = auxiliary.gameObject.AddComponent<AuxiliarySystemsListUI>();

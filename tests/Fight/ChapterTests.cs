@@ -9,6 +9,7 @@ using CryingSuns.Navigation;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Tests.Content;
 using CryingSuns.Tests.NewGame;
+using CryingSuns.Tutorial;
 using CryingSuns.UI;
 using CryingSuns.UITools;
 using UnityEngine;
@@ -43,7 +44,11 @@ namespace CryingSuns.Tests.Fight
 		{
 			CommandCenterScene scene = fight.CommandCenter;
 			PlayerState player = GameState.PlayerState;
-			if (scene.Outcome.State == UIGroupManagerState.shown)
+			if (TutorialController.Instance.TutorialIsVisible)
+			{
+				Scenes.Events.Click(TutorialController.Instance.gameObject);
+			}
+			else if (scene.Outcome.State == UIGroupManagerState.shown)
 			{
 				Scenes.Events.Click(scene.OutcomeContinue.gameObject);
 			}
