@@ -48,12 +48,7 @@ namespace CryingSuns.Tests.CommandCenter
 		// begins with the premise's story dialog, which the player clicks through.
 		private CommandCenterScene Start(int _chapter = 1)
 		{
-			Scenes.StartAtMenu();
-			GameState.SetChapter(_chapter);
-			GameState.ImmediateSave();
-			CommandCenterScene.Register();
-			Scenes.NewRun(Scenes.Restart());
-			bool started = Scenes.RunUntil(() => GameState.MainScene == SceneName.Navigation && CommandCenterScene.Current.StarMap.CurrentStateStr == "Idle")
+			bool started = CommandCenterScene.StartRun(_chapter) != null
 				&& CommandCenterScene.Current.ClickDialogThrough(() => !GameState.CurrentSaveState.StoryProgression.IsInStoryPremises);
 			AssertNoError();
 			Assert.True(started);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using CryingSuns.Battleships;
 using CryingSuns.Dialogs;
 using CryingSuns.Navigation;
@@ -115,6 +116,20 @@ namespace CryingSuns.Tests.Content
 		{
 			Engine.SceneBuilders.Remove(SceneName.CommandCenter.ToString());
 			Current = null;
+		}
+
+		// A new run from the main menu, over the whole scene, of a player who has reached that chapter (_seed: as StartNewRun's);
+		// Current once its star map awaits the player, else null.
+		public static CommandCenterScene StartRun(int _chapter, int _seed = RunSeedConfig.SPECIFIC_SEED_PROD_VALUE)
+		{
+			StartAtMenu();
+			GameState.SetChapter(_chapter);
+			GameState.ImmediateSave();
+			Register();
+			PlayMakerFSM root = Restart();
+			root.GetComponent<RunSeedConfig>().specificSeed = _seed;
+			NewRun(root);
+			return RunUntil(() => GameState.MainScene == SceneName.Navigation && Current.StarMap.CurrentStateStr == "Idle") ? Current : null;
 		}
 
 		// The hub's parts that the command center's controller and view start: the stellar system with its ambiance (the
@@ -426,6 +441,11 @@ namespace CryingSuns.Tests.Content
 				Engine.SetSerialized(shop, icon, Ui<Image>(icon, shop.transform).gameObject);
 			}
 			Engine.SetSerialized(system, "shopPanel", shop);
+			// the shop panel's button, which opens the shop's screen, whose close button closes it
+			GenericButton enter = Ui<GenericButton>("ShopButton", shop.transform);
+			enter.gameObject.AddComponent<Image>();
+			enter.onClick.AddListener(system.OpenShopUI);
+			Find<GenericButton>(Shop, "CloseButton").onClick.AddListener(system.CloseShopUI);
 			RectTransform expedition = Ui<RectTransform>("ExpeditionPanel", all.transform);
 			Engine.SetSerialized(system, "expeditionPanel", expedition);
 			ExpeditionInfo expeditionInfo = Ui<ExpeditionInfo>("ExpeditionInfo", expedition);
@@ -624,6 +644,29 @@ namespace CryingSuns.Tests.Content
 			EventSystem.current.Click(System.Array.Find(StarMap.GetComponentsInChildren<NavigationSystemViz>(true), _viz => _viz.SystemModel == _system).gameObject);
 		}
 
+		// The point of interest's event played as the player plays it until the system view awaits their action: its dialog
+		// clicked on, its first choice that can be picked clicked, its outcome acknowledged.
+		public bool PlayEvent()
+		{
+			return RunUntil(() =>
+			{
+				DialogChoiceView choice = Choices.GetComponentsInChildren<DialogChoiceView>().FirstOrDefault(_choice => _choice.GetComponent<CanvasGroup>().interactable);
+				if (Dialog.WaitingForUser)
+				{
+					EventSystem.current.Click(DialogClick.gameObject);
+				}
+				else if (choice != null)
+				{
+					EventSystem.current.Click(choice.gameObject);
+				}
+				else if (Outcome.State == UIGroupManagerState.shown)
+				{
+					EventSystem.current.Click(OutcomeContinue.gameObject);
+				}
+				return SystemView.explorationControllerBehaviour.CurrentStateStr == "AwaitingAction";
+			}, 3000);
+		}
+
 		// The player clicks the dialog through, each entry once it waits for them, until _until holds.
 		public bool ClickDialogThrough(System.Func<bool> _until)
 		{
@@ -718,6 +761,7 @@ namespace CryingSuns.Tests.Content
 		{
 			ShopUI shop = Ui<ShopUI>("ShopUI", _parent);
 			shop.gameObject.AddComponent<UIGroupManager>();
+			shop.GetComponent<CanvasGroup>().alpha = 0f;
 			Engine.SetSerialized(shop, "shopItemPrefab", Resources.Load<ShopItemUI>("Prefabs/ShopItem"));
 			Engine.SetSerialized(shop, "repairHealShopItemPrefab", Resources.Load<ShopItemUI>("Prefabs/ShopItem"));
 			Engine.SetSerialized(shop, "sellShopItemPrefab", Resources.Load<ShopItemUI>("Prefabs/ShopItem"));

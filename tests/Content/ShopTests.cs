@@ -5,6 +5,8 @@ using CryingSuns.Fight;
 using CryingSuns.Navigation;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Tests.NewGame;
+using CryingSuns.UI;
+using CryingSuns.UITools;
 using UnityEngine;
 using Xunit;
 
@@ -13,15 +15,14 @@ namespace CryingSuns.Tests.Content
 	[Collection("Engine")]
 	public class ShopTests : IDisposable
 	{
-		private CommandCenterScene scene;
-
 		// The command center's scene goes with the run.
 		public void Dispose()
 		{
-			if (scene != null)
+			if (CommandCenterScene.Current != null)
 			{
-				UnityEngine.Object.DestroyImmediate(scene.Root);
+				UnityEngine.Object.DestroyImmediate(CommandCenterScene.Current.Root);
 			}
+			CommandCenterScene.Leave();
 			Scenes.Leave();
 		}
 
@@ -78,15 +79,21 @@ namespace CryingSuns.Tests.Content
 			Assert.Equal(Mathf.FloorToInt(prices.GetResalableItemPrice(officer) * prices.ExpensiveShopResaleFactor), officer.ResalePrice);
 		}
 
+		// A player past chapter 1 (the star map's button free) at a shop, over the command center's whole scene: the star map's button
+		// leads to the shop's point in the system view, whose shop panel's button opens the shop's screen; its close button closes it.
 		[Fact]
-		public void AShopsScreenSellsASquadronDrawnThroughItsFilterAndAnotherHealsAWoundedOfficerAtTheirPrices()
+		public void AShopsScreenOpensSellsASquadronDrawnThroughItsFilterAndAnotherHealsAWoundedOfficerAtTheirPricesAndCloses()
 		{
-			Scenes.StartNewRun();
+			CommandCenterScene scene = CommandCenterScene.StartRun(2, 3);
 			PlayerState player = GameState.PlayerState;
 			ShopConfiguration prices = GameConfig.Configuration.ShopConfiguration;
-			Shop depot = VisitAShop(_holding: ShopItemType.Squadron);
-			scene = CommandCenterScene.Build();
-			scene.Shop.Init(depot, null);
+			UIGroupManager screen = scene.Shop.GetComponent<UIGroupManager>();
+			GenericButton open = Scenes.Find<GenericButton>(scene.SystemView, "ShopButton");
+			VisitAShop(_holding: ShopItemType.Squadron);
+			Assert.True(Scenes.Events.Click(scene.StarMapToggle.gameObject));
+			Assert.True(scene.PlayEvent());
+			Assert.True(Scenes.Events.Click(open.gameObject));
+			Assert.True(Scenes.RunUntil(() => screen.State == UIGroupManagerState.shown));
 			ShopItemUI squadron = scene.Shop.GetComponentsInChildren<ShopItemUI>().First(_item => _item.ShopItem.type == ShopItemType.Squadron);
 			SquadronDefinition drawn = (SquadronDefinition)squadron.ShopItem.Definition;
 			Assert.Contains(drawn, GameConfig.GetDatabase<SquadronDatabase>(DatabaseType.Squadrons));
@@ -97,11 +104,15 @@ namespace CryingSuns.Tests.Content
 			Assert.Equal(0, player.Scrap);
 			Assert.Equal(squadrons + 1, player.Battleship.Squadrons.Count);
 			Assert.Equal(drawn.Id, player.Battleship.Squadrons.Last().GetDefinition().Id);
+			Assert.True(Scenes.Events.Click(Scenes.Find<GenericButton>(scene.Shop, "CloseButton").gameObject));
+			Assert.True(Scenes.RunUntil(() => screen.State == UIGroupManagerState.hidden));
 
 			// An officer hurt in a fight is healed at the shop that offers it, one button for each hurt officer.
 			OfficerState hurt = player.Battleship.Officers[0];
 			hurt.Hurt();
-			scene.Shop.Init(VisitAShop(_holding: ShopItemType.OfficerHeal), null);
+			VisitAShop(_holding: ShopItemType.OfficerHeal);
+			Assert.True(Scenes.Events.Click(open.gameObject));
+			Assert.True(Scenes.RunUntil(() => screen.State == UIGroupManagerState.shown));
 			ShopItemUI heal = Scenes.Find<RectTransform>(scene.Shop, "healItemHolder").GetComponentsInChildren<ShopItemUI>().Single();
 			player.SetScrap(prices.OfficerHealCost + 1);
 

@@ -125,7 +125,7 @@ namespace CryingSuns.Tests.Expedition
 				}
 				commandCenter.ClickSystem(system);
 				Assert.True(RunUntil(() => player.CurrentSystem == system && GameState.MainScene == SceneName.Exploration, 3000));
-				PlayEvent();
+				Assert.True(commandCenter.PlayEvent());
 			}
 			POI planet = planetOf(target);
 			if (player.CurrentPOI != planet)
@@ -135,31 +135,8 @@ namespace CryingSuns.Tests.Expedition
 				Assert.True(RunUntil(() => button.GetComponent<UIGroupManager>().State == UIGroupManagerState.shown));
 				Scenes.Events.Click(button.gameObject);
 				Assert.True(RunUntil(() => player.CurrentPOI == planet && SystemViewState != "TransitingBetweenPOI", 3000));
-				PlayEvent();
+				Assert.True(commandCenter.PlayEvent());
 			}
-		}
-
-		// The point of interest's event played as the player plays it until the system view awaits their action: its dialog
-		// clicked on, its first choice that can be picked clicked, its outcome acknowledged.
-		private void PlayEvent()
-		{
-			Assert.True(RunUntil(() =>
-			{
-				DialogChoiceView choice = commandCenter.Choices.GetComponentsInChildren<DialogChoiceView>().FirstOrDefault(_choice => _choice.GetComponent<CanvasGroup>().interactable);
-				if (commandCenter.Dialog.WaitingForUser)
-				{
-					Scenes.Events.Click(commandCenter.DialogClick.gameObject);
-				}
-				else if (choice != null)
-				{
-					Scenes.Events.Click(choice.gameObject);
-				}
-				else if (commandCenter.Outcome.State == UIGroupManagerState.shown)
-				{
-					Scenes.Events.Click(commandCenter.OutcomeContinue.gameObject);
-				}
-				return SystemViewState == "AwaitingAction";
-			}, 3000));
 		}
 
 		// The player reaches a planet with an expedition and clicks the expedition panel's button: the system view's FSM loads
