@@ -36,7 +36,7 @@ namespace CryingSuns.Tests.Fight
 		private DialogChoiceView chosen;
 		private FightDescriptor fought;
 
-		// The player, on what the game waits for: acknowledges the outcome shown; fights; clicks the dialog's first choice, or
+		// The player, on what the game waits for: clicks the tutorial shown on; acknowledges the outcome shown; fights; clicks the dialog's first choice, or
 		// the dialog on (as its click listener does); drops the first prop of the drop panel; in the system view, goes to the
 		// system's next anomaly if it still seeks one, else opens the star map; on the star map, flies to the next system on the
 		// way to the nearest anomaly it seeks, else to the sector's exit.
