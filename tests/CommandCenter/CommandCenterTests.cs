@@ -6,6 +6,7 @@ using CryingSuns.PlayerStatus;
 using CryingSuns.Rendering;
 using CryingSuns.Space;
 using CryingSuns.Tools.Internationalization;
+using CryingSuns.Tutorial;
 using CryingSuns.UI;
 using CryingSuns.UITools;
 using CryingSuns.Tests.Content;
@@ -47,12 +48,7 @@ namespace CryingSuns.Tests.CommandCenter
 		// begins with the premise's story dialog, which the player clicks through.
 		private CommandCenterScene Start(int _chapter = 1)
 		{
-			Scenes.StartAtMenu();
-			GameState.SetChapter(_chapter);
-			GameState.ImmediateSave();
-			CommandCenterScene.Register();
-			Scenes.NewRun(Scenes.Restart());
-			bool started = Scenes.RunUntil(() => GameState.MainScene == SceneName.Navigation && CommandCenterScene.Current.StarMap.CurrentStateStr == "Idle")
+			bool started = CommandCenterScene.StartRun(_chapter) != null
 				&& CommandCenterScene.Current.ClickDialogThrough(() => !GameState.CurrentSaveState.StoryProgression.IsInStoryPremises);
 			AssertNoError();
 			Assert.True(started);
@@ -132,17 +128,35 @@ namespace CryingSuns.Tests.CommandCenter
 			Assert.True(Scenes.RunUntil(() => scene.StarMap.CurrentStateStr == "Idle"));
 			Assert.Equal(SceneName.Navigation, GameState.MainScene);
 			Assert.Equal(UIGroupManagerState.hidden, scene.SystemView.GetComponent<UIGroupManager>().State);
+			// (the star map's tutorial, which the command center starts on the star map shown out of the story's premises)
+			TutorialController tutorial = scene.Root.GetComponentInChildren<TutorialController>();
+			Assert.True(Scenes.RunUntil(() => Text(tutorial, "Text") == i18n.t("cs.tutorial.navigation_all.0")));
 			AssertNoError();
 		}
 
+		// The panel's upgrades are bought with their buttons at their configured cost: a support dock bought shows in its room of
+		// the ship's state panel.
 		[Fact]
-		public void TheSystemViewsUpgradeButtonOpensTheBattleshipsUpgradePanel()
+		public void TheSystemViewsUpgradeButtonOpensTheBattleshipsUpgradePanelWhoseButtonsBuyUpgrades()
 		{
 			CommandCenterScene scene = ExploreTheCurrentSystem();
+			PlayerState player = GameState.PlayerState;
 
 			Assert.True(Scenes.Events.Click(Scenes.Find<GenericButton>(scene.SystemView, "upgradeButton").gameObject));
 			Assert.True(Scenes.RunUntil(() => scene.Upgrade.GetComponent<UIGroupManager>().State == UIGroupManagerState.shown));
-			Assert.Equal(GameState.PlayerState.Battleship.UpgradeModel.Count(), scene.Upgrade.GetComponentsInChildren<UpgradeItemUI>().Length);
+			Assert.Equal(player.Battleship.UpgradeModel.Count(), scene.Upgrade.GetComponentsInChildren<UpgradeItemUI>().Length);
+
+			UpgradeItem dock = player.Battleship.UpgradeModel.GetUpgradeItem(UpgradeType.SquadronsSupportDock);
+			int price = GameConfig.Configuration.UpgradeConfiguration.GetCosts(UpgradeType.SquadronsSupportDock)[0];
+			GenericButton increase = Scenes.Find<GenericButton>(scene.Upgrade.GetComponentsInChildren<UpgradeItemUI>()
+				.First(_item => Text(_item, "Title") == i18n.t("cs.upgrade.title." + UpgradeType.SquadronsSupportDock)), "IncreaseLevel");
+			player.SetScrap(price - 1);
+			Assert.False(increase.interactable);
+			player.SetScrap(price + 5);
+			Assert.True(Scenes.Events.Click(increase.gameObject));
+			Assert.Equal(1, dock.CurrentLevel);
+			Assert.Equal(5, player.Scrap);
+			Assert.NotNull(Scenes.Find<RoomUI>(scene.StateUI, "SquadronsRoom").GetComponentInChildren<SupportDockUI>());
 			AssertNoError();
 		}
 
