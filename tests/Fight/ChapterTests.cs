@@ -12,6 +12,7 @@ using CryingSuns.Tests.NewGame;
 using CryingSuns.UI;
 using CryingSuns.UITools;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace CryingSuns.Tests.Fight
@@ -231,6 +232,46 @@ namespace CryingSuns.Tests.Fight
 			Assert.Equal(new[] { "tier-0-1", "tier-0-2" }, fights.Take(2).Select(_fight => _fight.Id));
 			Assert.True(fights.Count >= 6);
 			Assert.Equal(fights.Count, run.fightWonCount);
+		}
+
+		// A player who has finished the game once starts a chapter-2 run from the main menu's chapter panel, over the command
+		// center's scene with the fight's, and plays it through every sector, each exit's guardian fighting for the chapter's
+		// main faction (Configuration.GetMainFaction), to the chapter's end, which saves the next chapter (RootScene.EndCurrentChapter).
+		[Fact]
+		public void AChapterTwoRunFromTheChapterPanelGoesThroughEverySectorAndItsGuardiansToTheChaptersEnd()
+		{
+			Scenes.StartAtMenu();
+			GameState.CurrentSaveState.AchievementsModel.Achieve("achievement_story_ending_earth");
+			GameState.ImmediateSave();
+			FightScene.Register();
+			// The run's seed stays fixed, as the chapter-1 run's does: some runs' ways keep the player from the chapter's end.
+			PlayMakerFSM root = Scenes.Restart();
+			root.GetComponent<RunSeedConfig>().specificSeed = 3;
+			Scenes.NewRun(root, Difficulty.Normal, () => StartChapter(2));
+			fight = FightScene.Current;
+			run = GameState.CurrentRunState;
+			Assert.Equal(2, run.ChapterNumber);
+			for (int sector = 1; sector <= GameConfig.Configuration.MaxSectorNumberForAllPlayMode; sector++)
+			{
+				Assert.True(Play(() => run.SectorNumber > sector || GameState.CurrentSaveState.ChapterNumber == 3),
+					"sector " + sector + ": " + string.Join(", ", fights.Select(_fight => _fight.Id)));
+			}
+			Assert.Equal(new[] { "boss-sector-1-church", "boss-sector-2-church", "boss-sector-3-church" },
+				fights.Where(_fight => _fight.HasTag("boss")).Select(_fight => _fight.Id));
+			Assert.Equal(3, GameState.CurrentSaveState.ChapterNumber);
+		}
+
+		// The main menu's chapter panel opened, the chapter reached with its right arrow and its vignette clicked.
+		private static void StartChapter(int _chapter)
+		{
+			Scenes.Events.Click(Scenes.Find<GenericButton>(Scenes.Menu, "ChapterButton").gameObject);
+			ChapterSelectionUI panel = Scenes.Find<ChapterSelectionUI>(Scenes.Menu, "ChapterPanel");
+			while (panel.CurrentChapterNumber < _chapter)
+			{
+				Scenes.Events.Click(Scenes.Find<Button>(panel, "Right").gameObject);
+				Engine.Run(30);
+			}
+			Scenes.Events.Click(panel.GetComponentsInChildren<ChapterVignetteUI>().First(_vignette => _vignette.ChapterNumber == _chapter).gameObject);
 		}
 
 		// Once a new player's first two fights are won, a fight is drawn through its sector's difficulty filter: the sector's

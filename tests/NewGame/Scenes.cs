@@ -87,11 +87,12 @@ namespace CryingSuns.Tests.NewGame
 			return NewRun(root, _difficulty);
 		}
 
-		// The same from the main menu reached on the save there is (the root FSM standing in Menu).
-		public static PlayMakerFSM NewRun(PlayMakerFSM root, Difficulty _difficulty = Difficulty.Normal)
+		// The same from the main menu reached on the save there is (the root FSM standing in Menu); _newGame: the player's clicks
+		// that start a new game (New game by default).
+		public static PlayMakerFSM NewRun(PlayMakerFSM root, Difficulty _difficulty = Difficulty.Normal, Action _newGame = null)
 		{
 			ShowMenu();
-			Events.Click(Find<GenericButton>(Menu, "NewGameButton").gameObject);
+			(_newGame ?? (() => Events.Click(Find<GenericButton>(Menu, "NewGameButton").gameObject)))();
 			RunUntil(() => Customization != null);
 			RunCustomizationController customization = Customization;
 			Engine.Run(120);
