@@ -12,6 +12,7 @@ using CryingSuns.Tests.NewGame;
 using CryingSuns.UI;
 using CryingSuns.UITools;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -22,6 +23,7 @@ namespace CryingSuns.Tests.Fight
 	{
 		public void Dispose()
 		{
+			Engine.SceneBuilders.Remove(SceneName.EndDisclaimer.ToString());
 			CommandCenterScene.Leave();
 			Scenes.Leave();
 		}
@@ -240,17 +242,7 @@ namespace CryingSuns.Tests.Fight
 		[Fact]
 		public void AChapterTwoRunFromTheChapterPanelGoesThroughEverySectorAndItsGuardiansToTheChaptersEnd()
 		{
-			Scenes.StartAtMenu();
-			GameState.CurrentSaveState.AchievementsModel.Achieve("achievement_story_ending_earth");
-			GameState.ImmediateSave();
-			FightScene.Register();
-			// The run's seed stays fixed, as the chapter-1 run's does: some runs' ways keep the player from the chapter's end.
-			PlayMakerFSM root = Scenes.Restart();
-			root.GetComponent<RunSeedConfig>().specificSeed = 3;
-			Scenes.NewRun(root, Difficulty.Normal, () => StartChapter(2));
-			fight = FightScene.Current;
-			run = GameState.CurrentRunState;
-			Assert.Equal(2, run.ChapterNumber);
+			StartChapterRun(2);
 			for (int sector = 1; sector <= GameConfig.Configuration.MaxSectorNumberForAllPlayMode; sector++)
 			{
 				Assert.True(Play(() => run.SectorNumber > sector || GameState.CurrentSaveState.ChapterNumber == 3),
@@ -259,6 +251,65 @@ namespace CryingSuns.Tests.Fight
 			Assert.Equal(new[] { "boss-sector-1-church", "boss-sector-2-church", "boss-sector-3-church" },
 				fights.Where(_fight => _fight.HasTag("boss")).Select(_fight => _fight.Id));
 			Assert.Equal(3, GameState.CurrentSaveState.ChapterNumber);
+		}
+
+		// In the last chapter's run, passed to its third sector as the game passes to a sector (RunState.NextSector, then the
+		// sector's sun reached), the exit's guardian is the first of the chapter's special ones (RunState.GetBossFilter), and its
+		// victory ends the game (GameState.IsEndGame): the chapter's badge won, the system view loads the end disclaimer, whose
+		// button ends the run as a victory.
+		[Fact]
+		public void TheLastChaptersThirdSectorDrawsItsSpecialGuardianWhoseVictoryLeadsToTheEndDisclaimer()
+		{
+			Engine.SceneBuilders[SceneName.EndDisclaimer.ToString()] = BuildEndDisclaimer;
+			PlayMakerFSM root = StartChapterRun(6);
+			SystemViewFsmListener systemView = fight.CommandCenter.SystemView.explorationControllerBehaviour;
+			Assert.True(Play(() => systemView.CurrentStateStr == "AwaitingAction"));
+			run.NextSector(3);
+			systemView.GoToPOI(run.CurrentSectorNavigationModel.Graph.RootSystem.Sun);
+			Assert.True(Play(() => UnityEngine.Object.FindObjectOfType<EndDisclaimerController>() != null), string.Join(", ", fights.Select(_fight => _fight.Id)));
+			Assert.Equal("sector-3-chapter-6-boss-1", fights.Last().Id);
+			Assert.Equal(1, run.sector4BossKilledCount);
+			Assert.True(GameState.IsEndGame);
+			Assert.True(GameState.CurrentSaveState.AchievementsModel.IsAchievementUnlocked("achievement_win_chapter_6_empire_normal"));
+			// its button, once its black screen is hidden, ends the run as a victory behind the reloading screen
+			EndDisclaimerController disclaimer = UnityEngine.Object.FindObjectOfType<EndDisclaimerController>();
+			Button back = Scenes.Find<Button>(disclaimer, "ReturnButton");
+			Assert.True(Scenes.RunUntil(() => Scenes.Find<UIGroupManager>(disclaimer, "BlackScreen").State == UIGroupManagerState.hidden && back.interactable));
+			Scenes.Events.Click(back.gameObject);
+			Assert.True(Scenes.RunUntil(() => root.ActiveStateName == "ReloadingScreen"));
+			Assert.Equal(RunState.GameOverType.victory, GameState.gameOverType);
+			Assert.True(Scenes.RunUntil(() => !SceneManager.GetSceneByName(SceneName.EndDisclaimer.ToString()).isLoaded));
+		}
+
+		// The EndDisclaimer scene: its controller over its black screen, with the beta and demo versions' marks.
+		private static void BuildEndDisclaimer(Scene _scene)
+		{
+			GameObject root = new GameObject("EndDisclaimer");
+			root.SetActive(false);
+			EndDisclaimerController controller = root.AddComponent<EndDisclaimerController>();
+			Engine.SetSerialized(controller, "blackScreen", Scenes.Ui<CanvasGroup>("BlackScreen", root.transform).gameObject.AddComponent<UIGroupManager>());
+			Engine.SetSerialized(controller, "betaVersion", Scenes.Ui<RectTransform>("BetaVersion", root.transform));
+			Engine.SetSerialized(controller, "demoVersion", Scenes.Ui<RectTransform>("DemoVersion", root.transform));
+			Scenes.Ui<Button>("ReturnButton", root.transform).onClick.AddListener(controller.OnReturnToMenuClick);
+			root.SetActive(true);
+		}
+
+		// A player who has finished the game once starts a run of the chapter from the main menu's chapter panel, over the
+		// command center's scene with the fight's.
+		private PlayMakerFSM StartChapterRun(int _chapter)
+		{
+			Scenes.StartAtMenu();
+			GameState.CurrentSaveState.AchievementsModel.Achieve("achievement_story_ending_earth");
+			GameState.ImmediateSave();
+			FightScene.Register();
+			// The run's seed stays fixed, as the chapter-1 run's does: some runs' ways keep the player from the chapter's end.
+			PlayMakerFSM root = Scenes.Restart();
+			root.GetComponent<RunSeedConfig>().specificSeed = 3;
+			Scenes.NewRun(root, Difficulty.Normal, () => StartChapter(_chapter));
+			fight = FightScene.Current;
+			run = GameState.CurrentRunState;
+			Assert.Equal(_chapter, run.ChapterNumber);
+			return root;
 		}
 
 		// The main menu's chapter panel opened, the chapter reached with its right arrow and its vignette clicked.
