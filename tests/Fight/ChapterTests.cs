@@ -24,6 +24,7 @@ namespace CryingSuns.Tests.Fight
 		public void Dispose()
 		{
 			Engine.SceneBuilders.Remove(SceneName.EndDisclaimer.ToString());
+			Engine.SceneBuilders.Remove(SceneName.ReloadingScreen.ToString());
 			CommandCenterScene.Leave();
 			Scenes.Leave();
 		}
@@ -256,11 +257,12 @@ namespace CryingSuns.Tests.Fight
 		// In the last chapter's run, passed to its third sector as the game passes to a sector (RunState.NextSector, then the
 		// sector's sun reached), the exit's guardian is the first of the chapter's special ones (RunState.GetBossFilter), and its
 		// victory ends the game (GameState.IsEndGame): the chapter's badge won, the system view loads the end disclaimer, whose
-		// button ends the run as a victory.
+		// button ends the run as a victory and returns to the main menu.
 		[Fact]
 		public void TheLastChaptersThirdSectorDrawsItsSpecialGuardianWhoseVictoryLeadsToTheEndDisclaimer()
 		{
 			Engine.SceneBuilders[SceneName.EndDisclaimer.ToString()] = BuildEndDisclaimer;
+			Engine.SceneBuilders[SceneName.ReloadingScreen.ToString()] = _scene => new GameObject("ReloadingScreen").AddComponent<ReloadingScreenController>();
 			PlayMakerFSM root = StartChapterRun(6);
 			SystemViewFsmListener systemView = fight.CommandCenter.SystemView.explorationControllerBehaviour;
 			Assert.True(Play(() => systemView.CurrentStateStr == "AwaitingAction"));
@@ -271,14 +273,16 @@ namespace CryingSuns.Tests.Fight
 			Assert.Equal(1, run.sector4BossKilledCount);
 			Assert.True(GameState.IsEndGame);
 			Assert.True(GameState.CurrentSaveState.AchievementsModel.IsAchievementUnlocked("achievement_win_chapter_6_empire_normal"));
-			// its button, once its black screen is hidden, ends the run as a victory behind the reloading screen
+			// its button, once its black screen is hidden, ends the run as a victory behind the reloading screen, which unloads it
+			// and returns to the main menu
 			EndDisclaimerController disclaimer = UnityEngine.Object.FindObjectOfType<EndDisclaimerController>();
 			Button back = Scenes.Find<Button>(disclaimer, "ReturnButton");
 			Assert.True(Scenes.RunUntil(() => Scenes.Find<UIGroupManager>(disclaimer, "BlackScreen").State == UIGroupManagerState.hidden && back.interactable));
 			Scenes.Events.Click(back.gameObject);
-			Assert.True(Scenes.RunUntil(() => root.ActiveStateName == "ReloadingScreen"));
+			Assert.True(Scenes.RunUntil(() => root.ActiveStateName == "Menu" && Scenes.Menu != null));
 			Assert.Equal(RunState.GameOverType.victory, GameState.gameOverType);
-			Assert.True(Scenes.RunUntil(() => !SceneManager.GetSceneByName(SceneName.EndDisclaimer.ToString()).isLoaded));
+			Assert.False(GameState.HasCurrentRunState);
+			Assert.False(SceneManager.GetSceneByName(SceneName.EndDisclaimer.ToString()).isLoaded);
 		}
 
 		// The EndDisclaimer scene: its controller over its black screen, with the beta and demo versions' marks.
