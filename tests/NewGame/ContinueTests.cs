@@ -18,12 +18,18 @@ namespace CryingSuns.Tests.NewGame
 			Scenes.Leave();
 		}
 
+		// A run saved in its second sector, whose expeditions may draw a predicament, is restored whole, without an error.
 		[Fact]
 		public void AfterQuittingContinueRestoresTheSavedRun()
 		{
 			Scenes.StartNewRun(Difficulty.Easy);
 			RunState run = GameState.CurrentRunState;
+			run.NextSector(2);
+			GameState.ImmediateSave();
 			int systems = run.CurrentSectorNavigationModel.Graph.Count();
+			List<string> errors = new List<string>();
+			Application.LogCallback onLog = (_message, _stackTrace, _type) => { if (_type != LogType.Log && _type != LogType.Warning) errors.Add(_message); };
+			Application.logMessageReceived += onLog;
 
 			PlayMakerFSM root = Scenes.Restart();
 			GenericButton continueButton = Scenes.Find<GenericButton>(Scenes.Menu, "ContinueButton");
@@ -39,6 +45,8 @@ namespace CryingSuns.Tests.NewGame
 			Assert.Equal("player-empire", restored.PlayerState.Battleship.BattleShipId);
 			Assert.Equal(2, restored.PlayerState.Battleship.Officers.Count);
 			Assert.Equal(systems, restored.CurrentSectorNavigationModel.Graph.Count());
+			Application.logMessageReceived -= onLog;
+			Assert.True(errors.Count == 0, string.Join("\n", errors));
 		}
 
 		// A first run saved during the story's premise, continued after the program restarts: the command center starts the
