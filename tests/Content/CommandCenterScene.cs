@@ -751,10 +751,10 @@ namespace CryingSuns.Tests.Content
 			Engine.SetSerialized(shop, "healCount", Ui<TextMeshProUGUI>("HealCount", buyable));
 			foreach (string holder in new[] { "squadronSellItemHolder", "weaponsSellItemHolder", "officerSellItemHolder", "auxSystemsSellItemHolder" })
 			{
-				RectTransform sellHolder = Ui<RectTransform>(holder, sell.transform);
-				Engine.SetSerialized(shop, holder, sellHolder);
-				// Each sell list's title, with its overflow warning.
-				Image title = Ui<Image>("Title", sellHolder);
+				// Each sell list: its title, with its overflow warning, over its items' holder.
+				RectTransform list = Ui<RectTransform>(holder + "List", sell.transform);
+				Engine.SetSerialized(shop, holder, Ui<RectTransform>(holder, list));
+				Image title = Ui<Image>("Title", list);
 				Ui<RectTransform>("Warning", title.transform);
 				Engine.SetSerialized(shop, holder == "auxSystemsSellItemHolder" ? "auxSystemsSellItemHolderBackground" : holder + "TitleBackground", title);
 			}
@@ -768,7 +768,10 @@ namespace CryingSuns.Tests.Content
 			CanvasGroup warning = Ui<CanvasGroup>("WarningMessage", container);
 			Engine.SetSerialized(shop, "warningMessage", warning);
 			Engine.SetSerialized(shop, "warningMessageText", Ui<TextMeshProUGUI>("Text", warning.transform));
-			Engine.SetSerialized(shop, "closeShopButton", Ui<GenericButton>("CloseButton", container));
+			// (the close button toggles the screen away: its hiding calls back whoever opened it, SystemViewController)
+			GenericButton close = Ui<GenericButton>("CloseButton", container);
+			close.onClick.AddListener(shop.Toggle);
+			Engine.SetSerialized(shop, "closeShopButton", close);
 			// The panel describing the hovered item: the units' info panels (hidden) and the resources' plain one.
 			UIGroupManager info = Ui<UIGroupManager>("ItemInfo", shop.transform);
 			Engine.SetSerialized(shop, "itemInfo", info);
