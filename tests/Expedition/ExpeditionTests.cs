@@ -43,7 +43,7 @@ namespace CryingSuns.Tests.Expedition
 			StartRun(SEED);
 			PlayerState player = GameState.PlayerState;
 			ExpeditionProgress progress = Launch();
-			Assert.Equal(ExpeditionProgressStatus.Victory, PlayUntilEnd(false));
+			Assert.Equal(ExpeditionProgressStatus.Victory, PlayUntilEnd(commandCenter, false));
 			// The artefact's treasure, drawn from the expedition's treasures (@expedition-treasure: fuel or scrap), is in the result.
 			OutcomeResult result = progress.OutcomeToApply;
 			ExpeditionSituation artefact = progress.ExpeditionModel.ExpeditionsSituations.First(_situation => _situation.type == ExpeditionSituationType.Artefact);
@@ -52,7 +52,7 @@ namespace CryingSuns.Tests.Expedition
 			Assert.Contains(treasure.type, new[] { OutcomeItemType.Fuel, OutcomeItemType.Scrap });
 			Assert.Contains(result.OutcomeItems, _item => _item.type == treasure.type);
 			int scrap = player.Scrap, fuel = player.Fuel, commandos = player.Commandos;
-			Acknowledge();
+			Acknowledge(commandCenter);
 			Assert.Equal(scrap + result.ScrapAmount, player.Scrap);
 			Assert.Equal(fuel + result.FuelAmount, player.Fuel);
 			Assert.Equal(commandos + result.CommandosAmount, player.Commandos);
@@ -65,16 +65,16 @@ namespace CryingSuns.Tests.Expedition
 		{
 			StartRun(SEED, true);
 			ExpeditionProgress progress = Launch();
-			Assert.Equal(ExpeditionProgressStatus.RetreatWithoutScrap, PlayUntilEnd(true));
+			Assert.Equal(ExpeditionProgressStatus.RetreatWithoutScrap, PlayUntilEnd(commandCenter, true));
 			Assert.True(progress.LastSituationComputed.isSafeStop);
 			Assert.False(progress.LastSituationComputed.IsFinalSituation);
 			Assert.Equal(0, progress.OutcomeToApply.ScrapAmount);
-			Acknowledge();
+			Acknowledge(commandCenter);
 		}
 
-		// A new run from the main menu, over the command center's whole scene, of a player who has reached chapter 2 (chapter 1's
-		// story places its ending's event on the first point of interest reached past its first system (StoryConfiguration), so
-		// that a first run meets no expedition before its chapter ends); _veteran: who has led an expedition before.
+		// A new run from the main menu, over the command center's whole scene, of a player who has reached chapter 2 (a new
+		// player's chapter 1 begins with its story's premise, whose system holds the first expedition, played before the star map:
+		// see ChapterTests); _veteran: who has led an expedition before.
 		private void StartRun(int _seed, bool _veteran = false)
 		{
 			Scenes.StartAtMenu();
@@ -162,15 +162,21 @@ namespace CryingSuns.Tests.Expedition
 			}, 3000));
 		}
 
-		// The player reaches a planet with an expedition and clicks the expedition panel's button: the system view's FSM loads
-		// the Expedition scene, whose FSM shows the officer choice; the player scans the planet, clicks the last officer of the
-		// command center and launches the expedition (the first one is briefed in the command center's dialog).
+		// The player reaches a planet with an expedition and launches it.
 		private ExpeditionProgress Launch()
 		{
 			ReachAPlanetWithAnExpedition();
-			Assert.True(Scenes.Events.Click(Find<GenericButton>(commandCenter.SystemView, "LaunchExpedition").gameObject));
+			return Launch(commandCenter);
+		}
+
+		// At a planet with an expedition, the player clicks the expedition panel's button: the system view's FSM loads the
+		// Expedition scene, whose FSM shows the officer choice; the player scans the planet, clicks the officer and launches the
+		// expedition (the first one is briefed in the command center's dialog).
+		internal static ExpeditionProgress Launch(CommandCenterScene _commandCenter)
+		{
+			Assert.True(Scenes.Events.Click(Find<GenericButton>(_commandCenter.SystemView, "LaunchExpedition").gameObject));
 			Assert.True(RunUntil(() => SceneManager.GetSceneByName("Expedition").isLoaded && ExpeditionScene.Controller != null));
-			Assert.Equal("Expedition", SystemViewState);
+			Assert.Equal("Expedition", _commandCenter.SystemView.explorationControllerBehaviour.CurrentStateStr);
 			PlayMakerFSM expedition = ExpeditionScene.Controller.GetComponentInParent<PlayMakerFSM>();
 			Assert.True(RunUntil(() => expedition.ActiveStateName == "OfficerSelection"));
 
@@ -188,17 +194,17 @@ namespace CryingSuns.Tests.Expedition
 			// (clicked again if it was left selected since the last expedition, which the click deselects)
 			for (int i = 0; i < 2 && !officer.Selected; i++)
 			{
-				Scenes.Events.Click(Find<Transform>(commandCenter.Officers.GetOfficerVizFromState(officer), "Selectable").gameObject);
+				Scenes.Events.Click(Find<Transform>(_commandCenter.Officers.GetOfficerVizFromState(officer), "Selectable").gameObject);
 			}
 			Assert.True(officer.Selected);
 			Scenes.Events.Click(launch.gameObject);
-			Assert.True(commandCenter.ClickDialogThrough(() => expedition.ActiveStateName == "MovingTeam"));
+			Assert.True(_commandCenter.ClickDialogThrough(() => expedition.ActiveStateName == "MovingTeam"));
 			Assert.Same(officer, ExpeditionScene.Controller.ExpeditionProgress.LeadingOfficer);
 			return ExpeditionScene.Controller.ExpeditionProgress;
 		}
 
 		// The expedition played as the player plays it until its end screen: each artefact's situation closed with its button, and at each safe stop the transmission answered: go on, or retreat leaving the loot.
-		private ExpeditionProgressStatus PlayUntilEnd(bool _retreat)
+		internal static ExpeditionProgressStatus PlayUntilEnd(CommandCenterScene _commandCenter, bool _retreat)
 		{
 			PlayMakerFSM expedition = ExpeditionScene.Controller.GetComponentInParent<PlayMakerFSM>();
 			TransmissionModuleUI transmission = ExpeditionScene.Controller.TransmissionModuleUI;
@@ -242,21 +248,22 @@ namespace CryingSuns.Tests.Expedition
 			}
 			// (an empty result is not shown: the expedition ends at once)
 			Assert.True(progress.OutcomeToApply.Empty ? expedition.ActiveStateName == "ExitingExpedition"
-				: expedition.ActiveStateName == "ExpeditionEnd" && RunUntil(() => commandCenter.Outcome.State == UIGroupManagerState.shown));
+				: expedition.ActiveStateName == "ExpeditionEnd" && RunUntil(() => _commandCenter.Outcome.State == UIGroupManagerState.shown));
 			return progress.ProgressStatus;
 		}
 
 		// The end screen's result acknowledged: the Expedition scene is unloaded and the system view shown again, awaiting the
 		// player's action.
-		private void Acknowledge()
+		internal static void Acknowledge(CommandCenterScene _commandCenter)
 		{
-			if (commandCenter.Outcome.State == UIGroupManagerState.shown)
+			if (_commandCenter.Outcome.State == UIGroupManagerState.shown)
 			{
-				Scenes.Events.Click(commandCenter.OutcomeContinue.gameObject);
+				Scenes.Events.Click(_commandCenter.OutcomeContinue.gameObject);
 			}
 			Assert.True(RunUntil(() => !SceneManager.GetSceneByName("Expedition").isLoaded));
 			Assert.Equal(SceneName.Exploration, GameState.MainScene);
-			Assert.True(RunUntil(() => SystemViewState == "AwaitingAction" && commandCenter.Outcome.State == UIGroupManagerState.hidden));
+			Assert.True(RunUntil(() => _commandCenter.SystemView.explorationControllerBehaviour.CurrentStateStr == "AwaitingAction"
+				&& _commandCenter.Outcome.State == UIGroupManagerState.hidden));
 		}
 	}
 }

@@ -8,6 +8,7 @@ using CryingSuns.Fight;
 using CryingSuns.Navigation;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Tests.Content;
+using CryingSuns.Tests.Expedition;
 using CryingSuns.Tests.NewGame;
 using CryingSuns.UI;
 using CryingSuns.UITools;
@@ -21,6 +22,7 @@ namespace CryingSuns.Tests.Fight
 	{
 		public void Dispose()
 		{
+			ExpeditionScene.Leave();
 			CommandCenterScene.Leave();
 			Scenes.Leave();
 		}
@@ -31,14 +33,15 @@ namespace CryingSuns.Tests.Fight
 		// the fights the player still seeks in each sector's anomalies: two in the first, one in the second; in the last, the
 		// anomalies hold the empire's cryopod for a player with no officer unlocked (POI.AddEventFromType), sought until met
 		private readonly int[] anomalies = { 0, 2, 1, 0 };
-		private int scrap, fuel, weapons;
+		private int scrap, fuel, weapons, sold;
 		private DialogChoiceView chosen;
 		private FightDescriptor fought;
 
 		// The player, on what the game waits for: acknowledges the outcome shown; fights; clicks the dialog's first choice, or
-		// the dialog on (as its click listener does); drops the first prop of the drop panel; in the system view, goes to the
-		// system's next anomaly if it still seeks one, else opens the star map; on the star map, flies to the next system on the
-		// way to the nearest anomaly it seeks, else to the sector's exit.
+		// the dialog on (as its click listener does); sells a prop too many at the shop that opens for it, then closes it; drops
+		// the first prop of the drop panel; in the system view, plays the first expedition once there, else goes to the system's
+		// next anomaly if it still seeks one, else opens the star map; on the star map, once no dialog is on, flies to the next
+		// system on the way to the nearest anomaly it seeks, else to the sector's exit.
 		private void Act()
 		{
 			CommandCenterScene scene = fight.CommandCenter;
@@ -62,6 +65,16 @@ namespace CryingSuns.Tests.Fight
 			{
 				scene.Dialog.Continue();
 			}
+			else if (scene.SystemView.ShopOrDropLock && scene.Shop.GetComponentsInChildren<RectTransform>().FirstOrDefault(_warning => _warning.name == "Warning") is RectTransform warning)
+			{
+				// a prop too many at a shop, which opens to sell one: the first one of the list whose title warns of it sold
+				Scenes.Events.Click(warning.parent.parent.GetComponentInChildren<ShopItemUI>().gameObject);
+				sold++;
+			}
+			else if (scene.Shop.GetComponent<UIGroupManager>().State == UIGroupManagerState.shown && !scene.SystemView.ShopOrDropLock)
+			{
+				Scenes.Events.Click(Scenes.Find<GenericButton>(scene.Shop, "CloseButton").gameObject);
+			}
 			else if (scene.SystemView.ShopOrDropLock && scene.SystemView.GetComponentInChildren<ItemSelectionPanel>(true).GetComponentInChildren<ListItemButtonUI>() is ListItemButtonUI drop)
 			{
 				// a prop too many: the first one dropped
@@ -70,7 +83,14 @@ namespace CryingSuns.Tests.Fight
 			else if (GameState.MainScene == SceneName.Exploration && scene.SystemView.explorationControllerBehaviour.CurrentStateStr == "AwaitingAction")
 			{
 				POI anomaly = player.CurrentSystem.PointsOfInterest.FirstOrDefault(Sought);
-				if (anomaly != null)
+				if (anomaly != null && anomaly == player.CurrentPOI)
+				{
+					// the first expedition, reached, played through
+					ExpeditionTests.Launch(scene);
+					ExpeditionTests.PlayUntilEnd(scene, false);
+					ExpeditionTests.Acknowledge(scene);
+				}
+				else if (anomaly != null)
 				{
 					// its button, of the system's points' buttons laid in their order (SystemViz), shown once the player opens the
 					// points' navigation
@@ -86,11 +106,24 @@ namespace CryingSuns.Tests.Fight
 					Scenes.Events.Click(scene.StarMapToggle.gameObject);
 				}
 			}
-			else if (GameState.MainScene == SceneName.Navigation && scene.StarMap.CurrentStateStr == "Idle")
+			else if (GameState.MainScene == SceneName.Navigation && scene.StarMap.CurrentStateStr == "Idle" && !scene.Dialog.DialogIsActive)
 			{
 				NavigationSystem next = NextSystem();
 				Scenes.Events.Click(scene.StarMap.GetComponentsInChildren<NavigationSystemViz>(true).First(_viz => _viz.SystemModel == next).gameObject);
 			}
+		}
+
+		// A Hard run started from the main menu on the save there is, over the command center's scene with the fight's and the
+		// expedition's; _seed: the run's.
+		private void NewRun(int _seed)
+		{
+			FightScene.Register();
+			ExpeditionScene.Register();
+			PlayMakerFSM root = Scenes.Restart();
+			root.GetComponent<RunSeedConfig>().specificSeed = _seed;
+			Scenes.NewRun(root, Difficulty.Hard);
+			fight = FightScene.Current;
+			run = GameState.CurrentRunState;
 		}
 
 		// The frames as a slow machine runs them, twenty a second, the player acting on each, until _until holds.
@@ -104,9 +137,17 @@ namespace CryingSuns.Tests.Fight
 			return _until();
 		}
 
-		// An anomaly not visited yet of a calm system, where an ambush may wait, while the sector's player seeks one.
+		// The first expedition, which the game asks of a new player before the star map (CommandCenterController.RefreshToggleStarMap).
+		private static bool FirstExpedition => GameState.CurrentSaveState.forceExpeditionBeforeMap && !GameState.CurrentSaveState.hasDoneFirstExpedition;
+
+		// A planet's expedition not done yet while the first one waits; else an anomaly not visited yet of a calm system, where an
+		// ambush may wait, while the sector's player seeks one.
 		private bool Sought(POI _poi)
 		{
+			if (FirstExpedition)
+			{
+				return _poi.HasExpedition && !_poi.ExpeditionIsDone;
+			}
 			bool seeking = run.SectorNumber == 3 ? GameState.CurrentSaveState.GetUnlockedOfficerCount() == 0 : anomalies[run.SectorNumber] > 0;
 			return seeking && _poi.ParentSystem.Type == SystemType.Normal && _poi.ParentSystem.AlertLevel <= NavigationAlertLevel.Neutral
 				&& _poi.HasPotentialThreat() && !_poi.visited;
@@ -177,8 +218,8 @@ namespace CryingSuns.Tests.Fight
 			}
 		}
 
-		// A player who has played chapter 1's story in an earlier run (its premise, and its story event whose ending breaks the
-		// command center, which ends a run) starts a Hard run from the main menu over the command center's scene with the fight's,
+		// A player who has played chapter 1's story in an earlier run (its premise, and its event at the last sector's exit, in the
+		// guardian's place) starts a Hard run from the main menu over the command center's scene with the fight's,
 		// and plays it through to the chapter's end.
 		[Fact]
 		public void AHardRunGoesThroughEverySectorOfTheChapterWinningItsAmbushesAndEachExitsGuardianForItsReward()
@@ -191,13 +232,9 @@ namespace CryingSuns.Tests.Fight
 				story.EventEnded(played);
 			}
 			GameState.ImmediateSave();
-			FightScene.Register();
-			// The run's seed stays fixed: some runs' ways (a fight lost, an anomaly's event) keep this player from the chapter's end.
-			PlayMakerFSM root = Scenes.Restart();
-			root.GetComponent<RunSeedConfig>().specificSeed = 3;
-			Scenes.NewRun(root, Difficulty.Hard);
-			fight = FightScene.Current;
-			run = GameState.CurrentRunState;
+			// The run's seed stays fixed, so that each run of the test plays one way; no way tried stops before the chapter's end
+			// (the seeds from 1 to 31, 42, 99, 123, 777, 2024: 20 and 42 stopped at a shop opened to sell a prop too many, now sold).
+			NewRun(3);
 			Assert.Equal(Difficulty.Hard, run.RunDifficulty);
 			PlayerState player = GameState.PlayerState;
 			for (int sector = 1; sector <= GameConfig.Configuration.MaxSectorNumberForAllPlayMode; sector++)
@@ -231,6 +268,46 @@ namespace CryingSuns.Tests.Fight
 			Assert.Equal(new[] { "tier-0-1", "tier-0-2" }, fights.Take(2).Select(_fight => _fight.Id));
 			Assert.True(fights.Count >= 6);
 			Assert.Equal(fights.Count, run.fightWonCount);
+		}
+
+		// A new player (no story played) starts a Hard run from the main menu over the command center's scene with the fight's and
+		// the expedition's: the premise's dialog in the run's first system, the first expedition before the star map, a prop too
+		// many sold at the shop that opens for it, and the chapter played to the last sector's exit, where the story's event ends
+		// it: its ending breaks the command center and gives the run's, the Hard run's and the ending's achievements, and chapter 2
+		// is saved.
+		[Fact]
+		public void ANewPlayersRunMeetsThePremiseTheFirstExpeditionAndTheStorysEndingAtTheLastExitWhichSavesTheNextChapter()
+		{
+			Scenes.StartAtMenu();
+			// The run's seed stays fixed: its way meets a prop too many at a shop (a station's event bringing an officer), which
+			// most ways do not.
+			NewRun(42);
+			CommandCenterScene scene = fight.CommandCenter;
+			PlayerState player = GameState.PlayerState;
+			AchievementsModel achievements = GameState.CurrentSaveState.AchievementsModel;
+			Assert.True(Scenes.RunUntil(() => scene.StarMap.CurrentStateStr == "Idle"));
+			Assert.Equal("awakening-orders_localizer", scene.Dialog.CurrentDialogId);
+			// the first expedition, on the premise's system's planet, next to the run's first system
+			Assert.True(Play(() => GameState.CurrentSaveState.hasDoneFirstExpedition));
+			Assert.Contains(player.CurrentSystem, run.CurrentSectorNavigationModel.Graph.RootSystem.ConnectedSystems);
+			for (int sector = 1; sector <= GameConfig.Configuration.MaxSectorNumberForAllPlayMode; sector++)
+			{
+				Assert.True(Play(() => run.SectorNumber > sector || GameState.CurrentSaveState.ChapterNumber == 2), "sector " + sector + ": " + string.Join(", ", fights.Select(_fight => _fight.Id)));
+			}
+			Assert.True(sold > 0);
+			// the story's event met at the last sector's exit, in its guardian's place
+			Assert.Equal(GameConfig.Configuration.MaxSectorNumberForAllPlayMode, run.SectorNumber);
+			Assert.Equal(SystemType.Exit, player.CurrentSystem.Type);
+			Assert.Equal("distress-call_event", player.CurrentPOI.EventId);
+			Assert.DoesNotContain(fights, _fight => _fight.HasTag("boss") && _fight.GetTagValue("sector") == run.SectorNumber.ToString());
+			Assert.True(Scenes.Find<Transform>(scene.Root.transform, "BrokenCC").gameObject.activeInHierarchy);
+			Assert.False(scene.Officers.gameObject.activeSelf);
+			Assert.True(achievements.IsAchievementUnlocked(player.Battleship.BattleshipDef.AchievementRunId));
+			Assert.True(achievements.IsAchievementUnlocked("achievement_hard_run"));
+			Assert.True(achievements.IsAchievementUnlocked("achievement_story_ending_earth"));
+			// chapter 2, saved: the program started again finds it
+			Scenes.Restart();
+			Assert.Equal(2, GameState.CurrentSaveState.ChapterNumber);
 		}
 
 		// Once a new player's first two fights are won, a fight is drawn through its sector's difficulty filter: the sector's
