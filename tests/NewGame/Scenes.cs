@@ -122,6 +122,8 @@ namespace CryingSuns.Tests.NewGame
 					field.SetValue(null, field.FieldType == typeof(int) ? 0 : null);
 				}
 			}
+			// in no scene yet, as a new program loading its save
+			GameState.SetCurrentScene(SceneName.none, false);
 			Register();
 			PlayMakerFSM root = Program.BuildRootScene();
 			Engine.Start(typeof(RootScene).Assembly);
