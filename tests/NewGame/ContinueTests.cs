@@ -27,16 +27,16 @@ namespace CryingSuns.Tests.NewGame
 			run.NextSector(2);
 			GameState.ImmediateSave();
 			int systems = run.CurrentSectorNavigationModel.Graph.Count();
-			List<string> errors = new List<string>();
-			Application.LogCallback onLog = (_message, _stackTrace, _type) => { if (_type != LogType.Log && _type != LogType.Warning) errors.Add(_message); };
-			Application.logMessageReceived += onLog;
 
-			PlayMakerFSM root = Scenes.Restart();
-			GenericButton continueButton = Scenes.Find<GenericButton>(Scenes.Menu, "ContinueButton");
-			Assert.True(continueButton.interactable);
-			Scenes.ShowMenu();
-			Assert.True(Scenes.Events.Click(continueButton.gameObject));
-			Assert.True(Scenes.RunUntil(() => root.ActiveStateName == "CommandCenter"));
+			List<string> errors = Scenes.ErrorsLoggedDuring(() =>
+			{
+				PlayMakerFSM root = Scenes.Restart();
+				GenericButton continueButton = Scenes.Find<GenericButton>(Scenes.Menu, "ContinueButton");
+				Assert.True(continueButton.interactable);
+				Scenes.ShowMenu();
+				Assert.True(Scenes.Events.Click(continueButton.gameObject));
+				Assert.True(Scenes.RunUntil(() => root.ActiveStateName == "CommandCenter"));
+			});
 
 			RunState restored = GameState.CurrentRunState;
 			Assert.NotSame(run, restored);
@@ -45,7 +45,6 @@ namespace CryingSuns.Tests.NewGame
 			Assert.Equal("player-empire", restored.PlayerState.Battleship.BattleShipId);
 			Assert.Equal(2, restored.PlayerState.Battleship.Officers.Count);
 			Assert.Equal(systems, restored.CurrentSectorNavigationModel.Graph.Count());
-			Application.logMessageReceived -= onLog;
 			Assert.True(errors.Count == 0, string.Join("\n", errors));
 		}
 
@@ -61,12 +60,11 @@ namespace CryingSuns.Tests.NewGame
 			PlayMakerFSM root = Scenes.Restart();
 			Scenes.ShowMenu();
 			// no failed assert nor error on the way from the main menu to the star map
-			List<string> errors = new List<string>();
-			Application.LogCallback onLog = (_message, _stackTrace, _type) => { if (_type != LogType.Log && _type != LogType.Warning) errors.Add(_message); };
-			Application.logMessageReceived += onLog;
-			Assert.True(Scenes.Events.Click(Scenes.Find<GenericButton>(Scenes.Menu, "ContinueButton").gameObject));
-			Assert.True(Scenes.RunUntil(() => root.ActiveStateName == "Navigation" && GameState.MainScene == SceneName.Navigation));
-			Application.logMessageReceived -= onLog;
+			List<string> errors = Scenes.ErrorsLoggedDuring(() =>
+			{
+				Assert.True(Scenes.Events.Click(Scenes.Find<GenericButton>(Scenes.Menu, "ContinueButton").gameObject));
+				Assert.True(Scenes.RunUntil(() => root.ActiveStateName == "Navigation" && GameState.MainScene == SceneName.Navigation));
+			});
 			Assert.True(GameState.CurrentSaveState.StoryProgression.IsInStoryPremises);
 			Assert.True(errors.Count == 0, string.Join("\n", errors));
 		}

@@ -153,6 +153,23 @@ namespace CryingSuns.Tests.NewGame
 			return Array.Find(_root.GetComponentsInChildren<T>(true), _found => _found.name == _name);
 		}
 
+		// The failed asserts, errors and exceptions the game logs while _act runs.
+		public static List<string> ErrorsLoggedDuring(Action _act)
+		{
+			List<string> errors = new List<string>();
+			Application.LogCallback onLog = (_message, _stackTrace, _type) => { if (_type != LogType.Log && _type != LogType.Warning) errors.Add(_message); };
+			Application.logMessageReceived += onLog;
+			try
+			{
+				_act();
+			}
+			finally
+			{
+				Application.logMessageReceived -= onLog;
+			}
+			return errors;
+		}
+
 		// Steps frames until the condition holds; false if it never did.
 		public static bool RunUntil(Func<bool> _condition, int _maxFrames = 600)
 		{
