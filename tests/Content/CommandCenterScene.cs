@@ -166,9 +166,15 @@ namespace CryingSuns.Tests.Content
 			CinemaMode cinema = Ui<CinemaMode>("CinemaMode", root);
 			Engine.SetSerialized(cinema, "cinemaAnimator", cinema.gameObject.AddComponent<Animator>());
 			Engine.SetSerialized(Controller, "cinemaModeController", cinema);
-			// (an item for each tutorial the command center's controller and its system view start)
+			// (an item for each tutorial the game starts while the scene stands: the command center's controller's and its system
+			// view's, the fight's, and the expedition's simulation's)
 			TutorialTests.BuildTutorialPanel(root, TutorialKey.navigation_all, TutorialKey.navigation_legend, TutorialKey.navigation_alert, TutorialKey.seconddock,
-				TutorialKey.refuel, TutorialKey.first_expedition, TutorialKey.starmap);
+				TutorialKey.refuel, TutorialKey.first_expedition, TutorialKey.starmap,
+				TutorialKey.officer_deploy, TutorialKey.squadron_deploy, TutorialKey.weapon_deploy, TutorialKey.pause, TutorialKey.squadron_strong_against,
+				TutorialKey.weapon_ready, TutorialKey.heat, TutorialKey.hull, TutorialKey.critical, TutorialKey.squadron_wrecked, TutorialKey.officer_fight_hurt,
+				TutorialKey.officer_fight_death, TutorialKey.squadron_control_point, TutorialKey.squadron_undocking,
+				TutorialKey.xpcommando, TutorialKey.xpartefact, TutorialKey.xpthreat, TutorialKey.xpretreat, TutorialKey.xpofficer_survival,
+				TutorialKey.xpresource, TutorialKey.xpcommando_survival);
 
 			UIGroupManager auxiliary = Group("AuxiliarySystems", root);
 			AuxiliarySystemsListUI auxiliaryList = auxiliary.gameObject.AddComponent<AuxiliarySystemsListUI>();

@@ -88,12 +88,14 @@ namespace CryingSuns.Tests.Expedition
 			NewRun(root);
 			commandCenter = CommandCenterScene.Current;
 			Assert.True(RunUntil(() => GameState.MainScene == SceneName.Navigation && commandCenter.StarMap.CurrentStateStr == "Idle"));
+			Assert.True(ClickTutorialsThrough());
 		}
 
 		private string SystemViewState => commandCenter.SystemView.explorationControllerBehaviour.CurrentStateStr;
 
-		// The player flies on the star map, from system to linked system (each one's event played on arrival), to the nearest
-		// system with an expedition not done yet, and moves there on the system's map to its planet, whose event is played.
+		// The player flies on the star map, from system to linked system (each one's event played on arrival, then the tutorials
+		// shown read), to the nearest system with an expedition not done yet, and moves there on the system's map to its planet,
+		// whose event is played.
 		private void ReachAPlanetWithAnExpedition()
 		{
 			PlayerState player = GameState.PlayerState;
@@ -126,6 +128,7 @@ namespace CryingSuns.Tests.Expedition
 				commandCenter.ClickSystem(system);
 				Assert.True(RunUntil(() => player.CurrentSystem == system && GameState.MainScene == SceneName.Exploration, 3000));
 				Assert.True(commandCenter.PlayEvent());
+				Assert.True(ClickTutorialsThrough());
 			}
 			POI planet = planetOf(target);
 			if (player.CurrentPOI != planet)
@@ -161,6 +164,9 @@ namespace CryingSuns.Tests.Expedition
 			Scenes.Events.Click(Find<GenericButton>(choice, "scanButton").gameObject);
 			GenericButton launch = Find<GenericButton>(choice, "launchExpeditionButton");
 			Assert.True(RunUntil(() => launch.gameObject.activeSelf, 3000));
+			// (the team's chances simulated, at whose end the expedition's tutorials not seen yet show, read through)
+			Assert.True(RunUntil(() => Find<CanvasGroup>(choice, "officerSelectionIndicator").alpha == 1f, 3000));
+			Assert.True(Scenes.ClickTutorialsThrough());
 			// (the officer the choice screen rates best for the expedition's rewards)
 			ExpeditionModel model = GameState.PlayerState.CurrentPOI.Expedition;
 			OfficerState officer = GameState.PlayerState.Battleship.Officers.OrderByDescending(_officer =>

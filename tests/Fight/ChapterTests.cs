@@ -214,6 +214,10 @@ namespace CryingSuns.Tests.Fight
 				}
 				Assert.Equal(fight.PlayerShip.BattleshipParts.Count + fight.EnemyShip.BattleshipParts.Count,
 					fight.BattlefieldUI.GetComponentsInChildren<HcoBattleshipPartViz>().Length);
+			}
+			// (and again once a tutorial shown during the fight, which pauses it, is clicked away)
+			if (!Battlefield.IsFastForward)
+			{
 				fight.Speed.BUTTON_fastForward();
 			}
 			// the weapons deployed when the fight starts them undeployed (the player taken by surprise)
@@ -371,15 +375,23 @@ namespace CryingSuns.Tests.Fight
 		// the expedition's: the premise's dialog in the run's first system, the first expedition before the star map, a prop too
 		// many sold at the shop that opens for it, and the chapter played to the last sector's exit, where the story's event ends
 		// it: its ending breaks the command center and gives the run's, the Hard run's and the ending's achievements, and chapter 2
-		// is saved.
+		// is saved. Each tutorial the run starts shows, and is clicked away before the next: the first fight's four, in the
+		// fight's Tutorial state, and the first expedition's.
 		[Fact]
 		public void ANewPlayersRunMeetsThePremiseTheFirstExpeditionAndTheStorysEndingAtTheLastExitWhichSavesTheNextChapter()
 		{
 			Scenes.StartAtMenu();
+			List<string> unshown = new List<string>();
+			Application.LogCallback onLog = (_message, _stackTrace, _type) => { if (_message.Contains("Tutorial could not be shown")) unshown.Add(_message); };
+			Application.logMessageReceived += onLog;
 			// The run's seed stays fixed: its way meets a prop too many at a shop (a station's event bringing an officer), which
 			// most ways do not.
 			NewRun(42);
 			CommandCenterScene scene = fight.CommandCenter;
+			// each tutorial shown, with the fight's state then, and each ended
+			List<string> tutorials = new List<string>();
+			TutorialController.Instance.OnTutorialStarted += _key => tutorials.Add(_key + " shown, the fight " + fight.Controller.CurrentStateStr);
+			TutorialController.Instance.OnTutorialEnded += _key => tutorials.Add(_key + " ended");
 			PlayerState player = GameState.PlayerState;
 			AchievementsModel achievements = GameState.CurrentSaveState.AchievementsModel;
 			Assert.True(Scenes.RunUntil(() => scene.StarMap.CurrentStateStr == "Idle"));
@@ -387,11 +399,19 @@ namespace CryingSuns.Tests.Fight
 			// the first expedition, on the premise's system's planet, next to the run's first system
 			Assert.True(Play(() => GameState.CurrentSaveState.hasDoneFirstExpedition));
 			Assert.Contains(player.CurrentSystem, run.CurrentSectorNavigationModel.Graph.RootSystem.ConnectedSystems);
+			Assert.Equal(new[] { "xpcommando", "xpartefact", "xpthreat", "xpretreat", "xpofficer_survival", "xpresource", "xpcommando_survival" },
+				tutorials.Where(_line => _line.StartsWith("xp") && _line.Contains(" shown")).Select(_line => _line.Split(' ')[0]));
 			for (int sector = 1; sector <= GameConfig.Configuration.MaxSectorNumberForAllPlayMode; sector++)
 			{
 				Assert.True(Play(() => run.SectorNumber > sector || GameState.CurrentSaveState.ChapterNumber == 2), "sector " + sector + ": " + string.Join(", ", fights.Select(_fight => _fight.Id)));
 			}
 			Assert.True(sold > 0);
+			// (the last tutorial shown is told ended again each time one seen is asked for again, as the star map's is on each arrival)
+			string[] first = { "officer_deploy", "squadron_deploy", "weapon_deploy", "pause" };
+			Assert.Equal(first.SelectMany(_key => new[] { _key + " shown, the fight Tutorial", _key + " ended" }),
+				tutorials.Where(_line => first.Contains(_line.Split(' ')[0])).Take(first.Length * 2));
+			Application.logMessageReceived -= onLog;
+			Assert.Empty(unshown);
 			// the story's event met at the last sector's exit, in its guardian's place
 			Assert.Equal(GameConfig.Configuration.MaxSectorNumberForAllPlayMode, run.SectorNumber);
 			Assert.Equal(SystemType.Exit, player.CurrentSystem.Type);

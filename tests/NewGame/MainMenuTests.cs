@@ -1,7 +1,10 @@
 using System;
 using CryingSuns.Customization;
+using CryingSuns.Tools.Internationalization;
+using CryingSuns.Tutorial;
 using CryingSuns.UI;
 using CryingSuns.UITools;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -23,10 +26,14 @@ namespace CryingSuns.Tests.NewGame
 			Assert.False(Scenes.Find<GenericButton>(Scenes.Menu, "ContinueButton").interactable);
 		}
 
+		// A player with a special officer unlocked (as a run's outcome unlocks one, RunState.ApplyOutcome) is shown its tutorial
+		// on the officers' page.
 		[Fact]
 		public void ANewGameGoesThroughTheRunCustomizationToTheCommandCenterWithAGeneratedSector()
 		{
 			PlayMakerFSM root = Scenes.StartAtMenu();
+			GameState.CurrentSaveState.UnlocksModel.AddUnlocked("officer-empire-ace-pilot", DateTime.UtcNow);
+			GameState.CurrentSaveState.AddSpecialOfficerGrowthIfNeeded("officer-empire-ace-pilot");
 			Scenes.ShowMenu();
 			Assert.True(Scenes.Events.Click(Scenes.Find<GenericButton>(Scenes.Menu, "NewGameButton").gameObject));
 			Assert.True(Scenes.RunUntil(() => root.ActiveStateName == "RunCustomization" && Scenes.Customization != null));
@@ -37,6 +44,10 @@ namespace CryingSuns.Tests.NewGame
 			Assert.Equal("player-empire", GameState.PlayerState.Battleship.BattleShipId);
 			Scenes.Events.Click(Scenes.Find<GenericButton>(customization, "Button").gameObject);
 			Engine.Run(120);
+			TutorialController tutorial = customization.GetComponentInChildren<TutorialController>();
+			Assert.True(Scenes.RunUntil(() => Scenes.Find<TMP_Text>(tutorial, "Text").text == i18n.t("cs.tutorial.special_officer_custo.0")));
+			Assert.True(Scenes.ClickTutorialsThrough());
+			Assert.True(TutorialController.HasSeenTutorial(TutorialKey.special_officer_custo));
 			Scenes.Events.Click(Scenes.Find<OfficerSelectionButton>(customization, "Officer1").gameObject);
 			GenericButton start = Scenes.Find<GenericButton>(customization, "StartButton");
 			Assert.False(start.interactable);

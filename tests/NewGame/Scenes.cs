@@ -8,9 +8,11 @@ using CryingSuns.GameOver;
 using CryingSuns.Host;
 using CryingSuns.MainMenu;
 using CryingSuns.Space;
+using CryingSuns.Tests.Internationalization;
 using CryingSuns.Tools;
 using CryingSuns.Tools.Audio;
 using CryingSuns.Tools.Internationalization;
+using CryingSuns.Tutorial;
 using CryingSuns.UI;
 using CryingSuns.UITools;
 using TMPro;
@@ -100,6 +102,7 @@ namespace CryingSuns.Tests.NewGame
 			Engine.Run(120);
 			Events.Click(Find<GenericButton>(customization, "Button").gameObject);
 			Engine.Run(120);
+			ClickTutorialsThrough();
 			Events.Click(Find<OfficerSelectionButton>(customization, "Officer1").gameObject);
 			Events.Click(Find<OfficerSelectionButton>(customization, "Officer2").gameObject);
 			Events.Click(Find<Toggle>(customization, _difficulty.ToString()).gameObject);
@@ -168,6 +171,20 @@ namespace CryingSuns.Tests.NewGame
 				Application.logMessageReceived -= onLog;
 			}
 			return errors;
+		}
+
+		// The tutorial shown clicked through page by page as a player does, then each one queued behind it, until none shows.
+		public static bool ClickTutorialsThrough()
+		{
+			return RunUntil(() =>
+			{
+				bool shown = TutorialController.Instance != null && TutorialController.Instance.TutorialIsVisible;
+				if (shown)
+				{
+					Events.Click(TutorialController.Instance.gameObject);
+				}
+				return !shown;
+			}, 3000);
 		}
 
 		// Steps frames until the condition holds; false if it never did.
@@ -293,8 +310,8 @@ namespace CryingSuns.Tests.NewGame
 		public static RunCustomizationController Customization => UnityEngine.Object.FindObjectOfType<RunCustomizationController>();
 
 		// The RunCustomization scene: its controller with its FSM, the ship page (the starting battleships' buttons, the ship's
-		// units and upgrades), the officers page (the roster's four buttons, the unlockable officers), the difficulty toggles
-		// and the start panel; the prefabs it instantiates come from the game's data (Prefabs/).
+		// units and upgrades), the officers page (the roster's four buttons, the unlockable officers), the difficulty toggles,
+		// the start panel and the tutorial panel; the prefabs it instantiates come from the game's data (Prefabs/).
 		private static void BuildRunCustomization(Scene _scene)
 		{
 			GameObject root = SceneRoot("RunCustomization");
@@ -319,6 +336,8 @@ namespace CryingSuns.Tests.NewGame
 			Engine.SetSerialized(controller, "unitInfoPopupUI", popup);
 			BuildShipPage(controller, root.transform, popup);
 			BuildOfficersPage(controller, root.transform);
+			// the tutorial panel, with the item of the tutorial the officers' page starts
+			TutorialTests.BuildTutorialPanel(root.transform, TutorialKey.special_officer_custo);
 
 			root.SetActive(true);
 		}
