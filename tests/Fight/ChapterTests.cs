@@ -381,37 +381,37 @@ namespace CryingSuns.Tests.Fight
 		public void ANewPlayersRunMeetsThePremiseTheFirstExpeditionAndTheStorysEndingAtTheLastExitWhichSavesTheNextChapter()
 		{
 			Scenes.StartAtMenu();
-			List<string> unshown = new List<string>();
-			Application.LogCallback onLog = (_message, _stackTrace, _type) => { if (_message.Contains("Tutorial could not be shown")) unshown.Add(_message); };
-			Application.logMessageReceived += onLog;
-			// The run's seed stays fixed: its way meets a prop too many at a shop (a station's event bringing an officer), which
-			// most ways do not.
-			NewRun(42);
-			CommandCenterScene scene = fight.CommandCenter;
+			CommandCenterScene scene = null;
 			// each tutorial shown, with the fight's state then, and each ended
 			List<string> tutorials = new List<string>();
-			TutorialController.Instance.OnTutorialStarted += _key => tutorials.Add(_key + " shown, the fight " + fight.Controller.CurrentStateStr);
-			TutorialController.Instance.OnTutorialEnded += _key => tutorials.Add(_key + " ended");
+			List<string> errors = Scenes.ErrorsLoggedDuring(() =>
+			{
+				// The run's seed stays fixed: its way meets a prop too many at a shop (a station's event bringing an officer), which
+				// most ways do not.
+				NewRun(42);
+				scene = fight.CommandCenter;
+				TutorialController.Instance.OnTutorialStarted += _key => tutorials.Add(_key + " shown, the fight " + fight.Controller.CurrentStateStr);
+				TutorialController.Instance.OnTutorialEnded += _key => tutorials.Add(_key + " ended");
+				Assert.True(Scenes.RunUntil(() => scene.StarMap.CurrentStateStr == "Idle"));
+				Assert.Equal("awakening-orders_localizer", scene.Dialog.CurrentDialogId);
+				// the first expedition, on the premise's system's planet, next to the run's first system
+				Assert.True(Play(() => GameState.CurrentSaveState.hasDoneFirstExpedition));
+				Assert.Contains(GameState.PlayerState.CurrentSystem, run.CurrentSectorNavigationModel.Graph.RootSystem.ConnectedSystems);
+				Assert.Equal(new[] { "xpcommando", "xpartefact", "xpthreat", "xpretreat", "xpofficer_survival", "xpresource", "xpcommando_survival" },
+					tutorials.Where(_line => _line.StartsWith("xp") && _line.Contains(" shown")).Select(_line => _line.Split(' ')[0]));
+				for (int sector = 1; sector <= GameConfig.Configuration.MaxSectorNumberForAllPlayMode; sector++)
+				{
+					Assert.True(Play(() => run.SectorNumber > sector || GameState.CurrentSaveState.ChapterNumber == 2), "sector " + sector + ": " + string.Join(", ", fights.Select(_fight => _fight.Id)));
+				}
+			});
+			Assert.DoesNotContain(errors, _error => _error.Contains("Tutorial could not be shown"));
 			PlayerState player = GameState.PlayerState;
 			AchievementsModel achievements = GameState.CurrentSaveState.AchievementsModel;
-			Assert.True(Scenes.RunUntil(() => scene.StarMap.CurrentStateStr == "Idle"));
-			Assert.Equal("awakening-orders_localizer", scene.Dialog.CurrentDialogId);
-			// the first expedition, on the premise's system's planet, next to the run's first system
-			Assert.True(Play(() => GameState.CurrentSaveState.hasDoneFirstExpedition));
-			Assert.Contains(player.CurrentSystem, run.CurrentSectorNavigationModel.Graph.RootSystem.ConnectedSystems);
-			Assert.Equal(new[] { "xpcommando", "xpartefact", "xpthreat", "xpretreat", "xpofficer_survival", "xpresource", "xpcommando_survival" },
-				tutorials.Where(_line => _line.StartsWith("xp") && _line.Contains(" shown")).Select(_line => _line.Split(' ')[0]));
-			for (int sector = 1; sector <= GameConfig.Configuration.MaxSectorNumberForAllPlayMode; sector++)
-			{
-				Assert.True(Play(() => run.SectorNumber > sector || GameState.CurrentSaveState.ChapterNumber == 2), "sector " + sector + ": " + string.Join(", ", fights.Select(_fight => _fight.Id)));
-			}
 			Assert.True(sold > 0);
 			// (the last tutorial shown is told ended again each time one seen is asked for again, as the star map's is on each arrival)
 			string[] first = { "officer_deploy", "squadron_deploy", "weapon_deploy", "pause" };
 			Assert.Equal(first.SelectMany(_key => new[] { _key + " shown, the fight Tutorial", _key + " ended" }),
 				tutorials.Where(_line => first.Contains(_line.Split(' ')[0])).Take(first.Length * 2));
-			Application.logMessageReceived -= onLog;
-			Assert.Empty(unshown);
 			// the story's event met at the last sector's exit, in its guardian's place
 			Assert.Equal(GameConfig.Configuration.MaxSectorNumberForAllPlayMode, run.SectorNumber);
 			Assert.Equal(SystemType.Exit, player.CurrentSystem.Type);
