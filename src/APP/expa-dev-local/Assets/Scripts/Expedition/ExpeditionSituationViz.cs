@@ -463,6 +463,8 @@ namespace CryingSuns.Expedition
 				}
 
 				continueButton.interactable = true;
+				ResetTween();
+				currentTween = DOTween.Sequence();
                 currentTween.Append(continueButton.GetComponent<CanvasGroup>().DOFade(1.0f, 0.25f));
             } 
 			else
