@@ -61,7 +61,7 @@ namespace CryingSuns.Tools
 					float addedLength = Vector3.Distance(previousPoint, newPoint);
 					if (length + addedLength > _amount) {
 						float complete = ((_amount - length) / addedLength);
-						float finalPercent = Mathf.Clamp01(percent + ((complete * 1) / lasting));
+						float finalPercent = Mathf.Clamp01(((i - 1) + complete) / lasting);
 						_position = GetPointAtPercent(finalPercent);
 						length += Vector3.Distance(previousPoint, _position);
 						break;
@@ -178,16 +178,25 @@ namespace CryingSuns.Tools
 			else if (_pointIndex < beziers.Count)
 			{
 				Bezier current = beziers[_pointIndex].bezier;
-				Bezier previous = beziers[beziers.Count - 1].bezier;
+				Bezier previous = beziers[_pointIndex - 1].bezier;
 				Vector2 normalizedDirection = (current.endPoint - previous.startPoint).normalized;
-				current.tangentStartPoint = normalizedDirection * Vector3.Distance(current.startPoint, current.endPoint) / 3;
-				previous.tangentEndPoint = -normalizedDirection * Vector3.Distance(previous.startPoint, previous.endPoint) / 3;
+				current.tangentStartPoint = current.startPoint + (Vector3)(normalizedDirection * Vector3.Distance(current.startPoint, current.endPoint) / 3);
+				previous.tangentEndPoint = previous.endPoint - (Vector3)(normalizedDirection * Vector3.Distance(previous.startPoint, previous.endPoint) / 3);
+				SetBezier(_pointIndex - 1, previous);
+				SetBezier(_pointIndex, current);
 			}
 			else
 			{
 				Bezier last = beziers[beziers.Count - 1].bezier;
 				last.tangentEndPoint = default(Vector2);
 			}
+		}
+
+		private void SetBezier(int _index, Bezier _bezier)
+		{
+			float d = _bezier.GetLength(100, 0, 1);
+			length += d - beziers[_index].bezierLength;
+			beziers[_index] = new BezierHolder() { bezier = _bezier, bezierLength = d };
 		}
 
 		public void AddBezier(Bezier _bezier)
@@ -213,13 +222,14 @@ namespace CryingSuns.Tools
 			float currentCoveredPercentLength = 0;
 			while (current < beziers.Count && (currentBezierPercentLength) < _percent) {
 				currentCoveredPercentLength = currentBezierPercentLength;
-				currentBezierPercentLength += beziers[current].bezierLength / length;
 				current++;
+				if (current < beziers.Count)
+					currentBezierPercentLength += beziers[current].bezierLength / length;
 			}
 
 			if (current < beziers.Count) {
 				Bezier b = beziers[current].bezier;
-				float percentInBez = _percent - currentCoveredPercentLength;
+				float percentInBez = (_percent - currentCoveredPercentLength) / (currentBezierPercentLength - currentCoveredPercentLength);
 				return b.GetPointAtPercent(percentInBez);
 			} else {
 				BezierHolder bh = beziers[beziers.Count - 1];
@@ -243,7 +253,7 @@ namespace CryingSuns.Tools
 				return currentBezLength + b.GetPointAtDistance(sparedDist, out _position);
 			} else {
 				BezierHolder bh = beziers[beziers.Count - 1];
-				return bh.bezier.GetPointAtDistance(beziers[beziers.Count - 1].bezierLength, out _position);
+				return currentBezLength - bh.bezierLength + bh.bezier.GetPointAtDistance(beziers[beziers.Count - 1].bezierLength, out _position);
 			}
 		}
 	}
