@@ -9,7 +9,10 @@ namespace CryingSuns.Tools
 	/// </summary>
 	public class LoggerConfig : ScriptableObject
 	{
-		public List<AndExpression> AllowedTags { get; private set; }
+		[SerializeField]
+		private List<AndExpression> allowedTags = new List<AndExpression>();
+
+		public List<AndExpression> AllowedTags { get { return allowedTags; } private set { allowedTags = value; } }
 
 		public Dictionary<string, TagOccurence> EncounteredTags { get; private set; }
 
