@@ -493,7 +493,7 @@ namespace CryingSuns
 
             bool isBossDialog = _dialog.IsBossDialog;
             bool isBoss = fightWasGenerated && isBossDialog;
-            bool isLastBoss = GameState.CurrentRunState.IsLastSectorOfChapter && isBossDialog;
+            bool isLastBoss = GameState.CurrentRunState != null && GameState.CurrentRunState.IsLastSectorOfChapter && isBossDialog;
             bool isInitGame = GameState.CurrentRunState == null;
             
             shouldResetMusicAtMove = false; //always false unless defined otherwise
