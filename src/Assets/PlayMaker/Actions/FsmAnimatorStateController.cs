@@ -48,6 +48,7 @@ namespace CryingSuns.PlayMakerActions
             }
 
             _animator = go.GetComponent<Animator>();
+            hasEffectivelyPlayed = false;
             DoAnimatorPlay();
 
             if (eventWhenExitState != null)
