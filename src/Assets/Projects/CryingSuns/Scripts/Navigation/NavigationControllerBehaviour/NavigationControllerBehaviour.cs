@@ -151,6 +151,7 @@ namespace CryingSuns.Navigation
 			if (GameState.HasPlayerState)
 			{
 				GameState.PlayerState.OnWaitForFuel -= OnWaitForFuelCb;
+				GameState.PlayerState.OnCurrentSystemChanged -= graphViz.OnCurrentSystemChangedCb;
 			}
 
 			Instance = null;
@@ -400,6 +401,7 @@ namespace CryingSuns.Navigation
 				CommandCenterController.Instance.SetNavigationMode(null);
 			}
 			InstantHide();
+			GameState.PlayerState.OnCurrentSystemChanged -= graphViz.OnCurrentSystemChangedCb;
 			GameState.PlayerState.OnCurrentSystemChanged += graphViz.OnCurrentSystemChangedCb;
 
 			if (!RootScene.GameInConfinedMode)
@@ -459,6 +461,7 @@ namespace CryingSuns.Navigation
 
 			GameState.CurrentRunState.CurrentSectorNavigationModel.NextTurn(GameState.PlayerState.CurrentSystem);
 			
+			graphViz.OnPropagationEnded -= OnPropagationEndedCb;
 			graphViz.OnPropagationEnded += OnPropagationEndedCb;
 
 			TriggerPropagationSound();
