@@ -298,7 +298,13 @@ namespace CryingSuns {
                 }
             }
 
-            if(firstFoundAnimationState != null) {
+            bool startsGimmick = _animationName.StartsWith(NamedAnimation.Gimmick.ToString(), true, CultureInfo.InvariantCulture);
+            if(firstFoundAnimationState != null && inGimmick && !startsGimmick) {
+                inGimmick = false;
+                NotifyGimmickEnded();
+            }
+
+            if(firstFoundAnimationState != null || startsGimmick) {
                 UnityEngine.Assertions.Assert.IsNotNull(firstFoundAnimationState, string.Format("Animation {0} was not found in character {1}", _animationName, gameObject.name));
 
                 bool isGimmick = _animationName.StartsWith(NamedAnimation.Gimmick.ToString(), true, CultureInfo.InvariantCulture);
