@@ -169,7 +169,7 @@ namespace CryingSuns
         }
         public TMP_FontAsset InterfaceFontBoldAsset {
             get {
-                return interfaceFontAsset;
+                return interfaceFontBoldAsset;
             }
         }
         public TMP_FontAsset EventFontAsset {
