@@ -71,7 +71,7 @@ namespace CryingSuns
 			UnregisterFromFsm();
 		}
 
-		private void OnCurrentStateChangedCb(string _previousState, string _currentState)
+		private void OnCurrentStateChangedCb(FsmListenerPhase _phase, string _currentState, string _previousState)
 		{
 			if(OnStateChanged != null)
 				OnStateChanged(_previousState, _currentState);
@@ -121,7 +121,7 @@ namespace CryingSuns
 			{
 				Type thisType = this.GetType();
 				//First, handle  OnStateChangedCb from Fsm
-				RegisterMethodToFSM(thisType.GetMethod("OnCurrentStateChangedCb"), new FsmListenerMethodAttribute("*", FsmListenerPhase.OnEntered));
+				RegisterMethodToFSM(typeof(FsmListenerBehaviour).GetMethod("OnCurrentStateChangedCb", BindingFlags.Instance | BindingFlags.NonPublic), new FsmListenerMethodAttribute(".*", FsmListenerPhase.OnEntered) { usesRegex = true });
 				foreach(MethodInfo methodInfo in thisType.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic ))
 				{
 					foreach(object attrObj in methodInfo.GetCustomAttributes(true))
