@@ -97,7 +97,7 @@ namespace CryingSuns
 			//Remove before sending event as new state machine may register
 			EffectivelyRemoveBufferedFsm();
 
-			foreach(IFiniteStateMachineProvider fsmP in fsmProviders)
+			foreach(IFiniteStateMachineProvider fsmP in fsmProviders.ToArray())
 			{
 				CheckEventOk(fsmP, fsmEvent2, _oldState);
 				HutongGames.PlayMaker.Fsm fsm = fsmP.FiniteStateMachine;
