@@ -198,7 +198,9 @@ namespace CryingSuns.Fight
         public HexGrid Rebuild() {
             if (cells != null) {
                 foreach (HexCell cell in cells) {
-                    this.RemoveCellAt(cell.CellIndex);
+                    if (cell != null) {
+                        this.RemoveCellAt(cell.CellIndex);
+                    }
                 }
             }
 
@@ -233,6 +235,8 @@ namespace CryingSuns.Fight
 
             gridHalfX = (cellHSpacing * NbCellX / 2) - (cellHSpacing / 4);
             gridHalfY = (cellVSpacing * NbCellY / 2) - (3 * cellVSpacing / 4);
+
+            this.cellPositions.Clear();
 
             return this.Rebuild();
         }
@@ -376,6 +380,10 @@ namespace CryingSuns.Fight
 
             if (cell == null) {
                 cell = this.NewCellAt(_coords.x, _coords.y);
+                if (cell != null) {
+                    this.NbNullCell--;
+                    this.UnValidateNeighbourBuffer();
+                }
             }
 
             return cell;
@@ -551,7 +559,7 @@ namespace CryingSuns.Fight
                     bool cNotNull = c != null;
                     bool cHasSpace = cNotNull && c.HasSpaceFor(_hco);
                     bool cNotProcessed = !alreadyProcessed.Contains(c);
-                    bool noRisk = !_withoutRisk || (cNotNull && c.GetRiskFor(_hco.Team) > 0);
+                    bool noRisk = !_withoutRisk || (cNotNull && c.GetRiskFor(_hco.Team) <= 0);
 
                     if (cNotNull && cNotProcessed) {
                         alreadyProcessed.Add(c);
@@ -699,8 +707,8 @@ namespace CryingSuns.Fight
             List<HexCell> bufferedPath = null;
             if (SafestPathsBuffer.TryGetValue(key, out bufferedPath) && _additionalWeights == null) {
                 _pathToFill.AddRange(bufferedPath);
-                foreach (HexCell c in _pathToFill) {
-                    cost += c.GetMoveCost(_team, 1f);
+                for (int i = 1; i < _pathToFill.Count; i++) {
+                    cost += _pathToFill[i].GetMoveCost(_team, _cellRiskFactor);
                 }
             }
             else {
@@ -834,7 +842,7 @@ namespace CryingSuns.Fight
             index = currentCoords.toSingleIndex(NbCellX);
             cost = costsParts[index].cost;
             _pathToFill.Add(_dest);
-            while (currentCoords != origCoords) {
+            while (currentCoords != origCoords && costsParts[index].prevCoords.x >= 0) {
                 currentCoords = costsParts[index].prevCoords;
                 index = currentCoords.toSingleIndex(NbCellX);
                 _pathToFill.Add(this.GetCellAt(currentCoords));
