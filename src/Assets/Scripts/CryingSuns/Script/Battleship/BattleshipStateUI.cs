@@ -107,16 +107,17 @@ namespace CryingSuns.PlayerStatus
 			squadronCandidatesPanelUI.OnCandidateSelectedForDock -= OnCandidateSelectedForDockCb;
 			squadronCandidatesPanelUI.OnShowingOrShown          -= OnCandidatesShowingOrShownCb;
 
-			foreach(Dock dock in BattleshipState.weaponDocks)
-			{
-				dock.OnStateChanged -= OnDockStateChangedCb;
-			}
-			foreach(Dock dock in BattleshipState.SquadronDocks)
-			{
-				dock.OnStateChanged -= OnDockStateChangedCb; 
-			}
 			if(battleshipState != null)
 			{
+				foreach(Dock dock in BattleshipState.weaponDocks)
+				{
+					dock.OnStateChanged -= OnDockStateChangedCb;
+				}
+				foreach(Dock dock in BattleshipState.SquadronDocks)
+				{
+					dock.OnStateChanged -= OnDockStateChangedCb; 
+				}
+				battleshipState.OnDockAdded -= OnDockAddedCb;
 				battleshipState.OnOfficerListChanged -= OnOfficerListChangedCb;
 				battleshipState.OnCriticalRecoveryStateChanged -= OnCriticalRecoveryStateChangedCb;
 				if(battleshipState.BattleshipLife != null)
