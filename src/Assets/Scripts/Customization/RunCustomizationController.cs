@@ -159,7 +159,7 @@ namespace CryingSuns.Customization
                         battleshipUI.RefreshHullBars();
                     }
                 }
-                battleshipPreview.GetComponentInChildren<BattleshipButtonUI>().RefreshHullBars();
+                battleshipPreview.GetComponentInChildren<BattleshipButtonUI>(true).RefreshHullBars();
             }
         }
 
