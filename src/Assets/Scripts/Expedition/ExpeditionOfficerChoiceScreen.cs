@@ -257,6 +257,8 @@ namespace CryingSuns.Expedition
             }
             else
             {
+                selectedOfficer = null;
+                launchExpeditionButton.interactable = false;
                 selectedOfficerIndicatorUI.AttachTo(null, expeditionModel, false);
             }
         }
