@@ -187,7 +187,7 @@ namespace CryingSuns.Expedition
         {
             currentExpeditionProgress = _expeditionProgress;
             maxRetreat = GameState.PlayerState.Battleship.UpgradeModel.GetUpgradeCurrentLevel(UpgradeType.ExpeditionImprovedRetreat);
-            remainingRetreat += 1;
+            remainingRetreat = Mathf.Min(remainingRetreat + 1, maxRetreat);
             retreatNumberText.text = $"{remainingRetreat}/{maxRetreat}";
 
             WwiseEventLinks.TriggerNamedLink(WwiseEventLinkNames.UI_Exp_Module_Transmission_Start, null);
@@ -272,6 +272,7 @@ namespace CryingSuns.Expedition
 
         public void StartSearching(UIGroupManager _unused)
         {
+            signalIndicatorDisplay.OnGroupShown -= StartSearching;
             if (OnTransmissionModuleDisplayed != null)
             {
                 OnTransmissionModuleDisplayed();
