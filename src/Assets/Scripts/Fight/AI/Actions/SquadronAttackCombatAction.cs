@@ -24,7 +24,7 @@ namespace CryingSuns.Fight.AI.Actions
         public float GetPriority()
         {
             float oddsPriority = ODDS_PRIORITY_WEIGHT * (int)oddsAgainst;
-            float distancePriority = DISTANCE_PRIORITY_WEIGHT * (int)oddsAgainst;
+            float distancePriority = DISTANCE_PRIORITY_WEIGHT * distance;
             return oddsPriority + distancePriority;
         }
 
@@ -170,13 +170,13 @@ namespace CryingSuns.Fight.AI.Actions
                             _squadronAction.squadron.Team, _cellRiskFactor: 1f, _additionalWeights: skirmishRisks);
 
                         baseline = pathFromIntermediateCellToTarget.Count * 0.1f;
-                        PoolList<HexCell>.Free(pathFromIntermediateCellToTarget);
 
                         longPathRiskTooHigh = pathFromRadomIntermediateCellToTargetRisk > baseline;
                         if (!longPathRiskTooHigh)
                         {
                             pathFromCellToTarget.AddRange(pathFromIntermediateCellToTarget);
                         }
+                        PoolList<HexCell>.Free(pathFromIntermediateCellToTarget);
                     }
                 }
             }
