@@ -569,7 +569,7 @@ namespace CryingSuns.Fight
                 HcoAbility ability = _hco.Abilities.abilities[abilityIndex];
                 if (ability.Kind == HcoAbilityKind.Passive)
                 {
-                    if (passiveAbilityVizList.Count > 0 && passiveAbilityVizList[i] != null)
+                    if (i < passiveAbilityVizList.Count && passiveAbilityVizList[i] != null)
                     {
                         passiveAbilityVizList[i].Init(ability.AbilityName, _hco.Team, _hco.Definition as SquadronDefinition);
                         i++;
