@@ -160,7 +160,7 @@ namespace CryingSuns.Fight
 
         private void TryAddMintKillerTo(HexCellObject _hco)
         {
-            if (_hco is HcoSquadron && (_hco as HcoSquadron).Wrecked == true && _hco.Team == officer.Team)
+            if (_hco is HcoSquadron && (_hco as HcoSquadron).Wrecked == false && _hco.Team == officer.Team)
             {
                 _hco.OnTargetChanged += MintKillerOnTargetChangedCb;
                 _hco.OnRemove += MintKillerOnRemoveCb;
