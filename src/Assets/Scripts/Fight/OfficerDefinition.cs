@@ -317,7 +317,7 @@ namespace CryingSuns.Fight
                 {
                     if (abilityWeights[i] > 0)
                     {
-                        if (_battleship.CountOfficerWithAbility((OfficerAbilityType)i) > 0)
+                        if (_battleship.CountOfficerWithAbility((OfficerAbilityType)(i + 1)) > 0)
                         {
                             if (abilityWeights.ESum() > 0)
                                 abilityWeights[i] = 0;
