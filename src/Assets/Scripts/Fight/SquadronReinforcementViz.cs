@@ -205,7 +205,7 @@ namespace CryingSuns.Fight{
 			}
 
 			Vector3 cellPosition = FightController.GetWorldPosition(Battlefield.Instance.HexGrid.GetCellAt(_cellCoords).Position);
-			if(reinforcementSpriteIndicator.transform.position != cellPosition || isNew == true){
+			if(reinforcementSpriteIndicator.transform.position != cellPosition || isNew == true || !reinforcementSpriteIndicator.gameObject.activeSelf){
 				reinforcementSpriteIndicator.transform.localScale = Vector3.zero;
 				reinforcementSpriteIndicator.color = reinforcementSpriteIndicator.color.EWithAlpha(1);
 
