@@ -206,7 +206,7 @@ namespace CryingSuns.Expedition
         
             int displacementCount = 1;
             _maxDisplacement /= 2f;
-            if (_maxDisplacement > minNaturalifyDisplacement || segmentDir.magnitude <= minNaturalifyDisplacement)
+            if (_maxDisplacement > minNaturalifyDisplacement && segmentDir.magnitude > minNaturalifyDisplacement)
             {
                 displacementCount += ApplyCenteredDisplacement_rec(_points, _firstSegmentIndex, _maxDisplacement, _randomizer);
                 displacementCount += ApplyCenteredDisplacement_rec(_points, _firstSegmentIndex+ displacementCount, _maxDisplacement, _randomizer);
