@@ -24,6 +24,10 @@ namespace CryingSuns.Expedition
         public void LinkTo(OfficerState _officer)
         {
             linkedOfficer = _officer;
+            if (icon == null)
+            {
+                UpdateIcon();
+            }
             UpdateVisualState();
         }
         private void UpdateVisualState()
