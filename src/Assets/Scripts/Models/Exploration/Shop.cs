@@ -174,7 +174,7 @@ namespace CryingSuns
 
         private bool GeneratedItemIsAllowed(ShopItem _item)
         {
-            bool _itemIsAllowed = true;
+            bool _itemIsAllowed = !IsWantedOfficer(_item);
             foreach(GenericDefinition def in definitionsToExclude)
             {
                 _itemIsAllowed = _item.Definition != def && !IsWantedOfficer(_item);
