@@ -403,7 +403,7 @@ namespace CryingSuns
 
         public bool IsRessource()
         {
-            return (type == ShopItemType.Scrap || type == ShopItemType.Commandos);
+            return (type == ShopItemType.Scrap || type == ShopItemType.Fuel || type == ShopItemType.Commandos);
         }
 
         public bool IsShopAction()
@@ -429,6 +429,10 @@ namespace CryingSuns
                 if(definition is OfficerDefinition && (definition as OfficerDefinition).IsProcedural())
                 {
                     newSerializableShopItem.genericOfficerSeed = (definition as OfficerDefinition).GenericSeed;
+                }
+                else if(definition is SquadronDefinition && (definition as SquadronDefinition).IsProcedural())
+                {
+                    newSerializableShopItem.genericOfficerSeed = (definition as SquadronDefinition).GenericSeed;
                 }
             }
             newSerializableShopItem.stock = stock;
