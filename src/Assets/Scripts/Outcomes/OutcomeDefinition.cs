@@ -132,14 +132,15 @@ namespace CryingSuns.Outcomes
                     break;
 
                 case OutcomeItemType.Officer:
+                    string _officerFilterId = this.tagFilterId;
                     if (GameState.CurrentRunState.SectorNumber == 3
                         && GameState.CurrentSaveState.GetUnlockedOfficerCount() == 0
                         && this.tagFilterId == GameConfig.ProdConfiguration.OfficerConfiguration.OfficerDropFilterId
                         && Application.isPlaying)
                     {
-                        this.tagFilterId = GameConfig.ProdConfiguration.OfficerConfiguration.OfficerSpecialDropFilterId;
+                        _officerFilterId = GameConfig.ProdConfiguration.OfficerConfiguration.OfficerSpecialDropFilterId;
                     }
-                    GenericDefinition _officerDef = GameState.CurrentRunState.GetOfficerDefinitionFromFilterId(this.tagFilterId, _randomizer, definitionOwner);
+                    GenericDefinition _officerDef = GameState.CurrentRunState.GetOfficerDefinitionFromFilterId(_officerFilterId, _randomizer, definitionOwner);
                     this.AddGeneratedItemToList(_itemsGenerated, this.type, 1, _definition: _officerDef, _additionalInformation: _randomizer.IntValue.ToString());
                     break;
 
