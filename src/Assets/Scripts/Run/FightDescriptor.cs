@@ -138,7 +138,15 @@ namespace CryingSuns.PlayerStatus
             Assert.IsTrue(FightDataAreValid(fightDataAsList), "FightData are invalid : " + fightDataAsList.ToString());
             AdaptFromFightData(fightDataAsList);
 
-            RollEnvironment();
+            bool envForced = false;
+            foreach (Tag tag in fightDataAsList.Tags)
+            {
+                envForced |= tag.Id == "env";
+            }
+            if (!envForced)
+            {
+                RollEnvironment();
+            }
         }
         public FightDescriptor(SeededRandomizer _randomizer, FightDefinition _fightDef, string _enemyCosmeticName = null,
                     bool _playerIsReady = false, bool _enemyIsReady = false,
