@@ -150,6 +150,7 @@ public class Raycaster : MonoBehaviour, IPointerClickHandler {
 
       raycastedSquadrons.Clear();
       raycastedHcos.Clear();
+      raycastedCell = null;
       foreach (RaycastResult result in rResults)
       {
          HexCellUI        hexCell      = result.gameObject.GetComponent<HexCellUI>();
