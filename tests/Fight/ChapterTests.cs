@@ -408,7 +408,7 @@ namespace CryingSuns.Tests.Fight
 			PlayerState player = GameState.PlayerState;
 			AchievementsModel achievements = GameState.CurrentSaveState.AchievementsModel;
 			Assert.True(sold > 0);
-			// (the last tutorial shown is told ended again each time one seen is asked for again, as the star map's is on each arrival)
+			// (a tutorial seen is told ended again each time it is asked for again, as the star map's is on each arrival)
 			string[] first = { "officer_deploy", "squadron_deploy", "weapon_deploy", "pause" };
 			Assert.Equal(first.SelectMany(_key => new[] { _key + " shown, the fight Tutorial", _key + " ended" }),
 				tutorials.Where(_line => first.Contains(_line.Split(' ')[0])).Take(first.Length * 2));

@@ -87,7 +87,7 @@ namespace CryingSuns.Tutorial
                 }
                 else if (_notify)
                 {
-                    Instance.EndTutorial(true);  // ensures the done tutorial won't show up on any case
+                    Instance.OnTutorialEnded?.Invoke(_key);  // ensures the done tutorial won't show up on any case
                 }
             }
             return false;
@@ -160,7 +160,7 @@ namespace CryingSuns.Tutorial
             }
             else if (GameState.CurrentSaveState.HasTutorialEnded(_key.ToString()))
             {
-                EndTutorial(true);  // ensures the done tutorial won't show up
+                OnTutorialEnded?.Invoke(_key);  // ensures the done tutorial won't show up
             }
             return false;
         }
