@@ -74,9 +74,9 @@ namespace CryingSuns.Tools
             {
                 currentTimer += Time.deltaTime;
                 if (cinemaModeState == CinemaModeState.deactivating)
-                    cinemaAnimator.Play(currentState.fullPathHash, 0, Mathf.Clamp01(1f - currentTimer));
+                    cinemaAnimator.Play(currentState.fullPathHash, 0, Mathf.Clamp01(1f - currentTimer / activationDuration));
                 else if (cinemaModeState == CinemaModeState.activating)
-                    cinemaAnimator.Play(currentState.fullPathHash, 0, Mathf.Clamp01(currentTimer));
+                    cinemaAnimator.Play(currentState.fullPathHash, 0, Mathf.Clamp01(currentTimer / activationDuration));
 
                 if (currentTimer >= activationDuration)
                 {
