@@ -174,6 +174,7 @@ namespace CryingSuns.Navigation
                 this.systemExitImage.gameObject.SetActive(false);
                 this.systemAlertNeutralKnownImage.gameObject.SetActive(false);
                 this.systemAlertNeutralScoutedImage.gameObject.SetActive(false);
+                this.systemAlertNeutralUnknownImage.gameObject.SetActive(false);
             }
             else if (this.linkedSystem.Type == SystemType.Exit)
             {
@@ -181,6 +182,7 @@ namespace CryingSuns.Navigation
                 this.systemEntryImage.gameObject.SetActive(false);
                 this.systemAlertNeutralKnownImage.gameObject.SetActive(false);
                 this.systemAlertNeutralScoutedImage.gameObject.SetActive(false);
+                this.systemAlertNeutralUnknownImage.gameObject.SetActive(false);
             }
             else
             {
