@@ -70,6 +70,7 @@ namespace CryingSuns.Exploration
         public void Refresh()
         {
             UnregisterEvents();
+            linkedPoi.OnThreatChange += OnThreatChangeCb;
             UpdateThreat();
             
             title.text = linkedPoi.name;
