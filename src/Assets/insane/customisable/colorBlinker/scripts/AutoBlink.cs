@@ -85,13 +85,8 @@ public class AutoBlink<T> : MonoBehaviour
 		// _startColor => _endColor => _startColor avec le nv blink 
 		if (blinkerhandle != null) 
 		{
-			if (blinkerhandle.running)
-			{
-				blinkerhandle.stopBlink();
-			}
-
 			// hack to make the whole to restart
-			blinkerhandle = null;
+			StopBlinking ();
 		}
 
 		StartBlinking (); 
@@ -183,7 +178,8 @@ public class AutoBlink<T> : MonoBehaviour
 				blinkerGroupsDict.Remove (blinkerGoupKey);
 			}
 		}
-		else if ( blinkerhandle != null)
+
+		if ( blinkerhandle != null)
 		{
 			blinkerhandle.stopBlink ();
 			blinkerhandle.killBlink ();
