@@ -75,7 +75,7 @@ namespace CryingSuns.Navigation {
 		}
 
 		private void Update() {
-			if (link.hideNextPropagation) {
+			if (!link.hideNextPropagation) {
 				if (link.PercentPropagation >= 1) {
 					pulsation.gameObject.SetActive(false);
 				} else {
