@@ -84,6 +84,9 @@ namespace CryingSuns.Tools.CSV
                 line = currentReader.ReadLine();
             }
 
+            if (line == null)
+                return null;
+
             string preparedLine = PrepareStringDoubleQuote(line);
             int matchesCount = Regex.Matches(preparedLine, matchingPattern, RegexOptions.IgnorePatternWhitespace).Count;
 
@@ -92,7 +95,7 @@ namespace CryingSuns.Tools.CSV
             {
                 string returnLine = currentReader.ReadLine();
                 bool beginsNewDoubleQuote = Regex.Matches(preparedLine, matchingPattern, RegexOptions.IgnorePatternWhitespace)[matchesCount-1].Groups[1].Value == "\"";
-                bool lastCharIsDoubleQuote = preparedLine[preparedLine.Length-1] == '"';
+                bool lastCharIsDoubleQuote = preparedLine.Length > 0 && preparedLine[preparedLine.Length-1] == '"';
                 // if we feel like there is an end in the string data but we don't end with a double quote, there really is a return line 
                 // we'll check later if there is someting else wrong in the line
                 if (beginsNewDoubleQuote && !lastCharIsDoubleQuote)
