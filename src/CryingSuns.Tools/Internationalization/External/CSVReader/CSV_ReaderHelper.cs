@@ -25,6 +25,7 @@ namespace CryingSuns.Tools.CSV
 
         public static void CSVtoTSP(string[,] grid, TranslationPack tsp) {
             for (int y = 0; y < grid.GetUpperBound(1); y++) {
+                if (grid[0, y] == null || grid[1, y] == null) continue;
                 string formattedLine = grid[1, y].Replace("[newline]", "\n");
                 Translation translationObj = new Translation(grid[0, y].Trim(), formattedLine);
                 tsp.translations.Add(translationObj);
