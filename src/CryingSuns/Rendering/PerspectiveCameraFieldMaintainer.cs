@@ -34,6 +34,7 @@ namespace CryingSuns.Rendering
         private bool useAnimatedCameraFOV;
 
         private Camera referenceCamera;
+        private float lastComputedFOV = -1f;
         public Camera ReferenceCamera
         {
             get
@@ -81,6 +82,7 @@ namespace CryingSuns.Rendering
             float halfFrustumHeight = Mathf.Atan(Mathf.Max(this.minWidth / referenceCamera.aspect, this.minHeight) / this.pixelsPerUnit / 2f / this.targetDistance) * 57.29578f;
             float fieldOfView = halfFrustumHeight * 2f;
             referenceCamera.fieldOfView = fieldOfView;
+            this.lastComputedFOV = referenceCamera.fieldOfView;
         }
 
         private void Reset()
@@ -94,7 +96,7 @@ namespace CryingSuns.Rendering
 
         private void LateUpdate()
         {
-            if (this.useAnimatedCameraFOV)
+            if (this.useAnimatedCameraFOV && !Mathf.Approximately(this.ReferenceCamera.fieldOfView, this.lastComputedFOV))
             {
                 this.FieldOfView = this.ReferenceCamera.fieldOfView;
             } else
