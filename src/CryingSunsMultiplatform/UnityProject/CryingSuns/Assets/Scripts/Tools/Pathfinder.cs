@@ -21,32 +21,35 @@ namespace CryingSuns.Tools
                 return;
             }
 
-            Dictionary<IPathItem, float> costs = new Dictionary<IPathItem, float>();
+            Dictionary<(IPathItem, int), float> costs = new Dictionary<(IPathItem, int), float>();
             Dictionary<IPathItem, int> steps = new Dictionary<IPathItem, int>();
-            Dictionary<IPathItem, IPathItem> previous = new Dictionary<IPathItem, IPathItem>();
+            Dictionary<(IPathItem, int), (IPathItem, int)> previous = new Dictionary<(IPathItem, int), (IPathItem, int)>();
             HashSet<IPathItem> done = new HashSet<IPathItem>();
-            PriorityQueue<IPathItem, float> open = new PriorityQueue<IPathItem, float>();
+            PriorityQueue<(IPathItem, int), float> open = new PriorityQueue<(IPathItem, int), float>();
             List<IPathItem> neighbours = new List<IPathItem>();
 
-            costs[_from] = 0f;
-            steps[_from] = 0;
-            open.Enqueue(_from, 0f);
+            costs[(_from, 0)] = 0f;
+            open.Enqueue((_from, 0), 0f);
 
             while (open.Count > 0)
             {
-                IPathItem current = open.Dequeue();
+                (IPathItem current, int currentSteps) = open.Dequeue();
+                int bestSteps;
 
-                if (!done.Add(current))
+                if (steps.TryGetValue(current, out bestSteps) && bestSteps <= currentSteps)
                 {
                     continue;
                 }
+
+                steps[current] = currentSteps;
+                done.Add(current);
 
                 if (current == _to)
                 {
                     break;
                 }
 
-                if (steps[current] >= _maxSteps)
+                if (currentSteps >= _maxSteps)
                 {
                     continue;
                 }
@@ -56,20 +59,19 @@ namespace CryingSuns.Tools
 
                 foreach (IPathItem neighbour in neighbours)
                 {
-                    if (neighbour == null || done.Contains(neighbour))
+                    if (neighbour == null || (steps.TryGetValue(neighbour, out bestSteps) && bestSteps <= currentSteps + 1))
                     {
                         continue;
                     }
 
-                    float cost = costs[current] + neighbour.Weight;
+                    float cost = costs[(current, currentSteps)] + neighbour.Weight;
                     float knownCost;
 
-                    if (!costs.TryGetValue(neighbour, out knownCost) || cost < knownCost)
+                    if (!costs.TryGetValue((neighbour, currentSteps + 1), out knownCost) || cost < knownCost)
                     {
-                        costs[neighbour] = cost;
-                        steps[neighbour] = steps[current] + 1;
-                        previous[neighbour] = current;
-                        open.Enqueue(neighbour, cost);
+                        costs[(neighbour, currentSteps + 1)] = cost;
+                        previous[(neighbour, currentSteps + 1)] = (current, currentSteps);
+                        open.Enqueue((neighbour, currentSteps + 1), cost);
                     }
                 }
             }
@@ -79,11 +81,11 @@ namespace CryingSuns.Tools
                 return;
             }
 
-            for (IPathItem item = _to; item != null; previous.TryGetValue(item, out item))
+            for ((IPathItem, int) item = (_to, steps[_to]); item.Item1 != null; previous.TryGetValue(item, out item))
             {
-                _path.Add(item);
+                _path.Add(item.Item1);
 
-                if (item == _from)
+                if (item.Item1 == _from)
                 {
                     break;
                 }
