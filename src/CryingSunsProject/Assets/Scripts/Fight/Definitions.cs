@@ -63,7 +63,8 @@ namespace CryingSuns.Fight
 			{
 				var tierVal = GetTagValue((Tag)"tier");
 				var tier = 0;
-				Assert.IsTrue(int.TryParse(tierVal, out tier), "Unable to parse tier value " + tierVal + " for " + this);
+				var parsed = int.TryParse(tierVal, out tier);
+				Assert.IsTrue(parsed, "Unable to parse tier value " + tierVal + " for " + this);
 				return tier;
 			}
 		}
