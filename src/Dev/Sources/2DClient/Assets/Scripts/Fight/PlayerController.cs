@@ -319,7 +319,7 @@ namespace CryingSuns.Fight
 			else
 			{
 				// Battleship parts are indivisible: n both case single HCO so no need to test if it's in range as in the new case
-				targetHco = _cellUI.Cell.GetBattleshipPart()
+				targetHco = _cellUI == null || _cellUI.Cell == null ? null : _cellUI.Cell.GetBattleshipPart()
 					??
 					_cellUI.Cell.GetFirstVisibleEnemyOccupants(Team);
 			}
