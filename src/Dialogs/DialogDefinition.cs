@@ -103,10 +103,10 @@ namespace CryingSuns.Dialogs
         {
             string suffix = "";
             if (_dialogSubEntry != null) {
-                suffix = "sub-entry";
+                suffix = "sub-entry." + GetSubEntryIndex(_dialogEntry, _dialogSubEntry);
             }
             else if(_alternativeDialogSubEntry != null) {
-                suffix = "alternative-subentry";
+                suffix = "alternative-subentry." + Array.IndexOf(_dialogEntry.AlternativeSubEntries, _alternativeDialogSubEntry);
             }
             else {
                 Assert.IsTrue(false, "should provide at least one value for either _dialogSubEntry or _alternativeDialogSubEntry");
@@ -122,6 +122,15 @@ namespace CryingSuns.Dialogs
         string GetFullPathIdForEntry(DialogEntry _dialogEntry, string _suffix)
         {
             return this.Id + "." + _dialogEntry.Bookmark + "." + _suffix;
+        }
+
+        int GetSubEntryIndex(DialogEntry _dialogEntry, DialogSubEntry _dialogSubEntry)
+        {
+            for (int s = 0; s < _dialogEntry.SubEntryCount; s++) {
+                if (_dialogEntry.SubEntries[s] == _dialogSubEntry)
+                    return s;
+            }
+            return -1;
         }
 
         public int EntryCount {
