@@ -207,7 +207,9 @@ namespace CryingSuns.Dialogs
 
         public string GetDepthPath()
         {
-            string bookmarkDepth = Bookmark.Replace("DIALOG_", "");
+            string bookmarkDepth = (Bookmark ?? "").Replace("DIALOG_", "");
+            if (bookmarkDepth.IndexOf("#") < 0)
+                return bookmarkDepth;
             bookmarkDepth = bookmarkDepth.Replace(
                 bookmarkDepth.Substring(
                     bookmarkDepth.IndexOf("#"), bookmarkDepth.Length - bookmarkDepth.IndexOf("#")), "");//replace from # to EOL >> means remove children paths
