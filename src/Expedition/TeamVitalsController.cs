@@ -42,6 +42,7 @@ namespace CryingSuns.Expedition
         {
             HierarchyTools.DestroyChildren(commandoVitalHolder);
             HierarchyTools.DestroyChildren(heroVitalHolder);
+            commandosInTeam.Clear();
 
             expeditionProgress = _expedition;
             Show(-1f);
