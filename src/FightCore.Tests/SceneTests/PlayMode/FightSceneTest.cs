@@ -35,7 +35,7 @@ namespace CryingSuns.Fight
                     {
                         async.allowSceneActivation = true;
                     }
-                    return async == null || !async.isDone;
+                    return async != null && !async.isDone;
                 }
             }
             private AsyncOperation async;
