@@ -19,6 +19,7 @@ namespace CryingSuns.Fight
 
 		public void RestoreModule()
 		{
+			this.isVisuallyDamaged = false;
 			this.SetModuleState(BattleshipModuleState.Intact, false, true);
 		}
 
