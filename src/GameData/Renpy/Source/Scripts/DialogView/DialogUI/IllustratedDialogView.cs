@@ -16,7 +16,7 @@ namespace CryingSuns.Dialogs
         /// <summary>
         /// Regex in order to retrieve picture picked for officer based on seed
         /// </summary>
-        static Regex genericOfficerSeedRegex = new Regex( @"|(\d+)+" );
+        static Regex genericOfficerSeedRegex = new Regex( @"\|(\d+)+" );
         
         [SerializeField] Image speakerPictureDisplay;
         OfficerDefinition previousSpeakerDef;
