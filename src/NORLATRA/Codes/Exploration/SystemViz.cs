@@ -137,6 +137,9 @@ namespace CryingSuns.Exploration
                 {
                     var planetViz = sunPoiViz.GetComponent<PlanetViz>();
                     planetViz.Init(poi, poiButton);
+                    planetViz.OnPoiClicked -= OnPoiClickedCb;
+                    planetViz.OnPoiEntered -= HoverPoi;
+                    planetViz.OnPoiExited -= ResetHover;
                     planetViz.OnPoiClicked += OnPoiClickedCb;
                     planetViz.OnPoiEntered += HoverPoi;
                     planetViz.OnPoiExited += ResetHover;
