@@ -467,6 +467,8 @@ namespace CryingSuns.Navigation
             {
                 var poi = POI.CreateFromData(_serializedSystem.pointsOfInterest[i], system, i);
                 system.pointsOfInterest.Add(poi);
+                poi.OnThreatChange += system.OnPOIThreatChangedCb;
+                poi.OnHasExpeditionChanged += system.OnHasExpeditionChangedCb;
             }
 
             system.threatCountAtCreation = _serializedSystem.threatCountAtCreation;
