@@ -345,7 +345,8 @@ namespace CryingSuns.Dialogs
 			Assert.IsTrue(_actionParams.Length == 1 , "Wrong params number for Fade From Black Custom Trigger :" + _actionParams.Length + " instead of 1");
 
 			float duration;
-			Assert.IsTrue(float.TryParse(_actionParams[0], NumberStyles.Float,CultureInfo.InvariantCulture.NumberFormat ,out duration), "Parameter for Fade duration should be a float number");
+			bool durationParsed = float.TryParse(_actionParams[0], NumberStyles.Float,CultureInfo.InvariantCulture.NumberFormat ,out duration);
+			Assert.IsTrue(durationParsed, "Parameter for Fade duration should be a float number");
 			Assert.IsTrue(duration > 0 , "Fade duration needs to be positive");
 
 			foreach (FadingImageEffects fadingImageEffectController in FadingImageEffectsControllers)
@@ -368,7 +369,8 @@ namespace CryingSuns.Dialogs
 			Assert.IsTrue(_actionParams.Length == 1 , "Wrong params number for Fade To Black Custom Trigger :" + _actionParams.Length + " instead of 1");
 
 			float duration;
-			Assert.IsTrue(float.TryParse(_actionParams[0], NumberStyles.Float,CultureInfo.InvariantCulture.NumberFormat ,out duration), "Parameter for Fade duration should be a float number");
+			bool durationParsed = float.TryParse(_actionParams[0], NumberStyles.Float,CultureInfo.InvariantCulture.NumberFormat ,out duration);
+			Assert.IsTrue(durationParsed, "Parameter for Fade duration should be a float number");
 			Assert.IsTrue(duration > 0 , "Fade duration needs to be positive");
 
 			foreach (FadingImageEffects fadingImageEffectController in FadingImageEffectsControllers)
@@ -391,11 +393,14 @@ namespace CryingSuns.Dialogs
 			Assert.IsTrue(_actionParams.Length == 3 , "Wrong params number for ellipsis Custom Trigger :" + _actionParams.Length + " instead of 3");
 
 			float fadeInDuration;
-			Assert.IsTrue(float.TryParse(_actionParams[0], NumberStyles.Float,CultureInfo.InvariantCulture.NumberFormat ,out fadeInDuration), "Parameter for Fade duration should be a float number");
+			bool fadeInParsed = float.TryParse(_actionParams[0], NumberStyles.Float,CultureInfo.InvariantCulture.NumberFormat ,out fadeInDuration);
+			Assert.IsTrue(fadeInParsed, "Parameter for Fade duration should be a float number");
 			float waitDuration;
-			Assert.IsTrue(float.TryParse(_actionParams[1], NumberStyles.Float,CultureInfo.InvariantCulture.NumberFormat ,out waitDuration), "Parameter for Waiting duration should be a float number");
+			bool waitParsed = float.TryParse(_actionParams[1], NumberStyles.Float,CultureInfo.InvariantCulture.NumberFormat ,out waitDuration);
+			Assert.IsTrue(waitParsed, "Parameter for Waiting duration should be a float number");
 			float fadeOutDuration;
-			Assert.IsTrue(float.TryParse(_actionParams[2], NumberStyles.Float,CultureInfo.InvariantCulture.NumberFormat ,out fadeOutDuration), "Parameter for Fade duration should be a float number");
+			bool fadeOutParsed = float.TryParse(_actionParams[2], NumberStyles.Float,CultureInfo.InvariantCulture.NumberFormat ,out fadeOutDuration);
+			Assert.IsTrue(fadeOutParsed, "Parameter for Fade duration should be a float number");
 
 			Assert.IsTrue(fadeInDuration > 0 , "Fade Duration should be positive");
 			Assert.IsTrue(waitDuration >= 0 , "Wait Duration cannot be negative");
