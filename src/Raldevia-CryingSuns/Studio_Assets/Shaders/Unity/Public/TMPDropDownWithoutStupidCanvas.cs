@@ -7,8 +7,8 @@ namespace CryingSuns.Exploration {
   public class TMPDropDownWithoutStupidCanvas : TMP_Dropdown {
 
     protected override GameObject CreateDropdownList(GameObject template) {
-      Destroy(template.GetComponent<GraphicRaycaster>());
-      Destroy(template.GetComponent<Canvas>());
+      DestroyImmediate(template.GetComponent<GraphicRaycaster>());
+      DestroyImmediate(template.GetComponent<Canvas>());
       return base.CreateDropdownList(template);
     }
 
