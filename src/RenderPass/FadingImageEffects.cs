@@ -84,13 +84,13 @@ namespace CryingSuns.Rendering {
 			ellipsisSequence =
 			DOTween
 				.Sequence ()
-				.Append (Fade (0.0f, 1.0f, _fadeToBlackDuration, null, _easeForFadeToBlack))
+				.Append (Fade (0.0f, 1.0f, _fadeToBlackDuration, null, _easeForFadeToBlack).OnComplete (null))
 				.AppendCallback (() => {
 					if (_onFadeToFinished != null) _onFadeToFinished ();
 					if (OnFadeToBlackFinished != null) OnFadeToBlackFinished ();
 				})
 				.AppendInterval (_waitDuration)
-				.Append (Fade (1.0f, 0.0f, _fadeFromBlackDuration, null, _easeForFadeFromBlack))
+				.Append (Fade (1.0f, 0.0f, _fadeFromBlackDuration, null, _easeForFadeFromBlack).OnComplete (null))
 				.OnComplete (() => {
 					if (_onComplete != null) _onComplete ();
 					if (OnFadeFromBlackFinished != null) OnFadeFromBlackFinished ();
