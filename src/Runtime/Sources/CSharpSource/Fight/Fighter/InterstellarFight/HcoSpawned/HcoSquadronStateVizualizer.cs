@@ -35,7 +35,7 @@ namespace CryingSuns.Fight
 
 		private void Awake()
 		{
-			Assert.IsFalse(gameObject.activeSelf, "State visualizer should not be active as a default state");
+			Assert.IsFalse(stateVisualizeSprite.gameObject.activeSelf, "State visualizer should not be active as a default state");
 		}
 	}
 }
