@@ -165,9 +165,9 @@ namespace CryingSuns.Fight
         public void Stun(object _source, float _duration, HcoAttributeModifierSubName _subKey)
         {
             if (HasModifiersFrom(HcoAttributeModifierName.Stun.ToString(), _source)) return;
-            AddModifier(HcoAttributeModifierName.Stun.ToString(), _source, HcoAttribute.Speed, AttributeModifierType.Set, 0, 3, _subKey.ToString());
-            AddModifier(HcoAttributeModifierName.Stun.ToString(), _source, HcoAttribute.MeleeFireReloadTimeAcceleration, AttributeModifierType.Set, 0, 3, _subKey.ToString());
-            AddModifier(HcoAttributeModifierName.Stun.ToString(), _source, HcoAttribute.RangedFireReloadTimeAcceleration, AttributeModifierType.Set, 0, 3, _subKey.ToString());
+            AddModifier(HcoAttributeModifierName.Stun.ToString(), _source, HcoAttribute.Speed, AttributeModifierType.Set, 0, _duration, _subKey.ToString());
+            AddModifier(HcoAttributeModifierName.Stun.ToString(), _source, HcoAttribute.MeleeFireReloadTimeAcceleration, AttributeModifierType.Set, 0, _duration, _subKey.ToString());
+            AddModifier(HcoAttributeModifierName.Stun.ToString(), _source, HcoAttribute.RangedFireReloadTimeAcceleration, AttributeModifierType.Set, 0, _duration, _subKey.ToString());
         }
 
         public void ModifyOrAddModifier(string _key, object _source, HcoAttribute _attributeName, AttributeModifierType _type, float _value, float _duration = -1, string _subKey = null)
@@ -227,6 +227,7 @@ namespace CryingSuns.Fight
 
         public void RemoveModifierFrom(string _key, HcoAttribute _attributeName, object _source = null)
         {
+            bool wasVisible = IsVisible;
             switch (_attributeName)
             {
                 case HcoAttribute.MeleeFireReloadTimeAcceleration:
@@ -238,6 +239,14 @@ namespace CryingSuns.Fight
                 default:
                     attributes.RemoveModifierFrom(_key, _attributeName, _source);
                     break;
+            }
+            if (wasVisible != IsVisible)
+            {
+                if (!wasVisible && IsVisible)
+                {
+                    elapsedTimeSinceLastNotVisible = 0;
+                }
+                RefreshRisks();
             }
         }
 
