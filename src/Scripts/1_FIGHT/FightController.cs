@@ -327,6 +327,7 @@ namespace CryingSuns.Fight
 		//===============================================================================
 		private void OnGridHiddenCb( AbstractDisplayableHandle _handleOfItemHidden )
 		{
+			HexGridUI.Instance.displayableHandle.OnHidden -= OnGridHiddenCb;
 			CleanCameraTransitionSequence();
 
 			camerasTransitionSequence = NewCamerasTransitionToSystemSequence();
@@ -519,6 +520,13 @@ namespace CryingSuns.Fight
 			{
 				Battlefield.Instance.OnEnemySurrenderProposal -= this.ShowSurrenderDialog;
 			}
+
+			if ( FightController.singleInstance == this )
+			{
+				FightController.singleInstance = null;
+			}
+
+			base.OnDestroy();
 		}
 
 		#endregion
@@ -615,7 +623,7 @@ namespace CryingSuns.Fight
 				TutorialController.Instance.OnTutorialEnded -= OnOfficerTutorialEndedCb;
 				TutorialController.Instance.OnTutorialEnded += OnSquadronTutorialEndedCb;
 
-				if (!TutorialController.TryStartTutorial(TutorialKey.squadron_deploy, _notify: false)) OnAllTutorialEndedCb(TutorialKey.squadron_deploy);
+				if (!TutorialController.TryStartTutorial(TutorialKey.squadron_deploy, _notify: false)) OnSquadronTutorialEndedCb(TutorialKey.squadron_deploy);
 			}
 		}
 
