@@ -198,7 +198,7 @@ namespace CryingSuns.Events {
         public const string TAG_LOCAL_RULER_POLICE = "local-ruler=police";
         public const string TAG_FORCE_POI_NAME = "force-poi-name";
         public const string TAG_CONDITION = "condition";
-        public const string TAG_CONDITION_DEMOLITION = "conditioncondition=skill-demolition";
+        public const string TAG_CONDITION_DEMOLITION = "condition=skill-demolition";
         public const string TAG_CONDITION_FIGHT = "condition=skill-fight";
         public const string TAG_CONDITION_HACK = "condition=skill-hack";
         public const string TAG_CONDITION_ENGINEERING = "condition=skill-engineering";
