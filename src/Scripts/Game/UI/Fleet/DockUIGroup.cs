@@ -37,6 +37,7 @@ namespace CryingSuns
 			RefreshSize(_docks.Count);
 
 			docksParent.DestroyChildren();
+			dockUIs.Clear();
 			for (var i = 0; i < _docks.Count; i++)
 			{
 				AddDock(_docks[i], _candidatesPanelUI);
