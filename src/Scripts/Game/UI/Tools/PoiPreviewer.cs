@@ -25,6 +25,7 @@ namespace CryingSuns
 				poiModel.transform.GetChild(0).position = Vector3.zero;
 				poiModel.transform.localScale = Vector3.one;
 				poiModel.transform.GetChild(0).localScale = Vector3.one;
+				sphere.SetActive(false);
 			}
 			else
 			{
