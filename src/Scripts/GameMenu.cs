@@ -77,7 +77,7 @@ namespace CryingSuns
             {
                 MainMenu();
             }
-            else if (InputManager.Menu_RestartKeyDown())
+            else if (InputManager.Menu_RestartKeyDown() && restartButton.interactable)
             {
                 Restart();
             }
