@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine.Assertions;
 
 namespace CryingSuns.Tools
@@ -41,7 +42,7 @@ namespace CryingSuns.Tools
                             }
                             valueString += cValue;
                         }
-                        weightForNextFilter = float.Parse(valueString);
+                        weightForNextFilter = float.Parse(valueString, CultureInfo.InvariantCulture);
                     }
                     else {
                         //parse filter
@@ -76,6 +77,7 @@ namespace CryingSuns.Tools
                             if (weightForNextFilter == -1) {
                                 fatherFilter.dontUseFilterWeights = true;
                             }
+                            weightForNextFilter = -1;
                         }
 
                         if (c == ')') {
