@@ -95,7 +95,7 @@ namespace CryingSuns.Fight {
         }
       }
 
-      int currentAditionnalShield = Mathf.Clamp(hcoShield - maxShield, 0, hcoShield);
+      int currentAditionnalShield = hasHco ? Mathf.Clamp(hcoShield - maxShield, 0, hcoShield) : aditionnalShield;
       for(int i = 0; i < additionnalShields.Count; i++) {
         if(i < currentAditionnalShield) {
           additionnalShields[i].SetActive(true);
