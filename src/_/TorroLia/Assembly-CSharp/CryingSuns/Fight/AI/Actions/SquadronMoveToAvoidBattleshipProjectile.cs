@@ -23,6 +23,7 @@ namespace CryingSuns.Fight.AI.Actions
 
 			if(applicabilityResult == ApplicabilityResult.Applicable && SquadronIsCandidateForFleeing(squadron))
 			{
+				applicabilityResult = ApplicabilityResult.ConditionNotMet;
 				ReadOnlyCollection<IUpdatable> projectiles = Battlefield.Instance.GetReadOnlyList<Projectile>(PlayerStatus.Team.all);
 				List<HexCell> impactedCells = PoolList<HexCell>.Reserve();
 				List<HexCell> pathToSafeCell = PoolList<HexCell>.Reserve();
@@ -51,6 +52,10 @@ namespace CryingSuns.Fight.AI.Actions
 				}
 				PoolList<HexCell>.Free(impactedCells);
 				PoolList<HexCell>.Free(pathToSafeCell);
+			}
+			else if (applicabilityResult == ApplicabilityResult.Applicable)
+			{
+				applicabilityResult = ApplicabilityResult.ConditionNotMet;
 			}
 			return applicabilityResult;
 		}
@@ -134,6 +139,7 @@ namespace CryingSuns.Fight.AI.Actions
 			{
 				var squadron = _member as HcoSquadron;
 				squadron.SetDestinations(PathToSafeCell);
+				PathToSafeCell.Clear();
 			}
 			else
 			{
