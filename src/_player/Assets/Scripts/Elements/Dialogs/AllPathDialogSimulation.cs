@@ -100,7 +100,7 @@ namespace CryingSuns.Dialogs
                 if (pathSummary.positiveChoiceCount == 0 && pathSummary.riskyloseChoiceCount == 0 &&
                     pathSummary.riskyWinChoiceCount == 0)
                 {
-                    float earn = pathSummary.GetEarningScrapEquivalence(1);
+                    float earn = pathSummary.GetEarningScrapEquivalence(_sectorId);
                     if (earn > max)
                         max = earn;
                 }
@@ -123,7 +123,7 @@ namespace CryingSuns.Dialogs
                     pathSummary.riskyWinChoiceCount == 0)
                 {
                     count += 1;
-                    average += pathSummary.GetEarningScrapEquivalence(1);
+                    average += pathSummary.GetEarningScrapEquivalence(_sectorId);
                 }
             }
 
@@ -144,7 +144,7 @@ namespace CryingSuns.Dialogs
                     pathSummary.riskyWinChoiceCount > 0)
                 {
                     count += 1;
-                    average += pathSummary.GetEarningScrapEquivalence(1);
+                    average += pathSummary.GetEarningScrapEquivalence(_sectorId);
                 }
             }
 
@@ -165,7 +165,7 @@ namespace CryingSuns.Dialogs
                     pathSummary.riskyWinChoiceCount == 0)
                 {
                     count += 1;
-                    float earn = pathSummary.GetEarningScrapEquivalence(1);
+                    float earn = pathSummary.GetEarningScrapEquivalence(_sectorId);
                     average += earn;
                 }
             }
