@@ -207,6 +207,7 @@ namespace CryingSuns.Expedition
 
         public void StartChoosingOfficer()
         {
+            expeditionSceneView.OnOfficerChosen -= OnOfficerChosenCb;
             expeditionSceneView.OnOfficerChosen += OnOfficerChosenCb;
 
             expeditionSceneView.expeditionGround.gameObject.SetActive( false );
