@@ -444,7 +444,9 @@ namespace CryingSuns.Dialogs
         }
         public string GetDepthPath(string _bookmark)
         {
-            string converted = "" + _bookmark.Replace("DIALOG_", "");
+            string converted = "" + (_bookmark ?? "").Replace("DIALOG_", "");
+            if (converted.IndexOf("#") < 0)
+                return converted;
             converted = converted.Replace(converted.Substring(converted.IndexOf("#"), converted.Length - converted.IndexOf("#")), "");
 
             return converted;
