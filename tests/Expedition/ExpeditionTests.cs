@@ -69,6 +69,8 @@ namespace CryingSuns.Tests.Expedition
 			Assert.True(progress.LastSituationComputed.isSafeStop);
 			Assert.False(progress.LastSituationComputed.IsFinalSituation);
 			Assert.Equal(0, progress.OutcomeToApply.ScrapAmount);
+			// (the transmission showed the retreats left out of the maximum, none without the retreat's upgrade)
+			Assert.Equal("0/0", Find<TMP_Text>(ExpeditionScene.Controller.TransmissionModuleUI, "retreatNumberText").text);
 			Acknowledge(commandCenter);
 		}
 
@@ -179,6 +181,13 @@ namespace CryingSuns.Tests.Expedition
 			{
 				Scenes.Events.Click(Find<Transform>(_commandCenter.Officers.GetOfficerVizFromState(officer), "Selectable").gameObject);
 			}
+			Assert.True(officer.Selected);
+			// (the officer clicked again is deselected, and the expedition cannot be launched without one; clicked once more, selected)
+			GameObject selectable = Find<Transform>(_commandCenter.Officers.GetOfficerVizFromState(officer), "Selectable").gameObject;
+			Scenes.Events.Click(selectable);
+			Assert.False(officer.Selected);
+			Assert.False(launch.interactable);
+			Scenes.Events.Click(selectable);
 			Assert.True(officer.Selected);
 			Scenes.Events.Click(launch.gameObject);
 			Assert.True(_commandCenter.ClickDialogThrough(() => expedition.ActiveStateName == "MovingTeam"));
