@@ -5,6 +5,7 @@ using CryingSuns.Fight;
 using CryingSuns.Navigation;
 using CryingSuns.PlayerStatus;
 using CryingSuns.Tests.NewGame;
+using CryingSuns.Tools.Internationalization;
 using CryingSuns.UI;
 using CryingSuns.UITools;
 using UnityEngine;
@@ -50,6 +51,8 @@ namespace CryingSuns.Tests.Content
 			player.SetScrap(prices.FuelCost + prices.FuelCost / 2);
 			int fuelBefore = player.Fuel, stock = fuel.stock;
 
+			// The fuel's button is labelled with the resource's name.
+			Assert.Equal(i18n.t("cs.resources.fuel.name"), fuel.ShopButtonLabel);
 			Assert.Equal(prices.FuelCost, fuel.Price);
 			Assert.True(fuel.TryBuy());
 			Assert.Equal(prices.FuelCost / 2, player.Scrap);
