@@ -19,10 +19,16 @@ namespace CryingSuns.Tests.Fight
 	{
 		// A new run started from the main menu, then the fight its current point of interest generates, as the command
 		// center does on an event's fight (CommandCenterController.OnFightGeneratedCb), built in the Fight scene.
-		private static FightScene StartFight(bool _views = true)
+		// _seed: the run's seed (random by default); _upgrade: an upgrade of the ship bought in the command center before the
+		// fight (what the upgrade screen's purchase applies).
+		private static FightScene StartFight(bool _views = true, int _seed = RunSeedConfig.SPECIFIC_SEED_PROD_VALUE, UpgradeType? _upgrade = null)
 		{
 			Engine.Reset();
-			Scenes.StartNewRun();
+			Scenes.StartNewRun(Difficulty.Normal, _seed);
+			if (_upgrade != null)
+			{
+				GameState.PlayerState.Battleship.UpgradeModel.ApplyOneUpgrade(_upgrade.Value);
+			}
 			GameState.PlayerState.CurrentFightDescriptor = new FightDescriptor(GameState.PlayerState.CurrentPOI.Randomizer.CreateChild(-1));
 			return FightScene.Build(_views);
 		}
@@ -168,6 +174,34 @@ namespace CryingSuns.Tests.Fight
 				Assert.True(RunUntil(() => Battlefield.Instance.GetCount<HcoSquadron>(Team.player) == 0));
 				Assert.Equal(HcoState.beingRemoved, ours.State);
 				Assert.True(enemy.Life > 0f && enemy.Life < enemy.LifeMax);
+			}
+			finally
+			{
+				Scenes.Leave();
+			}
+		}
+
+		[Fact]
+		public void AMintKillerOfficerInTheSquadronsRoomSpeedsUpTheSkirmishFireOfTheSquadronOut()
+		{
+			// a run whose first officer chosen has the mint killer ability, with a support dock bought for the squadrons' room
+			FightScene fight = StartFight(true, 1, UpgradeType.SquadronsSupportDock);
+			try
+			{
+				DeployableSquadron squadron = (DeployableSquadron)fight.PlayerShip.SquadronDocks[0].CurrentDeployable;
+				HcoSquadron enemy = Battlefield.Instance.Get<HcoSquadron>(0, Team.enemy);
+				DeployableOfficer officer = fight.PlayerShip.DeployableOfficers[0];
+				Assert.Equal(OfficerAbilityType.mintKiller, officer.OfficerAbilityType);
+				Assert.True(RunUntil(() => squadron.HasSquadronDeployed));
+
+				// the officer placed in the squadrons' room once the squadron is out; the squadron then sent after the enemy's:
+				// engaged with a squadron that is no wreck, its close-range weapon reloads faster by the officer's bonus
+				Dock supportDock = fight.PlayerShip.BattleshipState.GetSupportDocksOfRoom(BattleshipRoom.Squadrons)[0];
+				Assert.True(fight.Player.TryDeployFromDock(officer, supportDock));
+				Assert.True(RunUntil(() => supportDock.State == DockState.deployed));
+				Assert.True(fight.Player.TryChaseHco(squadron, enemy));
+				Assert.True(RunUntil(() => squadron.Squadron.EngagedTargetHco == enemy));
+				Assert.True(squadron.Squadron.HasModifiersFrom(HcoAttributeModifierName.OfficerMintKiller.ToString(), officer));
 			}
 			finally
 			{
