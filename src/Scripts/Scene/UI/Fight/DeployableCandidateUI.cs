@@ -177,12 +177,12 @@ namespace CryingSuns.Fight
 
                     HierarchyTools.DestroyChildren(deployableIcon.transform);
 
-                    bool mayaaarBattleship = false;
+                    bool isAutomatedBattleship = false;
                     if (Battlefield.Instance != null)
                     {
-                        mayaaarBattleship = Battlefield.Instance.GetBattleship(Team).BattleshipState.BattleshipDef.IsAutomated;
+                        isAutomatedBattleship = Battlefield.Instance.GetBattleship(Team).BattleshipState.BattleshipDef.IsAutomated;
                     }
-                    if ((Team == Team.enemy) & mayaaarBattleship)
+                    if ((Team == Team.enemy) & isAutomatedBattleship)
                     {
                         deployableIcon.sprite = automatedSprite;
                         deployableIcon.enabled = true;

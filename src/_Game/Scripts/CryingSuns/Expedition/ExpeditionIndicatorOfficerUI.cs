@@ -251,7 +251,7 @@ namespace CryingSuns.Expedition
         public void RefreshImage(Image _gaugeImage, float _minPercent, float _maxPercent, Colorifier _colorifier)
         {
             var colorsCfg = GameConfig.Configuration.ColorsConfiguration;
-            var exofgCfg = GameConfig.Configuration.ExpeditionConfiguration;
+            var expeditionCfg = GameConfig.Configuration.ExpeditionConfiguration;
             // just a safety for graphics not to look weird
             if (_minPercent == _maxPercent)
             {
@@ -271,7 +271,7 @@ namespace CryingSuns.Expedition
 
             if (_colorifier)
             {
-                switch (exofgCfg.GetExpeditionStatOutcome(_maxPercent, _minPercent))
+                switch (expeditionCfg.GetExpeditionStatOutcome(_maxPercent, _minPercent))
                 {
                     case ExpeditionStatOutcome.Bad:
                         _colorifier.Color = colorsCfg.DefaultNegative;

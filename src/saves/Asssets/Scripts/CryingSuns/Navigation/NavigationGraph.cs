@@ -498,19 +498,19 @@ namespace CryingSuns.Navigation
                 }
             }
 
-            Vector2 vErh = Vector2.zero;
+            Vector2 verticalAvg = Vector2.zero;
             sum = 0;
             // top random
             randomness = randomizerForPosition.Range(1f, parameters.maxAttractionFactor);
             sum += randomness;
-            vErh += randomness * vmin;
+            verticalAvg += randomness * vmin;
             // bottom random
             randomness = randomizerForPosition.Range(1f, parameters.maxAttractionFactor);
             sum += randomness;
-            vErh += randomness * hmin;
+            verticalAvg += randomness * hmin;
 
-            vErh /= sum;
-            currentPos.y = vErh.y;
+            verticalAvg /= sum;
+            currentPos.y = verticalAvg.y;
 
             #endregion
 
