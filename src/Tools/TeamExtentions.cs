@@ -8,12 +8,12 @@ namespace CryingSuns.PlayerStatus {
 
 		public static bool IsEnemyOf( this Team _team, Team _otherTeam ) {
 			bool aIsNeutral  = _team      == Team.none || _otherTeam == Team.none;
-			bool diffieretTs = _team      != _otherTeam;
-			bool unalyedNeut = _team      == Team.all && _otherTeam  == Team.player && playerIsAllyOfNeutral;
-			bool unalyedNeut2 = _team     == Team.all && _otherTeam  == Team.enemy  && enemyIsAllyOfNeutral;
-			bool unalyedNeut3 = _otherTeam == Team.all && _team      == Team.player && playerIsAllyOfNeutral;
-			bool unalyedNeut4 = _otherTeam == Team.all && _team      == Team.enemy  && enemyIsAllyOfNeutral;
-			return diffieretTs && !aIsNeutral && !unalyedNeut && !unalyedNeut2 && !unalyedNeut3 && !unalyedNeut4;
+			bool differentTeams = _team      != _otherTeam;
+			bool neutralAlliedWithPlayer = _team      == Team.all && _otherTeam  == Team.player && playerIsAllyOfNeutral;
+			bool neutralAlliedWithEnemy = _team     == Team.all && _otherTeam  == Team.enemy  && enemyIsAllyOfNeutral;
+			bool playerAlliedWithNeutral = _otherTeam == Team.all && _team      == Team.player && playerIsAllyOfNeutral;
+			bool enemyAlliedWithNeutral = _otherTeam == Team.all && _team      == Team.enemy  && enemyIsAllyOfNeutral;
+			return differentTeams && !aIsNeutral && !neutralAlliedWithPlayer && !neutralAlliedWithEnemy && !playerAlliedWithNeutral && !enemyAlliedWithNeutral;
 		}
 
 
