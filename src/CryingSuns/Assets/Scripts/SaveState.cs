@@ -388,7 +388,7 @@ namespace CryingSuns
             return advancedFilter.ExtractSimplified();
         }
 
-        public void HasSeenEvent(string _eventId)
+        public void MarkEventSeen(string _eventId)
         {
             LinkedListNode<string> existingEventNode = lastSeenEvents.Find(_eventId);
             if (existingEventNode != null)

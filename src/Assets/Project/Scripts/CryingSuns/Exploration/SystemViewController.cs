@@ -397,7 +397,7 @@ namespace CryingSuns.Exploration
             else if (DialogController.WaitingForDeferred)
                 DialogController.Continue(true);
             else if (!GameState.CurrentSaveState.StoryProgression.TryStartingStoryDialog(DialogController)) {
-                GameState.CurrentSaveState.HasSeenEvent(eventDefinition.Id);
+                GameState.CurrentSaveState.MarkEventSeen(eventDefinition.Id);
                 DialogController.StartWithDialogId(eventDefinition.DialogLocalizerId);
             }
             AnalyticsHelper.EventShown(eventDefinition);
