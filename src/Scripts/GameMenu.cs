@@ -6,7 +6,7 @@ using CryingSuns.UITools;
 using CryingSuns.Tools.Audio;
 using CryingSuns.Tools.Internationalization;
 
-using TmpTMPro = TMPro;
+using TMPro;
 
 namespace CryingSuns
 {
@@ -16,9 +16,9 @@ namespace CryingSuns
         [SerializeField] private UIGroupManager buttonsPanel;
         [SerializeField] private MenuButtonController menuButton;
         [SerializeField] private GenericButton restartButton;
-        [SerializeField] private TmpTMPro.TextMeshProUGUI difficultyText;
+        [SerializeField] private TextMeshProUGUI difficultyText;
         [SerializeField] private MenuRunStateUI menuRunStateUI;
-        [SerializeField] private TmpTMPro.TMP_Text versionID;
+        [SerializeField] private TMP_Text versionID;
 
         private bool isActive;
         public bool IsOpen { get; private set;}
