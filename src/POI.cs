@@ -230,16 +230,16 @@ namespace CryingSuns.Navigation
 		{
 			bool _isSuspicious = parentSystem.AlertLevel == NavigationAlertLevel.Suspicious;
 			bool _isHostile = parentSystem.AlertLevel == NavigationAlertLevel.Hostile;
-			bool _casPlayerIsHere = GameState.CurrentRunState.PlayerState.CurrentPOI == this;
+			bool _isPlayerHere = GameState.CurrentRunState.PlayerState.CurrentPOI == this;
 
-			if (_isHostile || (_isSuspicious && !_casPlayerIsHere))
+			if (_isHostile || (_isSuspicious && !_isPlayerHere))
 			{
 				SetEventId(null); 
 				eventWasDone = false;
 				fightDidOccurHere = false;
 
 				// If the event old event was a particular event (forced or anomaly), we want to keep the aspect of the event if the alert is suspicious
-				if (_casPlayerIsHere)
+				if (_isPlayerHere)
 					RefreshEvent ();
 
 			}

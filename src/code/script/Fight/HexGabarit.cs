@@ -219,8 +219,8 @@ namespace CryingSuns.Fight {
 
 		public bool Contains(Coords _coords, Coords _origin) {
 			bool isContained = false;
-			foreach (var _gayabritItem in positions) {
-				if (_gayabritItem.ToGlobalItem(_origin.x, _origin.y).MatchesCoords(_coords)) {
+			foreach (var _gabaritItem in positions) {
+				if (_gabaritItem.ToGlobalItem(_origin.x, _origin.y).MatchesCoords(_coords)) {
 					isContained = true;
 					break;
 				}
@@ -236,8 +236,8 @@ namespace CryingSuns.Fight {
 
 		public bool Contains(HexGabaritItem _hexGabaritItem) {
 			bool isContained = false;
-			foreach (var _gayabritItem in positions) {
-				if (_gayabritItem.X == _hexGabaritItem.X && _gayabritItem.Y == _hexGabaritItem.Y) {
+			foreach (var _gabaritItem in positions) {
+				if (_gabaritItem.X == _hexGabaritItem.X && _gabaritItem.Y == _hexGabaritItem.Y) {
 					isContained = true;
 					break;
 				}

@@ -777,10 +777,10 @@ namespace CryingSuns.Fight
                 
                 if (!showMoveFeedback)
                 {
-                    const float aresentTime = 0.5f;
+                    const float trailFadeDuration = 0.5f;
                     if (trailRenderer != null)
                     {
-                        trailRenderer.widthMultiplier *= Mathf.Max(0f, (aresentTime - Time.deltaTime) / aresentTime);
+                        trailRenderer.widthMultiplier *= Mathf.Max(0f, (trailFadeDuration - Time.deltaTime) / trailFadeDuration);
                     }
                 }
                 else if (trailRenderer != null)

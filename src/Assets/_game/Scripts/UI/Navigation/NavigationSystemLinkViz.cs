@@ -311,9 +311,9 @@ namespace CryingSuns.Navigation
                 NavigationSystem playerSystem = GameState.PlayerState.CurrentSystem;
 
                 bool playerSystemIsTheFirst = playerSystem.MapGridY == systemVizPropagatingFrom.MapGridY && systemVizPropagatingFrom.MapGridX == playerSystem.MapGridX + 1;
-                bool currentand2sIsLast = systemVizPropagatingFrom.MapGridX > systemVizPropagatingTo.MapGridX;
+                bool propagatesBackward = systemVizPropagatingFrom.MapGridX > systemVizPropagatingTo.MapGridX;
 
-                bool shouldNotPropagate = playerSystemIsTheFirst && currentand2sIsLast;
+                bool shouldNotPropagate = playerSystemIsTheFirst && propagatesBackward;
 
                 willPropagate = willPropagate && !shouldNotPropagate;
             }

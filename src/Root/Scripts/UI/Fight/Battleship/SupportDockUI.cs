@@ -51,7 +51,7 @@ namespace CryingSuns.PlayerStatus
             repairIcon.color = GameConfig.Configuration.ColorsConfiguration.WarningBackgroundColor;
         }
 
-        private void OnDockStateChangedCb(ModelState<DockState> _dock, DockState _previousState, DockState _beState)
+        private void OnDockStateChangedCb(ModelState<DockState> _dock, DockState _previousState, DockState _newState)
         {
             UpdateOfficerAbility();
             Refresh(false);

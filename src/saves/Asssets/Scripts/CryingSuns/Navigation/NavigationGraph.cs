@@ -1045,13 +1045,13 @@ namespace CryingSuns.Navigation
         }
 
         public SerializableNavigationGraph ToSerializableData() {
-            SerializableNavigationGraph gsdr = new SerializableNavigationGraph();
+            SerializableNavigationGraph serializedGraph = new SerializableNavigationGraph();
 
-            gsdr.systems = new SerializableNavigationSystem[systems.Length];
+            serializedGraph.systems = new SerializableNavigationSystem[systems.Length];
             for (int i = 0; i < systems.Length; i++) {
                 var system = systems[i];
                 var normalized = NormalizeSystemPosition(system);
-                gsdr.systems[i] = system.ToSerializableData(normalized);
+                serializedGraph.systems[i] = system.ToSerializableData(normalized);
             }
 
             var links = new List<SerializableNavigationGraph.SystemConnection>();
@@ -1067,10 +1067,10 @@ namespace CryingSuns.Navigation
                     }
                 }
             }
-            gsdr.systemConnections = links.ToArray();
-            gsdr.randomizer = this.Randomizer.ToSerializableData(setCallCountToSelfValue: false);
+            serializedGraph.systemConnections = links.ToArray();
+            serializedGraph.randomizer = this.Randomizer.ToSerializableData(setCallCountToSelfValue: false);
 
-            return gsdr;
+            return serializedGraph;
         }
 
         public static NavigationGraph CreateFromData(SerializableNavigationGraph _serializedGraph, Vector2 _size) {
