@@ -24,12 +24,12 @@ public class HcoRollApplier : MonoBehaviour
 		{
 			return 0f;
 		}
-		float num = Quaternion.Angle(rollingGameObject.rotation, previousOrientation) / Time.deltaTime;
-		float num2 = Vector3.Distance(rollingGameObject.position, previousPosition) / Time.deltaTime;
-		Vector3 vector = rollingGameObject.rotation * Vector3.up;
-		Vector3 vector2 = previousOrientation * Vector3.up;
-		Vector3 p = Vector3.Cross(vector2.normalized, vector.normalized);
-		return num2 * num * Mathf.Sign(p.z);
+		float angularSpeed = Quaternion.Angle(rollingGameObject.rotation, previousOrientation) / Time.deltaTime;
+		float linearSpeed = Vector3.Distance(rollingGameObject.position, previousPosition) / Time.deltaTime;
+		Vector3 currentUp = rollingGameObject.rotation * Vector3.up;
+		Vector3 previousUp = previousOrientation * Vector3.up;
+		Vector3 turnAxis = Vector3.Cross(previousUp.normalized, currentUp.normalized);
+		return linearSpeed * angularSpeed * Mathf.Sign(turnAxis.z);
 	}
 
 	public float GetRollPercent()
@@ -44,13 +44,13 @@ public class HcoRollApplier : MonoBehaviour
 	private void ApplyRoll()
 	{
 		float rollPercent = GetRollPercent();
-		float num = rollPercent - previousRollPercent;
-		float num2 = num * Time.deltaTime * 10f;
+		float rollDelta = rollPercent - previousRollPercent;
+		float rollStep = rollDelta * Time.deltaTime * 10f;
 
-		num2 = num <= 0 ? Mathf.Max(num2, num) : Mathf.Min(num2, num);
+		rollStep = rollDelta <= 0 ? Mathf.Max(rollStep, rollDelta) : Mathf.Min(rollStep, rollDelta);
 		
 
-		rollPercent = previousRollPercent + num2;
+		rollPercent = previousRollPercent + rollStep;
 		previousOrientation = rollingGameObject.rotation;
 		previousPosition = rollingGameObject.position;
 		Vector3 eulerAngles = base.transform.localRotation.eulerAngles;
