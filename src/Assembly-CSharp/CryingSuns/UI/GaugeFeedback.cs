@@ -86,11 +86,11 @@ namespace CryingSuns.UI
       this.startingPosition = this.transform.position;
       if (GaugeFeedback.lastFeedbackTimes == null)
         GaugeFeedback.lastFeedbackTimes = new Dictionary<Vector3, float>();
-      float val2 = 0.0f;
-      if (!GaugeFeedback.lastFeedbackTimes.TryGetValue(this.startingPosition, out val2))
+      float lastFeedbackTime = 0.0f;
+      if (!GaugeFeedback.lastFeedbackTimes.TryGetValue(this.startingPosition, out lastFeedbackTime))
         GaugeFeedback.lastFeedbackTimes[this.startingPosition] = 0.0f;
-      float num = Time.time - val2;
-      float _delay = Mathf.Min(MAX_SECONDS_DELAY, Mathf.Max(0.0f, MIN_SECONDS_BETWEEN_FEEDBACKS - num));
+      float timeSinceLastFeedback = Time.time - lastFeedbackTime;
+      float _delay = Mathf.Min(MAX_SECONDS_DELAY, Mathf.Max(0.0f, MIN_SECONDS_BETWEEN_FEEDBACKS - timeSinceLastFeedback));
       this.feedbackText.enabled = false;
       this.feedbackText.fontSize = (float) _textSize;
       if (this.changeIconSize)
@@ -229,8 +229,8 @@ namespace CryingSuns.UI
       component.feedbackSound = _notificationType.ToSound();
       _spawnPosition.z = 0.0f;
       component.direction = Vector2.down;
-      float num = component.direction.y * ((component.transform as RectTransform).sizeDelta.y + 4f);
-      (component.transform as RectTransform).anchoredPosition = (Vector2) _spawnPosition.EWithY(_spawnPosition.y + (float) GaugeFeedback.notificationsCount * num);
+      float notificationOffset = component.direction.y * ((component.transform as RectTransform).sizeDelta.y + 4f);
+      (component.transform as RectTransform).anchoredPosition = (Vector2) _spawnPosition.EWithY(_spawnPosition.y + (float) GaugeFeedback.notificationsCount * notificationOffset);
       if (component.colorifier != null)
         component.colorifier.Color = _notificationType.ToColor();
       GaugeFeedback.shownNotifications.Add(component);
