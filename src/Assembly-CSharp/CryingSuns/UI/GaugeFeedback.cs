@@ -44,8 +44,7 @@ namespace CryingSuns.UI
     private void Start()
     {
       this.feedbackText.text = "";
-      float num1 = MAX_SECONDS_DELAY + this.movingDuration + this.fadeDelay + this.fadeDuration;
-      Destroy(this.gameObject, num1);
+      Destroy(this.gameObject, MAX_SECONDS_DELAY + this.movingDuration + this.fadeDelay + this.fadeDuration);
     }
 
     private void OnDestroy()
