@@ -185,9 +185,9 @@ public class HcoSquadron : HexCellObject,IFleetMember, ITeamed, ISquadron, IBatt
 	public bool ShouldEffectivelyUndeploy()
 	{
 		HexCell cell = (Battlefield.HasInstance ? Battlefield.Instance.GetDeployCell(Team) : null);
-		bool flag = MainCell == cell;
-		bool flag2 = !ShouldBeRemoved;
-		return flag && flag2;
+		bool isOnDeployCell = MainCell == cell;
+		bool isNotBeingRemoved = !ShouldBeRemoved;
+		return isOnDeployCell && isNotBeingRemoved;
 	}
 
 	private void CheckDockReached()
@@ -200,9 +200,9 @@ public class HcoSquadron : HexCellObject,IFleetMember, ITeamed, ISquadron, IBatt
 
 	public override void Move(float _time)
 	{
-		bool flag = HasAPathToFollow();
+		bool hadAPathToFollow = HasAPathToFollow();
 		base.Move(_time);
-		if (flag && !HasAPathToFollow())
+		if (hadAPathToFollow && !HasAPathToFollow())
 		{
 			CheckDockReached();
 		}
@@ -222,12 +222,12 @@ public class HcoSquadron : HexCellObject,IFleetMember, ITeamed, ISquadron, IBatt
 	{
 		get
 		{
-			float num = ((ISquadron)Definition).WreckedLife;
+			float wreckedLife = ((ISquadron)Definition).WreckedLife;
 			if (Battlefield.HasInstance)
 			{
-				num *= Battlefield.Instance.GetBattleship(base.Team).BattleshipState.WreckedLifeFactor;
+				wreckedLife *= Battlefield.Instance.GetBattleship(base.Team).BattleshipState.WreckedLifeFactor;
 			}
-			return num;
+			return wreckedLife;
 		}
 	}
 
