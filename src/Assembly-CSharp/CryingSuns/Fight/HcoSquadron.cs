@@ -53,7 +53,7 @@ public class HcoSquadron : HexCellObject,IFleetMember, ITeamed, ISquadron, IBatt
 			{
 				return base.Speed;
 			}
-			return base.Speed * 0.5f;
+			return base.Speed * JAM_SPEED_FACTOR;
 		}
 	}
 
@@ -132,11 +132,11 @@ public class HcoSquadron : HexCellObject,IFleetMember, ITeamed, ISquadron, IBatt
 	{
 		if (HasSkirmishWeapon())
 		{
-			SkirmishWeapon.DamageFactor = 0.5f;
+			SkirmishWeapon.DamageFactor = JAM_DAMAGE_FACTOR;
 		}
 		if (HasRangedWeapon())
 		{
-			RangedWeapon.DamageFactor = 0.5f;
+			RangedWeapon.DamageFactor = JAM_DAMAGE_FACTOR;
 		}
 		IsJammed = true;
 		if (OnBeingJammed != null)
