@@ -145,12 +145,12 @@ public class ShieldViz : MonoBehaviour
 
 	private void RefreshShield()
 	{
-		bool flag = hexCellObject.CurrentShield > 0f && !hexCellObject.IsInvincible;
-		if (flag && !showingOrShown)
+		bool shouldShowShield = hexCellObject.CurrentShield > 0f && !hexCellObject.IsInvincible;
+		if (shouldShowShield && !showingOrShown)
 		{
 			Show();
 		}
-		else if (!flag && showingOrShown)
+		else if (!shouldShowShield && showingOrShown)
 		{
 			Hide();
 		}
