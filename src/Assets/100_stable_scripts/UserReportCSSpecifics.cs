@@ -69,9 +69,9 @@ namespace CryingSuns
 			for (int i = 0; i < _userReport.Screenshots.Count; i++)
 			{
 				UserReportScreenshot userReportScreenshot = _userReport.Screenshots[i];
-				bool flag = userReportScreenshot.Width < 512 || userReportScreenshot.Height < 512;
-				bool flag2 = userReportScreenshot.Width > 1920 || userReportScreenshot.Height > 1920;
-				if (flag || flag2)
+				bool isTooSmall = userReportScreenshot.Width < 512 || userReportScreenshot.Height < 512;
+				bool isTooLarge = userReportScreenshot.Width > 1920 || userReportScreenshot.Height > 1920;
+				if (isTooSmall || isTooLarge)
 				{
 					_userReport.Screenshots.RemoveAt(i);
 					i--;
