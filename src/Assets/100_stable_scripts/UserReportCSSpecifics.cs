@@ -70,14 +70,14 @@ namespace CryingSuns
 			{
 				UserReportScreenshot userReportScreenshot = _userReport.Screenshots[i];
 				bool isTooSmall = userReportScreenshot.Width < 512 || userReportScreenshot.Height < 512;
-				bool isTooLarge = userReportScreenshot.Width > 1920 || userReportScreenshot.Height > 1920;
+				bool isTooLarge = userReportScreenshot.Width > SCREENSHOTS_SIZE || userReportScreenshot.Height > SCREENSHOTS_SIZE;
 				if (isTooSmall || isTooLarge)
 				{
 					_userReport.Screenshots.RemoveAt(i);
 					i--;
 				}
 			}
-			UnityUserReporting.CurrentClient.TakeScreenshot(1920, 1920, delegate(UserReportScreenshot s)
+			UnityUserReporting.CurrentClient.TakeScreenshot(SCREENSHOTS_SIZE, SCREENSHOTS_SIZE, delegate(UserReportScreenshot s)
 			{
 				_userReport.Screenshots.Add(s);
 				if (_callback != null)
