@@ -117,11 +117,11 @@ namespace CryingSuns.UITools
 
 		protected virtual void Update()
 		{
-			float num = (useUnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime);
-			bool flag = State == UIGroupManagerState.appearing || State == UIGroupManagerState.disapearing || State == UIGroupManagerState.fading;
+			float deltaTime = (useUnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime);
+			bool isTransitioning = State == UIGroupManagerState.appearing || State == UIGroupManagerState.disapearing || State == UIGroupManagerState.fading;
 			if (delay > 0f)
 			{
-				delay -= num;
+				delay -= deltaTime;
 				if (delay <= 0f)
 				{
 					if (State == UIGroupManagerState.appearing)
@@ -134,11 +134,11 @@ namespace CryingSuns.UITools
 					}
 				}
 			}
-			if (flag && delay <= 0f)
+			if (isTransitioning && delay <= 0f)
 			{
-				num += delay;
+				deltaTime += delay;
 				delay = 0f;
-				timer += num;
+				timer += deltaTime;
 				CanvasGroup.alpha = Mathf.SmoothStep(startAlpha, endAlpha, timer / fadeDuration);
 				if (timer >= fadeDuration)
 				{
@@ -371,10 +371,10 @@ namespace CryingSuns.UITools
 
 		public bool IsShowingSince(float _timeInSeconds)
 		{
-			float num = (useUnscaledTime ? Time.unscaledTime : Time.time);
-			bool flag = State == UIGroupManagerState.shown || State == UIGroupManagerState.appearing;
-			bool flag2 = num - timeSinceShowing > _timeInSeconds;
-			return flag && flag2;
+			float currentTime = (useUnscaledTime ? Time.unscaledTime : Time.time);
+			bool isShownOrAppearing = State == UIGroupManagerState.shown || State == UIGroupManagerState.appearing;
+			bool isShowingLongEnough = currentTime - timeSinceShowing > _timeInSeconds;
+			return isShownOrAppearing && isShowingLongEnough;
 		}
 	}
 }
