@@ -21,7 +21,7 @@ namespace CryingSuns.UITools
 		private bool blocksRaycasts;
 
 		[SerializeField]
-		private float fadeDuration = 0.5f;
+		private float fadeDuration = DEFAULT_FADE_DURATION;
 
 		[SerializeField]
 		private bool useUnscaledTime = true;
@@ -243,7 +243,7 @@ namespace CryingSuns.UITools
 			}
 		}
 
-		public void Fade(float _endAlpha, float _delay = 0f, float _duration = 0.5f)
+		public void Fade(float _endAlpha, float _delay = 0f, float _duration = DEFAULT_FADE_DURATION)
 		{
 			if (ContentHolder.activeSelf)
 			{
