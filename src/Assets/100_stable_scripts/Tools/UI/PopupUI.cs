@@ -189,7 +189,7 @@ namespace CryingSuns.UITools
 				rectTransform.GetWorldCorners(array);
 				base.transform.position = array[2];
 				RectTransform component = GetComponentInParent<Canvas>().GetComponent<RectTransform>();
-				float y = Mathf.Max(RectTransform.anchoredPosition.y, 0f - (component.sizeDelta.y - 120f - ComputedHeight));
+				float y = Mathf.Max(RectTransform.anchoredPosition.y, 0f - (component.sizeDelta.y - BOTTOM_MARGIN - ComputedHeight));
 				RectTransform.anchoredPosition = RectTransform.anchoredPosition.EWithY(y);
 			}
 			Show();
