@@ -599,20 +599,20 @@ namespace CryingSuns
             int _fps;
             if (PlayerPrefs.HasKey("fps_limiter"))
             {
-                _fps = PlayerPrefs.GetInt("fps_limiter", 60);
+                _fps = PlayerPrefs.GetInt("fps_limiter", PlayerPrefsTools.FPS_LIMITER_PROD_VALUE);
             }
             else
             {
-                _fps = 60;
+                _fps = PlayerPrefsTools.FPS_LIMITER_PROD_VALUE;
                 if (SystemInfo.graphicsDeviceName.ToLowerInvariant().Contains("intel"))
                 {
-                    _fps = 30;
+                    _fps = PlayerPrefsTools.FPS_LIMITER_INTEL_VALUE;
                 }
             }
 
             if (Array.IndexOf(PlayerPrefsTools.fpsLimiterAcceptableValues, _fps) < 0)
             {
-                _fps = 60;
+                _fps = PlayerPrefsTools.FPS_LIMITER_PROD_VALUE;
             }
 
             int _fpsDropdownIndex = Array.IndexOf(PlayerPrefsTools.fpsLimiterAcceptableValues, _fps);
@@ -645,7 +645,7 @@ namespace CryingSuns
 
             if (_currentAspectIndex < 0)
             {
-                _currentAspectIndex = 2;
+                _currentAspectIndex = PlayerPrefsTools.RECOMMENDED_ASPECT_RATIO_INDEX;
             }
 
             return _currentAspectIndex;
@@ -668,7 +668,7 @@ namespace CryingSuns
             List<string> _labels = new List<string>();
             for (int _i = 0; _i < PlayerPrefsTools.supportedAspectRatios.Length; _i++)
             {
-                string _optionType = (_i == 2) ? "cs.ui.aspectRatio.recommendedOption" : "cs.ui.aspectRatio.option";
+                string _optionType = (_i == PlayerPrefsTools.RECOMMENDED_ASPECT_RATIO_INDEX) ? "cs.ui.aspectRatio.recommendedOption" : "cs.ui.aspectRatio.option";
                 Vector2Int _supported = PlayerPrefsTools.supportedAspectRatios[_i];
                 string _label = i18n.t(_optionType, "WIDTH", _supported.x.ToString(), "HEIGHT", _supported.y.ToString());
                 _labels.Add(_label);
