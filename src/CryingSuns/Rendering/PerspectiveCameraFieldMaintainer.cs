@@ -72,7 +72,7 @@ namespace CryingSuns.Rendering
         private float ComputeTargetDistance(float _fov)
         {
             float halfFrustumHeight = this.minHeight / this.pixelsPerUnit / 2f;
-            float fieldOfViewDegreesToRadians = _fov * 0.5f * 0.0174532924f;
+            float fieldOfViewDegreesToRadians = _fov * 0.5f * Mathf.Deg2Rad;
             return halfFrustumHeight / Mathf.Tan(fieldOfViewDegreesToRadians);
         }
 
