@@ -599,12 +599,12 @@ public static class NameGenerator
 			{
 				_scrapperRoot = _scrapperRoot.Insert(1, _randomizer.PickFrom(list).ToString());
 			}
-			if (_randomizer.TestPercent(0.25f))
+			if (_randomizer.TestPercent(SCRAPPER_LAST_CHAR_DOUBLE_PERCENT))
 			{
 				char c = _scrapperRoot[_scrapperRoot.Length - 1];
 				_scrapperRoot += c;
 			}
-			if (_randomizer.TestPercent(0.25f))
+			if (_randomizer.TestPercent(SCRAPPER_VOWEL_DOUBLE_PERCENT))
 			{
 				int num = _scrapperRoot.IndexOfAny(list.ToArray());
 				char c2 = _scrapperRoot[num];
@@ -668,7 +668,7 @@ public static class NameGenerator
 	private static string PickRandomPlanetSuffix(SeededRandomizer _randomizer)
 	{
 		string suffixName = string.Empty;
-		if (_randomizer.TestPercent(0.9f))
+		if (_randomizer.TestPercent(PLANET_SUFFIX_PERCENT))
 		{
 			if (planetSuffixIndex == 0)
 			{
@@ -689,7 +689,7 @@ public static class NameGenerator
 	private static string PickRandomStationSuffix(SeededRandomizer _randomizer)
 	{
 		string suffixName = string.Empty;
-		if (_randomizer.TestPercent(0.8f))
+		if (_randomizer.TestPercent(STATION_SUFFIX_PERCENT))
 		{
 			if (stationSuffixIndex == 0)
 			{
@@ -710,7 +710,7 @@ public static class NameGenerator
 	private static string PickRandomSystemSuffix(SeededRandomizer _randomizer)
 	{
 		string suffixName = string.Empty;
-		if (_randomizer.TestPercent(0.15f))
+		if (_randomizer.TestPercent(SYSTEM_SUFFIX_PERCENT))
 		{
 			if (systemSuffixIndex == 0)
 			{
@@ -731,7 +731,7 @@ public static class NameGenerator
 	private static string PickRandomSystemPreffix(SeededRandomizer _randomizer)
 	{
 		string suffixName = string.Empty;
-		if (_randomizer.TestPercent(0.3f))
+		if (_randomizer.TestPercent(SYSTEM_PREFIX_PERCENT))
 		{
 			if (systemPrefixIndex == 0)
 			{
