@@ -400,9 +400,9 @@ public static class NameGenerator
 	public static string PickRandomPersonName(SeededRandomizer _randomizer, PersonGender _gender)
 	{
 		string firstName;
-		string text = PickRandomLastName(_randomizer, _gender);
+		string lastName = PickRandomLastName(_randomizer, _gender);
 		firstName = ((_gender == PersonGender.Female) ? PickRandomFemaleFirstName(_randomizer) : PickRandomMaleFirstName(_randomizer));
-		return CryingSuns.Tools.Internationalization.i18n.t("cs.generic.officer.name", "FIRSTNAME", firstName, "LASTNAME", text);
+		return CryingSuns.Tools.Internationalization.i18n.t("cs.generic.officer.name", "FIRSTNAME", firstName, "LASTNAME", lastName);
 	}
 
 	public static string PickRandomFemaleFirstName(SeededRandomizer _randomizer)
@@ -427,12 +427,12 @@ public static class NameGenerator
 
 	public static string GetLastNameTranslationKey(string _lastName, PersonGender _gender = PersonGender.Male)
 	{
-		string text = "cs.generated.lastname." + _lastName.ToLowerInvariant();
+		string translationKey = "cs.generated.lastname." + _lastName.ToLowerInvariant();
 		if (_gender == PersonGender.Female && personLastNameThatShouldBeGenderized.Contains(_lastName))
 		{
-			text = "cs.generated.lastname.female." + _lastName.ToLowerInvariant();
+			translationKey = "cs.generated.lastname.female." + _lastName.ToLowerInvariant();
 		}
-		return text;
+		return translationKey;
 	}
 
 	public static string GetLastNameTranslation(string _lastName, PersonGender _gender)
@@ -447,11 +447,11 @@ public static class NameGenerator
 
 	private static string BuildSpecialNaming(string _name, string _factionKey, string _genderKey, SeededRandomizer _randomizer, string _titleKey = null)
 	{
-		string text = _factionKey + "." + _genderKey;
+		string factionAndGenderKey = _factionKey + "." + _genderKey;
 		return _factionKey switch
 		{
 			"pragmah" => CryingSuns.Tools.Internationalization.i18n.t("speakertitle." + _randomizer.PickFrom(pragmahDefaultTitle)).ToLowerInvariant() + " " + _name, 
-			"church" => string.IsNullOrEmpty(_titleKey) ? CryingSuns.Tools.Internationalization.i18n.t("speakertitle." + text + "." + _randomizer.PickFrom(churchDefaultTitle), "name", _name) : _name, 
+			"church" => string.IsNullOrEmpty(_titleKey) ? CryingSuns.Tools.Internationalization.i18n.t("speakertitle." + factionAndGenderKey + "." + _randomizer.PickFrom(churchDefaultTitle), "name", _name) : _name, 
 			_ => _name, 
 		};
 	}
@@ -488,58 +488,58 @@ public static class NameGenerator
 
 	public static string GetNarratorFaction(string _npcSpeakerKey)
 	{
-		string text2 = _npcSpeakerKey.ToLower().Split('.')[0];
-		return (string.IsNullOrEmpty(text2) || !text2.IsValid()) ? GetNarratorFactionAlias(text2) : text2;
+		string factionKey = _npcSpeakerKey.ToLower().Split('.')[0];
+		return (string.IsNullOrEmpty(factionKey) || !factionKey.IsValid()) ? GetNarratorFactionAlias(factionKey) : factionKey;
 	}
 
 	public static string PickRandomFullNameForNpc(string _npcSpeakerKey, SeededRandomizer _randomizer = null)
 	{
-		string text = _npcSpeakerKey.ToLower();
-		string alias = GetAlias(text);
+		string speakerKey = _npcSpeakerKey.ToLower();
+		string alias = GetAlias(speakerKey);
 		if (!string.IsNullOrEmpty(alias))
 		{
-			text = alias;
+			speakerKey = alias;
 		}
-		string text2 = null;
-		string[] array = text.ToLower().Split('.');
-		bool flag = array.Length > 1 && array.Length < 4;
-		if (array.Length == 3)
+		string fullName = null;
+		string[] speakerKeyParts = speakerKey.ToLower().Split('.');
+		bool canBeNamed = speakerKeyParts.Length > 1 && speakerKeyParts.Length < 4;
+		if (speakerKeyParts.Length == 3)
 		{
-			flag = defaultAllowedTitleKey.Contains(array[2]);
+			canBeNamed = defaultAllowedTitleKey.Contains(speakerKeyParts[2]);
 		}
-		if (flag)
+		if (canBeNamed)
 		{
 			_randomizer = ((_randomizer == null) ? new SeededRandomizer(-1, 0) : _randomizer);
-			string text3 = array[0];
-			string text4 = array[1];
-			string text5 = ((array.Length > 2) ? array[2] : string.Empty);
-			string text6 = text3 + "." + text4;
-			string text7 = PickRandomFirstNameForNpc(text6, _randomizer);
+			string factionKey = speakerKeyParts[0];
+			string genderKey = speakerKeyParts[1];
+			string titleKey = ((speakerKeyParts.Length > 2) ? speakerKeyParts[2] : string.Empty);
+			string factionAndGenderKey = factionKey + "." + genderKey;
+			string firstName = PickRandomFirstNameForNpc(factionAndGenderKey, _randomizer);
 			PersonGender personGender = PersonGender.Male;
-			if (text4.IndexOf("female", 0, StringComparison.OrdinalIgnoreCase) >= 0)
+			if (genderKey.IndexOf("female", 0, StringComparison.OrdinalIgnoreCase) >= 0)
 			{
 				personGender = PersonGender.Female;
 			}
-			if (text7 != null && !text6.Contains("scrapper."))
+			if (firstName != null && !factionAndGenderKey.Contains("scrapper."))
 			{
-				text7 = GetFirstNameTranslation(text7, personGender);
+				firstName = GetFirstNameTranslation(firstName, personGender);
 			}
-			string text8 = PickRandomLastNameForNpc(text3, _randomizer);
-			if (text8 != null)
+			string lastName = PickRandomLastNameForNpc(factionKey, _randomizer);
+			if (lastName != null)
 			{
-				text8 = GetLastNameTranslation(text8, personGender);
+				lastName = GetLastNameTranslation(lastName, personGender);
 			}
-			bool flag2 = text8 == null;
-			if (text7 != null)
+			bool hasNoLastName = lastName == null;
+			if (firstName != null)
 			{
-				text2 = (flag2 ? BuildSpecialNaming(text7, text3, text4, _randomizer, text5) : CryingSuns.Tools.Internationalization.i18n.t("cs.generic.officer.name", "FIRSTNAME", text7, "LASTNAME", text8));
-				if (!string.IsNullOrEmpty(text5) && defaultAllowedTitleKey.Contains(text5) && !text3.Contains("pragmah"))
+				fullName = (hasNoLastName ? BuildSpecialNaming(firstName, factionKey, genderKey, _randomizer, titleKey) : CryingSuns.Tools.Internationalization.i18n.t("cs.generic.officer.name", "FIRSTNAME", firstName, "LASTNAME", lastName));
+				if (!string.IsNullOrEmpty(titleKey) && defaultAllowedTitleKey.Contains(titleKey) && !factionKey.Contains("pragmah"))
 				{
-					text2 = CryingSuns.Tools.Internationalization.i18n.t(PickTitleTranslationKeyForNpc(text3, text4, text5, _randomizer), "name", text2);
+					fullName = CryingSuns.Tools.Internationalization.i18n.t(PickTitleTranslationKeyForNpc(factionKey, genderKey, titleKey, _randomizer), "name", fullName);
 				}
 			}
 		}
-		return text2;
+		return fullName;
 	}
 
 	private static string PickTitleTranslationKeyForNpc(string _factionKey, string _genderKey, string _genericTitleKey, SeededRandomizer _randomizer)
@@ -576,12 +576,12 @@ public static class NameGenerator
 
 	public static string GetScrapperFirstNameTranslationKey(string _name, string _gender)
 	{
-		string text = NAME_TRANSLATION_MALE_SUFFIX;
+		string genderSuffix = NAME_TRANSLATION_MALE_SUFFIX;
 		if (_gender.Contains("female"))
 		{
-			text = NAME_TRANSLATION_FEMALE_SUFFIX;
+			genderSuffix = NAME_TRANSLATION_FEMALE_SUFFIX;
 		}
-		return SCRAPPER_FIRST_NAME_TRANSLATION_PREFFIX + text + _name.ToLowerInvariant();
+		return SCRAPPER_FIRST_NAME_TRANSLATION_PREFFIX + genderSuffix + _name.ToLowerInvariant();
 	}
 
 	public static string GenerateScrapperName(string _scrapperRoot, string _scrapperGender, SeededRandomizer _randomizer)
@@ -593,22 +593,22 @@ public static class NameGenerator
 		}
 		else
 		{
-			List<char> list = new List<char> { 'a', 'e', 'i', 'o', 'u' };
-			_scrapperRoot = _scrapperRoot.Replace('y', _randomizer.PickFrom(list));
+			List<char> vowels = new List<char> { 'a', 'e', 'i', 'o', 'u' };
+			_scrapperRoot = _scrapperRoot.Replace('y', _randomizer.PickFrom(vowels));
 			if (_scrapperGender.Contains("female"))
 			{
-				_scrapperRoot = _scrapperRoot.Insert(1, _randomizer.PickFrom(list).ToString());
+				_scrapperRoot = _scrapperRoot.Insert(1, _randomizer.PickFrom(vowels).ToString());
 			}
 			if (_randomizer.TestPercent(SCRAPPER_LAST_CHAR_DOUBLE_PERCENT))
 			{
-				char c = _scrapperRoot[_scrapperRoot.Length - 1];
-				_scrapperRoot += c;
+				char lastChar = _scrapperRoot[_scrapperRoot.Length - 1];
+				_scrapperRoot += lastChar;
 			}
 			if (_randomizer.TestPercent(SCRAPPER_VOWEL_DOUBLE_PERCENT))
 			{
-				int num = _scrapperRoot.IndexOfAny(list.ToArray());
-				char c2 = _scrapperRoot[num];
-				_scrapperRoot = _scrapperRoot.Insert(num, c2.ToString());
+				int firstVowelIndex = _scrapperRoot.IndexOfAny(vowels.ToArray());
+				char firstVowel = _scrapperRoot[firstVowelIndex];
+				_scrapperRoot = _scrapperRoot.Insert(firstVowelIndex, firstVowel.ToString());
 			}
 		}
 		return _scrapperRoot;
@@ -730,7 +730,7 @@ public static class NameGenerator
 
 	private static string PickRandomSystemPreffix(SeededRandomizer _randomizer)
 	{
-		string suffixName = string.Empty;
+		string prefixName = string.Empty;
 		if (_randomizer.TestPercent(SYSTEM_PREFIX_PERCENT))
 		{
 			if (systemPrefixIndex == 0)
@@ -738,19 +738,19 @@ public static class NameGenerator
 				shuffledSystemPrefix.EShuffle(_randomizer);
 			}
 			systemPrefixIndex = (systemPrefixIndex + 1) % shuffledSystemPrefix.Count;
-			suffixName = shuffledSystemPrefix[systemPrefixIndex];
-			suffixName = CryingSuns.Tools.Internationalization.i18n.t(GetStarNamePreffixTranslationKey(suffixName));
+			prefixName = shuffledSystemPrefix[systemPrefixIndex];
+			prefixName = CryingSuns.Tools.Internationalization.i18n.t(GetStarNamePreffixTranslationKey(prefixName));
 		}
-		return suffixName;
+		return prefixName;
 	}
 
 	private static string PickRandomBeaconName(NavigationSystem _system, SeededRandomizer _randomizer)
 	{
-		string text5 = _randomizer.Range(1, 500).ToString();
-		string text3 = ((char)(65 + _randomizer.Range(0, 25))).ToString();
-		string text4 = ((char)(65 + _randomizer.Range(0, 25))).ToString();
-		string text = text3 + text4 + "-" + text5;
-		return CryingSuns.Tools.Internationalization.i18n.t("cs.exploration.navigation.poi.name.beacon", "ID", text, "STAR_NAME", _system.Name);
+		string number = _randomizer.Range(1, 500).ToString();
+		string firstLetter = ((char)(65 + _randomizer.Range(0, 25))).ToString();
+		string secondLetter = ((char)(65 + _randomizer.Range(0, 25))).ToString();
+		string beaconId = firstLetter + secondLetter + "-" + number;
+		return CryingSuns.Tools.Internationalization.i18n.t("cs.exploration.navigation.poi.name.beacon", "ID", beaconId, "STAR_NAME", _system.Name);
 	}
 
 	public static string GetPlanetNameTranslationKey(string _name)
@@ -765,11 +765,11 @@ public static class NameGenerator
 			shuffledPlanetNames.EShuffle(_randomizer);
 		}
 		planetNameIndex = (planetNameIndex + 1) % shuffledPlanetNames.Count;
-		string text = shuffledPlanetNames[planetNameIndex];
-		text = CryingSuns.Tools.Internationalization.i18n.t(GetPlanetNameTranslationKey(text));
-		string text2 = PickRandomPlanetSuffix(_randomizer);
-		string text3 = ((!(text2 == string.Empty)) ? CryingSuns.Tools.Internationalization.i18n.t("cs.generated.planet.name.with.suffix", "PLANETNAME", text, "PLANETSUFFIX", text2) : text);
-		return text3;
+		string planetName = shuffledPlanetNames[planetNameIndex];
+		planetName = CryingSuns.Tools.Internationalization.i18n.t(GetPlanetNameTranslationKey(planetName));
+		string suffixName = PickRandomPlanetSuffix(_randomizer);
+		string fullName = ((!(suffixName == string.Empty)) ? CryingSuns.Tools.Internationalization.i18n.t("cs.generated.planet.name.with.suffix", "PLANETNAME", planetName, "PLANETSUFFIX", suffixName) : planetName);
+		return fullName;
 	}
 
 	public static string GetStarNameTranslationKey(string _starName)
@@ -784,11 +784,11 @@ public static class NameGenerator
 			shuffledSystemNames.EShuffle(_randomizer);
 		}
 		systemNameIndex = (systemNameIndex + 1) % shuffledSystemNames.Count;
-		string text = shuffledSystemNames[systemNameIndex];
-		text = CryingSuns.Tools.Internationalization.i18n.t(GetStarNameTranslationKey(text));
-		string text2 = PickRandomSystemSuffix(_randomizer);
-		string text3 = PickRandomSystemPreffix(_randomizer);
-		string result = ((!(text2 == string.Empty) || !(text3 == string.Empty)) ? ((!(text2 == string.Empty) || !(text3 != string.Empty)) ? ((text2 == string.Empty || !(text3 == string.Empty)) ? CryingSuns.Tools.Internationalization.i18n.t("cs.generated.star.name.with.preffix.and.suffix", "STARNAME", text, "STARPREFFIX", text3, "STARSUFFIX", text2) : CryingSuns.Tools.Internationalization.i18n.t("cs.generated.star.name.with.suffix", "STARNAME", text, "STARSUFFIX", text2)) : CryingSuns.Tools.Internationalization.i18n.t("cs.generated.star.name.with.preffix", "STARNAME", text, "STARPREFFIX", text3)) : text);
+		string starName = shuffledSystemNames[systemNameIndex];
+		starName = CryingSuns.Tools.Internationalization.i18n.t(GetStarNameTranslationKey(starName));
+		string suffixName = PickRandomSystemSuffix(_randomizer);
+		string prefixName = PickRandomSystemPreffix(_randomizer);
+		string result = ((!(suffixName == string.Empty) || !(prefixName == string.Empty)) ? ((!(suffixName == string.Empty) || !(prefixName != string.Empty)) ? ((suffixName == string.Empty || !(prefixName == string.Empty)) ? CryingSuns.Tools.Internationalization.i18n.t("cs.generated.star.name.with.preffix.and.suffix", "STARNAME", starName, "STARPREFFIX", prefixName, "STARSUFFIX", suffixName) : CryingSuns.Tools.Internationalization.i18n.t("cs.generated.star.name.with.suffix", "STARNAME", starName, "STARSUFFIX", suffixName)) : CryingSuns.Tools.Internationalization.i18n.t("cs.generated.star.name.with.preffix", "STARNAME", starName, "STARPREFFIX", prefixName)) : starName);
 		return result;
 	}
 
@@ -804,10 +804,10 @@ public static class NameGenerator
 			shuffledStationNames.EShuffle(_randomizer);
 		}
 		stationNameIndex = (stationNameIndex + 1) % shuffledStationNames.Count;
-		string text = shuffledStationNames[stationNameIndex];
-		text = CryingSuns.Tools.Internationalization.i18n.t(GetStationNameTranslationKey(text));
-		string text2 = PickRandomStationSuffix(_randomizer);
-		string text3 = ((!(text2 == string.Empty)) ? CryingSuns.Tools.Internationalization.i18n.t("cs.generated.station.name.with.suffix", "STATIONNAME", text, "STATIONSUFFIX", text2) : text);
-		return text3;
+		string stationName = shuffledStationNames[stationNameIndex];
+		stationName = CryingSuns.Tools.Internationalization.i18n.t(GetStationNameTranslationKey(stationName));
+		string suffixName = PickRandomStationSuffix(_randomizer);
+		string fullName = ((!(suffixName == string.Empty)) ? CryingSuns.Tools.Internationalization.i18n.t("cs.generated.station.name.with.suffix", "STATIONNAME", stationName, "STATIONSUFFIX", suffixName) : stationName);
+		return fullName;
 	}
 }
