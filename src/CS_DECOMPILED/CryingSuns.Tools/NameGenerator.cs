@@ -768,8 +768,7 @@ public static class NameGenerator
 		string planetName = shuffledPlanetNames[planetNameIndex];
 		planetName = CryingSuns.Tools.Internationalization.i18n.t(GetPlanetNameTranslationKey(planetName));
 		string suffixName = PickRandomPlanetSuffix(_randomizer);
-		string fullName = ((!(suffixName == string.Empty)) ? CryingSuns.Tools.Internationalization.i18n.t("cs.generated.planet.name.with.suffix", "PLANETNAME", planetName, "PLANETSUFFIX", suffixName) : planetName);
-		return fullName;
+		return ((!(suffixName == string.Empty)) ? CryingSuns.Tools.Internationalization.i18n.t("cs.generated.planet.name.with.suffix", "PLANETNAME", planetName, "PLANETSUFFIX", suffixName) : planetName);
 	}
 
 	public static string GetStarNameTranslationKey(string _starName)
@@ -788,8 +787,7 @@ public static class NameGenerator
 		starName = CryingSuns.Tools.Internationalization.i18n.t(GetStarNameTranslationKey(starName));
 		string suffixName = PickRandomSystemSuffix(_randomizer);
 		string prefixName = PickRandomSystemPreffix(_randomizer);
-		string result = ((!(suffixName == string.Empty) || !(prefixName == string.Empty)) ? ((!(suffixName == string.Empty) || !(prefixName != string.Empty)) ? ((suffixName == string.Empty || !(prefixName == string.Empty)) ? CryingSuns.Tools.Internationalization.i18n.t("cs.generated.star.name.with.preffix.and.suffix", "STARNAME", starName, "STARPREFFIX", prefixName, "STARSUFFIX", suffixName) : CryingSuns.Tools.Internationalization.i18n.t("cs.generated.star.name.with.suffix", "STARNAME", starName, "STARSUFFIX", suffixName)) : CryingSuns.Tools.Internationalization.i18n.t("cs.generated.star.name.with.preffix", "STARNAME", starName, "STARPREFFIX", prefixName)) : starName);
-		return result;
+		return ((!(suffixName == string.Empty) || !(prefixName == string.Empty)) ? ((!(suffixName == string.Empty) || !(prefixName != string.Empty)) ? ((suffixName == string.Empty || !(prefixName == string.Empty)) ? CryingSuns.Tools.Internationalization.i18n.t("cs.generated.star.name.with.preffix.and.suffix", "STARNAME", starName, "STARPREFFIX", prefixName, "STARSUFFIX", suffixName) : CryingSuns.Tools.Internationalization.i18n.t("cs.generated.star.name.with.suffix", "STARNAME", starName, "STARSUFFIX", suffixName)) : CryingSuns.Tools.Internationalization.i18n.t("cs.generated.star.name.with.preffix", "STARNAME", starName, "STARPREFFIX", prefixName)) : starName);
 	}
 
 	public static string GetStationNameTranslationKey(string _stationName)
@@ -807,7 +805,6 @@ public static class NameGenerator
 		string stationName = shuffledStationNames[stationNameIndex];
 		stationName = CryingSuns.Tools.Internationalization.i18n.t(GetStationNameTranslationKey(stationName));
 		string suffixName = PickRandomStationSuffix(_randomizer);
-		string fullName = ((!(suffixName == string.Empty)) ? CryingSuns.Tools.Internationalization.i18n.t("cs.generated.station.name.with.suffix", "STATIONNAME", stationName, "STATIONSUFFIX", suffixName) : stationName);
-		return fullName;
+		return ((!(suffixName == string.Empty)) ? CryingSuns.Tools.Internationalization.i18n.t("cs.generated.station.name.with.suffix", "STATIONNAME", stationName, "STATIONSUFFIX", suffixName) : stationName);
 	}
 }
