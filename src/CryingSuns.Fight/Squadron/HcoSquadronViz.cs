@@ -167,9 +167,9 @@ namespace CryingSuns.Fight
 				{
 					if (!Squadron.Hovered)
 					{
-						return 10f;
+						return ROTATION_SPEED_DEGREE;
 					}
-					return 70f;
+					return ROTATION_SPEED_HOVERED_DEGREE;
 				}
 			}
 
@@ -256,7 +256,7 @@ namespace CryingSuns.Fight
 			{
 				get
 				{
-					return Squadron.Team == Team.player || Time.time - createdAt <= 1f;
+					return Squadron.Team == Team.player || Time.time - createdAt <= TIME_BEFORE_FULLY_INVISIBLE;
 				}
 			}
 
@@ -590,9 +590,9 @@ namespace CryingSuns.Fight
 
 			private void StartMovementSound()
 			{
-				bool flag = LifePercentage >= 0.66f;
-				bool flag2 = LifePercentage >= 0.33f && LifePercentage < 0.66f;
-				bool flag3 = LifePercentage < 0.33f;
+				bool flag = LifePercentage >= HIGH_QUANTITY_MIN_THRESOLD;
+				bool flag2 = LifePercentage >= MEDIUM_QUANITITY_MIN_THRESOLD && LifePercentage < HIGH_QUANTITY_MIN_THRESOLD;
+				bool flag3 = LifePercentage < MEDIUM_QUANITITY_MIN_THRESOLD;
 				WwiseEventLinkNames wwiseEventLinkNames = WwiseEventLinkNames.COMPONENT_LINK;
 				switch (squadron.SquadronType)
 				{
