@@ -119,8 +119,8 @@ namespace CryingSuns.Fight
 			{
 				get
 				{
-					float num = squadron.Life / squadron.LifeMax;
-					return minSquadronAliveShips + Mathf.CeilToInt(num * (float)(fullSquadronShipCount - minSquadronAliveShips));
+					float lifeRatio = squadron.Life / squadron.LifeMax;
+					return minSquadronAliveShips + Mathf.CeilToInt(lifeRatio * (float)(fullSquadronShipCount - minSquadronAliveShips));
 				}
 			}
 
@@ -272,9 +272,9 @@ namespace CryingSuns.Fight
 				{
 					return;
 				}
-				for (int num = squadronShipVizList.Count - 1; num >= 0; num--)
+				for (int shipIndex = squadronShipVizList.Count - 1; shipIndex >= 0; shipIndex--)
 				{
-					if (num > aliveShips - 1)
+					if (shipIndex > aliveShips - 1)
 					{
 						if (!isInitialized)
 						{
@@ -282,8 +282,8 @@ namespace CryingSuns.Fight
 						}
 						else
 						{
-							squadronShipVizList[num].DestroyShip();
-							squadronShipVizList.Remove(squadronShipVizList[num]);
+							squadronShipVizList[shipIndex].DestroyShip();
+							squadronShipVizList.Remove(squadronShipVizList[shipIndex]);
 						}
 					}
 				}
@@ -293,16 +293,16 @@ namespace CryingSuns.Fight
 			{
 				if (!Squadron.IsVisible && Squadron.Team != Team.player)
 				{
-					foreach (SpriteRenderer item in renderersToTeamColor)
+					foreach (SpriteRenderer teamColorRenderer in renderersToTeamColor)
 					{
-						item.gameObject.SetActive(value: false);
+						teamColorRenderer.gameObject.SetActive(value: false);
 					}
 					return;
 				}
-				foreach (SpriteRenderer item2 in renderersToTeamColor)
+				foreach (SpriteRenderer teamColorRenderer in renderersToTeamColor)
 				{
-					item2.gameObject.SetActive(value: true);
-					item2.color = Team.GetTeamColor().EWithAlpha(item2.color.a);
+					teamColorRenderer.gameObject.SetActive(value: true);
+					teamColorRenderer.color = Team.GetTeamColor().EWithAlpha(teamColorRenderer.color.a);
 				}
 			}
 
@@ -362,32 +362,32 @@ namespace CryingSuns.Fight
 
 			private void ApplyEffect(string _effectKey)
 			{
-				string text = null;
+				string fxPrefabId = null;
 				if (!spawnedEffects.ContainsKey(_effectKey))
 				{
 					switch (_effectKey)
 					{
 					case "stasis":
-						text = GameConfig.Configuration.FightConfiguration.HcoAbilities.StatisFXPrefabId;
+						fxPrefabId = GameConfig.Configuration.FightConfiguration.HcoAbilities.StatisFXPrefabId;
 						break;
 					case "freeze":
-						text = GameConfig.Configuration.FightConfiguration.FreezeFXPrefabId;
+						fxPrefabId = GameConfig.Configuration.FightConfiguration.FreezeFXPrefabId;
 						break;
 					case "stun":
-						text = GameConfig.Configuration.FightConfiguration.StunFXPrefabId;
+						fxPrefabId = GameConfig.Configuration.FightConfiguration.StunFXPrefabId;
 						break;
 					case "invincible":
-						text = GameConfig.Configuration.FightConfiguration.InvincibleFXPrefabId;
+						fxPrefabId = GameConfig.Configuration.FightConfiguration.InvincibleFXPrefabId;
 						break;
 					case "teslaDOT":
-						text = GameConfig.Configuration.FightConfiguration.TeslaDotFXPrefabId;
+						fxPrefabId = GameConfig.Configuration.FightConfiguration.TeslaDotFXPrefabId;
 						break;
 					}
 				}
-				if (text != null)
+				if (fxPrefabId != null)
 				{
-					GameObject value = GameConfig.GetDefinition<PrefabDefinition>(DatabaseType.Prefabs, text, null).InstantiateIn(base.transform, base.transform.position, Quaternion.identity);
-					spawnedEffects[_effectKey] = value;
+					GameObject effect = GameConfig.GetDefinition<PrefabDefinition>(DatabaseType.Prefabs, fxPrefabId, null).InstantiateIn(base.transform, base.transform.position, Quaternion.identity);
+					spawnedEffects[_effectKey] = effect;
 				}
 			}
 
@@ -473,9 +473,9 @@ namespace CryingSuns.Fight
 				}
 				else
 				{
-					foreach (HcoSquadronShipViz squadronShipViz2 in squadronShipVizList)
+					foreach (HcoSquadronShipViz squadronShipViz in squadronShipVizList)
 					{
-						UnityEngine.Object.Destroy(squadronShipViz2.gameObject);
+						UnityEngine.Object.Destroy(squadronShipViz.gameObject);
 					}
 				}
 				UnityEngine.Object.Destroy(base.gameObject);
@@ -562,18 +562,18 @@ namespace CryingSuns.Fight
 
 			private void TriggerMoveSoundEvent()
 			{
-				bool flag = !wasMoving && squadron.HasAPathToFollow();
-				bool flag2 = squadron.HasAPathToFollow();
-				bool flag3 = wasMoving && !squadron.HasAPathToFollow();
-				bool flag4 = Battlefield.HasInstance && Battlefield.IsPaused;
-				if (shouldTriggerSoundAtPauseResume && flag2 && !flag4)
+				bool startsMoving = !wasMoving && squadron.HasAPathToFollow();
+				bool hasPathToFollow = squadron.HasAPathToFollow();
+				bool stopsMoving = wasMoving && !squadron.HasAPathToFollow();
+				bool isPaused = Battlefield.HasInstance && Battlefield.IsPaused;
+				if (shouldTriggerSoundAtPauseResume && hasPathToFollow && !isPaused)
 				{
 					StartMovementSound();
 					shouldTriggerSoundAtPauseResume = false;
 				}
-				else if (flag)
+				else if (startsMoving)
 				{
-					if (flag4)
+					if (isPaused)
 					{
 						shouldTriggerSoundAtPauseResume = true;
 						return;
@@ -581,7 +581,7 @@ namespace CryingSuns.Fight
 					StartMovementSound();
 					shouldTriggerSoundAtPauseResume = false;
 				}
-				else if (flag3)
+				else if (stopsMoving)
 				{
 					StopMovementSound();
 					shouldTriggerSoundAtPauseResume = false;
@@ -590,64 +590,64 @@ namespace CryingSuns.Fight
 
 			private void StartMovementSound()
 			{
-				bool flag = LifePercentage >= HIGH_QUANTITY_MIN_THRESOLD;
-				bool flag2 = LifePercentage >= MEDIUM_QUANITITY_MIN_THRESOLD && LifePercentage < HIGH_QUANTITY_MIN_THRESOLD;
-				bool flag3 = LifePercentage < MEDIUM_QUANITITY_MIN_THRESOLD;
+				bool isHighQuantity = LifePercentage >= HIGH_QUANTITY_MIN_THRESOLD;
+				bool isMediumQuantity = LifePercentage >= MEDIUM_QUANITITY_MIN_THRESOLD && LifePercentage < HIGH_QUANTITY_MIN_THRESOLD;
+				bool isLowQuantity = LifePercentage < MEDIUM_QUANITITY_MIN_THRESOLD;
 				WwiseEventLinkNames wwiseEventLinkNames = WwiseEventLinkNames.COMPONENT_LINK;
 				switch (squadron.SquadronType)
 				{
 				case SquadronType.cruiser:
-					if (flag)
+					if (isHighQuantity)
 					{
 						wwiseEventLinkNames = WwiseEventLinkNames.CruiserMoveStartInHighQuantity;
 					}
-					if (flag2)
+					if (isMediumQuantity)
 					{
 						wwiseEventLinkNames = WwiseEventLinkNames.CruiserMoveStartInMediumQuantity;
 					}
-					if (flag3)
+					if (isLowQuantity)
 					{
 						wwiseEventLinkNames = WwiseEventLinkNames.CruiserMoveStartInLowQuantity;
 					}
 					break;
 				case SquadronType.drone:
-					if (flag)
+					if (isHighQuantity)
 					{
 						wwiseEventLinkNames = WwiseEventLinkNames.DroneMoveStartInHighQuantity;
 					}
-					if (flag2)
+					if (isMediumQuantity)
 					{
 						wwiseEventLinkNames = WwiseEventLinkNames.DroneMoveStartInMediumQuantity;
 					}
-					if (flag3)
+					if (isLowQuantity)
 					{
 						wwiseEventLinkNames = WwiseEventLinkNames.DroneMoveStartInLowQuantity;
 					}
 					break;
 				case SquadronType.fighter:
-					if (flag)
+					if (isHighQuantity)
 					{
 						wwiseEventLinkNames = WwiseEventLinkNames.FighterMoveStartInHighQuantity;
 					}
-					if (flag2)
+					if (isMediumQuantity)
 					{
 						wwiseEventLinkNames = WwiseEventLinkNames.FighterMoveStartInMediumQuantity;
 					}
-					if (flag3)
+					if (isLowQuantity)
 					{
 						wwiseEventLinkNames = WwiseEventLinkNames.FighterMoveStartInLowQuantity;
 					}
 					break;
 				case SquadronType.frigate:
-					if (flag)
+					if (isHighQuantity)
 					{
 						wwiseEventLinkNames = WwiseEventLinkNames.FrigateMoveStartInHighQuantity;
 					}
-					if (flag2)
+					if (isMediumQuantity)
 					{
 						wwiseEventLinkNames = WwiseEventLinkNames.FrigateMoveStartInMediumQuantity;
 					}
-					if (flag3)
+					if (isLowQuantity)
 					{
 						wwiseEventLinkNames = WwiseEventLinkNames.FrigateMoveStartInLowQuantity;
 					}
@@ -764,15 +764,15 @@ namespace CryingSuns.Fight
 				rangeArrowStart.SetActive(value: true);
 				if (Squadron.HasRangedTarget())
 				{
-					Vector3 vector = (Squadron.HasRangedTarget() ? Squadron.CurrentRangedTarget.Position : Squadron.EngagedTargetHco.Position);
-					float z = Mathf.Atan2(vector.y - Position.y, vector.x - Position.x) * 180f / (float)Math.PI;
-					z = ((!(Position.y - vector.y == 0f)) ? (z + Mathf.Sign(Position.y - vector.y) * 90f) : (z + -90f));
-					float num = Vector3.Distance(Position, vector);
+					Vector3 targetPosition = (Squadron.HasRangedTarget() ? Squadron.CurrentRangedTarget.Position : Squadron.EngagedTargetHco.Position);
+					float z = Mathf.Atan2(targetPosition.y - Position.y, targetPosition.x - Position.x) * 180f / (float)Math.PI;
+					z = ((!(Position.y - targetPosition.y == 0f)) ? (z + Mathf.Sign(Position.y - targetPosition.y) * 90f) : (z + -90f));
+					float distance = Vector3.Distance(Position, targetPosition);
 					rangeLine.positionCount = trajectoryResolution;
-					Vector3[] trajectoryPoints = GetTrajectoryPoints(Position, vector, num);
+					Vector3[] trajectoryPoints = GetTrajectoryPoints(Position, targetPosition, distance);
 					rangeLine.SetPositions(trajectoryPoints);
 					rangeArrowStart.transform.LookAt(trajectoryPoints[1], FightController.GetBattlefieldUp());
-					rangeArrow.transform.position = FightController.GetWorldPosition(vector);
+					rangeArrow.transform.position = FightController.GetWorldPosition(targetPosition);
 					rangeArrow.transform.localRotation = Quaternion.Euler(0f, 0f, z);
 				}
 				else
@@ -803,18 +803,18 @@ namespace CryingSuns.Fight
 
 			private Vector3[] GetTrajectoryPoints(Vector3 startPoint, Vector3 endPoint, float _distance)
 			{
-				Vector3[] array = new Vector3[trajectoryResolution];
-				array[0] = FightController.GetWorldPosition(startPoint);
-				array[trajectoryResolution - 1] = FightController.GetWorldPosition(endPoint);
-				float num = trajectoryResolution;
-				float num2 = 180f / num * ((float)Math.PI / 180f);
+				Vector3[] trajectoryPoints = new Vector3[trajectoryResolution];
+				trajectoryPoints[0] = FightController.GetWorldPosition(startPoint);
+				trajectoryPoints[trajectoryResolution - 1] = FightController.GetWorldPosition(endPoint);
+				float pointCount = trajectoryResolution;
+				float angleStep = 180f / pointCount * ((float)Math.PI / 180f);
 				for (int i = 1; i < trajectoryResolution - 1; i++)
 				{
-					Vector3 vector = Vector3.Lerp(startPoint, endPoint, (float)i / (float)trajectoryResolution);
-					Vector3 vector2 = new Vector3(vector.x, vector.y, (0f - Mathf.Sin(num2 * (float)i)) * Mathf.Clamp01(_distance - 0.84f) * 0.5f);
-					array[i] = FightController.GetWorldPosition(vector2);
+					Vector3 pointOnLine = Vector3.Lerp(startPoint, endPoint, (float)i / (float)trajectoryResolution);
+					Vector3 arcedPoint = new Vector3(pointOnLine.x, pointOnLine.y, (0f - Mathf.Sin(angleStep * (float)i)) * Mathf.Clamp01(_distance - 0.84f) * 0.5f);
+					trajectoryPoints[i] = FightController.GetWorldPosition(arcedPoint);
 				}
-				return array;
+				return trajectoryPoints;
 			}
 
 			private void PlayMovementSound(WwiseEventLinkNames _movementSound)
@@ -842,8 +842,8 @@ namespace CryingSuns.Fight
 
 			private void OnWeaponProjectileCreated(Weapon _weapon, Projectile _projectile)
 			{
-				string text = ((!(_weapon == Squadron.RangedWeapon)) ? "skirmishWeapon" : "rangedWeapon");
-				WwiseEventLinks.TriggerContextualLink(Squadron.Definition, text);
+				string contextKey = ((!(_weapon == Squadron.RangedWeapon)) ? "skirmishWeapon" : "rangedWeapon");
+				WwiseEventLinks.TriggerContextualLink(Squadron.Definition, contextKey);
 			}
 		}
     }
