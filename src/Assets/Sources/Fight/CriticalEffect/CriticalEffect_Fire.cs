@@ -87,7 +87,7 @@ namespace CryingSuns.Fight
 
       public static bool CanBeAddedTo(BattleshipStateForFight   _battleship, BattleshipRoom _room)
       {
-         return _battleship.GetCriticalEffectCount(CriticalEffectType.fire, _room) < 3;
+         return _battleship.GetCriticalEffectCount(CriticalEffectType.fire, _room) < MAX_EFFECTS;
       }
    }
 
