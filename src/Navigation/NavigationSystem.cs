@@ -505,13 +505,13 @@ namespace CryingSuns.Navigation
 
         public void AddExpeditionPOI(string _name = null)
         {
-            POI newPoi = new POI(POICategory.Planet, this, Randomizer.CreateChild(3 + pointsOfInterest.Count), _name, true);
+            POI newPoi = new POI(POICategory.Planet, this, Randomizer.CreateChild(NUMBER_OF_GENERATION_AFTER_CONSTRUCTOR + pointsOfInterest.Count), _name, true);
             AddPointOfInterest(newPoi);
         }
 
         public POI AddShopPOI(string _name = null)
         {
-            POI newPoi = new POI(POICategory.Station, this, Randomizer.CreateChild(3 + pointsOfInterest.Count), _name);
+            POI newPoi = new POI(POICategory.Station, this, Randomizer.CreateChild(NUMBER_OF_GENERATION_AFTER_CONSTRUCTOR + pointsOfInterest.Count), _name);
             newPoi.hasShop = true;
             AddPointOfInterest(newPoi);
             return newPoi;
@@ -524,7 +524,7 @@ namespace CryingSuns.Navigation
 
             for (int i = 0; i < count; i++)
             {
-                POI newPoi = new POI(POICategory.Beacon, this, Randomizer.CreateChild(3 + pointsOfInterest.Count));
+                POI newPoi = new POI(POICategory.Beacon, this, Randomizer.CreateChild(NUMBER_OF_GENERATION_AFTER_CONSTRUCTOR + pointsOfInterest.Count));
                 AddPointOfInterest(newPoi);
             }
         }
