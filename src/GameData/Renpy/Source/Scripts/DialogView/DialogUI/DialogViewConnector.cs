@@ -33,7 +33,7 @@ namespace CryingSuns.Dialogs
         /// <summary>
         /// Line width, replaced by 1 when the parent canvas renders as a screen space overlay
         /// </summary>
-        [SerializeField] private float customStrokeWidth = 0.025f;
+        [SerializeField] private float customStrokeWidth = STROKE_WIDTH;
 
         [SerializeField] private RectTransform dialogContainingBox = default;
         public Transform anchorToTalkingCharacter;
