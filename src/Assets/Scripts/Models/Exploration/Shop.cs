@@ -267,7 +267,7 @@ namespace CryingSuns
         public static Shop CreateFromData(Serialization.Exploration.SerializableShop _serializedShop)
         {
             Shop originalShop       = GameConfig.GetDefinition<Shop>(DatabaseType.Shops, _serializedShop.definitionId, GameConfig.Configuration);
-            Shop newLoadedShop      = Instantiate(originalShop) as Shop;
+            Shop newLoadedShop      = Instantiate(originalShop);
             newLoadedShop.originalDefinition = originalShop;
             newLoadedShop.name      = _serializedShop.name;
             newLoadedShop.shopItems = new List<ShopItem>(_serializedShop.shopItems.Length);

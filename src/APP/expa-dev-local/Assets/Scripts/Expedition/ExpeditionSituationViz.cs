@@ -408,7 +408,7 @@ namespace CryingSuns.Expedition
 
 		private void OnOneDamageShownCb(CommandoVitalViz _viz)
 		{
-			ExpeditionHit hit = (ExpeditionHit)Instantiate(hitPrefab, hitHolder);
+			ExpeditionHit hit = Instantiate(hitPrefab, hitHolder);
 
 			bool isOfficer = _viz.IsOfficer;
 			bool hasCommandoDied = _viz.lastShownLife == 0.0f;

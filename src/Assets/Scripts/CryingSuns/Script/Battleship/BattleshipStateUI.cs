@@ -347,7 +347,7 @@ namespace CryingSuns.PlayerStatus
 		{
 			if(BattleshipLifeUI == null)
 			{
-				battleshipLifeUI =  GameObject.Instantiate(lifePrefab, lifeContainer) as BattleshipLifeUI;
+				battleshipLifeUI =  GameObject.Instantiate(lifePrefab, lifeContainer);
 			}
 			BattleshipLifeUI.Init(battleshipState, battleshipState.Team.GetTeamColor(), battleshipState.Team);
 		}
