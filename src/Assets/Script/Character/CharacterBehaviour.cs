@@ -193,7 +193,7 @@ namespace CryingSuns {
         protected virtual bool CheckGimmickPresence() {
             foreach(IAnimationStateComponent spineSkeleton in spineSkeletons) {
                 ISkeletonComponent sdAssetComponent = (ISkeletonComponent)spineSkeleton;
-                if(((MonoBehaviour)sdAssetComponent as MonoBehaviour).gameObject.activeSelf) {
+                if(((MonoBehaviour)sdAssetComponent).gameObject.activeSelf) {
                     SkeletonData skeletonData = sdAssetComponent.SkeletonDataAsset.GetSkeletonData(true);
                     foreach(Spine.Animation animation in skeletonData.Animations) {
                         if(animation.Name.StartsWith(GIMMICK_ANIM_NAME, true, CultureInfo.InvariantCulture)) {
@@ -285,7 +285,7 @@ namespace CryingSuns {
             }
 
             foreach(IAnimationStateComponent spineSkeleton in spineSkeletons) {
-                if(((MonoBehaviour)spineSkeleton as MonoBehaviour).gameObject.activeSelf) {           
+                if(((MonoBehaviour)spineSkeleton).gameObject.activeSelf) {           
                     EnsureSkeletonIsInitialized(spineSkeleton);
                     foreach(Spine.Animation animation in spineSkeleton.AnimationState.Data.SkeletonData.Animations) {
                         if(animation.Name == _animationName) {

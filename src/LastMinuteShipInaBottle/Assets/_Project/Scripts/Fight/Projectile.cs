@@ -154,7 +154,7 @@ namespace CryingSuns.Fight
                 if ( damageAbsorver != null ) {
                     if ( damageAbsorver.TryReceiveDamages(finalDamage, this) ) NotifyOnDamageDealt(damageAbsorver);
                 } else if ( finalDamage > 0f || data.HasModifiers  ) {
-                    if ( hco.TryReceiveDamages(finalDamage, this) ) NotifyOnDamageDealt(((HexCellObject)hco));
+                    if ( hco.TryReceiveDamages(finalDamage, this) ) NotifyOnDamageDealt(hco);
                 }
             }
 
