@@ -633,7 +633,7 @@ namespace CryingSuns.Customization
                         genericSeed = randomizer.IntValue;
                         officerDef = officerDef.CreateRandomOfficerDefinition(genericSeed);
                     }
-                    officerAlreadyInRoster = (idsList.Contains((int)officerDef.OfficerAbillity) || identifierList.Contains((int)officerDef.GetIdentifierFromSkills())) && retryCount < maxRetryCount;
+                    officerAlreadyInRoster = (idsList.Contains((int)officerDef.OfficerAbillity) || identifierList.Contains(officerDef.GetIdentifierFromSkills())) && retryCount < maxRetryCount;
                 }
                 while (officerAlreadyInRoster);
 

@@ -54,7 +54,7 @@ namespace CryingSuns
 
 		public void SetSizeFromPercent(RefuelPercents _basePercent)
 		{
-			float minPercent = (float) MIN_PERCENT / SectionCount;
+			float minPercent = MIN_PERCENT / SectionCount;
 
 			float maxMinusMinGain = 0.8f;
 
