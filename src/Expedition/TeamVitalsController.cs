@@ -66,12 +66,11 @@ namespace CryingSuns.Expedition
         private void AddHero(PlayerStatus.OfficerState _hero)
         {
             hero = _hero;
-            PlayerStatus.OfficerState officerState = _hero as PlayerStatus.OfficerState;
             CommandoVitalViz newVital = Instantiate(heroVitalPrefab, heroVitalHolder);
             commandosInTeam.Add(hero, newVital);
             heroIndicatorViz.AttachTo(_hero, expeditionProgress.ExpeditionModel, true);
             newVital.InitWithCommando(hero);
-            newVital.LoadHeroVisual(officerState);
+            newVital.LoadHeroVisual(_hero);
             newVital.InstantShow();
 
             heroIndicatorViz.GetComponent<UIGroupManager>().Show(-1f);
