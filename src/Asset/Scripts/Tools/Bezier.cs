@@ -129,8 +129,7 @@ namespace CryingSuns.Tools
 				+ 6.0f * rPercentCompletion * _percentCompletion * (p2.z - p1.z)
 				+ 3.0f * t2 * (p3.z - p2.z);
 
-			Vector3 resultFinal = new Vector3(tanX, tanY, tanZ);
-			return resultFinal;
+			return new Vector3(tanX, tanY, tanZ);
 		}
 	}
 

@@ -2156,9 +2156,7 @@ namespace CryingSuns.Fight
 
         public SquadronPositionInfo GetCurrentPositionInfo()
         {
-            var _moveInfo = GetPositionInfo(this.MainCell);
-
-            return _moveInfo;
+            return GetPositionInfo(this.MainCell);
         }
         public HexCell DestinationCell
         {

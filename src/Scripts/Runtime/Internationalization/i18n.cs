@@ -232,8 +232,7 @@ namespace CryingSuns.Tools.Internationalization
             string path = _packPath == null?defaultPackPath:_packPath;
             string langKey = _languageKey == null?Instance.LanguageKey:_languageKey;
 
-            TranslationPack pack = Resources.Load<TranslationPack>(path + langKey + "_TranslationPack");
-            return pack;
+            return Resources.Load<TranslationPack>(path + langKey + "_TranslationPack");
         }
         private static string UpperCaseFirst(string _str)
         {

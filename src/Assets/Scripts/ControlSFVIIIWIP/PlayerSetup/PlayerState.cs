@@ -461,8 +461,7 @@ namespace CryingSuns.PlayerStatus
 
         public bool HasOfficerWithSkill(OfficerSkill _requiredSkill)
         {
-            bool result = GetOfficerWithSkill(_requiredSkill) != null;
-            return result;
+            return GetOfficerWithSkill(_requiredSkill) != null;
         }
 
         public void ResetOfficerWithSkill()
