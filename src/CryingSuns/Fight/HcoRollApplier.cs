@@ -35,10 +35,10 @@ public class HcoRollApplier : MonoBehaviour
 	public float GetRollPercent()
 	{
 		float pseudoCentrifugalStrength = GetPseudoCentrifugalStrength();
-		float num = 360f;
-		float num2 = 2f;
-		float f = num / 2f * (num2 / 2f);
-		return Mathf.Clamp(rollSensitivity * pseudoCentrifugalStrength / f, -1f, 1f);
+		float referenceAngularSpeed = 360f;
+		float referenceLinearSpeed = 2f;
+		float strengthForFullRoll = referenceAngularSpeed / 2f * (referenceLinearSpeed / 2f);
+		return Mathf.Clamp(rollSensitivity * pseudoCentrifugalStrength / strengthForFullRoll, -1f, 1f);
 	}
 
 	private void ApplyRoll()
