@@ -46,16 +46,16 @@ namespace CryingSuns.UITools
 		{
 			get
 			{
-				float num = RectTransform.sizeDelta.x;
+				float width = RectTransform.sizeDelta.x;
 				AbilityViz[] componentsInChildren = GetComponentsInChildren<AbilityViz>();
 				foreach (AbilityViz abilityViz in componentsInChildren)
 				{
 					if (abilityViz.gameObject.activeSelf)
 					{
-						num += abilityViz.GetComponent<RectTransform>().sizeDelta.x;
+						width += abilityViz.GetComponent<RectTransform>().sizeDelta.x;
 					}
 				}
-				return num;
+				return width;
 			}
 		}
 
@@ -148,11 +148,11 @@ namespace CryingSuns.UITools
 			Vector3 worldPoint = Vector3.one;
 			RectTransform component = GetComponentInParent<Canvas>().GetComponent<RectTransform>();
 			RectTransformUtility.ScreenPointToWorldPointInRectangle(component, position, UICamera(), out worldPoint);
-			float num = 30f;
-			float f = 0f;
+			float horizontalMargin = 30f;
+			float verticalMargin = 0f;
 			base.transform.position = worldPoint;
-			float x = Mathf.Min(RectTransform.anchoredPosition.x + num, component.sizeDelta.x - ComputedWidth - num);
-			float y = Mathf.Max(RectTransform.anchoredPosition.y - f, 0f - (component.sizeDelta.y - ComputedHeight + f));
+			float x = Mathf.Min(RectTransform.anchoredPosition.x + horizontalMargin, component.sizeDelta.x - ComputedWidth - horizontalMargin);
+			float y = Mathf.Max(RectTransform.anchoredPosition.y - verticalMargin, 0f - (component.sizeDelta.y - ComputedHeight + verticalMargin));
 			RectTransform.anchoredPosition = new Vector2(x, y);
 		}
 
