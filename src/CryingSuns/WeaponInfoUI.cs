@@ -67,29 +67,29 @@ namespace CryingSuns
 			{
 				delayText.text = delayText.text.EColorize(colorsConfiguration.DefaultNegative);
 			}
-			string text = "cs.weapon.description." + _unit.Id;
-			bool flag = projectileData.weaponHcoData.HasSomethingToSpawn() && projectileData.weaponHcoData.teleportDistance > 0;
-			if (i18n.HasT(text))
+			string descriptionKey = "cs.weapon.description." + _unit.Id;
+			bool spawnsTeleport = projectileData.weaponHcoData.HasSomethingToSpawn() && projectileData.weaponHcoData.teleportDistance > 0;
+			if (i18n.HasT(descriptionKey))
 			{
-				specialDescriptionTMP.text = i18n.t(text);
+				specialDescriptionTMP.text = i18n.t(descriptionKey);
 				specialDescriptionHolder.gameObject.SetActive(value: true);
 			}
 			else if (projectileData.HasSpawnedDOT())
 			{
 				specialDescriptionHolder.gameObject.SetActive(value: true);
-				float num = projectileData.weaponHcoData.hcoLifeSpan;
+				float lifeSpan = projectileData.weaponHcoData.hcoLifeSpan;
 				if (deployableWeapon != null)
 				{
-					num *= deployableWeapon.Weapon.EffectLastingFactor;
+					lifeSpan *= deployableWeapon.Weapon.EffectLastingFactor;
 				}
-				specialDescriptionTMP.text = i18n.t("cs.weapon.persistance.info.text", "PERSISTANCE_LIFESPAN", num.ERoundStr());
+				specialDescriptionTMP.text = i18n.t("cs.weapon.persistance.info.text", "PERSISTANCE_LIFESPAN", lifeSpan.ERoundStr());
 			}
 			else if (projectileData.weaponFlakBehaviour.HasFlakImpact)
 			{
 				specialDescriptionHolder.gameObject.SetActive(value: true);
 				specialDescriptionTMP.text = i18n.t("cs.weapon.flak.info", "COUNT", projectileData.weaponFlakBehaviour.NumberOfImpactedCells.ToString());
 			}
-			else if (flag)
+			else if (spawnsTeleport)
 			{
 				specialDescriptionHolder.gameObject.SetActive(value: true);
 				specialDescriptionTMP.text = i18n.t("cs.weapon.teleport.info", "DISTANCE", projectileData.weaponHcoData.teleportDistance.ToString());
@@ -101,26 +101,26 @@ namespace CryingSuns
 			}
 			else if (_unit.Id.Contains("blocking"))
 			{
-				float num = projectileData.weaponHcoData.hcoLifeSpan;
+				float lifeSpan = projectileData.weaponHcoData.hcoLifeSpan;
 				if (deployableWeapon != null)
 				{
-					num *= deployableWeapon.Weapon.EffectLastingFactor;
+					lifeSpan *= deployableWeapon.Weapon.EffectLastingFactor;
 				}
-				specialDescriptionTMP.text = i18n.t("cs.weapon.description.blocking", "PERSISTANCE_LIFESPAN", num.ERoundStr());
+				specialDescriptionTMP.text = i18n.t("cs.weapon.description.blocking", "PERSISTANCE_LIFESPAN", lifeSpan.ERoundStr());
 				specialDescriptionHolder.gameObject.SetActive(value: true);
 			}
 			else if (projectileData.HeatFactor != 1f && projectileData.isAbleToPierceArmour)
 			{
-				string text2 = projectileData.HeatFactor.ERoundStr() + "x";
+				string heatFactorText = projectileData.HeatFactor.ERoundStr() + "x";
 				if (projectileData.HeatFactor > 1f)
 				{
-					text2 = text2.EColorize(colorsConfiguration.DefaultPositive);
+					heatFactorText = heatFactorText.EColorize(colorsConfiguration.DefaultPositive);
 				}
 				else
 				{
-					text2 = text2.EColorize(colorsConfiguration.DefaultNegative);
+					heatFactorText = heatFactorText.EColorize(colorsConfiguration.DefaultNegative);
 				}
-				specialDescriptionTMP.text = i18n.t("cs.weapon.description.heatFactor", "FACTORx", text2);
+				specialDescriptionTMP.text = i18n.t("cs.weapon.description.heatFactor", "FACTORx", heatFactorText);
 				specialDescriptionHolder.gameObject.SetActive(value: true);
 			}
 			else
