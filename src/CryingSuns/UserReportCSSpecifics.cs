@@ -30,34 +30,34 @@ namespace CryingSuns
 		public static void AdaptUserReport(UserReport _userReport, UnityAction _callback = null)
 		{
 			_userReport.Summary = "[rc]" + _userReport.Summary;
-			Dictionary<string, object> dictionary = new Dictionary<string, object>();
-			AnalyticsHelper.AddFullPlayerData(dictionary);
+			Dictionary<string, object> playerData = new Dictionary<string, object>();
+			AnalyticsHelper.AddFullPlayerData(playerData);
 			_userReport.Attachments.Clear();
 			_userReport.Attachments.Add(new UserReportAttachment("PlayerData.txt", "PlayerData.txt", "text/plain", 
-				Encoding.UTF8.GetBytes(dictionary.EToReadableString())));
+				Encoding.UTF8.GetBytes(playerData.EToReadableString())));
 			_userReport.Attachments.Add(new UserReportAttachment("Console.txt", "Console.txt", "text/plain", Encoding.UTF8.GetBytes(LogSpy.LogHistoryToString())));
 			if (GameState.SaveStateFileExists)
 			{
-				byte[] bytes = Encoding.UTF8.GetBytes(GameState.GetUnobfuscatedSaveState());
-				_userReport.Attachments.Add(new UserReportAttachment("saved_data", "saved_data", "application/json", bytes));
+				byte[] saveStateBytes = Encoding.UTF8.GetBytes(GameState.GetUnobfuscatedSaveState());
+				_userReport.Attachments.Add(new UserReportAttachment("saved_data", "saved_data", "application/json", saveStateBytes));
 			}
 			if (GameState.RunStateFileExists)
 			{
-				byte[] bytes2 = Encoding.UTF8.GetBytes(GameState.GetUnobfuscatedRunState());
-				_userReport.Attachments.Add(new UserReportAttachment("runstate_data", "runstate_data", "application/json", bytes2));
+				byte[] runStateBytes = Encoding.UTF8.GetBytes(GameState.GetUnobfuscatedRunState());
+				_userReport.Attachments.Add(new UserReportAttachment("runstate_data", "runstate_data", "application/json", runStateBytes));
 			}
-			Dictionary<string, object> dictionary2 = new Dictionary<string, object>();
+			Dictionary<string, object> errors = new Dictionary<string, object>();
 			try
 			{
 				AddBackupedFilesToReport(_userReport, GameState.GetBackupedStates(4));
 			}
 			catch (DirectoryNotFoundException value)
 			{
-				dictionary2.Add("Backuped_States_Directory", value);
+				errors.Add("Backuped_States_Directory", value);
 			}
-			if (dictionary2.Count > 0)
+			if (errors.Count > 0)
 			{
-				_userReport.Attachments.Add(new UserReportAttachment("Error.txt", "Error.txt", "text/plain", Encoding.UTF8.GetBytes(dictionary2.EToReadableString())));
+				_userReport.Attachments.Add(new UserReportAttachment("Error.txt", "Error.txt", "text/plain", Encoding.UTF8.GetBytes(errors.EToReadableString())));
 			}
 			_userReport.Dimensions.Add(new UserReportNamedValue("Game.version", Application.version));
 			_userReport.Dimensions.Add(new UserReportNamedValue("Game.lang", GameConfig.Configuration.CurrentLanguage.ToString()));
