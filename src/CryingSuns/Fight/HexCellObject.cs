@@ -2149,9 +2149,7 @@ namespace CryingSuns.Fight
         {
             Assert.IsNotNull(DestinationCell, "Should not be trying to get movement end info if hco is not moving");
 
-            var _moveInfo = GetPositionInfo(DestinationCell);
-
-            return _moveInfo;
+            return GetPositionInfo(DestinationCell);
         }
 
         public SquadronPositionInfo GetCurrentPositionInfo()

@@ -103,12 +103,11 @@ namespace CryingSuns.Tools
 			float t2 = _percentCompletion * _percentCompletion;
 			float rtCompletion2 = rPercentCompletion*rPercentCompletion;
 
-			Vector3 resultFinal = 
+			return
 				(rtCompletion2 * rPercentCompletion * p0)
 				+ 3 * rtCompletion2 * _percentCompletion * p1
 				+ 3 * rPercentCompletion * t2 * p2
 				+ t2 * _percentCompletion * p3;
-			return resultFinal;
 		}
 
 		public static Vector3 InterpolateCubicBezierTan(float _percentCompletion, Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3)
