@@ -177,13 +177,13 @@ namespace CryingSuns.Tests.Expedition
 				return reward;
 			}).First();
 			// (clicked again if it was left selected since the last expedition, which the click deselects)
+			GameObject selectable = Find<Transform>(_commandCenter.Officers.GetOfficerVizFromState(officer), "Selectable").gameObject;
 			for (int i = 0; i < 2 && !officer.Selected; i++)
 			{
-				Scenes.Events.Click(Find<Transform>(_commandCenter.Officers.GetOfficerVizFromState(officer), "Selectable").gameObject);
+				Scenes.Events.Click(selectable);
 			}
 			Assert.True(officer.Selected);
 			// (the officer clicked again is deselected, and the expedition cannot be launched without one; clicked once more, selected)
-			GameObject selectable = Find<Transform>(_commandCenter.Officers.GetOfficerVizFromState(officer), "Selectable").gameObject;
 			Scenes.Events.Click(selectable);
 			Assert.False(officer.Selected);
 			Assert.False(launch.interactable);
