@@ -173,6 +173,8 @@ namespace CryingSuns.Tests.Fight
 				Assert.Equal(HcoState.skirmish, ours.State);
 				Assert.True(RunUntil(() => Battlefield.Instance.GetCount<HcoSquadron>(Team.player) == 0));
 				Assert.Equal(HcoState.beingRemoved, ours.State);
+				// removed, it no longer counts as heading for its last destination
+				Assert.DoesNotContain(Battlefield.Instance.HexGrid.Cells, _cell => _cell.destinationCountForPlayer != 0);
 				Assert.True(enemy.Life > 0f && enemy.Life < enemy.LifeMax);
 			}
 			finally
@@ -202,6 +204,40 @@ namespace CryingSuns.Tests.Fight
 				Assert.True(fight.Player.TryChaseHco(squadron, enemy));
 				Assert.True(RunUntil(() => squadron.Squadron.EngagedTargetHco == enemy));
 				Assert.True(squadron.Squadron.HasModifiersFrom(HcoAttributeModifierName.OfficerMintKiller.ToString(), officer));
+			}
+			finally
+			{
+				Scenes.Leave();
+			}
+		}
+
+		[Fact]
+		public void AFightShownWithNoFightDescriptorIsBuiltFromTheTestFightDataAndConvertsRotationsThroughItsController()
+		{
+			Engine.Reset();
+			Scenes.StartNewRun();
+			try
+			{
+				// at an event's point of interest that generated no fight: FightBuilder.SetupNewFight makes the descriptor of its
+				// test fight data (none set: seed 0 and a fight definition drawn for the run)
+				POI poi = GameState.CurrentRunState.CurrentSectorNavigationModel.Graph.Where(_system => _system.Type == SystemType.Normal)
+					.SelectMany(_system => _system.PointsOfInterest).First(_poi => _poi.HasPotentialThreat());
+				GameState.PlayerState.ChangeCurrentSystem(poi.ParentSystem);
+				GameState.PlayerState.ChangeCurrentPOI(poi);
+				Assert.NotNull(poi.EventDefinition);
+				FightScene fight = FightScene.Build(true, true).Show();
+				Assert.True(RunUntil(() => fight.Controller.CurrentStateStr == "Fight"));
+				FightDescriptor descriptor = GameState.PlayerState.CurrentFightDescriptor;
+				Assert.NotNull(descriptor);
+				Assert.Same(descriptor.EnemyBattleshipDefinition, Battlefield.Instance.EnemyBattleship.BattleshipState.BattleshipDef);
+
+				// a rotation in the fight's space is one relative to the controller's transform, and back
+				fight.Controller.transform.rotation = Quaternion.Euler(30f, 60f, 0f);
+				Transform child = new GameObject("Child").transform;
+				child.SetParent(fight.Controller.transform, false);
+				child.localRotation = Quaternion.Euler(0f, 0f, 45f);
+				Assert.True(Quaternion.Angle(child.rotation, FightController.GetWorldRotation(child.localRotation)) < 0.01f);
+				Assert.True(Quaternion.Angle(child.localRotation, FightController.GetFightRotation(child.rotation)) < 0.01f);
 			}
 			finally
 			{

@@ -781,7 +781,7 @@ namespace CryingSuns.Fight
 		public static Quaternion GetFightRotation( Quaternion _worldRotation )
 		{
 			AssertPresence();
-			return _worldRotation * Quaternion.Inverse( FightController.singleInstance.transform.rotation );
+			return Quaternion.Inverse( FightController.singleInstance.transform.rotation ) * _worldRotation;
 		}
 
 		//===============================================================================
@@ -800,7 +800,7 @@ namespace CryingSuns.Fight
 		public static Quaternion GetWorldRotation( Quaternion _fightRotation )
 		{
 			AssertPresence();
-			return _fightRotation * FightController.singleInstance.transform.rotation;
+			return FightController.singleInstance.transform.rotation * _fightRotation;
 		}
 
 		//===============================================================================

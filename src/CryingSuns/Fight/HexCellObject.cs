@@ -886,16 +886,17 @@ namespace CryingSuns.Fight
             ChangeState(HcoState.beingRemoved);
             Abilities.DeactivateAllAbilities();
             CurrentShield = MaxShield;
-            if (BeforeLastDestination != null)
+            if (LastDestination != null)
             {
                 if (Team == Team.player)
                 {
-                    BeforeLastDestination.destinationCountForPlayer--;
+                    LastDestination.destinationCountForPlayer--;
                 }
                 else if (Team == Team.enemy)
                 {
-                    BeforeLastDestination.destinationCountForEnemy--;
+                    LastDestination.destinationCountForEnemy--;
                 }
+                LastDestination = null;
             }
             OnRemove?.Invoke(this);
         }

@@ -301,6 +301,11 @@ namespace CryingSuns.PlayerStatus
 
                 current = GameState.PlayerState.CurrentFightDescriptor;
             }
+            else
+            {
+                current = new FightDescriptor(new SeededRandomizer(_testFightData.testFightSeed), _testFightData.testFightDefinition, _testFightData.enemyCosmecticName,
+                    _testFightData.playerReadyness, _testFightData.enemyReadyness, _testFightData.extraCriticalsForPlayer, _testFightData.extraCriticalsForEnemy);
+            }
 
             GameState.PlayerState.CurrentFightDescriptor = current;
 
