@@ -58,5 +58,32 @@ namespace CryingSuns.Tests.Rendering
 			Assert.Equal(4, proxy.LightCount);
 			Assert.Equal(Lit(Color.yellow), proxy.lightColorsAndIntensities[0]);
 		}
+
+		[Fact]
+		public void AConsumerMergingWithItsRenderersBlockKeepsItAndAddsItsGroupsProperties()
+		{
+			Engine.Reset();
+			GameObject ship = new GameObject("Ship");
+			ship.AddComponent<MeshRenderer>();
+			ship.AddComponent<DiffuseLights>();
+			MaterialPropertyBlockGroup group = ship.AddComponent<MaterialPropertyBlockGroup>();
+			GameObject hull = new GameObject("Hull");
+			hull.transform.SetParent(ship.transform, false);
+			SpriteRenderer hullRenderer = hull.AddComponent<SpriteRenderer>();
+			SpriteColorReplacer consumer = hull.AddComponent<SpriteColorReplacer>();
+			Engine.SetSerialized(consumer, "materialPropertyBlockGroup", group);
+			Engine.SetSerialized(consumer, "mergeWithExistingBlock", true);
+			MaterialPropertyBlock existing = new MaterialPropertyBlock();
+			existing.SetFloat("_Existing", 2f);
+			hullRenderer.SetPropertyBlock(existing);
+			AddLight("Near", null, new Vector3(1f, 0f, 0f), FakeLightType.Point, 0, Color.red);
+
+			Engine.Step();
+
+			MaterialPropertyBlock block = new MaterialPropertyBlock();
+			hullRenderer.GetPropertyBlock(block);
+			Assert.Equal(2f, block.GetFloat("_Existing"));
+			Assert.Equal(1f, block.GetFloat("_DiffuseLightCount"));
+		}
 	}
 }
