@@ -210,7 +210,7 @@ namespace CryingSuns.Tools
 			foreach (BezierHolder bh in beziers) {
 				result += bh.bezierLength;
 			}
-			return result;
+			return result * (_endPercent - _startPercent);
 		}
 
 		public Vector3 GetPointAtPercent(float _percent)
