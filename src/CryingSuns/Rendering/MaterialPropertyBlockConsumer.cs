@@ -57,10 +57,7 @@ namespace CryingSuns.Rendering
                         this.block = new MaterialPropertyBlock();
                     }
                     this.Renderer.GetPropertyBlock(this.block);
-                    foreach(IMaterialPropertyBlockProvider provider in this.materialPropertyBlockGroup.GetComponents<IMaterialPropertyBlockProvider>())
-                    {
-                        provider.ModifyBlock(this.block);
-                    }
+                    this.materialPropertyBlockGroup.ModifyBlock(this.block);
                     if(this is IMaterialPropertyBlockProvider)
                     {
                         (this as IMaterialPropertyBlockProvider).ModifyBlock(this.block);

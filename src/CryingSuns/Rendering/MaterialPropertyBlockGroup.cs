@@ -17,16 +17,24 @@ namespace CryingSuns.Rendering
             {
                 if(Time.frameCount != this.blockFrameIndex)
                 {
-                    if(this.providers != null)
-                    {
-                        foreach(IMaterialPropertyBlockProvider provider in this.providers)
-                        {
-                            provider.ModifyBlock(this.block);
-                        }
-                    }
+                    this.ModifyBlock(this.block);
                     this.blockFrameIndex = Time.frameCount;
                 }
                 return this.block;
+            }
+        }
+
+        /// <summary>
+        /// Lets every provider of the group write its properties into _block.
+        /// </summary>
+        public void ModifyBlock(MaterialPropertyBlock _block)
+        {
+            if(this.providers != null)
+            {
+                foreach(IMaterialPropertyBlockProvider provider in this.providers)
+                {
+                    provider.ModifyBlock(_block);
+                }
             }
         }
 
